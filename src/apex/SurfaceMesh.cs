@@ -1,0 +1,473 @@
+using System;
+
+namespace GarvoVan.apex
+{
+	public class SurfaceMesh : PointPools
+	{
+		public SurfaceMesh(GarvoVan.apex11.ITexturedRenderer wd1)
+		{
+			_centroid = new Tuple3f();
+			Renderer = wd1;
+			_triangle = new GarvoVan.apex12.TexturedColoredVertex[3];
+			for (int i = 0; i < _triangle.Length; i++)
+			{
+				_triangle[i] = new GarvoVan.apex12.TexturedColoredVertex();
+			}
+		}
+
+		public void TranslateVertices()
+		{
+			for (int i = 0; i < _poolCursor; i++)
+			{
+				_pointVelocities[i]._x = _pointPositions[i]._x + 0f;
+				_pointVelocities[i]._y = _pointPositions[i]._y + -114f;
+				_pointVelocities[i]._z = _pointPositions[i]._z + -240f;
+			}
+		}
+
+		public void TransformAndProject(FlatMatrix od1, float f1)
+		{
+			for (int i = 0; i < _poolCursor; i++)
+			{
+				float num = od1._m00 * _pointVelocities[i]._x + od1._m10 * _pointVelocities[i]._y + od1._m20 * _pointVelocities[i]._z + od1._m30;
+				float num2 = od1._m01 * _pointVelocities[i]._x + od1._m11 * _pointVelocities[i]._y + od1._m21 * _pointVelocities[i]._z + od1._m31;
+				float num3 = od1._m02 * _pointVelocities[i]._x + od1._m12 * _pointVelocities[i]._y + od1._m22 * _pointVelocities[i]._z + od1._m32;
+				float num4 = od1._m00 * _pointColors[i]._x + od1._m10 * _pointColors[i]._y + od1._m20 * _pointColors[i]._z + od1._m30;
+				float num5 = od1._m01 * _pointColors[i]._x + od1._m11 * _pointColors[i]._y + od1._m21 * _pointColors[i]._z + od1._m31;
+				float num6 = od1._m02 * _pointColors[i]._x + od1._m12 * _pointColors[i]._y + od1._m22 * _pointColors[i]._z + od1._m32;
+				// Perspective factor of 1/600; a point with x = 600 gives num7 = 1, so the screen
+				// x becomes z + 200 after the depth offset of 100.
+				float num7 = num * 0.001666667f;
+				float num8 = num2 * 0.001666667f;
+				num3 += 100f;
+				// The screen centre is (200, 112).
+				_pointNormals[i]._x = num7 * num3 - num + 200f;
+				_pointNormals[i]._y = num8 * num3 - num2 + 112f;
+				_pointNormals[i]._z = num3;
+				_pointColors[i]._x = num4;
+				_pointColors[i]._y = num5;
+				// The transformed normal's z picks up the x and y components weighted by the
+				// perspective factors.
+				_pointColors[i]._z = num6 + num5 * num8 + num4 * num7;
+			}
+		}
+
+		public void TransformNormals(FlatMatrix od1)
+		{
+			for (int i = 0; i < _poolCursor; i++)
+			{
+				_pointTangents[i]._x = od1._m00 * _pointColors[i]._x + od1._m10 * _pointColors[i]._y + od1._m20 * _pointColors[i]._z;
+				_pointTangents[i]._y = od1._m01 * _pointColors[i]._x + od1._m11 * _pointColors[i]._y + od1._m21 * _pointColors[i]._z;
+				_pointTangents[i]._z = od1._m02 * _pointColors[i]._x + od1._m12 * _pointColors[i]._y + od1._m22 * _pointColors[i]._z;
+				// Negative z is clamped so normals facing away from the viewer collapse onto the
+				// image plane.
+				if (_pointTangents[i]._z < 0f)
+				{
+					_pointTangents[i]._z = 0f;
+				}
+			}
+		}
+
+		public void TransformNormalZ(FlatMatrix od1)
+		{
+			for (int i = 0; i < _poolCursor; i++)
+			{
+				_pointTangents[i]._z = od1._m02 * _pointColors[i]._x + od1._m12 * _pointColors[i]._y + od1._m22 * _pointColors[i]._z;
+			}
+		}
+
+		public void SortFacesByDepth()
+		{
+			for (int i = 0; i < 5000; i++)
+			{
+				_indexBuffer[i] = -1;
+			}
+			for (int j = 0; j < _count; j++)
+			{
+				// Faces are bucketed by average depth offset by 250; buckets outside 0..4999 are
+				// dropped, so a face whose average z falls below -250 or reaches 4750 is never
+				// drawn. Each bucket is a singly linked list threaded through _fld042D with -1 as
+				// terminator.
+				int num = (int)(_pointNormals[_slots[j]._fld042A]._z + _pointNormals[_slots[j]._fld042B]._z + _pointNormals[_slots[j]._fld042C]._z) / 3 + 250;
+				if (num >= 0 && num < 5000)
+				{
+					// Pushes the face onto the head of its bucket, so faces in the same bucket are
+					// drawn in reverse insertion order.
+					_slots[j]._fld042D = _indexBuffer[num];
+					_indexBuffer[num] = j;
+				}
+			}
+			// Areas are taken from projected coordinates, so this must run after
+			// TransformAndProject fills _pointNormals.
+			ComputeFaceAreas();
+		}
+
+		public void ComputeFaceAreas()
+		{
+			for (int i = 0; i < _count; i++)
+			{
+				float num = _pointNormals[_slots[i]._fld042B]._x - _pointNormals[_slots[i]._fld042A]._x;
+				float num2 = _pointNormals[_slots[i]._fld042B]._y - _pointNormals[_slots[i]._fld042A]._y;
+				float num3 = _pointNormals[_slots[i]._fld042C]._x - _pointNormals[_slots[i]._fld042A]._x;
+				float num4 = _pointNormals[_slots[i]._fld042C]._y - _pointNormals[_slots[i]._fld042A]._y;
+				// Twice the signed screen area of the face; its sign gives the winding, and
+				// RenderFaces draws only faces where it is positive. For example, edges (10,0) and
+				// (0,10) give 100.
+				_slotKeys[i] = (int)(num * num4 - num2 * num3);
+			}
+		}
+
+		public static float InverseSqrt(float f1)
+		{
+			return 1f / (float)Math.Sqrt(f1);
+		}
+
+		public void ComputeFaceNormals()
+		{
+			for (int i = 0; i < _count; i++)
+			{
+				float num = _pointPositions[_slots[i]._fld042B]._x - _pointPositions[_slots[i]._fld042A]._x;
+				float num2 = _pointPositions[_slots[i]._fld042B]._y - _pointPositions[_slots[i]._fld042A]._y;
+				float num3 = _pointPositions[_slots[i]._fld042B]._z - _pointPositions[_slots[i]._fld042A]._z;
+				float num4 = _pointPositions[_slots[i]._fld042C]._x - _pointPositions[_slots[i]._fld042A]._x;
+				float num5 = _pointPositions[_slots[i]._fld042C]._y - _pointPositions[_slots[i]._fld042A]._y;
+				float num6 = _pointPositions[_slots[i]._fld042C]._z - _pointPositions[_slots[i]._fld042A]._z;
+				_slotStartPos[i]._x = num2 * num6 - num3 * num5;
+				_slotStartPos[i]._y = -(num * num6 - num3 * num4);
+				_slotStartPos[i]._z = num * num5 - num2 * num4;
+				float num7 = _slotStartPos[i]._x * _slotStartPos[i]._x + _slotStartPos[i]._y * _slotStartPos[i]._y + _slotStartPos[i]._z * _slotStartPos[i]._z;
+				// Zero-area faces give a zero length here, so the inverse square root is infinite
+				// and the result is NaN.
+				float num8 = 64f * (1f / (float)Math.Sqrt(num7));
+				// Multiplying by 64 and dividing by 64/length leaves the cross product scaled by
+				// length squared rather than normalised to 64.
+				_slotStartPos[i]._x = _slotStartPos[i]._x * 64f / num8;
+				_slotStartPos[i]._y = _slotStartPos[i]._y * 64f / num8;
+				_slotStartPos[i]._z = _slotStartPos[i]._z * 64f / num8;
+			}
+		}
+
+		public static void PlaceholderTriple(int i, int j, int k)
+		{
+		}
+
+		public static void PlaceholderQuad(int i, int j, int k, int l)
+		{
+		}
+
+		public void ValidateFaceCounts()
+		{
+			if (_count <= 255)
+			{
+				int num = _count;
+			}
+			for (int i = 0; i < _count; i++)
+			{
+				if (_slotEndPos[i]._z > 0f)
+				{
+					float z = _slotEndPos[i]._z;
+				}
+			}
+		}
+
+		public void ComputeVertexNormals()
+		{
+			Tuple3f tuple3f = new Tuple3f();
+			for (int i = 0; i < _poolCursor; i++)
+			{
+				// The accumulators must be cleared first, because every face adds its normal to
+				// each of its three vertices.
+				_pointColors[i]._x = 0f;
+				_pointColors[i]._y = 0f;
+				_pointColors[i]._z = 0f;
+			}
+			for (int j = 0; j < _count; j++)
+			{
+				int first = _slots[j]._fld042A;
+				int num = _slots[j]._fld042B;
+				int num2 = _slots[j]._fld042C;
+				float num3 = _pointNormals[num]._x - _pointNormals[first]._x;
+				float num4 = _pointNormals[num]._y - _pointNormals[first]._y;
+				float num5 = _pointNormals[num]._z - _pointNormals[first]._z;
+				float num6 = _pointNormals[num2]._x - _pointNormals[first]._x;
+				float num7 = _pointNormals[num2]._y - _pointNormals[first]._y;
+				float num8 = _pointNormals[num2]._z - _pointNormals[first]._z;
+				tuple3f._x = num4 * num8 - num5 * num7;
+				tuple3f._y = -(num3 * num8 - num5 * num6);
+				tuple3f._z = num3 * num7 - num4 * num6;
+				float num9 = tuple3f._x * tuple3f._x + tuple3f._y * tuple3f._y + tuple3f._z * tuple3f._z;
+				// Each face normal is scaled to length 64 before summing, so every face
+				// contributes equally regardless of its size.
+				float num10 = 64f * (1f / (float)Math.Sqrt(num9));
+				tuple3f._x *= num10;
+				tuple3f._y *= num10;
+				tuple3f._z *= num10;
+				_pointColors[first]._x += tuple3f._x;
+				_pointColors[num]._x += tuple3f._x;
+				_pointColors[num2]._x += tuple3f._x;
+				_pointColors[first]._y += tuple3f._y;
+				_pointColors[num]._y += tuple3f._y;
+				_pointColors[num2]._y += tuple3f._y;
+				_pointColors[first]._z += tuple3f._z;
+				_pointColors[num]._z += tuple3f._z;
+				_pointColors[num2]._z += tuple3f._z;
+			}
+			for (int k = 0; k < _poolCursor; k++)
+			{
+				float num11 = _pointColors[k]._x * _pointColors[k]._x + _pointColors[k]._y * _pointColors[k]._y + _pointColors[k]._z * _pointColors[k]._z;
+				// Vertex normals end at length 87. A vertex used by no face has a zero sum, which
+				// gives NaN here.
+				float num12 = 87f * (1f / (float)Math.Sqrt(num11));
+				_pointColors[k]._x *= num12;
+				_pointColors[k]._y *= num12;
+				_pointColors[k]._z *= num12;
+			}
+		}
+
+		public void BuildRotationFrames()
+		{
+			FlatMatrix flatMatrix = new FlatMatrix();
+			for (int i = 0; i < 16; i++)
+			{
+				float num = (float)Program.MathRandom();
+				// Maps the random value to a per-axis rate; for values from 0 to 32768 this gives
+				// a rate between 1 and -1.
+				num = 1f - num / 16384f;
+				float num2 = (float)Program.MathRandom();
+				num2 = 1f - num2 / 16384f;
+				float num3 = (float)Program.MathRandom();
+				num3 = 1f - num3 / 16384f;
+				FlatMatrix.SetIdentity(flatMatrix);
+				float num4 = 3f;
+				for (int j = 0; j < 64; j++)
+				{
+					_cells[1, j, i].M00 = flatMatrix._m00;
+					_cells[1, j, i].M10 = flatMatrix._m10;
+					_cells[1, j, i].M20 = flatMatrix._m20;
+					_cells[1, j, i].M01 = flatMatrix._m01;
+					_cells[1, j, i].M11 = flatMatrix._m11;
+					_cells[1, j, i].M21 = flatMatrix._m21;
+					FlatMatrix.RotateX(flatMatrix, num * num4);
+					FlatMatrix.RotateY(flatMatrix, num2 * num4);
+					FlatMatrix.RotateZ(flatMatrix, num3 * num4);
+					// Step angle shrinks 4% per frame, from 3 down to about 3*0.96^63 at the last
+					// frame.
+					if (j < 63)
+					{
+						num4 *= 0.96f;
+					}
+				}
+				FlatMatrix.SetIdentity(flatMatrix);
+				// The reverse table is built from the smallest step upward, growing by 1/0.96 per
+				// frame. It uses negated angles so layer 0 retraces layer 1 backwards.
+				for (int k = 63; k >= 0; k--)
+				{
+					_cells[0, k, i].M00 = flatMatrix._m00;
+					_cells[0, k, i].M10 = flatMatrix._m10;
+					_cells[0, k, i].M20 = flatMatrix._m20;
+					_cells[0, k, i].M01 = flatMatrix._m01;
+					_cells[0, k, i].M11 = flatMatrix._m11;
+					_cells[0, k, i].M21 = flatMatrix._m21;
+					FlatMatrix.RotateX(flatMatrix, 0f - num * num4);
+					FlatMatrix.RotateY(flatMatrix, 0f - num2 * num4);
+					FlatMatrix.RotateZ(flatMatrix, 0f - num3 * num4);
+					// The growth factor 1.041667 is about 1/0.96, undoing the decay applied in the
+					// forward pass.
+					num4 *= 1.041667f;
+				}
+			}
+			float num5 = 0f;
+			float num6 = 0.07f;
+			int num7;
+			for (num7 = 0; num7 < 64; num7++)
+			{
+				// Forward weights rise from 0 with a step of 0.07 that shrinks 5% each frame.
+				_cellWeights[1, num7] = num5;
+				num5 += num6;
+				num6 *= 0.95f;
+			}
+			// After the loop num7 is 64, so this reads the last forward weight. The reverse
+			// weights in layer 0 are measured back from that value.
+			float num8 = _cellWeights[1, num7 - 1];
+			for (int l = 0; l < 64; l++)
+			{
+				_cellWeights[0, l] = num8 - _cellWeights[1, l];
+			}
+		}
+
+		public void RenderFaces(int i)
+		{
+			// Walks buckets from the deepest down to bucket 1, so farther faces are painted first.
+			// Bucket 0 is never visited.
+			for (int j = 4999; j > 0; j--)
+			{
+				while (j > 0 && _indexBuffer[j] == -1)
+				{
+					j--;
+				}
+				int idx = _indexBuffer[j];
+				while (idx != -1 && j < 5000)
+				{
+					if (_slotKeys[idx] > 0)
+					{
+						Tuple3f tuple3f = _pointNormals[_slots[idx]._fld042A];
+						Tuple3f tuple3f2 = _pointNormals[_slots[idx]._fld042B];
+						Tuple3f tuple3f3 = _pointNormals[_slots[idx]._fld042C];
+						Tuple3f tuple3f4;
+						Tuple3f tuple3f5;
+						Tuple3f tuple3f6;
+						// A nonzero i takes texture coordinates from vertex normals; i == 0 uses
+						// the translated positions instead.
+						if (i != 0)
+						{
+							tuple3f4 = _pointColors[_slots[idx]._fld042A];
+							tuple3f5 = _pointColors[_slots[idx]._fld042B];
+							tuple3f6 = _pointColors[_slots[idx]._fld042C];
+						}
+						else
+						{
+							tuple3f4 = _pointVelocities[_slots[idx]._fld042A];
+							tuple3f5 = _pointVelocities[_slots[idx]._fld042B];
+							tuple3f6 = _pointVelocities[_slots[idx]._fld042C];
+						}
+						_triangle[0]._posX = (int)tuple3f._x;
+						_triangle[0]._posY = (int)tuple3f._y;
+						// Adds an offset of 128 to centre the coordinates in the texture, so a
+						// normal of length 87 spans roughly 41 to 215.
+						_triangle[0]._u = (int)tuple3f4._x + 128;
+						_triangle[0]._v = (int)tuple3f4._y + 128;
+						_triangle[1]._posX = (int)tuple3f2._x;
+						_triangle[1]._posY = (int)tuple3f2._y;
+						_triangle[1]._u = (int)tuple3f5._x + 128;
+						_triangle[1]._v = (int)tuple3f5._y + 128;
+						_triangle[2]._posX = (int)tuple3f3._x;
+						_triangle[2]._posY = (int)tuple3f3._y;
+						_triangle[2]._u = (int)tuple3f6._x + 128;
+						_triangle[2]._v = (int)tuple3f6._y + 128;
+						Renderer.DrawTexturedTriangles(_texture, _triangle);
+					}
+					idx = _slots[idx]._fld042D;
+				}
+			}
+		}
+
+		public Tuple3f ComputeCentroid()
+		{
+			float num = 0f;
+			float num2 = 0f;
+			float num3 = 0f;
+			for (int i = 0; i < _poolCursor; i++)
+			{
+				num += _pointNormals[i]._x;
+				num2 += _pointNormals[i]._y;
+				num3 += _pointNormals[i]._z;
+			}
+			// An empty pool divides by zero and gives NaN.
+			_centroid._x = num / (float)_poolCursor;
+			_centroid._y = num2 / (float)_poolCursor;
+			_centroid._z = num3 / (float)_poolCursor;
+			return _centroid;
+		}
+
+		public void UpdateMaxCoincidentVertices()
+		{
+			int num = 0;
+			for (int i = 0; i < _poolCursor; i++)
+			{
+				for (int j = i + 1; j < _poolCursor; j++)
+				{
+					// Counts coincident vertex pairs with exact float equality; this is O(n²) in
+					// the pool size.
+					if (_pointPositions[j]._x == _pointPositions[i]._x && _pointPositions[j]._y == _pointPositions[i]._y && _pointPositions[j]._z == _pointPositions[i]._z)
+					{
+						num++;
+					}
+				}
+			}
+			// Keeps a running maximum across calls, never a reset.
+			if (_maxCoincidentVertices < num)
+			{
+				_maxCoincidentVertices = num;
+			}
+		}
+
+		public void UpdateMaxFacesPerVertex()
+		{
+			for (int i = 0; i < _poolCursor; i++)
+			{
+				int num = 0;
+				for (int j = 0; j < _count; j++)
+				{
+					if (_slots[j]._fld042A == i)
+					{
+						num++;
+					}
+					if (_slots[j]._fld042B == i)
+					{
+						num++;
+					}
+					if (_slots[j]._fld042C == i)
+					{
+						num++;
+					}
+				}
+				if (_maxFacesPerVertex < num)
+				{
+					_maxFacesPerVertex = num;
+				}
+			}
+		}
+
+		public int CompareVertices(int i, int j)
+		{
+			int result = 1;
+			if (_pointPositions[i]._x == _pointPositions[j]._x && _pointPositions[i]._y == _pointPositions[j]._y && _pointPositions[i]._z == _pointPositions[j]._z)
+			{
+				result = 0;
+			}
+			return result;
+		}
+
+		public void AddFace(int i, int j, int k, int l, int i1)
+		{
+			// Degenerate faces with a repeated vertex are discarded without being counted.
+			if (j != k && k != l && j != l)
+			{
+				// A nonzero i swaps the first two vertices, which reverses the winding and the
+				// sign of the face area.
+				if (i != 0)
+				{
+					_slots[_count]._fld042A = k;
+					_slots[_count]._fld042B = j;
+				}
+				else
+				{
+					_slots[_count]._fld042A = j;
+					_slots[_count]._fld042B = k;
+				}
+				_slots[_count]._fld042C = l;
+				// The value is truncated to a byte, keeping only 0..255.
+				_slots[_count]._fld042E = (byte)i1;
+				_count++;
+			}
+		}
+
+		public static int IndexFirst = 0;
+
+		public static int IndexSecond = 1;
+
+		public static int IndexThird = 2;
+
+		private int _maxFacesPerVertex;
+
+		private int _maxCoincidentVertices;
+
+		private Tuple3f _centroid;
+
+		public static GarvoVan.apex11.ITexturedRenderer Renderer;
+
+		private GarvoVan.apex12.TexturedColoredVertex[] _triangle;
+
+		public static GarvoVan.apex12.TextureImage _texture;
+	}
+}

@@ -1,0 +1,70 @@
+namespace GarvoVan.apex12
+{
+    using System.General;
+    
+    
+    /// <summary>
+    /// A 32-bit packed-pixel texture; a width and height of -1 mark a texture with no pixel data.
+    /// </summary>
+    public class TextureImage
+    {
+        
+        public int[] _buffer;
+
+        public int _width;
+
+        public int _height;
+
+        private string _name;
+        
+        public TextureImage()
+        {
+            this._width = -1;
+            this._height = -1;
+        }
+        
+        public TextureImage(Image image)
+        {
+            this._width = -1;
+            this._height = -1;
+            this._buffer = this.GrabPixels(image);
+            // Width and height stay -1 unless pixels were obtained.
+            if ((this._buffer != null))
+            {
+                this._width = image.getWidth(null);
+                this._height = image.getHeight(null);
+            }
+        }
+        
+        /// <summary>
+        /// Takes over the caller's array without copying it, so later changes to either side are
+        /// seen by both; the array length is not checked against i * j.
+        /// </summary>
+        public TextureImage(int[] ai, int i, int j)
+        {
+            this._width = -1;
+            this._height = -1;
+            this._buffer = ai;
+            this._width = i;
+            this._height = j;
+        }
+        
+        public TextureImage(int i, int j)
+        {
+            this._width = -1;
+            this._height = -1;
+            this._buffer = new int[(i * j)];
+            this._width = i;
+            this._height = j;
+        }
+        
+        private int[] GrabPixels(Image image)
+        {
+            int i = image.getWidth(null);
+            int j = image.getHeight(null);
+            int[] pixels = new int[(i * j)];
+            image.ReadPixels(pixels);
+            return pixels;
+        }
+    }
+}

@@ -1,0 +1,35 @@
+namespace GarvoVan.apex3
+{
+    using System.General;
+    
+    
+    /// <summary>
+    /// Holds a DataInputStream opened from the given string; the parameterless constructor leaves
+    /// the stream null.
+    /// </summary>
+    public class BinFileWeb
+    {
+        
+        private DataInputStream _stream;
+        
+        private bool _opened;
+        
+        private int _offset;
+        
+        private byte[] _data;
+        
+        public BinFileWeb()
+        {
+        }
+        
+        public BinFileWeb(string s)
+        {
+            this._stream = new DataInputStream(s);
+        }
+        
+        public DataInputStream GetStream()
+        {
+            return this._stream;
+        }
+    }
+}

@@ -1,0 +1,123 @@
+using GarvoVan.apex4;
+
+namespace GarvoVan.apex8
+{
+    /// <summary>
+    /// Class: FalloffForceApplier
+    /// Implements a soft force-field node with distance based trigger parameters.
+    /// </summary>
+    public class FalloffForceApplier : SoftBody
+    {
+        /// <summary>
+        /// The start and end distances are only kept for reference. ApplyFaceFalloff uses the
+        /// squared and scaled values derived in SetFalloffRange.
+        /// </summary>
+        private float _startDistance;
+        private float _endDistance;
+        private float _endDistanceSquared;
+        private float _distanceScale;
+        private float _inverseRangeSquared;
+
+        private Vector3 _offset;
+
+        /// <summary>
+        /// Constructor:
+        /// </summary>
+        public FalloffForceApplier()
+        {
+            // Defaults: end squared is 62500, scale is 2/245 (about 0.00816), and the inverse
+            // range is 1/62475.
+            SetFalloffRange(5f, 250f);
+            _offset = new Vector3();
+        }
+
+        /// <summary>
+        /// Method: SetFalloffRange
+        /// Sets the starting and ending effect distances.  Effect starts at (0)-(1) and ends at
+        /// (1). The parameters apply to the distance squared for optimization.
+        /// </summary>
+        /// <param name="f">starting distance of effect</param>
+        /// <param name="f1">ending distance of effect</param>
+        public void SetFalloffRange(float f, float f1)
+        {
+            _startDistance = f;
+            _endDistance = f1;
+            _endDistanceSquared = f1 * f1;
+            // f1 must differ from f, or both derived factors divide by zero. A larger range gives
+            // a smaller scale, which weakens every push.
+            _distanceScale = 2f / (f1 - f);
+            // Normalises distance squared so the falloff is 1 at the start distance and 0 at the
+            // end distance. With the defaults, a vertex at distance 125 gets (62500 - 15625) /
+            // 62475, about 0.75.
+            _inverseRangeSquared = 1f / (_endDistanceSquared - f * f);
+        }
+
+        /// <summary>
+        /// Method: ApplyFaceFalloff
+        /// Adds the distance-weighted force of this node to each vertex of the face
+        /// that lies in range and on the facing side.
+        /// </summary>
+        /// <param name="face">face to deal with</param>
+        public void ApplyFaceFalloff(Face face)
+        {
+            // The three vertices are handled identically. Each one adds into its own static
+            // accumulator, so the order of the blocks does not matter.
+            _offset.SetFromVector(_fld0498);
+            _offset.Subtract(face._vertices[0]._objectVertex);
+            float alignment = _offset.DotProduct(face._vertexData[0]._normal);
+            // Only vertices whose normal faces toward this node's position receive force. The
+            // alignment also scales the strength, so grazing angles push less.
+            if (alignment > 0f)
+            {
+                float distanceSquared = _offset.DotProduct(_offset);
+                // Beyond the end distance the vertex is left untouched. Inside the start distance
+                // the factor can exceed 1 slightly (about 1.0004 at distance 0 with the defaults).
+                if (distanceSquared < _endDistanceSquared)
+                {
+                    float falloff = (_endDistanceSquared - distanceSquared) * _inverseRangeSquared;
+                    // Smoothstep 3x² - 2x³ eases the force in and out. For example, 0.75 becomes
+                    // 0.84375.
+                    falloff = falloff * falloff * (3f - 2f * falloff);
+                    float strength = alignment * falloff * _distanceScale;
+                    // The accumulators are static on SoftBody, so every applier adds into the same
+                    // totals until something else consumes them.
+                    SoftBody._fld049C._x += _fld0495._x * strength;
+                    SoftBody._fld049C._y += _fld0495._y * strength;
+                    SoftBody._fld049C._z += _fld0495._z * strength;
+                }
+            }
+            _offset.SetFromVector(_fld0498);
+            _offset.Subtract(face._vertices[1]._objectVertex);
+            alignment = _offset.DotProduct(face._vertexData[1]._normal);
+            if (alignment > 0f)
+            {
+                float distanceSquared = _offset.DotProduct(_offset);
+                if (distanceSquared < _endDistanceSquared)
+                {
+                    float falloff = (_endDistanceSquared - distanceSquared) * _inverseRangeSquared;
+                    falloff = falloff * falloff * (3f - 2f * falloff);
+                    float strength = alignment * falloff * _distanceScale;
+                    SoftBody._fld049D._x += _fld0495._x * strength;
+                    SoftBody._fld049D._y += _fld0495._y * strength;
+                    SoftBody._fld049D._z += _fld0495._z * strength;
+                }
+            }
+            _offset.SetFromVector(_fld0498);
+            _offset.Subtract(face._vertices[2]._objectVertex);
+            alignment = _offset.DotProduct(face._vertexData[2]._normal);
+            if (alignment > 0f)
+            {
+                float distanceSquared = _offset.DotProduct(_offset);
+                if (distanceSquared < _endDistanceSquared)
+                {
+                    float falloff = (_endDistanceSquared - distanceSquared) * _inverseRangeSquared;
+                    falloff = falloff * falloff * (3f - 2f * falloff);
+                    float strength = alignment * falloff * _distanceScale;
+                    SoftBody._fld049E._x += _fld0495._x * strength;
+                    SoftBody._fld049E._y += _fld0495._y * strength;
+                    SoftBody._fld049E._z += _fld0495._z * strength;
+                }
+            }
+        }
+    }
+}

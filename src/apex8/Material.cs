@@ -1,0 +1,59 @@
+using GarvoVan.apex10;
+namespace GarvoVan.apex8
+{
+    /// <summary>
+    /// Rendering settings for a mesh: face type, two textures, a normal map and a palette. All are
+    /// held by reference, and the object is shared by every face that uses it.
+    /// </summary>
+    public class Material
+    {
+        private int _faceType;
+        private ImagePixelBuffer _texture1;
+        private ImagePixelBuffer _texture2;
+        private NormalMapImage _normalMap;
+        private GradientPalette _environment;
+
+        /// <summary>
+        /// Affects every face holding this material. UVs already set from the old texture size are
+        /// left unchanged.
+        /// </summary>
+        public void SetTexture1(ImagePixelBuffer texture)
+        {
+            _texture1 = texture;
+        }
+
+        public Material(int faceType, ImagePixelBuffer texture1, ImagePixelBuffer texture2, NormalMapImage normalMap, GradientPalette environment)
+        {
+            _faceType = faceType;
+            _texture1 = texture1;
+            _texture2 = texture2;
+            _normalMap = normalMap;
+            _environment = environment;
+        }
+
+        public int GetFaceType()
+        {
+            return _faceType;
+        }
+
+        public ImagePixelBuffer GetTexture1()
+        {
+            return _texture1;
+        }
+
+        public ImagePixelBuffer GetTexture2()
+        {
+            return _texture2;
+        }
+
+        public NormalMapImage GetNormalMap()
+        {
+            return _normalMap;
+        }
+
+        public GradientPalette GetEnvironment()
+        {
+            return _environment;
+        }
+    }
+}

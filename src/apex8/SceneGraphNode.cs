@@ -1,0 +1,327 @@
+using System;
+using GarvoVan.apex4;
+
+namespace GarvoVan.apex8
+{
+    /// <summary>
+    /// Class : SceneGraphNode
+    /// Scene graph node object for storing objects in the scene graph 
+    /// of the 3D world.
+    /// </summary>
+    public class SceneGraphNode
+    {
+        /// <summary>
+        /// The local placement is relative to the owning node. The world values are derived from it
+        /// and are overwritten on every ProcessNode.
+        /// </summary>
+        protected Vector3 localPosition;
+        protected Quaternion localRotation;
+
+        // These TWO values are calculated by ProcessNode()
+        public Vector3 worldPosition;
+        public Quaternion worldRotation;
+
+        // Scene graph data
+        private SceneGraphNode _previousSibling;
+        private SceneGraphNode _nextChild;
+        private SceneGraphNode _nextSibling;
+        private SceneGraphNode _parent;
+
+        /// <summary>
+        /// Constructor: SceneGraphNode
+        /// Creates the object.
+        /// </summary>
+        public SceneGraphNode()
+        {
+            localPosition = new Vector3();
+            localRotation = new Quaternion();
+            worldPosition = new Vector3();
+            worldRotation = new Quaternion();
+            _previousSibling = null;
+            _nextChild = null;
+            _nextSibling = null;
+            _parent = null;
+        }
+
+        /// <summary>
+        /// Constructor: SceneGraphNode
+        /// Creates the object with the initial location and orientation.
+        /// </summary>
+        public SceneGraphNode(Vector3 position, Quaternion rotation)
+        {
+            localPosition = new Vector3();
+            localRotation = new Quaternion();
+            worldPosition = new Vector3();
+            worldRotation = new Quaternion();
+            // Values are copied into the node's own objects, so later changes to the arguments do
+            // not move the node.
+            localPosition.SetFromVector(position);
+            localRotation.SetFromQuat(rotation);
+            _previousSibling = null;
+            _nextChild = null;
+            _nextSibling = null;
+            _parent = null;
+        }
+
+        /// <summary>
+        /// Method: OnUpdated
+        /// Does nothing in the base node.
+        /// </summary>
+        public void OnUpdated()
+        {
+        }
+
+        /// <summary>
+        /// Method: GetLocalPosition
+        /// Gets the node's position in its parent's coordinate space.
+        /// </summary>
+        /// <returns>translation</returns>
+        public Vector3 GetLocalPosition()
+        {
+            return localPosition;
+        }
+
+        /// <summary>
+        /// Method: GetLocalRotation
+        /// Gets the node's orientation in its parent's coordinate space.
+        /// </summary>
+        /// <returns>orientation</returns>
+        public Quaternion GetLocalRotation()
+        {
+            return localRotation;
+        }
+
+        /// <summary>
+        /// Method: GetWorldPosition
+        /// Gets the node's position in world coordinates.
+        /// </summary>
+        protected Vector3 GetWorldPosition()
+        {
+            return worldPosition;
+        }
+
+        /// <summary>
+        /// Method: GetWorldRotation
+        /// Gets the node's orientation in world coordinates.
+        /// </summary>
+        protected Quaternion GetWorldRotation()
+        {
+            return worldRotation;
+        }
+
+        /// <summary>
+        /// Method: SetLocalPosition
+        /// Sets the node's translation.
+        /// </summary>
+        /// <param name="position">new translation</param>
+        public void SetLocalPosition(Vector3 position)
+        {
+            localPosition.SetFromVector(position);
+        }
+
+        /// <summary>
+        /// Method: SetLocalPosition
+        /// Sets the node's translation.
+        /// </summary>
+        /// <param name="x">new X component</param>
+        /// <param name="y">new Y component</param>
+        /// <param name="z">new Z component</param>
+        public void SetLocalPosition(float x, float y, float z)
+        {
+            localPosition.Set(x, y, z);
+        }
+
+        /// <summary>
+        /// Method: SetLocalRotation
+        /// Sets the node's orientation.
+        /// </summary>
+        /// <param name="rotation">new orientation</param>
+        public void SetLocalRotation(Quaternion rotation)
+        {
+            localRotation.SetFromQuat(rotation);
+        }
+
+        /// <summary>
+        /// Method: GetPreviousSibling
+        /// Gets the node's previous sibling.
+        /// </summary>
+        /// <returns>previous sibling</returns>
+        public SceneGraphNode GetPreviousSibling()
+        {
+            return _previousSibling;
+        }
+
+        /// <summary>
+        /// Method: GetFirstChild
+        /// Gets the node's first child.
+        /// </summary>
+        /// <returns>first child</returns>
+        public SceneGraphNode GetFirstChild()
+        {
+            return _nextChild;
+        }
+
+        /// <summary>
+        /// Method: GetNextSibling
+        /// Gets the node's next sibling.
+        /// </summary>
+        /// <returns>next sibling</returns>
+        public SceneGraphNode GetNextSibling()
+        {
+            return _nextSibling;
+        }
+
+        /// <summary>
+        /// Method: GetParent
+        /// Gets the node's parent.
+        /// </summary>
+        /// <returns>node's parent</returns>
+        public SceneGraphNode GetParent()
+        {
+            return _parent;
+        }
+
+        /// <summary>
+        /// Method: AddToListFront
+        /// Adds a node to list as first child of parent node.
+        /// </summary>
+        /// <param name="node">node to add to list</param>
+        public void AddToListFront(SceneGraphNode node)
+        {
+            node.RemoveFromList();
+            if (_nextChild != null)
+            {
+                _nextChild._parent = node;
+            }
+            node._nextSibling = _nextChild;
+            node._previousSibling = this;
+            _nextChild = node;
+        }
+
+        /// <summary>
+        /// Method: RemoveFromList
+        /// Removes this node from the list.
+        /// </summary>
+        public void RemoveFromList()
+        {
+            // A null back link means this is a first child, so the owner's first-child pointer is
+            // moved on. Otherwise the sibling before it is relinked past this node.
+            if (_parent == null)
+            {
+                if (_previousSibling != null)
+                {
+                    _previousSibling._nextChild = _nextSibling;
+                    if (_nextSibling != null)
+                    {
+                        _nextSibling._parent = null;
+                        return;
+                    }
+                }
+            }
+            else
+            {
+                if (_nextSibling != null)
+                {
+                    _nextSibling._parent = _parent;
+                }
+                _parent._nextSibling = _nextSibling;
+            }
+        }
+
+        /// <summary>
+        /// Method: ProcessNode
+        /// Recurses the scene graph starting with this node and recursively
+        /// processing all members of the tree from top to bottom.
+        /// </summary>
+        /// <param name="v">parent's translation</param>
+        /// <param name="q">parent's orientation</param>
+        public virtual void ProcessNode(Vector3 v, Quaternion q)
+        {
+            // Local position is rotated by the owner's rotation and then by this node's own
+            // rotation before the owner's world position is added.
+            worldPosition.SetFromVector(localPosition);
+            worldPosition.RotateByQuaternion(q);
+            worldPosition.RotateByQuaternion(localRotation);
+            worldPosition.Add(v);
+            worldRotation.SetFromQuat(localRotation);
+            // The world rotation must be complete before the children run, because they receive it
+            // as their parent orientation.
+            worldRotation.Multiply(q);
+            for (SceneGraphNode sceneGraphNode = _nextChild; sceneGraphNode != null; sceneGraphNode = sceneGraphNode._nextSibling)
+            {
+                sceneGraphNode.ProcessNode(worldPosition, worldRotation);
+            }
+            // Faces are emitted after all children, so children reach the face buffer before their
+            // owner.
+            TransformFacesToBuffer(RenderContext._fld0129.GetFaceBuffer(), RenderContext._projectionMatrix, 0);
+        }
+
+        /// <summary>
+        /// Method: TransformFacesToBuffer
+        /// Overridden in derived classes to handle object data transformations
+        /// and rendering.
+        /// </summary>
+        public virtual void TransformFacesToBuffer(FaceBuffer faceBuffer, ProjectionMatrix matrix, int i)
+        {
+        }
+
+        /// <summary>
+        /// Method: LookAt
+        /// Rotates the node so that its forward axis faces the given point.
+        /// </summary>
+        /// <param name="target">point in world coordinates to face</param>
+        public void LookAt(Vector3 target)
+        {
+            // Works on a copy of the local rotation so that the forward and up axes come from the
+            // orientation before the change.
+            Quaternion quaternion = new Quaternion();
+            quaternion.SetFromQuat(localRotation);
+            Vector3 forward = new Vector3(0f, 0f, 1f);
+            forward.RotateByQuaternion(quaternion);
+            forward.Normalize();
+            Vector3 up = new Vector3(0f, 1f, 0f);
+            up.RotateByQuaternion(quaternion);
+            Vector3 direction = new Vector3();
+            GetAccumulatedPosition(direction);
+            // The target argument is modified in place, so callers get back the normalised
+            // direction instead of the point they passed in.
+            target.Subtract(direction);
+            target.Normalize();
+            direction.SetFromVector(target);
+            // Replaces the local rotation outright with the rotation from the current forward axis
+            // to the target direction.
+            localRotation.SetFromVectors(forward, direction);
+        }
+
+        /// <summary>
+        /// Method: GetAccumulatedPosition
+        /// Gets the node's position in world coordinates.
+        /// </summary>
+        public void GetAccumulatedPosition(Vector3 v)
+        {
+            v.SetFromVector(localPosition);
+            // Walks the owner chain through _previousSibling, applying each owner's local rotation
+            // and then adding its position.
+            for (SceneGraphNode sceneGraphNode = _previousSibling; sceneGraphNode != null; sceneGraphNode = sceneGraphNode._previousSibling)
+            {
+                v.RotateByQuaternion(sceneGraphNode.localRotation);
+                v.Add(sceneGraphNode.localPosition);
+            }
+        }
+
+        /// <summary>
+        /// Method: GetAccumulatedRotation
+        /// Gets the node's orientation in world coordinates.
+        /// </summary>
+        public void GetAccumulatedRotation(Quaternion q)
+        {
+            // Combines the local rotation with each owner's rotation in the same upward order as
+            // GetAccumulatedPosition.
+            q.SetFromQuat(localRotation);
+            for (SceneGraphNode sceneGraphNode = _previousSibling; sceneGraphNode != null; sceneGraphNode = sceneGraphNode._previousSibling)
+            {
+                q.Multiply(sceneGraphNode.localRotation);
+            }
+        }
+    }
+}
