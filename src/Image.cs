@@ -1,26 +1,23 @@
 using System;
-using System.Windows.Media.Imaging;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Runtime.InteropServices;
 
 namespace GarvoVan
 {
     /// <summary>
-    /// Loads an image and converts it to 32-bit BGRA so every pixel fits one int.
+    /// Loads an image and converts it to 32-bit ARGB so every pixel fits one int.
     /// </summary>
     public class Image
     {
         private string _path;
-        private FormatConvertedBitmap _bitmapImage;
+        private Bitmap _bitmapImage;
 
         public Image(string path)
         {
             _path = path;
             // Path is relative, so it resolves against the working directory.
-            var image = new BitmapImage(new Uri(path, UriKind.Relative));
-            _bitmapImage = new FormatConvertedBitmap();
-            _bitmapImage.BeginInit();
-            _bitmapImage.Source = image;
-            _bitmapImage.DestinationFormat = System.Windows.Media.PixelFormats.Bgra32;
-            _bitmapImage.EndInit();
+            _bitmapImage = new Bitmap(path);
         }
 
         /// <summary>
@@ -28,18 +25,21 @@ namespace GarvoVan
         /// </summary>
         public int getWidth(object o)
         {
-            return _bitmapImage.PixelWidth;
+            return _bitmapImage.Width;
         }
 
         public int getHeight(object o)
         {
-            return _bitmapImage.PixelHeight;
+            return _bitmapImage.Height;
         }
 
         public void ReadPixels(int[] pixels)
         {
             // Stride is width times 4 bytes; the array must hold at least width times height ints.
-            _bitmapImage.CopyPixels(pixels, _bitmapImage.PixelWidth * 4, 0);
+            var data = _bitmapImage.LockBits(new Rectangle(0, 0, _bitmapImage.Width, _bitmapImage.Height),
+                ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+            Marshal.Copy(data.Scan0, pixels, 0, _bitmapImage.Width * _bitmapImage.Height);
+            _bitmapImage.UnlockBits(data);
         }
     }
 }

@@ -18,7 +18,9 @@ namespace GarvoVan
 
         public bool Open(int x, int y, bool fullscreen)
         {
-            _image = new Bitmap(x, y);
+            // An RGB bitmap ignores the top byte, which the back buffer leaves at zero; Mono draws
+            // an ARGB bitmap with that byte as fully transparent.
+            _image = new Bitmap(x, y, PixelFormat.Format32bppRgb);
             _form = new Form();
             _form.BackColor      = Color.Black;
             _form.Text = "Apex";

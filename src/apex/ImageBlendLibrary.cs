@@ -6,7 +6,7 @@ namespace GarvoVan.apex
 	/// <summary>
 	/// Draws sources stored as rows of runs. A count below zero is followed by one color repeated
 	/// that many times, where color 0 means skip those pixels. A count of zero or more is followed
-	/// by that many literal pixels. The row start table (_fld047C) gives each row's index into the
+	/// by that many literal pixels. The row start table (_rowStarts) gives each row's index into the
 	/// run data.
 	/// </summary>
 	public class ImageBlendLibrary
@@ -18,7 +18,7 @@ namespace GarvoVan.apex
 				return;
 			}
 			int[] dest = output._imageBuffer;
-			int[] data = input._fld047D;
+			int[] data = input._runData;
 			// Returns when the source lies wholly inside the screen edges, so only partly clipped
 			// or edge-touching placements are drawn.
 			if (x > 0 && x + input._width < output._imagePixelBuffer._width && y > 0 && y + input._height < output._imagePixelBuffer._height)
@@ -71,7 +71,7 @@ namespace GarvoVan.apex
 			}
 			while (destY < endY)
 			{
-				int srcIndex = input._fld047C[srcRow];
+				int srcIndex = input._rowStarts[srcRow];
 				int column = 0;
 				int destIndex = destY * output._imagePixelBuffer._width + destX;
 				int run = 0;
@@ -177,7 +177,7 @@ namespace GarvoVan.apex
 				return;
 			}
 			int[] dest = output._imageBuffer;
-			int[] data = input._fld047D;
+			int[] data = input._runData;
 			if (x > 0 && x + input._width < output._imagePixelBuffer._width && y > 0 && y + input._height < output._imagePixelBuffer._height)
 			{
 				return;
@@ -227,7 +227,7 @@ namespace GarvoVan.apex
 			}
 			while (destY < endY)
 			{
-				int srcIndex = input._fld047C[srcRow];
+				int srcIndex = input._rowStarts[srcRow];
 				int column = 0;
 				int destIndex = destY * output._imagePixelBuffer._width + destX;
 				int run = 0;
@@ -350,7 +350,7 @@ namespace GarvoVan.apex
 				return;
 			}
 			int[] dest = output._imageBuffer;
-			int[] data = input._fld047D;
+			int[] data = input._runData;
 			if (x > 0 && x + input._width < output._imagePixelBuffer._width && y > 0 && y + input._height < output._imagePixelBuffer._height)
 			{
 				return;
@@ -400,7 +400,7 @@ namespace GarvoVan.apex
 			}
 			while (destY < endY)
 			{
-				int srcIndex = input._fld047C[srcRow];
+				int srcIndex = input._rowStarts[srcRow];
 				int column = 0;
 				int destIndex = destY * output._imagePixelBuffer._width + destX;
 				int run = 0;

@@ -211,7 +211,7 @@ namespace GarvoVan.apex
 			_cameraPosition.Set(x, 20f, z);
 			_camera.SetLocalPosition(_cameraPosition);
 			_renderer.ClearSpanBuffer();
-			_sceneGraph._fld054C.D8(_sceneGraph._rootNode);
+			_sceneGraph.ActiveViewport.RenderScene(_sceneGraph._rootNode);
 			ImageBlendLibrary.BlendAddSaturated(_imgBigApexOverlay, _backBuffer, (int)_bigApexOverlayX, 0);
 			_bigApexOverlayX -= Program.Delta(30f);
 			// Once the big overlay has fully left on the left side, it comes back in from the

@@ -180,7 +180,7 @@ public class Part10
             // flares over it, blend the overlay over everything, and only then present.
             _renderer.ClearSpanBuffer();
             SceneGraph._lensFlareRenderer.Reset();
-            _sceneGraph.ActiveViewport.D8(_sceneGraph._rootNode);
+            _sceneGraph.ActiveViewport.RenderScene(_sceneGraph._rootNode);
             SceneGraph._lensFlareRenderer.Draw(_backBuffer);
             ImageBlendLibrary.BlendAddSaturated(_imgTexMega, _backBuffer, 0, 0);
             _frameCounter++;

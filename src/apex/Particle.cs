@@ -47,9 +47,9 @@ namespace GarvoVan.apex
 
             ParticleSystem._viewMatrix.SetFromMatrix(system._worldMatrix);
 
-            _particleX = ParticleSystem._viewMatrix._m[3, 0];
-            _particleY = ParticleSystem._viewMatrix._m[3, 1];
-            _particleZ = ParticleSystem._viewMatrix._m[3, 2];
+            _particleX = ParticleSystem._viewMatrix.Elements[3, 0];
+            _particleY = ParticleSystem._viewMatrix.Elements[3, 1];
+            _particleZ = ParticleSystem._viewMatrix.Elements[3, 2];
 
             float sinX, cosX, sinY, cosY, sinZ, cosZ;
             // A particle's first spawn scales the rotation by 0.05, giving only a small tilt away
@@ -77,22 +77,22 @@ namespace GarvoVan.apex
 
             // Small-angle rotation matrix built from the random sines and cosines; only the nine
             // 3x3 entries are written.
-            ParticleSystem._rotationMatrix._m[1, 1] = cosX * cosZ;
-            ParticleSystem._rotationMatrix._m[1, 2] = sinX;
-            ParticleSystem._rotationMatrix._m[2, 1] = -sinX;
-            ParticleSystem._rotationMatrix._m[2, 2] = cosX * cosY;
-            ParticleSystem._rotationMatrix._m[0, 0] = cosY * cosZ;
-            ParticleSystem._rotationMatrix._m[0, 2] = -sinY;
-            ParticleSystem._rotationMatrix._m[2, 0] = sinY;
-            ParticleSystem._rotationMatrix._m[0, 1] = sinZ;
-            ParticleSystem._rotationMatrix._m[1, 0] = -sinZ;
+            ParticleSystem._rotationMatrix.Elements[1, 1] = cosX * cosZ;
+            ParticleSystem._rotationMatrix.Elements[1, 2] = sinX;
+            ParticleSystem._rotationMatrix.Elements[2, 1] = -sinX;
+            ParticleSystem._rotationMatrix.Elements[2, 2] = cosX * cosY;
+            ParticleSystem._rotationMatrix.Elements[0, 0] = cosY * cosZ;
+            ParticleSystem._rotationMatrix.Elements[0, 2] = -sinY;
+            ParticleSystem._rotationMatrix.Elements[2, 0] = sinY;
+            ParticleSystem._rotationMatrix.Elements[0, 1] = sinZ;
+            ParticleSystem._rotationMatrix.Elements[1, 0] = -sinZ;
 
             ParticleSystem._viewMatrix.Multiply(ParticleSystem._rotationMatrix);
             var speed = (float) (system._speedMin + system._speedRange * Program.MathRandom());
-            _directionX = ParticleSystem._viewMatrix._m[2, 0] * speed;
-            _directionY = ParticleSystem._viewMatrix._m[2, 1] * speed;
+            _directionX = ParticleSystem._viewMatrix.Elements[2, 0] * speed;
+            _directionY = ParticleSystem._viewMatrix.Elements[2, 1] * speed;
             // Z is negated, so particles move along the negative view-forward axis.
-            _directionZ = -ParticleSystem._viewMatrix._m[2, 2] * speed;
+            _directionZ = -ParticleSystem._viewMatrix.Elements[2, 2] * speed;
             _age = (int)(system._ageStart + system._ageRange * Program.MathRandom());
             _color = _colorPalette[(int)(Program.MathRandom() * _colorPalette.Length)];
         }

@@ -74,10 +74,10 @@ namespace GarvoVan.apex
         private bool IsFacing(int index)
         {
             return (
-                RenderState.particles[index]._fld03CB - RenderState.particles[index]._fld03CD
-            ) * (RenderState.particles[index]._fld03CA - RenderState.scaleX)
-                > (RenderState.particles[index]._fld03CA - RenderState.particles[index]._fld03CC)
-                * (RenderState.particles[index]._fld03CB - RenderState.scaleY);
+                RenderState.particles[index].Y1 - RenderState.particles[index].Y2
+            ) * (RenderState.particles[index].X1 - RenderState.scaleX)
+                > (RenderState.particles[index].X1 - RenderState.particles[index].X2)
+                * (RenderState.particles[index].Y1 - RenderState.scaleY);
         }
 
         /// <summary>
@@ -574,16 +574,16 @@ namespace GarvoVan.apex
         }
 
         /// <summary>
-        /// Projects a segment seen from its front side and draws it. If _fld03D2 equals _fld03D3 it
+        /// Projects a segment seen from its front side and draws it. If LightLevel equals Flags it
         /// is drawn as one solid wall; otherwise a lower piece is drawn first and then an upper
         /// piece.
         /// </summary>
         private void DrawFrontSegment(int index)
         {
-            float ax = RenderState.particles[index]._fld03CA - RenderState.scaleX;
-            float ay = RenderState.particles[index]._fld03CB - RenderState.scaleY;
-            float bx = RenderState.particles[index]._fld03CC - RenderState.scaleX;
-            float by = RenderState.particles[index]._fld03CD - RenderState.scaleY;
+            float ax = RenderState.particles[index].X1 - RenderState.scaleX;
+            float ay = RenderState.particles[index].Y1 - RenderState.scaleY;
+            float bx = RenderState.particles[index].X2 - RenderState.scaleX;
+            float by = RenderState.particles[index].Y2 - RenderState.scaleY;
             // Rotates both endpoints into view space: y is depth ahead of the camera and x is
             // sideways.
             float rotatedAx = ax * viewCos - ay * viewSin;
@@ -641,13 +641,13 @@ namespace GarvoVan.apex
             // 9 is floor fill plus lowering the open bottom (1 | 8); adding 18 gives ceiling fill
             // plus raising the open top, making 27 for a solid wall.
             byte flags = 9;
-            if (RenderState.particles[index]._fld03D2 == RenderState.particles[index]._fld03D3)
+            if (RenderState.particles[index].LightLevel == RenderState.particles[index].Flags)
             {
                 flags |= 18;
             }
-            int upperHeight = ((flags & ceilingFlag) == 0 ? RenderState.particles[index]._fld03D2 : RenderState.particles[index]._fld03D4)
+            int upperHeight = ((flags & ceilingFlag) == 0 ? RenderState.particles[index].LightLevel : RenderState.particles[index].CeilingHeight)
                 - RenderState.offsetX;
-            int lowerHeight = RenderState.particles[index]._fld03D1 - RenderState.offsetX;
+            int lowerHeight = RenderState.particles[index].FloorHeight - RenderState.offsetX;
             int offsetBottom;
             int offsetTop = offsetBottom = 0;
             // Screen height along the segment is a linear function of the column, height * (dy *
@@ -661,21 +661,21 @@ namespace GarvoVan.apex
             term = (float)offsetBottom * ax - (float)lowerHeight * dx;
             float bottom = (bottomNumerator * leftColumn + term * RenderState.halfWidth) / cross;
             float bottomStep = bottomNumerator / cross;
-            wallTexture = RenderState.textureImages[RenderState.particles[index]._fld03DA - 1];
-            floorTexture = RenderState.overlayImages[RenderState.particles[index]._fld03DC - 1];
-            ceilingTexture = RenderState.overlayImages[RenderState.particles[index]._fld03DE - 1];
-            textureOffsetU = (byte)RenderState.particles[index]._fld03D5;
-            textureOffsetV = (byte)RenderState.particles[index]._fld03D6;
-            ceilingHeight = RenderState.particles[index]._fld03D4 - RenderState.offsetX;
-            floorHeight = RenderState.offsetX - RenderState.particles[index]._fld03D1;
+            wallTexture = RenderState.textureImages[RenderState.particles[index].WallTexture - 1];
+            floorTexture = RenderState.overlayImages[RenderState.particles[index].FloorTexture - 1];
+            ceilingTexture = RenderState.overlayImages[RenderState.particles[index].CeilingTexture - 1];
+            textureOffsetU = (byte)RenderState.particles[index].OffsetX;
+            textureOffsetV = (byte)RenderState.particles[index].OffsetY;
+            ceilingHeight = RenderState.particles[index].CeilingHeight - RenderState.offsetX;
+            floorHeight = RenderState.offsetX - RenderState.particles[index].FloorHeight;
             // Ceiling and floor steps are scaled by 1024 to match the fixed-point camera
             // coordinates made in Render.
             ceilingSin = (int)((float)ceilingHeight * 1024f * viewSin);
             ceilingCos = (int)((float)ceilingHeight * 1024f * viewCos);
             floorSin = (int)((float)floorHeight * 1024f * viewSin);
             floorCos = (int)((float)floorHeight * 1024f * viewCos);
-            float texU = RenderState.particles[index]._fld03E3 * ((float)RenderState.halfWidth * ax - leftColumn * ay);
-            float texUStep = -RenderState.particles[index]._fld03E3 * ay;
+            float texU = RenderState.particles[index].Length * ((float)RenderState.halfWidth * ax - leftColumn * ay);
+            float texUStep = -RenderState.particles[index].Length * ay;
             // depth is the same linear denominator used for heights; DrawWalls uses scale / depth
             // as the texture ratio.
             float depth = leftColumn * dy - (float)RenderState.halfWidth * dx;
@@ -698,8 +698,8 @@ namespace GarvoVan.apex
             {
                 return;
             }
-            upperHeight = RenderState.particles[index]._fld03D4 - RenderState.offsetX;
-            lowerHeight = RenderState.particles[index]._fld03D3 - RenderState.offsetX;
+            upperHeight = RenderState.particles[index].CeilingHeight - RenderState.offsetX;
+            lowerHeight = RenderState.particles[index].Flags - RenderState.offsetX;
             offsetTop = offsetBottom = 0;
             if (cross != 0.0F)
             {
@@ -737,19 +737,19 @@ namespace GarvoVan.apex
 
         /// <summary>
         /// Projects a segment seen from its back side as an opening and fills its floor and ceiling
-        /// through DrawPortals. A segment with _fld03D2 equal to _fld03D3 has no opening and is
+        /// through DrawPortals. A segment with LightLevel equal to Flags has no opening and is
         /// skipped.
         /// </summary>
         private void DrawBackSegment(int index)
         {
-            if (RenderState.particles[index]._fld03D2 == RenderState.particles[index]._fld03D3)
+            if (RenderState.particles[index].LightLevel == RenderState.particles[index].Flags)
             {
                 return;
             }
-            float ax = RenderState.particles[index]._fld03CA - RenderState.scaleX;
-            float ay = RenderState.particles[index]._fld03CB - RenderState.scaleY;
-            float bx = RenderState.particles[index]._fld03CC - RenderState.scaleX;
-            float by = RenderState.particles[index]._fld03CD - RenderState.scaleY;
+            float ax = RenderState.particles[index].X1 - RenderState.scaleX;
+            float ay = RenderState.particles[index].Y1 - RenderState.scaleY;
+            float bx = RenderState.particles[index].X2 - RenderState.scaleX;
+            float by = RenderState.particles[index].Y2 - RenderState.scaleY;
             // Endpoints are swapped relative to DrawFrontSegment so the segment still runs left to
             // right on screen.
             float rotatedBx = bx * viewCos - by * viewSin;
@@ -799,8 +799,8 @@ namespace GarvoVan.apex
             {
                 return;
             }
-            int upperHeight = RenderState.particles[index]._fld03D3 - RenderState.offsetX;
-            int lowerHeight = RenderState.particles[index]._fld03D2 - RenderState.offsetX;
+            int upperHeight = RenderState.particles[index].Flags - RenderState.offsetX;
+            int lowerHeight = RenderState.particles[index].LightLevel - RenderState.offsetX;
             int offsetBottom;
             int offsetTop = offsetBottom = 0;
             float topNumerator = (float)upperHeight * dy - (float)offsetTop * by;
@@ -811,10 +811,10 @@ namespace GarvoVan.apex
             term = (float)offsetBottom * bx - (float)lowerHeight * dx;
             float bottom = (bottomNumerator * leftColumn + term * RenderState.halfWidth) / cross;
             float bottomStep = bottomNumerator / cross;
-            floorTexture = RenderState.overlayImages[RenderState.particles[index]._fld03E0 - 1];
-            ceilingTexture = RenderState.overlayImages[RenderState.particles[index]._fld03E2 - 1];
-            ceilingHeight = RenderState.particles[index]._fld03D3 - RenderState.offsetX;
-            floorHeight = RenderState.offsetX - RenderState.particles[index]._fld03D2;
+            floorTexture = RenderState.overlayImages[RenderState.particles[index].LowerTexture - 1];
+            ceilingTexture = RenderState.overlayImages[RenderState.particles[index].UpperTexture - 1];
+            ceilingHeight = RenderState.particles[index].Flags - RenderState.offsetX;
+            floorHeight = RenderState.offsetX - RenderState.particles[index].LightLevel;
             ceilingSin = (int)((float)ceilingHeight * 1024F * viewSin);
             ceilingCos = (int)((float)ceilingHeight * 1024F * viewCos);
             floorSin = (int)((float)floorHeight * 1024F * viewSin);
@@ -842,9 +842,9 @@ namespace GarvoVan.apex
             if (IsFacing(index))
             {
                 // Child index zero means no child, since index 0 is the root.
-                if (RenderState.particles[index]._fld03D0 != 0)
+                if (RenderState.particles[index].FrontSector != 0)
                 {
-                    RenderNode(RenderState.particles[index]._fld03D0);
+                    RenderNode(RenderState.particles[index].FrontSector);
                 }
                 DrawFrontSegment(index);
                 // Once every column is closed nothing further can show, so the far subtree is
@@ -853,25 +853,25 @@ namespace GarvoVan.apex
                 {
                     return;
                 }
-                if (RenderState.particles[index]._fld03CE != 0)
+                if (RenderState.particles[index].BackSector != 0)
                 {
-                    RenderNode(RenderState.particles[index]._fld03CE);
+                    RenderNode(RenderState.particles[index].BackSector);
                 }
             }
             else
             {
-                if (RenderState.particles[index]._fld03CE != 0)
+                if (RenderState.particles[index].BackSector != 0)
                 {
-                    RenderNode(RenderState.particles[index]._fld03CE);
+                    RenderNode(RenderState.particles[index].BackSector);
                 }
                 DrawBackSegment(index);
                 if (openColumns == 0)
                 {
                     return;
                 }
-                if (RenderState.particles[index]._fld03D0 != 0)
+                if (RenderState.particles[index].FrontSector != 0)
                 {
-                    RenderNode(RenderState.particles[index]._fld03D0);
+                    RenderNode(RenderState.particles[index].FrontSector);
                 }
             }
         }

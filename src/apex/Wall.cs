@@ -12,8 +12,16 @@ namespace GarvoVan.apex
         public int Y1;
         public int X2;
         public int Y2;
+        /// <summary>
+        /// Floor and ceiling of the space on the front side, the side SectorRenderer draws the
+        /// wall from.
+        /// </summary>
         public int FloorHeight;
         public int CeilingHeight;
+        /// <summary>
+        /// SectorRenderer reads this as the floor height on the back side and Flags as the ceiling
+        /// height there; when the two are equal the wall is solid, otherwise it is an opening.
+        /// </summary>
         public int LightLevel;
         public int OffsetX;
         public int OffsetY;
@@ -21,11 +29,18 @@ namespace GarvoVan.apex
         /// <summary>
         /// Sector and texture numbers are stored as bytes, so values over 255 wrap.
         /// </summary>
+        /// <remarks>
+        /// SectorRenderer walks the walls as a partition tree: FrontSector and BackSector are the
+        /// indices of the child walls on the front and back side, 0 meaning none.
+        /// </remarks>
         public byte FrontSector;
         public byte BackSector;
         public byte WallTexture;
         public byte FloorTexture;
         public byte CeilingTexture;
+        /// <summary>
+        /// Ceiling and floor textures of the back side, seen through an opening.
+        /// </summary>
         public byte UpperTexture;
         public byte LowerTexture;
         /// <summary>

@@ -4,7 +4,6 @@ using GarvoVan.apex4;
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using GarvoVan.apex5.ab;
 namespace GarvoVan.apex {
 /// <summary>
 /// Flies a camera along a looping waypoint path through a level rendered into a 256x256 texture,
@@ -205,7 +204,7 @@ public class Part06 {
 	    _sectorRenderer.Render();
 	    UpdatePath();
 	    _renderer.ClearSpanBuffer();
-	    _sceneGraph._fld054C.D8(_sceneGraph._rootNode);
+	    _sceneGraph.ActiveViewport.RenderScene(_sceneGraph._rootNode);
           // Additive saturated blending means that black overlay pixels leave the scene unchanged.
           ImageBlendLibrary.BlendAddSaturated ( _overlay, _backBuffer, 0, 0 );
           _frameCount++;

@@ -1,7 +1,6 @@
 namespace GarvoVan.apex1
 {
     using System;
-    using System.General;
     
     
     /// <summary>

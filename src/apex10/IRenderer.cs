@@ -1,6 +1,5 @@
 using GarvoVan.apex5;
 using GarvoVan.apex8;
-using GarvoVan.apex9;
 
 namespace GarvoVan.apex10
 {

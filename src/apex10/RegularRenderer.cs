@@ -433,11 +433,11 @@ namespace GarvoVan.apex10
                 _dxdy01 = (_v1._projectedX - _v0._projectedX) * _reciprocal;
                 _dudy01 = (_vd1._u - _vd0._u) * _reciprocal;
                 _dvdy01 = (_vd1._v - _vd0._v) * _reciprocal;
-                // _fld046E holds the per-vertex light as x=red, y=green, z=blue, interpolated like
+                // _lightColor holds the per-vertex light as x=red, y=green, z=blue, interpolated like
                 // U and V.
-                _drdy01 = (_vd1._fld046E._x - _vd0._fld046E._x) * _reciprocal;
-                _dgdy01 = (_vd1._fld046E._y - _vd0._fld046E._y) * _reciprocal;
-                _dbdy01 = (_vd1._fld046E._z - _vd0._fld046E._z) * _reciprocal;
+                _drdy01 = (_vd1._lightColor._x - _vd0._lightColor._x) * _reciprocal;
+                _dgdy01 = (_vd1._lightColor._y - _vd0._lightColor._y) * _reciprocal;
+                _dbdy01 = (_vd1._lightColor._z - _vd0._lightColor._z) * _reciprocal;
             }
             if (_dy02 != 0)
             {
@@ -445,9 +445,9 @@ namespace GarvoVan.apex10
                 _dxdy02 = (_v2._projectedX - _v0._projectedX) * _reciprocal;
                 _dudy02 = (_vd2._u - _vd0._u) * _reciprocal;
                 _dvdy02 = (_vd2._v - _vd0._v) * _reciprocal;
-                _drdy02 = (_vd2._fld046E._x - _vd0._fld046E._x) * _reciprocal;
-                _dgdy02 = (_vd2._fld046E._y - _vd0._fld046E._y) * _reciprocal;
-                _dbdy02 = (_vd2._fld046E._z - _vd0._fld046E._z) * _reciprocal;
+                _drdy02 = (_vd2._lightColor._x - _vd0._lightColor._x) * _reciprocal;
+                _dgdy02 = (_vd2._lightColor._y - _vd0._lightColor._y) * _reciprocal;
+                _dbdy02 = (_vd2._lightColor._z - _vd0._lightColor._z) * _reciprocal;
             }
             if (_dy12 != 0)
             {
@@ -455,16 +455,16 @@ namespace GarvoVan.apex10
                 _dxdy12 = (_v2._projectedX - _v1._projectedX) * _reciprocal;
                 _dudy12 = (_vd2._u - _vd1._u) * _reciprocal;
                 _dvdy12 = (_vd2._v - _vd1._v) * _reciprocal;
-                _drdy12 = (_vd2._fld046E._x - _vd1._fld046E._x) * _reciprocal;
-                _dgdy12 = (_vd2._fld046E._y - _vd1._fld046E._y) * _reciprocal;
-                _dbdy12 = (_vd2._fld046E._z - _vd1._fld046E._z) * _reciprocal;
+                _drdy12 = (_vd2._lightColor._x - _vd1._lightColor._x) * _reciprocal;
+                _dgdy12 = (_vd2._lightColor._y - _vd1._lightColor._y) * _reciprocal;
+                _dbdy12 = (_vd2._lightColor._z - _vd1._lightColor._z) * _reciprocal;
             }
             _midX = _dy01 * _dxdy02 + _v0._projectedX;
             _midU = _dy01 * _dudy02 + _vd0._u;
             _midV = _dy01 * _dvdy02 + _vd0._v;
-            _midR = _dy01 * _drdy02 + _vd0._fld046E._x;
-            _midG = _dy01 * _dgdy02 + _vd0._fld046E._y;
-            _midB = _dy01 * _dbdy02 + _vd0._fld046E._z;
+            _midR = _dy01 * _drdy02 + _vd0._lightColor._x;
+            _midG = _dy01 * _dgdy02 + _vd0._lightColor._y;
+            _midB = _dy01 * _dbdy02 + _vd0._lightColor._z;
             _spanWidth = _midX - _v1._projectedX;
             if (_spanWidth == 0)
             {
@@ -487,9 +487,9 @@ namespace GarvoVan.apex10
             // The light is scaled to 0..255 here, so each _spanLight entry is already a packed
             // 0xRRGGBB offset.
             _reciprocal = 255 / _spanWidth;
-            float spanRedStep = (_midR - _vd1._fld046E._x) * _reciprocal;
-            float spanGreenStep = (_midG - _vd1._fld046E._y) * _reciprocal;
-            float spanBlueStep = (_midB - _vd1._fld046E._z) * _reciprocal;
+            float spanRedStep = (_midR - _vd1._lightColor._x) * _reciprocal;
+            float spanGreenStep = (_midG - _vd1._lightColor._y) * _reciprocal;
+            float spanBlueStep = (_midB - _vd1._lightColor._z) * _reciprocal;
             int length = (int)_spanWidth;
             if (length < 0)
             {
@@ -517,9 +517,9 @@ namespace GarvoVan.apex10
             float leftX = rightX = _v0._projectedX;
             float u = _vd0._u;
             float v = _vd0._v;
-            float red = _vd0._fld046E._x;
-            float green = _vd0._fld046E._y;
-            float blue = _vd0._fld046E._z;
+            float red = _vd0._lightColor._x;
+            float green = _vd0._lightColor._y;
+            float blue = _vd0._lightColor._z;
             float leftXStep, uStep, vStep, redStep, greenStep, blueStep, rightXStep;
             if (_midX < _v1._projectedX)
             {
@@ -566,9 +566,9 @@ namespace GarvoVan.apex10
                     leftX = _v1._projectedX;
                     u = _vd1._u;
                     v = _vd1._v;
-                    red = _vd1._fld046E._x;
-                    green = _vd1._fld046E._y;
-                    blue = _vd1._fld046E._z;
+                    red = _vd1._lightColor._x;
+                    green = _vd1._lightColor._y;
+                    blue = _vd1._lightColor._z;
                     leftXStep = _dxdy12;
                     uStep = _dudy12;
                     vStep = _dvdy12;
@@ -612,9 +612,9 @@ namespace GarvoVan.apex10
                 _dxdy01 = (_v1._projectedX - _v0._projectedX) * _reciprocal;
                 _dudy01 = (_vd1._u - _vd0._u) * _reciprocal;
                 _dvdy01 = (_vd1._v - _vd0._v) * _reciprocal;
-                _drdy01 = (_vd1._fld046E._x - _vd0._fld046E._x) * _reciprocal;
-                _dgdy01 = (_vd1._fld046E._y - _vd0._fld046E._y) * _reciprocal;
-                _dbdy01 = (_vd1._fld046E._z - _vd0._fld046E._z) * _reciprocal;
+                _drdy01 = (_vd1._lightColor._x - _vd0._lightColor._x) * _reciprocal;
+                _dgdy01 = (_vd1._lightColor._y - _vd0._lightColor._y) * _reciprocal;
+                _dbdy01 = (_vd1._lightColor._z - _vd0._lightColor._z) * _reciprocal;
             }
             if (_dy02 != 0)
             {
@@ -622,9 +622,9 @@ namespace GarvoVan.apex10
                 _dxdy02 = (_v2._projectedX - _v0._projectedX) * _reciprocal;
                 _dudy02 = (_vd2._u - _vd0._u) * _reciprocal;
                 _dvdy02 = (_vd2._v - _vd0._v) * _reciprocal;
-                _drdy02 = (_vd2._fld046E._x - _vd0._fld046E._x) * _reciprocal;
-                _dgdy02 = (_vd2._fld046E._y - _vd0._fld046E._y) * _reciprocal;
-                _dbdy02 = (_vd2._fld046E._z - _vd0._fld046E._z) * _reciprocal;
+                _drdy02 = (_vd2._lightColor._x - _vd0._lightColor._x) * _reciprocal;
+                _dgdy02 = (_vd2._lightColor._y - _vd0._lightColor._y) * _reciprocal;
+                _dbdy02 = (_vd2._lightColor._z - _vd0._lightColor._z) * _reciprocal;
             }
             if (_dy12 != 0)
             {
@@ -632,16 +632,16 @@ namespace GarvoVan.apex10
                 _dxdy12 = (_v2._projectedX - _v1._projectedX) * _reciprocal;
                 _dudy12 = (_vd2._u - _vd1._u) * _reciprocal;
                 _dvdy12 = (_vd2._v - _vd1._v) * _reciprocal;
-                _drdy12 = (_vd2._fld046E._x - _vd1._fld046E._x) * _reciprocal;
-                _dgdy12 = (_vd2._fld046E._y - _vd1._fld046E._y) * _reciprocal;
-                _dbdy12 = (_vd2._fld046E._z - _vd1._fld046E._z) * _reciprocal;
+                _drdy12 = (_vd2._lightColor._x - _vd1._lightColor._x) * _reciprocal;
+                _dgdy12 = (_vd2._lightColor._y - _vd1._lightColor._y) * _reciprocal;
+                _dbdy12 = (_vd2._lightColor._z - _vd1._lightColor._z) * _reciprocal;
             }
             _midX = _dy01 * _dxdy02 + _v0._projectedX;
             _midU = _dy01 * _dudy02 + _vd0._u;
             _midV = _dy01 * _dvdy02 + _vd0._v;
-            _midR = _dy01 * _drdy02 + _vd0._fld046E._x;
-            _midG = _dy01 * _dgdy02 + _vd0._fld046E._y;
-            _midB = _dy01 * _dbdy02 + _vd0._fld046E._z;
+            _midR = _dy01 * _drdy02 + _vd0._lightColor._x;
+            _midG = _dy01 * _dgdy02 + _vd0._lightColor._y;
+            _midB = _dy01 * _dbdy02 + _vd0._lightColor._z;
             _spanWidth = _midX - _v1._projectedX;
             if (_spanWidth == 0)
             {
@@ -662,9 +662,9 @@ namespace GarvoVan.apex10
             float spanGreen = 0f;
             float spanBlue = 0f;
             _reciprocal = 255 / _spanWidth;
-            float spanRedStep = (_midR - _vd1._fld046E._x) * _reciprocal;
-            float spanGreenStep = (_midG - _vd1._fld046E._y) * _reciprocal;
-            float spanBlueStep = (_midB - _vd1._fld046E._z) * _reciprocal;
+            float spanRedStep = (_midR - _vd1._lightColor._x) * _reciprocal;
+            float spanGreenStep = (_midG - _vd1._lightColor._y) * _reciprocal;
+            float spanBlueStep = (_midB - _vd1._lightColor._z) * _reciprocal;
             int length = (int)_spanWidth;
             if (length < 0)
             {
@@ -687,9 +687,9 @@ namespace GarvoVan.apex10
             float leftX = rightX = _v0._projectedX;
             float u = _vd0._u;
             float v = _vd0._v;
-            float red = _vd0._fld046E._x;
-            float green = _vd0._fld046E._y;
-            float blue = _vd0._fld046E._z;
+            float red = _vd0._lightColor._x;
+            float green = _vd0._lightColor._y;
+            float blue = _vd0._lightColor._z;
             float leftXStep, uStep, vStep, redStep, greenStep, blueStep, rightXStep;
             if (_midX < _v1._projectedX)
             {
@@ -736,9 +736,9 @@ namespace GarvoVan.apex10
                     leftX = _v1._projectedX;
                     u = _vd1._u;
                     v = _vd1._v;
-                    red = _vd1._fld046E._x;
-                    green = _vd1._fld046E._y;
-                    blue = _vd1._fld046E._z;
+                    red = _vd1._lightColor._x;
+                    green = _vd1._lightColor._y;
+                    blue = _vd1._lightColor._z;
                     leftXStep = _dxdy12;
                     uStep = _dudy12;
                     vStep = _dvdy12;
@@ -2053,30 +2053,30 @@ namespace GarvoVan.apex10
             {
                 _reciprocal = 1 / _dy01;
                 _dxdy01 = (_v1._projectedX - _v0._projectedX) * _reciprocal;
-                _drdy01 = (_vd1._fld046E._x - _vd0._fld046E._x) * _reciprocal;
-                _dgdy01 = (_vd1._fld046E._y - _vd0._fld046E._y) * _reciprocal;
-                _dbdy01 = (_vd1._fld046E._z - _vd0._fld046E._z) * _reciprocal;
+                _drdy01 = (_vd1._lightColor._x - _vd0._lightColor._x) * _reciprocal;
+                _dgdy01 = (_vd1._lightColor._y - _vd0._lightColor._y) * _reciprocal;
+                _dbdy01 = (_vd1._lightColor._z - _vd0._lightColor._z) * _reciprocal;
             }
             if (_dy02 != 0)
             {
                 _reciprocal = 1 / _dy02;
                 _dxdy02 = (_v2._projectedX - _v0._projectedX) * _reciprocal;
-                _drdy02 = (_vd2._fld046E._x - _vd0._fld046E._x) * _reciprocal;
-                _dgdy02 = (_vd2._fld046E._y - _vd0._fld046E._y) * _reciprocal;
-                _dbdy02 = (_vd2._fld046E._z - _vd0._fld046E._z) * _reciprocal;
+                _drdy02 = (_vd2._lightColor._x - _vd0._lightColor._x) * _reciprocal;
+                _dgdy02 = (_vd2._lightColor._y - _vd0._lightColor._y) * _reciprocal;
+                _dbdy02 = (_vd2._lightColor._z - _vd0._lightColor._z) * _reciprocal;
             }
             if (_dy12 != 0)
             {
                 _reciprocal = 1 / _dy12;
                 _dxdy12 = (_v2._projectedX - _v1._projectedX) * _reciprocal;
-                _drdy12 = (_vd2._fld046E._x - _vd1._fld046E._x) * _reciprocal;
-                _dgdy12 = (_vd2._fld046E._y - _vd1._fld046E._y) * _reciprocal;
-                _dbdy12 = (_vd2._fld046E._z - _vd1._fld046E._z) * _reciprocal;
+                _drdy12 = (_vd2._lightColor._x - _vd1._lightColor._x) * _reciprocal;
+                _dgdy12 = (_vd2._lightColor._y - _vd1._lightColor._y) * _reciprocal;
+                _dbdy12 = (_vd2._lightColor._z - _vd1._lightColor._z) * _reciprocal;
             }
             _midX = _dy01 * _dxdy02 + _v0._projectedX;
-            _midR = _dy01 * _drdy02 + _vd0._fld046E._x;
-            _midG = _dy01 * _dgdy02 + _vd0._fld046E._y;
-            _midB = _dy01 * _dbdy02 + _vd0._fld046E._z;
+            _midR = _dy01 * _drdy02 + _vd0._lightColor._x;
+            _midG = _dy01 * _dgdy02 + _vd0._lightColor._y;
+            _midB = _dy01 * _dbdy02 + _vd0._lightColor._z;
             _spanWidth = _midX - _v1._projectedX;
             if (_spanWidth == 0)
             {
@@ -2094,9 +2094,9 @@ namespace GarvoVan.apex10
             float spanGreen = 0f;
             float spanBlue = 0f;
             _reciprocal = 255 / _spanWidth;
-            float spanRedStep = (_midR - _vd1._fld046E._x) * _reciprocal;
-            float spanGreenStep = (_midG - _vd1._fld046E._y) * _reciprocal;
-            float spanBlueStep = (_midB - _vd1._fld046E._z) * _reciprocal;
+            float spanRedStep = (_midR - _vd1._lightColor._x) * _reciprocal;
+            float spanGreenStep = (_midG - _vd1._lightColor._y) * _reciprocal;
+            float spanBlueStep = (_midB - _vd1._lightColor._z) * _reciprocal;
             int length = (int)_spanWidth;
             if (length < 0)
             {
@@ -2114,9 +2114,9 @@ namespace GarvoVan.apex10
             int lastRow = _v2._projectedY * _bufferWidth;
             float rightX;
             float leftX = rightX = _v0._projectedX;
-            float red = _vd0._fld046E._x;
-            float green = _vd0._fld046E._y;
-            float blue = _vd0._fld046E._z;
+            float red = _vd0._lightColor._x;
+            float green = _vd0._lightColor._y;
+            float blue = _vd0._lightColor._z;
             float leftXStep, rightXStep, redStep, greenStep, blueStep;
             if (_midX < _v1._projectedX)
             {
@@ -2155,9 +2155,9 @@ namespace GarvoVan.apex10
                 else
                 {
                     leftX = _v1._projectedX;
-                    red = _vd1._fld046E._x;
-                    green = _vd1._fld046E._y;
-                    blue = _vd1._fld046E._z;
+                    red = _vd1._lightColor._x;
+                    green = _vd1._lightColor._y;
+                    blue = _vd1._lightColor._z;
                     leftXStep = _dxdy12;
                     redStep = _drdy12;
                     greenStep = _dgdy12;
@@ -2214,9 +2214,9 @@ namespace GarvoVan.apex10
                 _dudy01 = (uz1 - uz0) * _reciprocal;
                 _dvdy01 = (vz1 - vz0) * _reciprocal;
                 _dzdy01 = (_v1._reciprocalZ - _v0._reciprocalZ) * _reciprocal;
-                _drdy01 = (_vd1._fld046E._x - _vd0._fld046E._x) * _reciprocal;
-                _dgdy01 = (_vd1._fld046E._y - _vd0._fld046E._y) * _reciprocal;
-                _dbdy01 = (_vd1._fld046E._z - _vd0._fld046E._z) * _reciprocal;
+                _drdy01 = (_vd1._lightColor._x - _vd0._lightColor._x) * _reciprocal;
+                _dgdy01 = (_vd1._lightColor._y - _vd0._lightColor._y) * _reciprocal;
+                _dbdy01 = (_vd1._lightColor._z - _vd0._lightColor._z) * _reciprocal;
             }
             if (_dy02 != 0)
             {
@@ -2225,9 +2225,9 @@ namespace GarvoVan.apex10
                 _dudy02 = (uz2 - uz0) * _reciprocal;
                 _dvdy02 = (vz2 - vz0) * _reciprocal;
                 _dzdy02 = (_v2._reciprocalZ - _v0._reciprocalZ) * _reciprocal;
-                _drdy02 = (_vd2._fld046E._x - _vd0._fld046E._x) * _reciprocal;
-                _dgdy02 = (_vd2._fld046E._y - _vd0._fld046E._y) * _reciprocal;
-                _dbdy02 = (_vd2._fld046E._z - _vd0._fld046E._z) * _reciprocal;
+                _drdy02 = (_vd2._lightColor._x - _vd0._lightColor._x) * _reciprocal;
+                _dgdy02 = (_vd2._lightColor._y - _vd0._lightColor._y) * _reciprocal;
+                _dbdy02 = (_vd2._lightColor._z - _vd0._lightColor._z) * _reciprocal;
             }
             if (_dy12 != 0)
             {
@@ -2236,17 +2236,17 @@ namespace GarvoVan.apex10
                 _dudy12 = (uz2 - uz1) * _reciprocal;
                 _dvdy12 = (vz2 - vz1) * _reciprocal;
                 _dzdy12 = (_v2._reciprocalZ - _v1._reciprocalZ) * _reciprocal;
-                _drdy12 = (_vd2._fld046E._x - _vd1._fld046E._x) * _reciprocal;
-                _dgdy12 = (_vd2._fld046E._y - _vd1._fld046E._y) * _reciprocal;
-                _dbdy12 = (_vd2._fld046E._z - _vd1._fld046E._z) * _reciprocal;
+                _drdy12 = (_vd2._lightColor._x - _vd1._lightColor._x) * _reciprocal;
+                _dgdy12 = (_vd2._lightColor._y - _vd1._lightColor._y) * _reciprocal;
+                _dbdy12 = (_vd2._lightColor._z - _vd1._lightColor._z) * _reciprocal;
             }
             _midX = _dy01 * _dxdy02 + _v0._projectedX;
             _midU = _dy01 * _dudy02 + uz0;
             _midV = _dy01 * _dvdy02 + vz0;
             _midZ = _dy01 * _dzdy02 + _v0._reciprocalZ;
-            _midR = _dy01 * _drdy02 + _vd0._fld046E._x;
-            _midG = _dy01 * _dgdy02 + _vd0._fld046E._y;
-            _midB = _dy01 * _dbdy02 + _vd0._fld046E._z;
+            _midR = _dy01 * _drdy02 + _vd0._lightColor._x;
+            _midG = _dy01 * _dgdy02 + _vd0._lightColor._y;
+            _midB = _dy01 * _dbdy02 + _vd0._lightColor._z;
             _spanWidth = _midX - _v1._projectedX;
             if (_spanWidth == 0)
             {
@@ -2272,9 +2272,9 @@ namespace GarvoVan.apex10
             float spanBlue = 0f;
             // The light table is built with the same ±1-widened width as the texture gradients.
             _reciprocal = 255 / _spanWidth;
-            float spanRedStep = (_midR - _vd1._fld046E._x) * _reciprocal;
-            float spanGreenStep = (_midG - _vd1._fld046E._y) * _reciprocal;
-            float spanBlueStep = (_midB - _vd1._fld046E._z) * _reciprocal;
+            float spanRedStep = (_midR - _vd1._lightColor._x) * _reciprocal;
+            float spanGreenStep = (_midG - _vd1._lightColor._y) * _reciprocal;
+            float spanBlueStep = (_midB - _vd1._lightColor._z) * _reciprocal;
             int length = (int)_spanWidth;
             if (length < 0)
             {
@@ -2297,9 +2297,9 @@ namespace GarvoVan.apex10
             float u = uz0;
             float v = vz0;
             float z = _v0._reciprocalZ;
-            float red = _vd0._fld046E._x;
-            float green = _vd0._fld046E._y;
-            float blue = _vd0._fld046E._z;
+            float red = _vd0._lightColor._x;
+            float green = _vd0._lightColor._y;
+            float blue = _vd0._lightColor._z;
             float leftXStep, uStep, vStep, rightXStep, zStep, redStep, greenStep, blueStep;
             if (_midX < _v1._projectedX)
             {
@@ -2354,9 +2354,9 @@ namespace GarvoVan.apex10
                     uStep = _dudy12;
                     vStep = _dvdy12;
                     zStep = _dzdy12;
-                    red = _vd1._fld046E._x;
-                    green = _vd1._fld046E._y;
-                    blue = _vd1._fld046E._z;
+                    red = _vd1._lightColor._x;
+                    green = _vd1._lightColor._y;
+                    blue = _vd1._lightColor._z;
                     redStep = _drdy12;
                     greenStep = _dgdy12;
                     blueStep = _dbdy12;
@@ -2444,9 +2444,9 @@ namespace GarvoVan.apex10
                 _dudy01 = (uz1 - uz0) * _reciprocal;
                 _dvdy01 = (vz1 - vz0) * _reciprocal;
                 _dzdy01 = (_v1._reciprocalZ - _v0._reciprocalZ) * _reciprocal;
-                _drdy01 = (_vd1._fld046E._x - _vd0._fld046E._x) * _reciprocal;
-                _dgdy01 = (_vd1._fld046E._y - _vd0._fld046E._y) * _reciprocal;
-                _dbdy01 = (_vd1._fld046E._z - _vd0._fld046E._z) * _reciprocal;
+                _drdy01 = (_vd1._lightColor._x - _vd0._lightColor._x) * _reciprocal;
+                _dgdy01 = (_vd1._lightColor._y - _vd0._lightColor._y) * _reciprocal;
+                _dbdy01 = (_vd1._lightColor._z - _vd0._lightColor._z) * _reciprocal;
             }
             if (_dy02 != 0)
             {
@@ -2455,9 +2455,9 @@ namespace GarvoVan.apex10
                 _dudy02 = (uz2 - uz0) * _reciprocal;
                 _dvdy02 = (vz2 - vz0) * _reciprocal;
                 _dzdy02 = (_v2._reciprocalZ - _v0._reciprocalZ) * _reciprocal;
-                _drdy02 = (_vd2._fld046E._x - _vd0._fld046E._x) * _reciprocal;
-                _dgdy02 = (_vd2._fld046E._y - _vd0._fld046E._y) * _reciprocal;
-                _dbdy02 = (_vd2._fld046E._z - _vd0._fld046E._z) * _reciprocal;
+                _drdy02 = (_vd2._lightColor._x - _vd0._lightColor._x) * _reciprocal;
+                _dgdy02 = (_vd2._lightColor._y - _vd0._lightColor._y) * _reciprocal;
+                _dbdy02 = (_vd2._lightColor._z - _vd0._lightColor._z) * _reciprocal;
             }
             if (_dy12 != 0)
             {
@@ -2466,17 +2466,17 @@ namespace GarvoVan.apex10
                 _dudy12 = (uz2 - uz1) * _reciprocal;
                 _dvdy12 = (vz2 - vz1) * _reciprocal;
                 _dzdy12 = (_v2._reciprocalZ - _v1._reciprocalZ) * _reciprocal;
-                _drdy12 = (_vd2._fld046E._x - _vd1._fld046E._x) * _reciprocal;
-                _dgdy12 = (_vd2._fld046E._y - _vd1._fld046E._y) * _reciprocal;
-                _dbdy12 = (_vd2._fld046E._z - _vd1._fld046E._z) * _reciprocal;
+                _drdy12 = (_vd2._lightColor._x - _vd1._lightColor._x) * _reciprocal;
+                _dgdy12 = (_vd2._lightColor._y - _vd1._lightColor._y) * _reciprocal;
+                _dbdy12 = (_vd2._lightColor._z - _vd1._lightColor._z) * _reciprocal;
             }
             _midX = _dy01 * _dxdy02 + _v0._projectedX;
             _midU = _dy01 * _dudy02 + uz0;
             _midV = _dy01 * _dvdy02 + vz0;
             _midZ = _dy01 * _dzdy02 + _v0._reciprocalZ;
-            _midR = _dy01 * _drdy02 + _vd0._fld046E._x;
-            _midG = _dy01 * _dgdy02 + _vd0._fld046E._y;
-            _midB = _dy01 * _dbdy02 + _vd0._fld046E._z;
+            _midR = _dy01 * _drdy02 + _vd0._lightColor._x;
+            _midG = _dy01 * _dgdy02 + _vd0._lightColor._y;
+            _midB = _dy01 * _dbdy02 + _vd0._lightColor._z;
             _spanWidth = _midX - _v1._projectedX;
             if (_spanWidth == 0)
             {
@@ -2501,9 +2501,9 @@ namespace GarvoVan.apex10
             float spanGreen = 0f;
             float spanBlue = 0f;
             _reciprocal = 255 / _spanWidth;
-            float spanRedStep = (_midR - _vd1._fld046E._x) * _reciprocal;
-            float spanGreenStep = (_midG - _vd1._fld046E._y) * _reciprocal;
-            float spanBlueStep = (_midB - _vd1._fld046E._z) * _reciprocal;
+            float spanRedStep = (_midR - _vd1._lightColor._x) * _reciprocal;
+            float spanGreenStep = (_midG - _vd1._lightColor._y) * _reciprocal;
+            float spanBlueStep = (_midB - _vd1._lightColor._z) * _reciprocal;
             int length = (int)_spanWidth;
             if (length < 0)
             {
@@ -2525,9 +2525,9 @@ namespace GarvoVan.apex10
             float u = uz0;
             float v = vz0;
             float z = _v0._reciprocalZ;
-            float red = _vd0._fld046E._x;
-            float green = _vd0._fld046E._y;
-            float blue = _vd0._fld046E._z;
+            float red = _vd0._lightColor._x;
+            float green = _vd0._lightColor._y;
+            float blue = _vd0._lightColor._z;
             float leftXStep, uStep, vStep, rightXStep, zStep, redStep, greenStep, blueStep;
             if (_midX < _v1._projectedX)
             {
@@ -2582,9 +2582,9 @@ namespace GarvoVan.apex10
                     uStep = _dudy12;
                     vStep = _dvdy12;
                     zStep = _dzdy12;
-                    red = _vd1._fld046E._x;
-                    green = _vd1._fld046E._y;
-                    blue = _vd1._fld046E._z;
+                    red = _vd1._lightColor._x;
+                    green = _vd1._lightColor._y;
+                    blue = _vd1._lightColor._z;
                     redStep = _drdy12;
                     greenStep = _dgdy12;
                     blueStep = _dbdy12;
@@ -2673,7 +2673,7 @@ namespace GarvoVan.apex10
             int rowEnd = _v1._projectedY * _bufferWidth;
             int lastRow = _v2._projectedY * _bufferWidth;
             // Packs _v0's light channels, each scaled by 255, into 0xRRGGBB.
-            int v0lighting = ((int)(_vd0._fld046E._x * 255) << 16) + ((int)(_vd0._fld046E._y * 255) << 8) + (int)(_vd0._fld046E._z * 255);
+            int v0lighting = ((int)(_vd0._lightColor._x * 255) << 16) + ((int)(_vd0._lightColor._y * 255) << 8) + (int)(_vd0._lightColor._z * 255);
             float rightX;
             float leftX = rightX = _v0._projectedX;
             float leftXStep, rightXStep;

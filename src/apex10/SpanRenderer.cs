@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using System.Windows.Media.Media3D;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using GarvoVan.apex12;
@@ -8,13 +7,9 @@ using GarvoVan.apex11;
 using GarvoVan.apex6;
 using GarvoVan.apex3;
 using GarvoVan.apex5;
-using GarvoVan.apex13;
-using GarvoVan.myComparers;
-using GarvoVan.apex9;
 using GarvoVan.apex10;
 using GarvoVan.apex8;
 using GarvoVan.apex7;
-using GarvoVan.apex2;
 using System.Windows.Forms;
 
 namespace GarvoVan.apex10
@@ -519,7 +514,7 @@ namespace GarvoVan.apex10
             }
         }
         /// <summary>
-        /// Affine texture averaged 50/50 with a vertex colour interpolated from _fld046E.
+        /// Affine texture averaged 50/50 with a vertex colour interpolated from _lightColor.
         /// </summary>
         public void RenderBufferBlended(GarvoVan.apex8.Face face, ImagePixelBuffer image)
         {
@@ -533,9 +528,9 @@ namespace GarvoVan.apex10
                 _dxTop = (_v1._projectedX - _v0._projectedX) * _invDelta;
                 _duTop = (_vd1._u - _vd0._u) * _invDelta;
                 _dvTop = (_vd1._v - _vd0._v) * _invDelta;
-                _drTop = (_vd1._fld046E._x - _vd0._fld046E._x) * _invDelta;
-                _dgTop = (_vd1._fld046E._y - _vd0._fld046E._y) * _invDelta;
-                _dbTop = (_vd1._fld046E._z - _vd0._fld046E._z) * _invDelta;
+                _drTop = (_vd1._lightColor._x - _vd0._lightColor._x) * _invDelta;
+                _dgTop = (_vd1._lightColor._y - _vd0._lightColor._y) * _invDelta;
+                _dbTop = (_vd1._lightColor._z - _vd0._lightColor._z) * _invDelta;
             }
             if (_dyLong != 0.0f)
             {
@@ -543,9 +538,9 @@ namespace GarvoVan.apex10
                 _dxLong = (_v2._projectedX - _v0._projectedX) * _invDelta;
                 _duLong = (_vd2._u - _vd0._u) * _invDelta;
                 _dvLong = (_vd2._v - _vd0._v) * _invDelta;
-                _drLong = (_vd2._fld046E._x - _vd0._fld046E._x) * _invDelta;
-                _dgLong = (_vd2._fld046E._y - _vd0._fld046E._y) * _invDelta;
-                _dbLong = (_vd2._fld046E._z - _vd0._fld046E._z) * _invDelta;
+                _drLong = (_vd2._lightColor._x - _vd0._lightColor._x) * _invDelta;
+                _dgLong = (_vd2._lightColor._y - _vd0._lightColor._y) * _invDelta;
+                _dbLong = (_vd2._lightColor._z - _vd0._lightColor._z) * _invDelta;
             }
             if (_dyBottom != 0.0f)
             {
@@ -553,16 +548,16 @@ namespace GarvoVan.apex10
                 _dxBottom = (_v2._projectedX - _v1._projectedX) * _invDelta;
                 _duBottom = (_vd2._u - _vd1._u) * _invDelta;
                 _dvBottom = (_vd2._v - _vd1._v) * _invDelta;
-                _drBottom = (_vd2._fld046E._x - _vd1._fld046E._x) * _invDelta;
-                _dgBottom = (_vd2._fld046E._y - _vd1._fld046E._y) * _invDelta;
-                _dbBottom = (_vd2._fld046E._z - _vd1._fld046E._z) * _invDelta;
+                _drBottom = (_vd2._lightColor._x - _vd1._lightColor._x) * _invDelta;
+                _dgBottom = (_vd2._lightColor._y - _vd1._lightColor._y) * _invDelta;
+                _dbBottom = (_vd2._lightColor._z - _vd1._lightColor._z) * _invDelta;
             }
             _splitX = _dyTop * _dxLong + _v0._projectedX;
             _splitU = _dyTop * _duLong + _vd0._u;
             _splitV = _dyTop * _dvLong + _vd0._v;
-            _splitR = _dyTop * _drLong + _vd0._fld046E._x;
-            _splitG = _dyTop * _dgLong + _vd0._fld046E._y;
-            _splitB = _dyTop * _dbLong + _vd0._fld046E._z;
+            _splitR = _dyTop * _drLong + _vd0._lightColor._x;
+            _splitG = _dyTop * _dgLong + _vd0._lightColor._y;
+            _splitB = _dyTop * _dbLong + _vd0._lightColor._z;
             _spanWidth = _splitX - _v1._projectedX;
             if (_spanWidth == 0.0f)
             {
@@ -587,9 +582,9 @@ namespace GarvoVan.apex10
             // _invDelta is reused here to convert colour differences, given in 0..1, into 0..255
             // units per pixel.
             _invDelta = 255.0f / _spanWidth;
-            float redStep = (_splitR - _vd1._fld046E._x) * _invDelta;
-            float greenStep = (_splitG - _vd1._fld046E._y) * _invDelta;
-            float blueStep = (_splitB - _vd1._fld046E._z) * _invDelta;
+            float redStep = (_splitR - _vd1._lightColor._x) * _invDelta;
+            float greenStep = (_splitG - _vd1._lightColor._y) * _invDelta;
+            float blueStep = (_splitB - _vd1._lightColor._z) * _invDelta;
             // The table length is the widened width made positive. Entries are indexed by a
             // pixel's offset from its row's left end.
             int count = (int)(_spanWidth);
@@ -621,9 +616,9 @@ namespace GarvoVan.apex10
             float leftX = rightX = _v0._projectedX;
             float u = _vd0._u;
             float v = _vd0._v;
-            float edgeR = _vd0._fld046E._x;
-            float edgeG = _vd0._fld046E._y;
-            float edgeB = _vd0._fld046E._z;
+            float edgeR = _vd0._lightColor._x;
+            float edgeG = _vd0._lightColor._y;
+            float edgeB = _vd0._lightColor._z;
             float leftXStep, uStep, vStep, rStep, gStep, bStep, rightXStep;
             if (_splitX < _v1._projectedX)
             {
@@ -649,7 +644,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    // Left-edge colour packed as 0xRRGGBB. Each _fld046E component is expected in
+                    // Left-edge colour packed as 0xRRGGBB. Each _lightColor component is expected in
                     // 0..1, so multiplying by 255 gives one byte. The u and v start values here
                     // are scaled by 255, not 256.
                     DrawShadedImageSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 255.0f)) << 16) + ((int)((v * 255.0f)) & 65535), ((int)((edgeR * 255.0f)) << 16) + ((int)((edgeG * 255.0f)) << 8) + (int)((edgeB * 255.0f)));
@@ -673,9 +668,9 @@ namespace GarvoVan.apex10
                     leftX = _v1._projectedX;
                     u = _vd1._u;
                     v = _vd1._v;
-                    edgeR = _vd1._fld046E._x;
-                    edgeG = _vd1._fld046E._y;
-                    edgeB = _vd1._fld046E._z;
+                    edgeR = _vd1._lightColor._x;
+                    edgeG = _vd1._lightColor._y;
+                    edgeB = _vd1._lightColor._z;
                     leftXStep = _dxBottom;
                     uStep = _duBottom;
                     vStep = _dvBottom;
@@ -737,9 +732,9 @@ namespace GarvoVan.apex10
                 _dxTop = (_v1._projectedX - _v0._projectedX) * _invDelta;
                 _duTop = (_vd1._u - _vd0._u) * _invDelta;
                 _dvTop = (_vd1._v - _vd0._v) * _invDelta;
-                _drTop = (_vd1._fld046E._x - _vd0._fld046E._x) * _invDelta;
-                _dgTop = (_vd1._fld046E._y - _vd0._fld046E._y) * _invDelta;
-                _dbTop = (_vd1._fld046E._z - _vd0._fld046E._z) * _invDelta;
+                _drTop = (_vd1._lightColor._x - _vd0._lightColor._x) * _invDelta;
+                _dgTop = (_vd1._lightColor._y - _vd0._lightColor._y) * _invDelta;
+                _dbTop = (_vd1._lightColor._z - _vd0._lightColor._z) * _invDelta;
             }
             if (_dyLong != 0.0f)
             {
@@ -747,9 +742,9 @@ namespace GarvoVan.apex10
                 _dxLong = (_v2._projectedX - _v0._projectedX) * _invDelta;
                 _duLong = (_vd2._u - _vd0._u) * _invDelta;
                 _dvLong = (_vd2._v - _vd0._v) * _invDelta;
-                _drLong = (_vd2._fld046E._x - _vd0._fld046E._x) * _invDelta;
-                _dgLong = (_vd2._fld046E._y - _vd0._fld046E._y) * _invDelta;
-                _dbLong = (_vd2._fld046E._z - _vd0._fld046E._z) * _invDelta;
+                _drLong = (_vd2._lightColor._x - _vd0._lightColor._x) * _invDelta;
+                _dgLong = (_vd2._lightColor._y - _vd0._lightColor._y) * _invDelta;
+                _dbLong = (_vd2._lightColor._z - _vd0._lightColor._z) * _invDelta;
             }
             if (_dyBottom != 0.0f)
             {
@@ -757,16 +752,16 @@ namespace GarvoVan.apex10
                 _dxBottom = (_v2._projectedX - _v1._projectedX) * _invDelta;
                 _duBottom = (_vd2._u - _vd1._u) * _invDelta;
                 _dvBottom = (_vd2._v - _vd1._v) * _invDelta;
-                _drBottom = (_vd2._fld046E._x - _vd1._fld046E._x) * _invDelta;
-                _dgBottom = (_vd2._fld046E._y - _vd1._fld046E._y) * _invDelta;
-                _dbBottom = (_vd2._fld046E._z - _vd1._fld046E._z) * _invDelta;
+                _drBottom = (_vd2._lightColor._x - _vd1._lightColor._x) * _invDelta;
+                _dgBottom = (_vd2._lightColor._y - _vd1._lightColor._y) * _invDelta;
+                _dbBottom = (_vd2._lightColor._z - _vd1._lightColor._z) * _invDelta;
             }
             _splitX = _dyTop * _dxLong + _v0._projectedX;
             _splitU = _dyTop * _duLong + _vd0._u;
             _splitV = _dyTop * _dvLong + _vd0._v;
-            _splitR = _dyTop * _drLong + _vd0._fld046E._x;
-            _splitG = _dyTop * _dgLong + _vd0._fld046E._y;
-            _splitB = _dyTop * _dbLong + _vd0._fld046E._z;
+            _splitR = _dyTop * _drLong + _vd0._lightColor._x;
+            _splitG = _dyTop * _dgLong + _vd0._lightColor._y;
+            _splitB = _dyTop * _dbLong + _vd0._lightColor._z;
             _spanWidth = _splitX - _v1._projectedX;
             if (_spanWidth == 0.0f)
             {
@@ -789,9 +784,9 @@ namespace GarvoVan.apex10
             green = zero;
             float red = zero;
             _invDelta = 255.0f / _spanWidth;
-            float redStep = (_splitR - _vd1._fld046E._x) * _invDelta;
-            float greenStep = (_splitG - _vd1._fld046E._y) * _invDelta;
-            float blueStep = (_splitB - _vd1._fld046E._z) * _invDelta;
+            float redStep = (_splitR - _vd1._lightColor._x) * _invDelta;
+            float greenStep = (_splitG - _vd1._lightColor._y) * _invDelta;
+            float blueStep = (_splitB - _vd1._lightColor._z) * _invDelta;
             int count = (int)(_spanWidth);
             if (count < 0)
             {
@@ -814,9 +809,9 @@ namespace GarvoVan.apex10
             float leftX = rightX = _v0._projectedX;
             float u = _vd0._u;
             float v = _vd0._v;
-            float edgeR = _vd0._fld046E._x;
-            float edgeG = _vd0._fld046E._y;
-            float edgeB = _vd0._fld046E._z;
+            float edgeR = _vd0._lightColor._x;
+            float edgeG = _vd0._lightColor._y;
+            float edgeB = _vd0._lightColor._z;
             float leftXStep, uStep, vStep, rStep, gStep, bStep, rightXStep;
             if (_splitX < _v1._projectedX)
             {
@@ -863,9 +858,9 @@ namespace GarvoVan.apex10
                     leftX = _v1._projectedX;
                     u = _vd1._u;
                     v = _vd1._v;
-                    edgeR = _vd1._fld046E._x;
-                    edgeG = _vd1._fld046E._y;
-                    edgeB = _vd1._fld046E._z;
+                    edgeR = _vd1._lightColor._x;
+                    edgeG = _vd1._lightColor._y;
+                    edgeB = _vd1._lightColor._z;
                     leftXStep = _dxBottom;
                     uStep = _duBottom;
                     vStep = _dvBottom;
@@ -2217,30 +2212,30 @@ namespace GarvoVan.apex10
             {
                 _invDelta = 1.0f / _dyTop;
                 _dxTop = (_v1._projectedX - _v0._projectedX) * _invDelta;
-                _drTop = (_vd1._fld046E._x - _vd0._fld046E._x) * _invDelta;
-                _dgTop = (_vd1._fld046E._y - _vd0._fld046E._y) * _invDelta;
-                _dbTop = (_vd1._fld046E._z - _vd0._fld046E._z) * _invDelta;
+                _drTop = (_vd1._lightColor._x - _vd0._lightColor._x) * _invDelta;
+                _dgTop = (_vd1._lightColor._y - _vd0._lightColor._y) * _invDelta;
+                _dbTop = (_vd1._lightColor._z - _vd0._lightColor._z) * _invDelta;
             }
             if (_dyLong != 0.0f)
             {
                 _invDelta = 1.0f / _dyLong;
                 _dxLong = (_v2._projectedX - _v0._projectedX) * _invDelta;
-                _drLong = (_vd2._fld046E._x - _vd0._fld046E._x) * _invDelta;
-                _dgLong = (_vd2._fld046E._y - _vd0._fld046E._y) * _invDelta;
-                _dbLong = (_vd2._fld046E._z - _vd0._fld046E._z) * _invDelta;
+                _drLong = (_vd2._lightColor._x - _vd0._lightColor._x) * _invDelta;
+                _dgLong = (_vd2._lightColor._y - _vd0._lightColor._y) * _invDelta;
+                _dbLong = (_vd2._lightColor._z - _vd0._lightColor._z) * _invDelta;
             }
             if (_dyBottom != 0.0f)
             {
                 _invDelta = 1.0f / _dyBottom;
                 _dxBottom = (_v2._projectedX - _v1._projectedX) * _invDelta;
-                _drBottom = (_vd2._fld046E._x - _vd1._fld046E._x) * _invDelta;
-                _dgBottom = (_vd2._fld046E._y - _vd1._fld046E._y) * _invDelta;
-                _dbBottom = (_vd2._fld046E._z - _vd1._fld046E._z) * _invDelta;
+                _drBottom = (_vd2._lightColor._x - _vd1._lightColor._x) * _invDelta;
+                _dgBottom = (_vd2._lightColor._y - _vd1._lightColor._y) * _invDelta;
+                _dbBottom = (_vd2._lightColor._z - _vd1._lightColor._z) * _invDelta;
             }
             _splitX = _dyTop * _dxLong + _v0._projectedX;
-            _splitR = _dyTop * _drLong + _vd0._fld046E._x;
-            _splitG = _dyTop * _dgLong + _vd0._fld046E._y;
-            _splitB = _dyTop * _dbLong + _vd0._fld046E._z;
+            _splitR = _dyTop * _drLong + _vd0._lightColor._x;
+            _splitG = _dyTop * _dgLong + _vd0._lightColor._y;
+            _splitB = _dyTop * _dbLong + _vd0._lightColor._z;
             _spanWidth = _splitX - _v1._projectedX;
             if (_spanWidth == 0.0f)
             {
@@ -2261,9 +2256,9 @@ namespace GarvoVan.apex10
             float red = zero;
             // Converts colour differences into 0..255 units per pixel for the table below.
             _invDelta = 255.0f / _spanWidth;
-            float redStep = (_splitR - _vd1._fld046E._x) * _invDelta;
-            float greenStep = (_splitG - _vd1._fld046E._y) * _invDelta;
-            float blueStep = (_splitB - _vd1._fld046E._z) * _invDelta;
+            float redStep = (_splitR - _vd1._lightColor._x) * _invDelta;
+            float greenStep = (_splitG - _vd1._lightColor._y) * _invDelta;
+            float blueStep = (_splitB - _vd1._lightColor._z) * _invDelta;
             int count = (int)(_spanWidth);
             if (count < 0)
             {
@@ -2281,9 +2276,9 @@ namespace GarvoVan.apex10
             int lastRow = _v2._projectedY * _bufferWidth;
             float rightX;
             float leftX = rightX = _v0._projectedX;
-            float edgeR = _vd0._fld046E._x;
-            float edgeG = _vd0._fld046E._y;
-            float edgeB = _vd0._fld046E._z;
+            float edgeR = _vd0._lightColor._x;
+            float edgeG = _vd0._lightColor._y;
+            float edgeB = _vd0._lightColor._z;
             float leftXStep, rStep, gStep, bStep, rightXStep;
             if (_splitX < _v1._projectedX)
             {
@@ -2324,9 +2319,9 @@ namespace GarvoVan.apex10
                 else
                 {
                     leftX = _v1._projectedX;
-                    edgeR = _vd1._fld046E._x;
-                    edgeG = _vd1._fld046E._y;
-                    edgeB = _vd1._fld046E._z;
+                    edgeR = _vd1._lightColor._x;
+                    edgeG = _vd1._lightColor._y;
+                    edgeB = _vd1._lightColor._z;
                     leftXStep = _dxBottom;
                     rStep = _drBottom;
                     gStep = _dgBottom;
@@ -2381,9 +2376,9 @@ namespace GarvoVan.apex10
                 _duTop = (uz1 - uz0) * _invDelta;
                 _dvTop = (vz1 - vz0) * _invDelta;
                 _dzTop = (_v1._reciprocalZ - _v0._reciprocalZ) * _invDelta;
-                _drTop = (_vd1._fld046E._x - _vd0._fld046E._x) * _invDelta;
-                _dgTop = (_vd1._fld046E._y - _vd0._fld046E._y) * _invDelta;
-                _dbTop = (_vd1._fld046E._z - _vd0._fld046E._z) * _invDelta;
+                _drTop = (_vd1._lightColor._x - _vd0._lightColor._x) * _invDelta;
+                _dgTop = (_vd1._lightColor._y - _vd0._lightColor._y) * _invDelta;
+                _dbTop = (_vd1._lightColor._z - _vd0._lightColor._z) * _invDelta;
             }
             if (_dyLong != 0.0f)
             {
@@ -2392,9 +2387,9 @@ namespace GarvoVan.apex10
                 _duLong = (uz2 - uz0) * _invDelta;
                 _dvLong = (vz2 - vz0) * _invDelta;
                 _dzLong = (_v2._reciprocalZ - _v0._reciprocalZ) * _invDelta;
-                _drLong = (_vd2._fld046E._x - _vd0._fld046E._x) * _invDelta;
-                _dgLong = (_vd2._fld046E._y - _vd0._fld046E._y) * _invDelta;
-                _dbLong = (_vd2._fld046E._z - _vd0._fld046E._z) * _invDelta;
+                _drLong = (_vd2._lightColor._x - _vd0._lightColor._x) * _invDelta;
+                _dgLong = (_vd2._lightColor._y - _vd0._lightColor._y) * _invDelta;
+                _dbLong = (_vd2._lightColor._z - _vd0._lightColor._z) * _invDelta;
             }
             if (_dyBottom != 0.0f)
             {
@@ -2403,17 +2398,17 @@ namespace GarvoVan.apex10
                 _duBottom = (uz2 - uz1) * _invDelta;
                 _dvBottom = (vz2 - vz1) * _invDelta;
                 _dzBottom = (_v2._reciprocalZ - _v1._reciprocalZ) * _invDelta;
-                _drBottom = (_vd2._fld046E._x - _vd1._fld046E._x) * _invDelta;
-                _dgBottom = (_vd2._fld046E._y - _vd1._fld046E._y) * _invDelta;
-                _dbBottom = (_vd2._fld046E._z - _vd1._fld046E._z) * _invDelta;
+                _drBottom = (_vd2._lightColor._x - _vd1._lightColor._x) * _invDelta;
+                _dgBottom = (_vd2._lightColor._y - _vd1._lightColor._y) * _invDelta;
+                _dbBottom = (_vd2._lightColor._z - _vd1._lightColor._z) * _invDelta;
             }
             _splitX = _dyTop * _dxLong + _v0._projectedX;
             _splitU = _dyTop * _duLong + uz0;
             _splitV = _dyTop * _dvLong + vz0;
             _splitZ = _dyTop * _dzLong + _v0._reciprocalZ;
-            _splitR = _dyTop * _drLong + _vd0._fld046E._x;
-            _splitG = _dyTop * _dgLong + _vd0._fld046E._y;
-            _splitB = _dyTop * _dbLong + _vd0._fld046E._z;
+            _splitR = _dyTop * _drLong + _vd0._lightColor._x;
+            _splitG = _dyTop * _dgLong + _vd0._lightColor._y;
+            _splitB = _dyTop * _dbLong + _vd0._lightColor._z;
             _spanWidth = _splitX - _v1._projectedX;
             if (_spanWidth == 0.0f)
             {
@@ -2440,9 +2435,9 @@ namespace GarvoVan.apex10
             green = zero;
             float red = zero;
             _invDelta = 255.0f / _spanWidth;
-            float redStep = (_splitR - _vd1._fld046E._x) * _invDelta;
-            float greenStep = (_splitG - _vd1._fld046E._y) * _invDelta;
-            float blueStep = (_splitB - _vd1._fld046E._z) * _invDelta;
+            float redStep = (_splitR - _vd1._lightColor._x) * _invDelta;
+            float greenStep = (_splitG - _vd1._lightColor._y) * _invDelta;
+            float blueStep = (_splitB - _vd1._lightColor._z) * _invDelta;
             int count = (int)(_spanWidth);
             if (count < 0)
             {
@@ -2465,9 +2460,9 @@ namespace GarvoVan.apex10
             float uz = uz0;
             float vz = vz0;
             float rz = _v0._reciprocalZ;
-            float edgeR = _vd0._fld046E._x;
-            float edgeG = _vd0._fld046E._y;
-            float edgeB = _vd0._fld046E._z;
+            float edgeR = _vd0._lightColor._x;
+            float edgeG = _vd0._lightColor._y;
+            float edgeB = _vd0._lightColor._z;
             float leftXStep, uzStep, vzStep, rzStep, rStep, gStep, bStep, rightXStep;
             if (_splitX < _v1._projectedX)
             {
@@ -2522,9 +2517,9 @@ namespace GarvoVan.apex10
                     uzStep = _duBottom;
                     vzStep = _dvBottom;
                     rzStep = _dzBottom;
-                    edgeR = _vd1._fld046E._x;
-                    edgeG = _vd1._fld046E._y;
-                    edgeB = _vd1._fld046E._z;
+                    edgeR = _vd1._lightColor._x;
+                    edgeG = _vd1._lightColor._y;
+                    edgeB = _vd1._lightColor._z;
                     rStep = _drBottom;
                     gStep = _dgBottom;
                     bStep = _dbBottom;
@@ -2606,9 +2601,9 @@ namespace GarvoVan.apex10
                 _duTop = (uz1 - uz0) * _invDelta;
                 _dvTop = (vz1 - vz0) * _invDelta;
                 _dzTop = (_v1._reciprocalZ - _v0._reciprocalZ) * _invDelta;
-                _drTop = (_vd1._fld046E._x - _vd0._fld046E._x) * _invDelta;
-                _dgTop = (_vd1._fld046E._y - _vd0._fld046E._y) * _invDelta;
-                _dbTop = (_vd1._fld046E._z - _vd0._fld046E._z) * _invDelta;
+                _drTop = (_vd1._lightColor._x - _vd0._lightColor._x) * _invDelta;
+                _dgTop = (_vd1._lightColor._y - _vd0._lightColor._y) * _invDelta;
+                _dbTop = (_vd1._lightColor._z - _vd0._lightColor._z) * _invDelta;
             }
             if (_dyLong != 0.0f)
             {
@@ -2617,9 +2612,9 @@ namespace GarvoVan.apex10
                 _duLong = (uz2 - uz0) * _invDelta;
                 _dvLong = (vz2 - vz0) * _invDelta;
                 _dzLong = (_v2._reciprocalZ - _v0._reciprocalZ) * _invDelta;
-                _drLong = (_vd2._fld046E._x - _vd0._fld046E._x) * _invDelta;
-                _dgLong = (_vd2._fld046E._y - _vd0._fld046E._y) * _invDelta;
-                _dbLong = (_vd2._fld046E._z - _vd0._fld046E._z) * _invDelta;
+                _drLong = (_vd2._lightColor._x - _vd0._lightColor._x) * _invDelta;
+                _dgLong = (_vd2._lightColor._y - _vd0._lightColor._y) * _invDelta;
+                _dbLong = (_vd2._lightColor._z - _vd0._lightColor._z) * _invDelta;
             }
             if (_dyBottom != 0.0f)
             {
@@ -2628,17 +2623,17 @@ namespace GarvoVan.apex10
                 _duBottom = (uz2 - uz1) * _invDelta;
                 _dvBottom = (vz2 - vz1) * _invDelta;
                 _dzBottom = (_v2._reciprocalZ - _v1._reciprocalZ) * _invDelta;
-                _drBottom = (_vd2._fld046E._x - _vd1._fld046E._x) * _invDelta;
-                _dgBottom = (_vd2._fld046E._y - _vd1._fld046E._y) * _invDelta;
-                _dbBottom = (_vd2._fld046E._z - _vd1._fld046E._z) * _invDelta;
+                _drBottom = (_vd2._lightColor._x - _vd1._lightColor._x) * _invDelta;
+                _dgBottom = (_vd2._lightColor._y - _vd1._lightColor._y) * _invDelta;
+                _dbBottom = (_vd2._lightColor._z - _vd1._lightColor._z) * _invDelta;
             }
             _splitX = _dyTop * _dxLong + _v0._projectedX;
             _splitU = _dyTop * _duLong + uz0;
             _splitV = _dyTop * _dvLong + vz0;
             _splitZ = _dyTop * _dzLong + _v0._reciprocalZ;
-            _splitR = _dyTop * _drLong + _vd0._fld046E._x;
-            _splitG = _dyTop * _dgLong + _vd0._fld046E._y;
-            _splitB = _dyTop * _dbLong + _vd0._fld046E._z;
+            _splitR = _dyTop * _drLong + _vd0._lightColor._x;
+            _splitG = _dyTop * _dgLong + _vd0._lightColor._y;
+            _splitB = _dyTop * _dbLong + _vd0._lightColor._z;
             _spanWidth = _splitX - _v1._projectedX;
             if (_spanWidth == 0.0f)
             {
@@ -2665,9 +2660,9 @@ namespace GarvoVan.apex10
             green = zero;
             float red = zero;
             _invDelta = 255.0f / _spanWidth;
-            float redStep = (_splitR - _vd1._fld046E._x) * _invDelta;
-            float greenStep = (_splitG - _vd1._fld046E._y) * _invDelta;
-            float blueStep = (_splitB - _vd1._fld046E._z) * _invDelta;
+            float redStep = (_splitR - _vd1._lightColor._x) * _invDelta;
+            float greenStep = (_splitG - _vd1._lightColor._y) * _invDelta;
+            float blueStep = (_splitB - _vd1._lightColor._z) * _invDelta;
             int count = (int)(_spanWidth);
             if (count < 0)
             {
@@ -2689,9 +2684,9 @@ namespace GarvoVan.apex10
             float uz = uz0;
             float vz = vz0;
             float rz = _v0._reciprocalZ;
-            float edgeR = _vd0._fld046E._x;
-            float edgeG = _vd0._fld046E._y;
-            float edgeB = _vd0._fld046E._z;
+            float edgeR = _vd0._lightColor._x;
+            float edgeG = _vd0._lightColor._y;
+            float edgeB = _vd0._lightColor._z;
             float leftXStep, uzStep, vzStep, rzStep, rStep, gStep, bStep, rightXStep;
             if (_splitX < _v1._projectedX)
             {
@@ -2746,9 +2741,9 @@ namespace GarvoVan.apex10
                     uzStep = _duBottom;
                     vzStep = _dvBottom;
                     rzStep = _dzBottom;
-                    edgeR = _vd1._fld046E._x;
-                    edgeG = _vd1._fld046E._y;
-                    edgeB = _vd1._fld046E._z;
+                    edgeR = _vd1._lightColor._x;
+                    edgeG = _vd1._lightColor._y;
+                    edgeB = _vd1._lightColor._z;
                     rStep = _drBottom;
                     gStep = _dgBottom;
                     bStep = _dbBottom;
@@ -2842,7 +2837,7 @@ namespace GarvoVan.apex10
             int lastRow = _v2._projectedY * _bufferWidth;
             // After sorting, _vd0 belongs to the topmost vertex, so its colour fills the whole
             // face.
-            int color = ((int)((_vd0._fld046E._x * 255.0f)) << 16) + ((int)((_vd0._fld046E._y * 255.0f)) << 8) + (int)((_vd0._fld046E._z * 255.0f));
+            int color = ((int)((_vd0._lightColor._x * 255.0f)) << 16) + ((int)((_vd0._lightColor._y * 255.0f)) << 8) + (int)((_vd0._lightColor._z * 255.0f));
             float rightX;
             float leftX = rightX = _v0._projectedX;
             float leftXStep, rightXStep;

@@ -1,6 +1,5 @@
 namespace GarvoVan.apex12
 {
-    using System.General;
     
     
     /// <summary>

@@ -1,6 +1,5 @@
 namespace GarvoVan.apex3
 {
-    using System.General;
     
     
     /// <summary>

@@ -1,7 +1,6 @@
 namespace GarvoVan.apex4
 {
     using System;
-    using System.General;
     
     
     public class Vector3

@@ -29,8 +29,8 @@ namespace GarvoVan.apex7
 			_material = new Material(5, image, null, null, null);
 			_faces[0] = new Face(_vertices[0], _vertices[1], _vertices[2], _vertexData[0], _vertexData[1], _vertexData[2]);
 			_faces[1] = new Face(_vertices[0], _vertices[2], _vertices[3], _vertexData[0], _vertexData[2], _vertexData[3]);
-			_faces[0].A(_material);
-			_faces[1].A(_material);
+			_faces[0].SetMaterial(_material);
+			_faces[1].SetMaterial(_material);
 			_faces[0].SetFlags(4);
 			_faces[1].SetFlags(4);
 			_frames = null;
@@ -63,8 +63,8 @@ namespace GarvoVan.apex7
 			_material = new Material(5, frames[0], null, null, null);
 			_faces[0] = new Face(_vertices[0], _vertices[1], _vertices[2], _vertexData[0], _vertexData[1], _vertexData[2]);
 			_faces[1] = new Face(_vertices[0], _vertices[2], _vertices[3], _vertexData[0], _vertexData[2], _vertexData[3]);
-			_faces[0].A(_material);
-			_faces[1].A(_material);
+			_faces[0].SetMaterial(_material);
+			_faces[1].SetMaterial(_material);
 			_faces[0].SetFlags(4);
 			_faces[1].SetFlags(4);
 			_frames = frames;
@@ -79,7 +79,7 @@ namespace GarvoVan.apex7
 			{
 				// The current frame is bound before the index advances, so startFrame is the first
 				// frame shown.
-				_material.E0(_frames[_frameIndex]);
+				_material.SetTexture1(_frames[_frameIndex]);
 				_frameIndex++;
 				if (_frameIndex >= _frames.Length)
 				{
@@ -100,7 +100,7 @@ namespace GarvoVan.apex7
 			// The shared projection matrix is rebuilt here on every call; anything else that reads
 			// it afterwards sees this node's transform.
 			ProjectionMatrix projection = RenderContext._projectionMatrix;
-			projection.SetDimensions(RenderContext._fld0129.GetWidth(), RenderContext._fld0129.GetHeight());
+			projection.SetDimensions(RenderContext.Current.GetWidth(), RenderContext.Current.GetHeight());
 			projection.MultiplyByQuaternion(worldRotation);
 			projection.SetTranslationVector(worldPosition);
 			projection.ConvertToProjectionMatrix();
@@ -119,8 +119,8 @@ namespace GarvoVan.apex7
 			centerX = px * projection.Elements[0, 0] + py * projection.Elements[1, 0] + pz * projection.Elements[2, 0] + projection.Elements[3, 0];
 			centerY = px * projection.Elements[0, 1] + py * projection.Elements[1, 1] + pz * projection.Elements[2, 1] + projection.Elements[3, 1];
 			float centerZ = px * projection.Elements[0, 2] + py * projection.Elements[1, 2] + pz * projection.Elements[2, 2] + projection.Elements[3, 2];
-			left = centerX - _size / 2f * projection._mth01E6();
-			top = centerY - _size / 2f * projection._mth01E5();
+			left = centerX - _size / 2f * projection.GetScaleX();
+			top = centerY - _size / 2f * projection.GetScaleY();
 			depth = centerZ;
 			// Points outside the near and far planes are dropped whole before the perspective
 			// divide, which also keeps depth away from zero in the scale below.
@@ -132,25 +132,25 @@ namespace GarvoVan.apex7
 			{
 				return;
 			}
-			right = centerX + _size / 2f * projection._mth01E6();
-			bottom = centerY + _size / 2f * projection._mth01E5();
+			right = centerX + _size / 2f * projection.GetScaleX();
+			bottom = centerY + _size / 2f * projection.GetScaleY();
 			// Perspective scale: with _halfWidth 32 and depth 8, a view-space unit covers 4
 			// pixels.
 			float scale = _halfWidth / depth;
-			int x0 = (int)(left * scale + RenderContext._fld0129.GetWidth() / 2);
-			int y0 = (int)(top * scale + RenderContext._fld0129.GetHeight() / 2);
+			int x0 = (int)(left * scale + RenderContext.Current.GetWidth() / 2);
+			int y0 = (int)(top * scale + RenderContext.Current.GetHeight() / 2);
 			// Early out once the top-left corner is past the right or bottom edge; the quad is
 			// then entirely off-screen.
-			if (x0 >= RenderContext._fld0129.GetWidth())
+			if (x0 >= RenderContext.Current.GetWidth())
 			{
 				return;
 			}
-			if (y0 >= RenderContext._fld0129.GetHeight())
+			if (y0 >= RenderContext.Current.GetHeight())
 			{
 				return;
 			}
-			int x1 = (int)(right * scale + RenderContext._fld0129.GetWidth() / 2f);
-			int y1 = (int)(bottom * scale + RenderContext._fld0129.GetHeight() / 2f);
+			int x1 = (int)(right * scale + RenderContext.Current.GetWidth() / 2f);
+			int y1 = (int)(bottom * scale + RenderContext.Current.GetHeight() / 2f);
 			// Likewise, a bottom-right corner above or left of the screen means nothing is
 			// visible.
 			if (x1 < 0)
@@ -175,14 +175,14 @@ namespace GarvoVan.apex7
 				_vertexData[0]._u = 0f;
 				_vertexData[3]._u = 0f;
 			}
-			if (x1 > RenderContext._fld0129.GetWidth() - 1)
+			if (x1 > RenderContext.Current.GetWidth() - 1)
 			{
 				// x0 has already been clamped here, so the fraction is taken against the clamped
 				// left edge.
-				float fraction = (float)(RenderContext._fld0129.GetWidth() - x0) / (float)(x1 - x0);
+				float fraction = (float)(RenderContext.Current.GetWidth() - x0) / (float)(x1 - x0);
 				_vertexData[1]._u = (int)(fraction * _halfWidth * 2f);
 				_vertexData[2]._u = (int)(fraction * _halfWidth * 2f);
-				x1 = RenderContext._fld0129.GetWidth() - 1;
+				x1 = RenderContext.Current.GetWidth() - 1;
 			}
 			else
 			{
@@ -203,12 +203,12 @@ namespace GarvoVan.apex7
 				_vertexData[0]._v = 0f;
 				_vertexData[1]._v = 0f;
 			}
-			if (y1 > RenderContext._fld0129.GetHeight() - 1)
+			if (y1 > RenderContext.Current.GetHeight() - 1)
 			{
-				float fraction = (float)(RenderContext._fld0129.GetHeight() - y0) / (float)(y1 - y0);
+				float fraction = (float)(RenderContext.Current.GetHeight() - y0) / (float)(y1 - y0);
 				_vertexData[2]._v = (int)(fraction * _halfWidth * 2f);
 				_vertexData[3]._v = (int)(fraction * _halfWidth * 2f);
-				y1 = RenderContext._fld0129.GetHeight() - 1;
+				y1 = RenderContext.Current.GetHeight() - 1;
 			}
 			else
 			{
@@ -226,15 +226,15 @@ namespace GarvoVan.apex7
 			_vertices[3]._projectedX = x0;
 			_vertices[3]._projectedY = y1;
 			// A billboard faces the camera, so all four corners share a single depth value.
-			int depth16 = projection._mth01E7(depth);
+			int depth16 = projection.ComputeDepth16(depth);
 			_vertices[3]._depth16 = depth16;
 			_vertices[2]._depth16 = depth16;
 			_vertices[1]._depth16 = depth16;
 			_vertices[0]._depth16 = depth16;
 			// Faces are queued by reference; the shared vertex objects are overwritten on the next
 			// call, so they must be drawn before this node is processed again.
-			RenderContext._fld0129.GetFaceBuffer().AddFace(_faces[0]);
-			RenderContext._fld0129.GetFaceBuffer().AddFace(_faces[1]);
+			RenderContext.Current.GetFaceBuffer().AddFace(_faces[0]);
+			RenderContext.Current.GetFaceBuffer().AddFace(_faces[1]);
 		}
 
 

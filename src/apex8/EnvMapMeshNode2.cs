@@ -61,7 +61,7 @@ namespace GarvoVan.apex8
             matrix.MultiplyByQuaternion(worldRotation);
             matrix.SetTranslationVector(worldPosition);
             matrix.ConvertToProjectionMatrix();
-            visibility = _boundingBox._mth0172(matrix);
+            visibility = _boundingBox.TestClipStatus(matrix);
             // A result of 2 skips the node entirely: no environment coordinates and no faces are
             // added.
             if (visibility == 2)

@@ -280,9 +280,9 @@ namespace GarvoVan.apex8
             // Environment coordinates are interpolated in float and then truncated to int.
             destinationData._envU = (int)(t * sourceData2._envU + oneMinusT * sourceData1._envU);
             destinationData._envV = (int)(t * sourceData2._envV + oneMinusT * sourceData1._envV);
-            destinationData._fld046E._x = t * sourceData2._fld046E._x + oneMinusT * sourceData1._fld046E._x;
-            destinationData._fld046E._y = t * sourceData2._fld046E._y + oneMinusT * sourceData1._fld046E._y;
-            destinationData._fld046E._z = t * sourceData2._fld046E._z + oneMinusT * sourceData1._fld046E._z;
+            destinationData._lightColor._x = t * sourceData2._lightColor._x + oneMinusT * sourceData1._lightColor._x;
+            destinationData._lightColor._y = t * sourceData2._lightColor._y + oneMinusT * sourceData1._lightColor._y;
+            destinationData._lightColor._z = t * sourceData2._lightColor._z + oneMinusT * sourceData1._lightColor._z;
 
             // The new vertex only needs flags for the planes that are still to be clipped against.
             if (plane != ClipFlagNearPlane && plane != ClipFlagRight && plane != ClipFlagLeft && plane != ClipFlagTop && plane != ClipFlagBottom)

@@ -62,7 +62,7 @@ namespace GarvoVan.apex8
         {
             // The three vertices are handled identically. Each one adds into its own static
             // accumulator, so the order of the blocks does not matter.
-            _offset.SetFromVector(_fld0498);
+            _offset.SetFromVector(Position);
             _offset.Subtract(face._vertices[0]._objectVertex);
             float alignment = _offset.DotProduct(face._vertexData[0]._normal);
             // Only vertices whose normal faces toward this node's position receive force. The
@@ -81,12 +81,12 @@ namespace GarvoVan.apex8
                     float strength = alignment * falloff * _distanceScale;
                     // The accumulators are static on SoftBody, so every applier adds into the same
                     // totals until something else consumes them.
-                    SoftBody._fld049C._x += _fld0495._x * strength;
-                    SoftBody._fld049C._y += _fld0495._y * strength;
-                    SoftBody._fld049C._z += _fld0495._z * strength;
+                    SoftBody.AccumulatedRed._x += Intensity._x * strength;
+                    SoftBody.AccumulatedRed._y += Intensity._y * strength;
+                    SoftBody.AccumulatedRed._z += Intensity._z * strength;
                 }
             }
-            _offset.SetFromVector(_fld0498);
+            _offset.SetFromVector(Position);
             _offset.Subtract(face._vertices[1]._objectVertex);
             alignment = _offset.DotProduct(face._vertexData[1]._normal);
             if (alignment > 0f)
@@ -97,12 +97,12 @@ namespace GarvoVan.apex8
                     float falloff = (_endDistanceSquared - distanceSquared) * _inverseRangeSquared;
                     falloff = falloff * falloff * (3f - 2f * falloff);
                     float strength = alignment * falloff * _distanceScale;
-                    SoftBody._fld049D._x += _fld0495._x * strength;
-                    SoftBody._fld049D._y += _fld0495._y * strength;
-                    SoftBody._fld049D._z += _fld0495._z * strength;
+                    SoftBody.AccumulatedGreen._x += Intensity._x * strength;
+                    SoftBody.AccumulatedGreen._y += Intensity._y * strength;
+                    SoftBody.AccumulatedGreen._z += Intensity._z * strength;
                 }
             }
-            _offset.SetFromVector(_fld0498);
+            _offset.SetFromVector(Position);
             _offset.Subtract(face._vertices[2]._objectVertex);
             alignment = _offset.DotProduct(face._vertexData[2]._normal);
             if (alignment > 0f)
@@ -113,9 +113,9 @@ namespace GarvoVan.apex8
                     float falloff = (_endDistanceSquared - distanceSquared) * _inverseRangeSquared;
                     falloff = falloff * falloff * (3f - 2f * falloff);
                     float strength = alignment * falloff * _distanceScale;
-                    SoftBody._fld049E._x += _fld0495._x * strength;
-                    SoftBody._fld049E._y += _fld0495._y * strength;
-                    SoftBody._fld049E._z += _fld0495._z * strength;
+                    SoftBody.AccumulatedBlue._x += Intensity._x * strength;
+                    SoftBody.AccumulatedBlue._y += Intensity._y * strength;
+                    SoftBody.AccumulatedBlue._z += Intensity._z * strength;
                 }
             }
         }

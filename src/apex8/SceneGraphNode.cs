@@ -253,7 +253,7 @@ namespace GarvoVan.apex8
             }
             // Faces are emitted after all children, so children reach the face buffer before their
             // owner.
-            TransformFacesToBuffer(RenderContext._fld0129.GetFaceBuffer(), RenderContext._projectionMatrix, 0);
+            TransformFacesToBuffer(RenderContext.Current.GetFaceBuffer(), RenderContext._projectionMatrix, 0);
         }
 
         /// <summary>

@@ -119,9 +119,9 @@ namespace GarvoVan.apex8
             AccumulatedBlue.ClampToOne();
             // AccumulatedRed goes to vertex 0, AccumulatedGreen to vertex 1 and AccumulatedBlue to
             // vertex 2.
-            face._vertexData[0]._fld046E.CopyFrom(AccumulatedRed);
-            face._vertexData[1]._fld046E.CopyFrom(AccumulatedGreen);
-            face._vertexData[2]._fld046E.CopyFrom(AccumulatedBlue);
+            face._vertexData[0]._lightColor.CopyFrom(AccumulatedRed);
+            face._vertexData[1]._lightColor.CopyFrom(AccumulatedGreen);
+            face._vertexData[2]._lightColor.CopyFrom(AccumulatedBlue);
         }
     }
 }

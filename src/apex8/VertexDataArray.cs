@@ -15,7 +15,7 @@ namespace GarvoVan.apex8
 
         /// <summary>
         /// Copies vd's values into the next preallocated element rather than storing vd itself.
-        /// Only the UVs, environment UVs and _fld046E are copied.
+        /// Only the UVs, environment UVs and _lightColor are copied.
         /// </summary>
         public VertexData AddVertexData(VertexData vd)
         {
@@ -28,9 +28,9 @@ namespace GarvoVan.apex8
             element._v = vd._v;
             element._envU = vd._envU;
             element._envV = vd._envV;
-            element._fld046E._x = vd._fld046E._x;
-            element._fld046E._y = vd._fld046E._y;
-            element._fld046E._z = vd._fld046E._z;
+            element._lightColor._x = vd._lightColor._x;
+            element._lightColor._y = vd._lightColor._y;
+            element._lightColor._z = vd._lightColor._z;
             _elementCount++;
             return element;
         }

@@ -3,7 +3,7 @@ using GarvoVan.apex4;
 namespace GarvoVan.apex8
 {
     /// <summary>
-    /// Mesh whose vertex _fld046E values are blended from eight drifting corner colours instead of
+    /// Mesh whose vertex _lightColor values are blended from eight drifting corner colours instead of
     /// being lit.
     /// </summary>
     public class WobbleMeshNode : MeshNode
@@ -49,7 +49,7 @@ namespace GarvoVan.apex8
         {
             // Advanced once per call, so the drift speed follows the frame rate.
             UpdateColors();
-            RenderContext.vertexFlagCalculator.FA(matrix, faceBuffer, _vertexArray, _vertexDataArray, _faceArray, _triMeshData.GetMaterial());
+            RenderContext.vertexFlagCalculator.Initialize(matrix, faceBuffer, _vertexArray, _vertexDataArray, _faceArray, _triMeshData.GetMaterial());
             ViewDirection.SetFromVector(worldPosition);
             worldRotation.GetInverseInto(ViewRotation);
             ViewDirection.RotateByQuaternion(ViewRotation);
@@ -69,8 +69,8 @@ namespace GarvoVan.apex8
                         {
                             if ((face._vertices[0]._flags | face._vertices[1]._flags | face._vertices[2]._flags) != 0)
                             {
-                                RenderContext.vertexFlagCalculator.F9(face.GetFlags(), face._faceNormal);
-                                RenderContext.vertexFlagCalculator.FB(face._vertices[0], face._vertices[1], face._vertices[2], face._vertexData[0], face._vertexData[1], face._vertexData[2], 32);
+                                RenderContext.vertexFlagCalculator.SetFaceAttributes(face.GetFlags(), face._faceNormal);
+                                RenderContext.vertexFlagCalculator.ClipFace(face._vertices[0], face._vertices[1], face._vertices[2], face._vertexData[0], face._vertexData[1], face._vertexData[2], 32);
                                 continue;
                             }
                             matrix.ProjectVertex(face._vertices[0]);
@@ -81,7 +81,7 @@ namespace GarvoVan.apex8
                         continue;
                     }
                     // The colour is refreshed only when TransformAndProjectVertex returns true.
-                    // Otherwise the vertex keeps its previous _fld046E.
+                    // Otherwise the vertex keeps its previous _lightColor.
                     if (matrix.TransformAndProjectVertex(face._vertices[0]))
                     {
                         // Screen position divided by 256 and camera depth times 6.5 give the blend
@@ -138,9 +138,9 @@ namespace GarvoVan.apex8
             float backX = y * edge45X + inverseY * edge67X;
             float backY = y * edge45Y + inverseY * edge67Y;
             float backZ = y * edge45Z + inverseY * edge67Z;
-            vertexData._fld046E._x = z * frontX + inverseZ * backX;
-            vertexData._fld046E._y = z * frontY + inverseZ * backY;
-            vertexData._fld046E._z = z * frontZ + inverseZ * backZ;
+            vertexData._lightColor._x = z * frontX + inverseZ * backX;
+            vertexData._lightColor._y = z * frontY + inverseZ * backY;
+            vertexData._lightColor._z = z * frontZ + inverseZ * backZ;
         }
         
         private void UpdateColors()
