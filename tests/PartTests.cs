@@ -24,8 +24,15 @@ namespace GarvoVan.Tests
         {
             var stage = new DemoStage();
             var part = new Part03(stage.BackBuffer, stage.Demo);
+            int[] picture = new ImagePixelBuffer(stage.Demo.LoadImage("data/glowpicture.jpg"))._pixels;
             stage.Play(part.Perform, 300);
-            stage.AssertDrawn();
+
+            // The mask's dark pixels fill an 80x45 block in the top-left corner, where the lines
+            // start and add their blue gradient to the picture; the far corner keeps the picture.
+            int[] frame = stage.BackBuffer._imageBuffer;
+            int inMask = 22 * 400 + 40;
+            Assert.True((frame[inMask] & 0xFF) > (picture[inMask] & 0xFF));
+            Assert.Equal(picture[frame.Length - 1], frame[frame.Length - 1] & 0xFFFFFF);
         }
 
         [Fact]

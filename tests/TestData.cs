@@ -28,6 +28,10 @@ namespace GarvoVan.Tests
         public static void UseRepoRoot()
         {
             Environment.CurrentDirectory = Root;
+            // DataInputStream opens files unshared and never closes them; collecting the streams
+            // of an earlier test lets this one open the same meshes again.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
         }
 
         private static string FindRoot()
@@ -57,10 +61,6 @@ namespace GarvoVan.Tests
         public DemoStage()
         {
             TestData.UseRepoRoot();
-            // DataInputStream opens files unshared and never closes them; collecting the streams
-            // of an earlier test lets this one open the same meshes again.
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
             BackBuffer.AllocateJumpBuffer();
             Renderer = new SpanRenderer(BackBuffer, 1000, 1000);
             SceneGraph = new SceneGraph(0, 0, 400, 225, Projection, Renderer);
