@@ -1,11 +1,11 @@
 namespace GarvoVan.apex
 {
     /// <summary>
-    /// The level Part06 flies through, as text lines read by Map.ReadMap. The first line holds the
-    /// wall count, the start camera X and Y, the eye height and the view angle (2048 to a turn, 0
-    /// looking along +Y). Each later line is one wall: X1 Y1 X2 Y2, back floor, texture offsets U
-    /// and V, back ceiling, wall texture, floor and ceiling textures, back ceiling and back floor
-    /// textures, front child, back child, floor, ceiling.
+    /// A small stand-in for the level Part06 flies through, as text lines read by Map.ReadMap.
+    /// The first line holds the wall count, the start camera X and Y, the eye height and the view
+    /// angle (2048 to a turn, 0 looking along +Y). Each later line is one wall: X1 Y1 X2 Y2, back
+    /// floor, texture offsets U and V, back ceiling, wall texture, floor and ceiling textures,
+    /// back ceiling and back floor textures, front child, back child, floor, ceiling.
     /// </summary>
     /// <remarks>
     /// Three rooms around the camera path, each with a higher floor and a lower ceiling than the
