@@ -10,7 +10,6 @@ namespace GarvoVan.apex
     public class Part03
     {
         private RenderBackBuffer _backBuffer;
-        private Texture8 _mask;
         private ImagePixelBuffer _picture;
         private LineGlowRenderer _lineGlowRenderer;
         private Demo _demo;
@@ -26,9 +25,9 @@ namespace GarvoVan.apex
         {
             // A black to white palette has every grey level, so any grey mask reads; black pixels
             // (index 0) are where the lines start.
-            _mask = new Texture8(_demo.LoadImage("data/glowmask.gif"), new Palette(0, 16777215));
+            var mask = new Texture8(_demo.LoadImage("data/glowmask.gif"), new Palette(0, 16777215));
             _picture = new ImagePixelBuffer(_demo.LoadImage("data/glowpicture.jpg"));
-            _lineGlowRenderer = new LineGlowRenderer(_backBuffer, _mask, _picture);
+            _lineGlowRenderer = new LineGlowRenderer(_backBuffer, mask, _picture);
         }
 
         public void Perform()
@@ -41,8 +40,7 @@ namespace GarvoVan.apex
                 _lineGlowRenderer.Animate();
                 Paint();
             }
-            // Drops the images so they can be collected once the part has finished.
-            _mask = null;
+            // Drops the picture so it can be collected once the part has finished.
             _picture = null;
         }
 
