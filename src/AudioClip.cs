@@ -13,8 +13,8 @@ namespace GarvoVan
         private Stream        _stream;
         private SoundPlayer   _player;
         /// <summary>
-        /// Canonical 44-byte WAV header; its size fields are fixed, so it only matches clips of the
-        /// length it was built for.
+        /// Canonical 44-byte WAV header; its RIFF and data size fields are set to each clip's
+        /// length.
         /// </summary>
         private readonly byte[] _riffHeader = new byte[]
             { 82, 73, 70, 70, 36, 65, 97, 0, 87, 65, 86, 69, 102, 109, 116, 32, 16, 0, 0,
@@ -41,6 +41,8 @@ namespace GarvoVan
             // which on x86 is little-endian as WAV needs.
             var bytes = new byte[samples.Count() * 2];
             Buffer.BlockCopy(samples.ToArray(), 0, bytes, 0, bytes.Length);
+            BitConverter.GetBytes(36 + bytes.Length).CopyTo(_riffHeader, 4);
+            BitConverter.GetBytes(bytes.Length).CopyTo(_riffHeader, 40);
 
             var total = _riffHeader.Concat(bytes).ToArray();
             // The stream stays referenced by the field because SoundPlayer reads from it when

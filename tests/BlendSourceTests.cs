@@ -1,3 +1,4 @@
+using System.Linq;
 using GarvoVan.apex;
 using GarvoVan.apex10;
 using Xunit;
@@ -47,6 +48,22 @@ namespace GarvoVan.Tests
                     Assert.Equal(expected, backBuffer._imageBuffer[y * 400 + x] & 0xFFFFFF);
                 }
             }
+        }
+
+        [Fact]
+        public void BlendCopy_SkipsTransparentRuns()
+        {
+            var image = new ImagePixelBuffer(6, 1);
+            new[] { 0x400000, 0x400000, 0x400000, 0, 0, 0x002000 }.CopyTo(image._pixels, 0);
+            var backBuffer = new RenderBackBuffer(400, 225);
+            for (int i = 0; i < backBuffer._imageBuffer.Length; i++)
+            {
+                backBuffer._imageBuffer[i] = 0x112131;
+            }
+
+            ImageBlendLibrary.BlendCopy(new BlendSource(image), backBuffer, 0, 0);
+
+            Assert.Equal(new[] { 0x400000, 0x400000, 0x400000, 0x112131, 0x112131, 0x002000, 0x112131 }, backBuffer._imageBuffer.Take(7));
         }
     }
 }

@@ -41,6 +41,21 @@ namespace GarvoVan.Tests
         }
 
         [Fact]
+        public void ComputeFaceNormals_ScalesEveryNormalTo64()
+        {
+            MetaballField field = NewQuicksilverField();
+            field.CalculateBlobs(0f, 3, 3);
+
+            field.Emitter.ComputeFaceNormals();
+
+            for (int i = 0; i < PointPools._count; i++)
+            {
+                Tuple3f n = PointPools._slotStartPos[i];
+                Assert.InRange((float)Math.Sqrt(n._x * n._x + n._y * n._y + n._z * n._z), 63.9f, 64.1f);
+            }
+        }
+
+        [Fact]
         public void CalculateBlobs_NoBlobInGroupRange_GivesNoFaces()
         {
             MetaballField field = NewQuicksilverField();

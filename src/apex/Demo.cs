@@ -349,6 +349,12 @@ public class Demo
         if (_needsLoading)
         {
             LoadDemo();
+            if (_errorOccured)
+            {
+                // Takes the error path at the top of Run.
+                Run();
+                return;
+            }
         }
 
         Paint();

@@ -177,6 +177,8 @@ namespace GarvoVan.apex
                         output[offset++] = carry - (carry >> 8) | color;
                         u1 += du1;
                         v1 += dv1;
+                        u2 += du2;
+                        v2 += dv2;
                     }
                 }
             }

@@ -148,6 +148,12 @@ namespace GarvoVan.apex
 					if (length < 0)
 					{
 						int color = data[srcIndex++];
+						if (color == 0)
+						{
+							destIndex -= length;
+							column -= length;
+							continue;
+						}
 						while (length < 0 && column < endX)
 						{
 							dest[destIndex++] = color;

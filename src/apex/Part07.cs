@@ -126,9 +126,9 @@ namespace GarvoVan.apex
             // 0xFFFF0000 added to u with 32-bit wrap is minus one texel, so the neighbour column
             // is taken at u - 1; this is why texel10 gets the inverse weight.
             uint neighbourOffsetU = (uint)4294901760L;
-            // In the >> 8 space 0xFF000000 works as a wrapped offset; only bits 8..15 survive the
-            // 65280 mask, so it selects a neighbouring row within the 256-row wrap.
-            uint neighbourOffsetV = (uint)4278190080L;
+            // In the >> 8 space a row is 256, so 0xFFFFFF00 is minus one row; only bits 8..15
+            // survive the 65280 mask, so it selects the neighbouring row within the 256-row wrap.
+            uint neighbourOffsetV = (uint)4294967040L;
             for (int i = 0; i < width; i++)
             {
                 uint fracU = (uint)((u >> 8) & 255);

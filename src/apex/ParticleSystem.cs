@@ -203,9 +203,7 @@ namespace GarvoVan.apex
             this._worldMatrix.SetIdentity();
             this._worldMatrix.MultiplyByQuaternion(this._worldRotation);
             this._worldMatrix.SetTranslationVector(this._worldPosition);
-            // Counts down and stops before index 0, so the particle in slot 0 is never moved or
-            // drawn.
-            for (int index = this._particleCount - 1; index != 0; --index)
+            for (int index = this._particleCount - 1; index >= 0; --index)
             {
                 Particle particle = this._particles[index];
                 float dirX = particle._directionX;

@@ -139,11 +139,9 @@ namespace GarvoVan.apex
 				// Zero-area faces give a zero length here, so the inverse square root is infinite
 				// and the result is NaN.
 				float num8 = 64f * (1f / (float)Math.Sqrt(num7));
-				// Multiplying by 64 and dividing by 64/length leaves the cross product scaled by
-				// length squared rather than normalised to 64.
-				_slotStartPos[i]._x = _slotStartPos[i]._x * 64f / num8;
-				_slotStartPos[i]._y = _slotStartPos[i]._y * 64f / num8;
-				_slotStartPos[i]._z = _slotStartPos[i]._z * 64f / num8;
+				_slotStartPos[i]._x = _slotStartPos[i]._x * num8;
+				_slotStartPos[i]._y = _slotStartPos[i]._y * num8;
+				_slotStartPos[i]._z = _slotStartPos[i]._z * num8;
 			}
 		}
 
