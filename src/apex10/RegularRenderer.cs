@@ -2931,8 +2931,7 @@ namespace GarvoVan.apex10
             int remaining = end - start;
             while (remaining > 0)
             {
-                // Only the low byte of a coverage value is used as the jump length here.
-                int skip = _jumpBuffer[start] & 255;
+                int skip = _jumpBuffer[start];
                 if (skip != 0)
                 {
                     uv += _uvInc * skip;
@@ -2954,9 +2953,11 @@ namespace GarvoVan.apex10
                     // receives a flat buffer offset.
                     _imageBlender.AddImage(_blendImage, start - length - 1, length, uv, _uvInc, _renderMode);
                     // Moves the packed UV past the queued run so the next run samples from the
-                    // right texel.
+                    // right texel. The loop above has already taken the run from remaining; start
+                    // steps back onto the pixel that ended it, so a covered pixel's jump is read
+                    // next.
                     uv += length * _uvInc;
-                    remaining -= length;
+                    start--;
                 }
             }
         }
@@ -3088,7 +3089,7 @@ namespace GarvoVan.apex10
             int remaining = end - start;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start] & 255;
+                int skip = _jumpBuffer[start];
                 if (skip != 0)
                 {
                     uv += _uvInc * skip;
@@ -3105,7 +3106,7 @@ namespace GarvoVan.apex10
                     length -= remaining;
                     _imageBlender.AddPalettedImage(_blendPalettedImage, start - length - 1, length, uv, _uvInc, _renderMode);
                     uv += length * _uvInc;
-                    remaining -= length;
+                    start--;
                 }
             }
         }

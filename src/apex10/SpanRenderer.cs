@@ -3093,7 +3093,7 @@ namespace GarvoVan.apex10
             int remaining = end - start;
             while (remaining > 0)
             {
-                int skip = _spanBuffer[start] & 255;
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     uv += _uvInc * skip;
@@ -3115,9 +3115,11 @@ namespace GarvoVan.apex10
                     // Example: starting at 100 with 3 uncovered pixels, start ends at 104 and run
                     // is 3, giving 100.
                     _imageBlender.AddImage(_blendImage, start - run - 1, run, uv, _uvInc, _renderMode);
-                    // Moves uv to the pixel after the run.
+                    // Moves uv to the pixel after the run. The loop above has already taken the run
+                    // from remaining; start steps back onto the pixel that ended it, so a covered
+                    // pixel's jump is read next.
                     uv += run * _uvInc;
-                    remaining -= run;
+                    start--;
                 }
             }
         }
@@ -3237,7 +3239,7 @@ namespace GarvoVan.apex10
             int remaining = end - start;
             while (remaining > 0)
             {
-                int skip = _spanBuffer[start] & 255;
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     uv += _uvInc * skip;
@@ -3255,7 +3257,7 @@ namespace GarvoVan.apex10
                     // Same run hand-off as AddImageSpan, using the paletted image.
                     _imageBlender.AddPalettedImage(_blendPalettedImage, start - run - 1, run, uv, _uvInc, _renderMode);
                     uv += run * _uvInc;
-                    remaining -= run;
+                    start--;
                 }
             }
         }

@@ -16,10 +16,10 @@ namespace GarvoVan.apex11 {
 		private int _width;
 		private int _height;
 		/// <summary>
-		/// Static, so every instance shares it and each new instance replaces it with one sized to
-		/// its own width. SetupTriangle refills it for each colour-shaded triangle.
+		/// One entry per column of this instance's image. SetupTriangle refills it for each
+		/// colour-shaded triangle.
 		/// </summary>
-		private static int[] _colorBuffer;
+		private int[] _colorBuffer;
 		private TexturedColoredVertex[] _vertices;
 		/// <summary>
 		/// The static edge and gradient state below is written by SetupTriangle and read by the
@@ -84,7 +84,7 @@ namespace GarvoVan.apex11 {
 			this._width = texture._width;
 			this._height = texture._height;
 			this._vertices = new TexturedColoredVertex[3];
-			_colorBuffer = new int[this._width];
+			this._colorBuffer = new int[this._width];
 		}
 
 		public void Reset() {
@@ -216,9 +216,9 @@ namespace GarvoVan.apex11 {
 			// most _width - 1 entries, and each span indexes it from 0.
 			if ((flags & FlagColor) == FlagColor) {
 				int i = Math.Min(this._width - 1, Math.Abs(_spanWidth) + 2);
-				float colorR = 0;
-				float colorG = 0;
-				float colorB = 0;
+				float colorR = _drX;
+				float colorG = _dgX;
+				float colorB = _dbX;
 				_colorBuffer[0] = 0;
 				for (int j = 1; j < i; j++) {
 					// Channels are packed as 0xRRGGBB. A negative gradient gives negative entries,
@@ -805,8 +805,7 @@ namespace GarvoVan.apex11 {
 				vSpeed = _s21;
 			}
 			_y = k * this._width;
-			// The lower loop here stops before vertex 2's row.
-			for (; k < l; k++) {
+			for (; k <= l; k++) {
 				this.RenderBlendedScanline((((int)(u * 256) & 0xFFFF) << 16) + ((int)(v * 256) & 0xFFFF), (int)scanStart, (int)scanEnd, blendMode);
 				scanStart += scanSpeedStart;
 				scanEnd += scanSpeedEnd;
@@ -826,7 +825,7 @@ namespace GarvoVan.apex11 {
 			int[] backBuffer = this._buffer;
 			if (blendMode == 1) {
 				// Additive
-				for (; tempInt-- > 0; scanAddress++) {
+				for (; tempInt-- >= 0; scanAddress++) {
 					// The lowest bit of each channel is cleared so each channel has room to carry
 					// into the bit above it. Bits 8, 16 and 24 then show which channels went past
 					// 0xFF.

@@ -161,6 +161,7 @@ namespace GarvoVan.apex7
 			{
 				return;
 			}
+			int unclippedX0 = x0;
 			if (x0 < 0)
 			{
 				// When clipped on the left, u starts at the hidden fraction of the width: x0 = -20
@@ -177,9 +178,9 @@ namespace GarvoVan.apex7
 			}
 			if (x1 > RenderContext.Current.GetWidth() - 1)
 			{
-				// x0 has already been clamped here, so the fraction is taken against the clamped
-				// left edge.
-				float fraction = (float)(RenderContext.Current.GetWidth() - x0) / (float)(x1 - x0);
+				// The fraction is taken against the unclipped left edge, so it already includes
+				// any u hidden on the left.
+				float fraction = (float)(RenderContext.Current.GetWidth() - unclippedX0) / (float)(x1 - unclippedX0);
 				_vertexData[1]._u = (int)(fraction * _halfWidth * 2f);
 				_vertexData[2]._u = (int)(fraction * _halfWidth * 2f);
 				x1 = RenderContext.Current.GetWidth() - 1;
@@ -191,6 +192,7 @@ namespace GarvoVan.apex7
 			}
 			// Vertical clipping mirrors the horizontal case, using v on vertices 0 and 1 (top) and
 			// 2 and 3 (bottom).
+			int unclippedY0 = y0;
 			if (y0 < 0)
 			{
 				float fraction = (float)(-y0) / (float)(y1 - y0);
@@ -205,7 +207,7 @@ namespace GarvoVan.apex7
 			}
 			if (y1 > RenderContext.Current.GetHeight() - 1)
 			{
-				float fraction = (float)(RenderContext.Current.GetHeight() - y0) / (float)(y1 - y0);
+				float fraction = (float)(RenderContext.Current.GetHeight() - unclippedY0) / (float)(y1 - unclippedY0);
 				_vertexData[2]._v = (int)(fraction * _halfWidth * 2f);
 				_vertexData[3]._v = (int)(fraction * _halfWidth * 2f);
 				y1 = RenderContext.Current.GetHeight() - 1;
