@@ -30,12 +30,12 @@ namespace GarvoVan.apex8
         public BoundingBox(int vertexCount, Vertex[] vertexBuffer)
         {
             // Calculate bounding box parameters.
-            float minX = -1f;
-            float minY = -1f;
-            float minZ = -1f;
-            float maxX = 0f;
-            float maxY = 0f;
-            float maxZ = 0f;
+            float minX = float.MaxValue;
+            float minY = float.MaxValue;
+            float minZ = float.MaxValue;
+            float maxX = float.MinValue;
+            float maxY = float.MinValue;
+            float maxZ = float.MinValue;
             // Only the first vertexCount entries are read, so vertexBuffer must hold at least that
             // many. A count of zero leaves the starting values as the box.
             for (int i = 0; i < vertexCount; i++)

@@ -22,7 +22,7 @@ namespace GarvoVan.apex8
         private void InitEnvMap()
         {
             NormalMapImage normalMap = _triMeshData.GetNormalMap();
-            if (normalMap._width != (normalMap = _triMeshData.GetNormalMap())._width)
+            if (normalMap._width != normalMap._height)
             {
                 System.Console.WriteLine("Warning - your UV mapping will look funny if the width and height of the texture is not equal!");
             }

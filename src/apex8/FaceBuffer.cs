@@ -50,6 +50,7 @@ namespace GarvoVan.apex8
         {
             _faceCount--;
             _tailOffset--;
+            _writeIndex--;
         }
 
         public void AddFace(Face face)
@@ -65,11 +66,11 @@ namespace GarvoVan.apex8
         public void FixUpLinkedList()
         {
             int index = 0;
-            for (; index < _faceCount; index++)
+            for (; index < _faceCount - 1; index++)
             {
                 _faceBuffer[index]._nextFace = _faceBuffer[index + 1];
             }
-            _faceBuffer[index - 1]._nextFace = null;
+            _faceBuffer[index]._nextFace = null;
         }
     }
 }

@@ -9,7 +9,8 @@ namespace GarvoVan.apex8
     public class FaceClipper
     {
         /// <summary>
-        /// The pools have 64 slots, and each ClipFace call takes the next one.
+        /// The pools have 64 slots. Each ClipFace call takes the next one and gives it back when it
+        /// returns, so a slot stays in use only while the calls nested in it run.
         /// </summary>
         protected static int ClipPoolSize = 64;
 
@@ -158,6 +159,7 @@ namespace GarvoVan.apex8
                 _projectionMatrix.ProjectVertex(vertexC);
                 Face face = _faceArray.AddFace(_material, vertex, vertexB, vertexC, _vertexDataArray.AddVertexData(data1), _vertexDataArray.AddVertexData(data2), _vertexDataArray.AddVertexData(data3), _faceVector, _shadingFlags);
                 _faceBuffer.AddFace(face);
+                _clipDepth--;
                 return;
             }
             // Every pattern of inside and outside vertices is handled. Two outside vertices give
@@ -170,11 +172,13 @@ namespace GarvoVan.apex8
                     if ((vertex3._flags & plane) != 0)
                     {
                         // Every vertex is outside this plane, so nothing of the face is emitted.
+                        _clipDepth--;
                         return;
                     }
                     ClipEdge(plane, vertex3, vertex1, clipVertex1, data3, data1, clipData1);
                     ClipEdge(plane, vertex3, vertex2, clipVertex2, data3, data2, clipData2);
                     ClipFace(vertex3, clipVertex1, clipVertex2, data3, clipData1, clipData2, plane >> 1);
+                    _clipDepth--;
                     return;
                 }
                 else if ((vertex3._flags & plane) != 0)
@@ -182,12 +186,14 @@ namespace GarvoVan.apex8
                     ClipEdge(plane, vertex2, vertex1, clipVertex1, data2, data1, clipData1);
                     ClipEdge(plane, vertex2, vertex3, clipVertex2, data2, data3, clipData2);
                     ClipFace(clipVertex1, vertex2, clipVertex2, clipData1, data2, clipData2, plane >> 1);
+                    _clipDepth--;
                     return;
                 }
                 ClipEdge(plane, vertex2, vertex1, clipVertex1, data2, data1, clipData1);
                 ClipEdge(plane, vertex3, vertex1, clipVertex2, data3, data1, clipData2);
                 ClipFace(clipVertex1, vertex2, vertex3, clipData1, data2, data3, plane >> 1);
                 ClipFace(clipVertex1, vertex3, clipVertex2, clipData1, data3, clipData2, plane >> 1);
+                _clipDepth--;
                 return;
             }
             else
@@ -199,12 +205,14 @@ namespace GarvoVan.apex8
                         ClipEdge(plane, vertex1, vertex2, clipVertex1, data1, data2, clipData1);
                         ClipEdge(plane, vertex1, vertex3, clipVertex2, data1, data3, clipData2);
                         ClipFace(vertex1, clipVertex1, clipVertex2, data1, clipData1, clipData2, plane >> 1);
+                        _clipDepth--;
                         return;
                     }
                     ClipEdge(plane, vertex1, vertex2, clipVertex1, data1, data2, clipData1);
                     ClipEdge(plane, vertex3, vertex2, clipVertex2, data3, data2, clipData2);
                     ClipFace(vertex1, clipVertex1, vertex3, data1, clipData1, data3, plane >> 1);
                     ClipFace(clipVertex1, clipVertex2, vertex3, clipData1, clipData2, data3, plane >> 1);
+                    _clipDepth--;
                     return;
                 }
                 else
@@ -215,9 +223,11 @@ namespace GarvoVan.apex8
                         ClipEdge(plane, vertex2, vertex3, clipVertex2, data2, data3, clipData2);
                         ClipFace(clipVertex1, vertex1, vertex2, clipData1, data1, data2, plane >> 1);
                         ClipFace(clipVertex1, vertex2, clipVertex2, clipData1, data2, clipData2, plane >> 1);
+                        _clipDepth--;
                         return;
                     }
                     ClipFace(vertex1, vertex2, vertex3, data1, data2, data3, plane >> 1);
+                    _clipDepth--;
                     return;
                 }
             }

@@ -59,7 +59,6 @@ namespace GarvoVan.apex8
         {
             worldPosition.SetFromVector(localPosition);
             worldPosition.RotateByQuaternion(parentRotation);
-            worldPosition.RotateByQuaternion(localRotation);
             worldPosition.Add(parentPosition);
             worldRotation.SetFromQuat(localRotation);
             worldRotation.Multiply(parentRotation);

@@ -189,6 +189,7 @@ namespace GarvoVan.apex8
         public void AddToListFront(SceneGraphNode node)
         {
             node.RemoveFromList();
+            node._parent = null;
             if (_nextChild != null)
             {
                 _nextChild._parent = node;
@@ -237,11 +238,10 @@ namespace GarvoVan.apex8
         /// <param name="q">parent's orientation</param>
         public virtual void ProcessNode(Vector3 v, Quaternion q)
         {
-            // Local position is rotated by the owner's rotation and then by this node's own
-            // rotation before the owner's world position is added.
+            // Local position is rotated by the owner's rotation before the owner's world position
+            // is added; the node's own rotation turns only what it holds.
             worldPosition.SetFromVector(localPosition);
             worldPosition.RotateByQuaternion(q);
-            worldPosition.RotateByQuaternion(localRotation);
             worldPosition.Add(v);
             worldRotation.SetFromQuat(localRotation);
             // The world rotation must be complete before the children run, because they receive it
@@ -288,9 +288,10 @@ namespace GarvoVan.apex8
             target.Subtract(direction);
             target.Normalize();
             direction.SetFromVector(target);
-            // Replaces the local rotation outright with the rotation from the current forward axis
-            // to the target direction.
-            localRotation.SetFromVectors(forward, direction);
+            // The rotation from the current forward axis to the target direction is applied on top
+            // of the local rotation.
+            quaternion.SetFromVectors(forward, direction);
+            localRotation.Multiply(quaternion);
         }
 
         /// <summary>

@@ -33,8 +33,7 @@ namespace GarvoVan.apex8
 
         /// <summary>
         /// TMDLoader fills this object's fields. It gets the texture1 size, or 0, 0 when there is
-        /// no texture. An IOException is only printed; _faceCount then stays at whatever the loader
-        /// set (0 on a new object), so the loop below may run zero times.
+        /// no texture. An IOException is printed and passed on to the caller.
         /// </summary>
         public TriMeshData(string path, int faceType, ImagePixelBuffer texture1, ImagePixelBuffer texture2, NormalMapImage normalMap, GradientPalette palette, int flag)
         {
@@ -47,6 +46,7 @@ namespace GarvoVan.apex8
                 catch (IOException)
                 {
                     System.Console.WriteLine("TriMeshData: not able to get 3d-data from .TMD file");
+                    throw;
                 }
             }
             else
@@ -58,6 +58,7 @@ namespace GarvoVan.apex8
                 catch (IOException)
                 {
                     System.Console.WriteLine("TriMeshData: not able to get 3d-data from .TMD file");
+                    throw;
                 }
             }
             // One Material instance is shared by all faces, so a change to it shows on the whole
