@@ -14,7 +14,7 @@ namespace GarvoVan.Tests
             // The same call Part02 makes; TMDLoader gets the texture size to scale UVs to texels.
             var mesh = new TriMeshData("data/objects/apextorus.tmd", 5, new ImagePixelBuffer(256, 256), null, null, null, 1);
 
-            // A failed read is only printed and leaves the mesh empty, so the counts show it was read.
+            // The counts show the file was read.
             Assert.NotEmpty(mesh._faces);
             Assert.Equal(mesh._faceCount, mesh._faces.Length);
             Assert.Equal(mesh._vertexCount, mesh._vertices.Length);

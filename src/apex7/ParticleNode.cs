@@ -74,7 +74,6 @@ namespace GarvoVan.apex7
             _visible = true;
             worldPosition.SetFromVector(localPosition);
             worldPosition.RotateByQuaternion(parentRotation);
-            worldPosition.RotateByQuaternion(localRotation);
             worldPosition.Add(parentPosition);
             worldRotation.SetFromQuat(localRotation);
             worldRotation.Multiply(parentRotation);
