@@ -23,11 +23,11 @@ namespace GarvoVan.apex4
             this._x = this._y = this._z = 0.0F;
         }
         
-        public Vector3(float f, float f1, float f2)
+        public Vector3(float x, float y, float z)
         {
-            this._x = f;
-            this._y = f1;
-            this._z = f2;
+            this._x = x;
+            this._y = y;
+            this._z = z;
         }
         
         /// <summary>
@@ -79,11 +79,11 @@ namespace GarvoVan.apex4
             return ((float)(this._x * other._x + this._y * other._y + this._z * other._z));
         }
         
-        public virtual void Set(float f, float f1, float f2)
+        public virtual void Set(float x, float y, float z)
         {
-            this._x = f;
-            this._y = f1;
-            this._z = f2;
+            this._x = x;
+            this._y = y;
+            this._z = z;
         }
         
         public virtual void SetFromVector(Vector3 other)
