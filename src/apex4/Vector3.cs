@@ -76,7 +76,7 @@ namespace GarvoVan.apex4
         
         public virtual float DotProduct(Vector3 other)
         {
-            return ((float)(this._x * other._x + this._y * other._y + this._z * other._z));
+            return (this._x * other._x + this._y * other._y + this._z * other._z);
         }
         
         public virtual void Set(float x, float y, float z)
