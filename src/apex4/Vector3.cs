@@ -128,11 +128,11 @@ namespace GarvoVan.apex4
             return this;
         }
         
-        public virtual Vector3 Scale(float f)
+        public virtual Vector3 Scale(float factor)
         {
-            this._x *= f;
-            this._y *= f;
-            this._z *= f;
+            this._x *= factor;
+            this._y *= factor;
+            this._z *= factor;
             return this;
         }
         
@@ -144,11 +144,11 @@ namespace GarvoVan.apex4
         {
             // The new x and y are held in locals because the original x, y and z are all still
             // needed to compute z.
-            float f = this._x * matrix.M00 + this._y * matrix.M10 + this._z * matrix.M20;
-            float f1 = this._x * matrix.M01 + this._y * matrix.M11 + this._z * matrix.M21;
+            float x = this._x * matrix.M00 + this._y * matrix.M10 + this._z * matrix.M20;
+            float y = this._x * matrix.M01 + this._y * matrix.M11 + this._z * matrix.M21;
             this._z = this._x * matrix.M02 + this._y * matrix.M12 + this._z * matrix.M22;
-            this._y = f1;
-            this._x = f;
+            this._y = y;
+            this._x = x;
             return this;
         }
         
@@ -158,12 +158,12 @@ namespace GarvoVan.apex4
         /// </summary>
         public virtual Vector3 TransformByMatrix4x4(Matrix44f matrix)
         {
-            float f = this._x * matrix.Elements[0, 0] + this._y * matrix.Elements[1, 0] + this._z * matrix.Elements[2, 0] + matrix.Elements[3, 0];
-            float f1 = this._x * matrix.Elements[0, 1] + this._y * matrix.Elements[1, 1] + this._z * matrix.Elements[2, 1] + matrix.Elements[3, 1];
-            float f2 = this._x * matrix.Elements[0, 2] + this._y * matrix.Elements[1, 2] + this._z * matrix.Elements[2, 2] + matrix.Elements[3, 2];
-            this._x = f;
-            this._y = f1;
-            this._z = f2;
+            float x = this._x * matrix.Elements[0, 0] + this._y * matrix.Elements[1, 0] + this._z * matrix.Elements[2, 0] + matrix.Elements[3, 0];
+            float y = this._x * matrix.Elements[0, 1] + this._y * matrix.Elements[1, 1] + this._z * matrix.Elements[2, 1] + matrix.Elements[3, 1];
+            float z = this._x * matrix.Elements[0, 2] + this._y * matrix.Elements[1, 2] + this._z * matrix.Elements[2, 2] + matrix.Elements[3, 2];
+            this._x = x;
+            this._y = y;
+            this._z = z;
             return this;
         }
         
@@ -181,33 +181,33 @@ namespace GarvoVan.apex4
         
         public virtual Vector3 Normalize()
         {
-            float f = this.Length();
+            float length = this.Length();
             // A zero-length vector stays zero instead of turning into NaN.
-            if ((f == 0.0F))
+            if ((length == 0.0F))
             {
                 this._x = this._y = this._z = 0.0F;
             }
             else
             {
-                this._x /= f;
-                this._y /= f;
-                this._z /= f;
+                this._x /= length;
+                this._y /= length;
+                this._z /= length;
             }
             return this;
         }
         
-        public virtual Vector3 Divide(float f)
+        public virtual Vector3 Divide(float divisor)
         {
             // Dividing by zero yields the zero vector rather than infinities or NaN.
-            if ((f == 0.0F))
+            if ((divisor == 0.0F))
             {
                 this._x = this._y = this._z = 0.0F;
             }
             else
             {
-                this._x /= f;
-                this._y /= f;
-                this._z /= f;
+                this._x /= divisor;
+                this._y /= divisor;
+                this._z /= divisor;
             }
             return this;
         }
@@ -216,11 +216,11 @@ namespace GarvoVan.apex4
         {
             // The first two results are kept in locals because computing z still needs the
             // original x and y.
-            float f = this._y * other._z - this._z * other._y;
-            float f1 = this._z * other._x - this._x * other._z;
+            float x = this._y * other._z - this._z * other._y;
+            float y = this._z * other._x - this._x * other._z;
             this._z = this._x * other._y - this._y * other._x;
-            this._x = f;
-            this._y = f1;
+            this._x = x;
+            this._y = y;
             return this;
         }
         
