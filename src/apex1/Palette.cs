@@ -23,48 +23,48 @@ namespace GarvoVan.apex1
             this._entries = new byte[(this._entryCount * 3)];
             // The masked channels are subtracted before shifting; a negative difference stays
             // negative because >> keeps the sign.
-            float f = ((float)((((color2 & 16711680) - (color1 & 16711680)) >> 16))) / 255.0F;
-            float f1 = ((float)((((color2 & 65280) - (color1 & 65280)) >> 8))) / 255.0F;
-            float f2 = ((float)(((color2 & 255) - (color1 & 255)))) / 255.0F;
-            float f3 = ((float)(((color1 & 16711680) >> 16)));
-            float f4 = ((float)(((color1 & 65280) >> 8)));
-            float f5 = ((float)((color1 & 255)));
+            float redStep = ((float)((((color2 & 16711680) - (color1 & 16711680)) >> 16))) / 255.0F;
+            float greenStep = ((float)((((color2 & 65280) - (color1 & 65280)) >> 8))) / 255.0F;
+            float blueStep = ((float)(((color2 & 255) - (color1 & 255)))) / 255.0F;
+            float red = ((float)(((color1 & 16711680) >> 16)));
+            float green = ((float)(((color1 & 65280) >> 8)));
+            float blue = ((float)((color1 & 255)));
             for (int i = 0; (i < 256); i = (i + 1))
             {
-                this._entries[(i * 3)] = unchecked((byte)((int)(f3)));
-                this._entries[(i * 3 + 1)] = unchecked((byte)((int)(f4)));
-                this._entries[(i * 3 + 2)] = unchecked((byte)((int)(f5)));
-                f3 = (f3 + f);
-                f4 = (f4 + f1);
-                f5 = (f5 + f2);
+                this._entries[(i * 3)] = unchecked((byte)((int)(red)));
+                this._entries[(i * 3 + 1)] = unchecked((byte)((int)(green)));
+                this._entries[(i * 3 + 2)] = unchecked((byte)((int)(blue)));
+                red = (red + redStep);
+                green = (green + greenStep);
+                blue = (blue + blueStep);
             }
         }
         
         /// <summary>
-        /// Gradient from colour i to colour j over k entries, so the last entry reaches j. k must
-        /// be at least 2, since k = 1 divides by zero and gives an infinite step.
+        /// Gradient from color1 to color2 over count entries, so the last entry reaches color2. count
+        /// must be at least 2, since count = 1 divides by zero and gives an infinite step.
         /// </summary>
-        public Palette(int i, int j, int k)
+        public Palette(int color1, int color2, int count)
         {
-            this._entryCount = k;
+            this._entryCount = count;
             this._entries = new byte[(this._entryCount * 3)];
-            float f = 1.0F / (k - 1);
-            float f1 = ((float)((((j & 16711680) - (i & 16711680)) >> 16))) * f;
-            float f2 = ((float)((((j & 65280) - (i & 65280)) >> 8))) * f;
-            float f3 = ((float)(((j & 255) - (i & 255)))) * f;
-            float f4 = ((float)(((i & 16711680) >> 16)));
-            float f5 = ((float)(((i & 65280) >> 8)));
-            float f6 = ((float)((i & 255)));
-            for (int l = 0; (l < k); l = (l + 1))
+            float step = 1.0F / (count - 1);
+            float redStep = ((float)((((color2 & 16711680) - (color1 & 16711680)) >> 16))) * step;
+            float greenStep = ((float)((((color2 & 65280) - (color1 & 65280)) >> 8))) * step;
+            float blueStep = ((float)(((color2 & 255) - (color1 & 255)))) * step;
+            float red = ((float)(((color1 & 16711680) >> 16)));
+            float green = ((float)(((color1 & 65280) >> 8)));
+            float blue = ((float)((color1 & 255)));
+            for (int i = 0; (i < count); i = (i + 1))
             {
                 // Truncation to int drops fractional parts, so entries can land one below the
                 // exact interpolated value.
-                this._entries[(l * 3)] = unchecked((byte)((int)(f4)));
-                this._entries[(l * 3 + 1)] = unchecked((byte)((int)(f5)));
-                this._entries[(l * 3 + 2)] = unchecked((byte)((int)(f6)));
-                f4 = (f4 + f1);
-                f5 = (f5 + f2);
-                f6 = (f6 + f3);
+                this._entries[(i * 3)] = unchecked((byte)((int)(red)));
+                this._entries[(i * 3 + 1)] = unchecked((byte)((int)(green)));
+                this._entries[(i * 3 + 2)] = unchecked((byte)((int)(blue)));
+                red = (red + redStep);
+                green = (green + greenStep);
+                blue = (blue + blueStep);
             }
         }
         
@@ -109,11 +109,11 @@ namespace GarvoVan.apex1
         /// Same search as the three-argument overload, taking packed 0xRRGGBB; bits above 24 are
         /// ignored.
         /// </summary>
-        public virtual byte GetPaletteIndex(int i)
+        public virtual byte GetPaletteIndex(int rgb)
         {
-            byte red = unchecked((byte)(((i & 16711680) >> 16)));
-            byte green = unchecked((byte)(((i & 65280) >> 8)));
-            byte blue = unchecked((byte)((i & 255)));
+            byte red = unchecked((byte)(((rgb & 16711680) >> 16)));
+            byte green = unchecked((byte)(((rgb & 65280) >> 8)));
+            byte blue = unchecked((byte)((rgb & 255)));
             for (int j = 0; (j < this._entryCount); j = (j + 1))
             {
                 if (((red == this._entries[(j * 3)]) 
