@@ -16,10 +16,10 @@ namespace GarvoVan.apex1
 
         private int _height;
         
-        public Texture8(int i, int j)
+        public Texture8(int width, int height)
         {
-            this._width = i;
-            this._height = j;
+            this._width = width;
+            this._height = height;
             this._buffer = new byte[(this._width * this._height)];
         }
         
@@ -68,12 +68,12 @@ namespace GarvoVan.apex1
         }
         
         /// <summary>
-        /// Row-major indexing: the pixel at (i, j) sits at j * width + i, with no bounds check
+        /// Row-major indexing: the pixel at (x, y) sits at y * width + x, with no bounds check
         /// beyond the array's own.
         /// </summary>
-        public virtual byte GetPixel(int i, int j)
+        public virtual byte GetPixel(int x, int y)
         {
-            return this._buffer[(j * this._width + i)];
+            return this._buffer[(y * this._width + x)];
         }
         
         public virtual byte GetPixel16(short x, short y)
