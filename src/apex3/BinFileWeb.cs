@@ -21,9 +21,9 @@ namespace GarvoVan.apex3
         {
         }
         
-        public BinFileWeb(string s)
+        public BinFileWeb(string path)
         {
-            this._stream = new DataInputStream(s);
+            this._stream = new DataInputStream(path);
         }
         
         public DataInputStream GetStream()
