@@ -202,7 +202,7 @@ namespace GarvoVan.apex
             this._worldRotation.Multiply(cameraRot);
             this._worldMatrix.SetIdentity();
             this._worldMatrix.MultiplyByQuaternion(this._worldRotation);
-            this._worldMatrix.SetTranslationVector(this._worldPosition);
+            this._worldMatrix.Translate(this._worldPosition);
             for (int index = this._particleCount - 1; index >= 0; --index)
             {
                 Particle particle = this._particles[index];

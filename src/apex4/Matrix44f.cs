@@ -101,7 +101,7 @@ namespace GarvoVan.apex4
 		/// This composes a translation after the current transform rather than overwriting it; use
 		/// InitTranslation to replace the matrix.
 		/// </summary>
-		public Matrix44f SetTranslation(float x, float y, float z)
+		public Matrix44f Translate(float x, float y, float z)
 		{
 			_tmpMtx.SetIdentity();
 			_tmpMtx.Elements[3, 0] = x;
@@ -111,7 +111,7 @@ namespace GarvoVan.apex4
 			return this;
 		}
 
-		public Matrix44f SetTranslationVector(Vector3 translation)
+		public Matrix44f Translate(Vector3 translation)
 		{
 			_tmpMtx.SetIdentity();
 			_tmpMtx.Elements[3, 0] = translation._x;
@@ -121,7 +121,7 @@ namespace GarvoVan.apex4
 			return this;
 		}
 
-		public Matrix44f SetScale(float x, float y, float z)
+		public Matrix44f Scale(float x, float y, float z)
 		{
 			_tmpMtx.SetIdentity();
 			_tmpMtx.Elements[0, 0] = x;

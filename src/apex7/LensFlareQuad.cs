@@ -102,7 +102,7 @@ namespace GarvoVan.apex7
 			ProjectionMatrix projection = RenderContext._projectionMatrix;
 			projection.SetDimensions(RenderContext.Current.GetWidth(), RenderContext.Current.GetHeight());
 			projection.MultiplyByQuaternion(worldRotation);
-			projection.SetTranslationVector(worldPosition);
+			projection.Translate(worldPosition);
 			projection.ConvertToProjectionMatrix();
 			float centerX = 0f;
 			float centerY = 0f;

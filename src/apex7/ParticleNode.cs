@@ -89,7 +89,7 @@ namespace GarvoVan.apex7
             matrix = RenderContext._projectionMatrix;
             matrix.SetDimensions(RenderContext.Current.GetWidth(), RenderContext.Current.GetHeight());
             matrix.MultiplyByQuaternion(worldRotation);
-            matrix.SetTranslationVector(worldPosition);
+            matrix.Translate(worldPosition);
             matrix.ConvertToProjectionMatrix();
             CameraDirection.SetFromVector(worldPosition);
             worldRotation.GetInverseInto(CameraRotation);

@@ -54,7 +54,7 @@ namespace GarvoVan.apex8
             ProjectionMatrix matrix;
             (matrix = RenderContext._projectionMatrix).SetDimensions(RenderContext.Current.GetWidth(), RenderContext.Current.GetHeight());
             matrix.MultiplyByQuaternion(worldRotation);
-            matrix.SetTranslationVector(worldPosition);
+            matrix.Translate(worldPosition);
             matrix.ConvertToProjectionMatrix();
             _faceArray.Clear();
             _vertexArray.Clear();

@@ -59,7 +59,7 @@ namespace GarvoVan.apex8
             // invalidates every vertex's cached transform.
             matrix.SetDimensions(RenderContext.Current.GetWidth(), RenderContext.Current.GetHeight());
             matrix.MultiplyByQuaternion(worldRotation);
-            matrix.SetTranslationVector(worldPosition);
+            matrix.Translate(worldPosition);
             matrix.ConvertToProjectionMatrix();
             visibility = _boundingBox.TestClipStatus(matrix);
             // A result of 2 skips the node entirely: no environment coordinates and no faces are

@@ -73,7 +73,7 @@ namespace GarvoVan.apex8
             ProjectionMatrix matrix;
             (matrix = RenderContext._projectionMatrix).SetDimensions(RenderContext.Current.GetWidth(), RenderContext.Current.GetHeight());
             matrix.MultiplyByQuaternion(worldRotation);
-            matrix.SetTranslationVector(worldPosition);
+            matrix.Translate(worldPosition);
             matrix.ConvertToProjectionMatrix();
             // Pools are emptied before the cull test, so a culled mesh leaves nothing from the
             // previous frame.

@@ -76,7 +76,7 @@ namespace GarvoVan.apex8
 
         public Matrix44f ConvertToProjectionMatrix()
         {
-            return SetScale(_scaleY, _scaleX, _depthScale);
+            return Scale(_scaleY, _scaleX, _depthScale);
         }
 
         /// <summary>
