@@ -29,7 +29,7 @@ namespace GarvoVan.apex1
             float red = ((float)(((color1 & 16711680) >> 16)));
             float green = ((float)(((color1 & 65280) >> 8)));
             float blue = ((float)((color1 & 255)));
-            for (int i = 0; (i < 256); i = (i + 1))
+            for (int i = 0; (i < this._entryCount); i = (i + 1))
             {
                 this._entries[(i * 3)] = unchecked((byte)((int)(red)));
                 this._entries[(i * 3 + 1)] = unchecked((byte)((int)(green)));
