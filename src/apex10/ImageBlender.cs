@@ -20,7 +20,7 @@ namespace GarvoVan.apex10
 		{
 			// The slot at _elementCount is reused rather than freshly created, so Init* must
 			// overwrite all of its earlier state.
-			if(_elementCount >= _baseCapacity)
+			if(_elementCount >= _capacity)
 				Grow();
 			
 			// The cast assumes each slot was filled by AllocateElement, which always creates a
@@ -34,7 +34,7 @@ namespace GarvoVan.apex10
 		
 		public void AddPalettedImage(PalettedImage palettedImage, int start, int pixelCount, int color, int colorInc, BlendableImage.RenderMode renderMode)
 		{
-			if(_elementCount >= _baseCapacity)
+			if(_elementCount >= _capacity)
 				Grow();
 			
 			BlendableImage img = (BlendableImage)_elements[_elementCount];
@@ -49,7 +49,7 @@ namespace GarvoVan.apex10
 		/// </summary>
 		public void AddBlankImage(int start, int pixelCount, int color, BlendableImage.RenderMode renderMode)
 		{
-			if(_elementCount >= _baseCapacity)
+			if(_elementCount >= _capacity)
 				Grow();
 			
 			BlendableImage img = (BlendableImage)_elements[_elementCount];

@@ -11,7 +11,7 @@ namespace GarvoVan.apex5
 			// Growth is at least 10 slots, so a pool grows in steps of 10 or more.
 			if (expansionSize <= 10) expansionSize = 10;
 			_elementCount = 0;
-			_baseCapacity = capacity;
+			_capacity = capacity;
 			_expansionSize = expansionSize;
 			_elements = new object[capacity];
 			for (int index = 0; index < capacity; index++)
@@ -39,9 +39,9 @@ namespace GarvoVan.apex5
 
 		protected void Grow()
 		{
-			_baseCapacity += _expansionSize;
+			_capacity += _expansionSize;
 			object[] oldElements = _elements;
-			_elements = new object[_baseCapacity];
+			_elements = new object[_capacity];
 			for (int j = 0; j < _elementCount; j++)
 			{
 				_elements[j] = oldElements[j];
@@ -61,7 +61,7 @@ namespace GarvoVan.apex5
 
 		protected int _elementCount;
 
-		protected int _baseCapacity;
+		protected int _capacity;
 
 		protected int _expansionSize;
 

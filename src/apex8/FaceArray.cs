@@ -18,7 +18,7 @@ namespace GarvoVan.apex8
         {
             // Grows when full, then reuses the preallocated Face at _elementCount and overwrites
             // it in place. The normal is copied into the face's own vector, not shared.
-            if (_elementCount >= _baseCapacity)
+            if (_elementCount >= _capacity)
             {
                 Grow();
             }

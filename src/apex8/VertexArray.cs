@@ -21,7 +21,7 @@ public class VertexArray : Array
     /// </summary>
     public Vertex AddVertex(Vector3 qc1)
     {
-        if (_elementCount >= _baseCapacity)
+        if (_elementCount >= _capacity)
         {
             Grow();
         }

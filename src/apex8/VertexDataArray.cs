@@ -19,7 +19,7 @@ namespace GarvoVan.apex8
         /// </summary>
         public VertexData AddVertexData(VertexData vd)
         {
-            if (_elementCount >= _baseCapacity)
+            if (_elementCount >= _capacity)
             {
                 Grow();
             }
