@@ -7,7 +7,7 @@ namespace GarvoVan.Tests
     public class TexturedTriangleRasterizerTests
     {
         [Fact]
-        public void DrawTexturedQuads_AfterANarrowerRasterizerIsMade_ShadesTheWholeSpan()
+        public void DrawShadedTriangle_AfterANarrowerRasterizerIsMade_ShadesTheWholeSpan()
         {
             var target = new TextureImage(64, 16);
             var rasterizer = new TexturedTriangleRasterizer(target);
@@ -19,7 +19,7 @@ namespace GarvoVan.Tests
                 new TexturedColoredVertex { _posX = 0, _posY = 10, _colorR = 200, _colorG = 0, _colorB = 0 },
             };
 
-            rasterizer.DrawTexturedQuads(new TextureImage(256, 256), vertices);
+            rasterizer.DrawShadedTriangle(new TextureImage(256, 256), vertices);
 
             // Half the vertex colour plus half of the black texture.
             Assert.Equal(0x640000, target._buffer[30]);

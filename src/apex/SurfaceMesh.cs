@@ -342,7 +342,7 @@ namespace GarvoVan.apex
 						_triangle[2]._posY = (int)tuple3f3._y;
 						_triangle[2]._u = (int)tuple3f6._x + 128;
 						_triangle[2]._v = (int)tuple3f6._y + 128;
-						Renderer.DrawTexturedTriangles(_texture, _triangle);
+						Renderer.DrawTexturedTriangle(_texture, _triangle);
 					}
 					idx = _slots[idx]._slotFlags;
 				}

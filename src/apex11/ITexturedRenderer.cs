@@ -3,21 +3,21 @@ using GarvoVan.apex12;
 namespace GarvoVan.apex11
 {
 	/// <summary>
-	/// Draws vertex lists with one texture per call.
+	/// Draws one textured triangle per call, given as an array of three vertices.
 	/// </summary>
 	public interface ITexturedRenderer
 	{
 		void Reset();
 
-		void DrawTexturedTriangles(TextureImage texture, TexturedColoredVertex[] vertices);
+		void DrawTexturedTriangle(TextureImage texture, TexturedColoredVertex[] vertices);
 
-		void DrawTexturedQuads(TextureImage texture, TexturedColoredVertex[] vertices);
+		void DrawShadedTriangle(TextureImage texture, TexturedColoredVertex[] vertices);
 
 		/// <summary>
-		/// Only the first count vertices are drawn.
+		/// blendMode picks how the texels are combined with the pixels already there.
 		/// </summary>
-		void DrawTexturedStrip(TextureImage texture, TexturedColoredVertex[] vertices, int count);
+		void DrawBlendedTriangle(TextureImage texture, TexturedColoredVertex[] vertices, int blendMode);
 
-		void DrawTexturedFan(TextureImage texture, TexturedColoredVertex[] vertices);
+		void DrawFlatTriangle(TextureImage texture, TexturedColoredVertex[] vertices);
 	}
 }

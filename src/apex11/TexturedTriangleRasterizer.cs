@@ -237,7 +237,7 @@ namespace GarvoVan.apex11 {
 		/// unclipped path. Any vertex outside sends it through the path that clips rows and
 		/// columns.
 		/// </summary>
-		public void DrawTexturedTriangles(TextureImage texture, TexturedColoredVertex[] vertices) {
+		public void DrawTexturedTriangle(TextureImage texture, TexturedColoredVertex[] vertices) {
 			if (!this.SetupTriangle(vertices, FlagTexture))
 				return;
 			_textureData = texture._buffer;
@@ -469,7 +469,7 @@ namespace GarvoVan.apex11 {
 		/// Texture mapping with per-vertex colour. The colour gradients must be computed, so
 		/// FlagColor is passed to SetupTriangle.
 		/// </summary>
-		public void DrawTexturedQuads(TextureImage texture, TexturedColoredVertex[] vertices) {
+		public void DrawShadedTriangle(TextureImage texture, TexturedColoredVertex[] vertices) {
 			if (!this.SetupTriangle(vertices, FlagTexture | FlagColor))
 				return;
 			_textureData = texture._buffer;
@@ -745,7 +745,7 @@ namespace GarvoVan.apex11 {
 		/// are 1 additive, 2 half transparency, 3 averaging, and 4 every other pixel. Any other
 		/// value draws nothing.
 		/// </summary>
-		public void DrawTexturedStrip(TextureImage texture, TexturedColoredVertex[] vertices, int blendMode) {
+		public void DrawBlendedTriangle(TextureImage texture, TexturedColoredVertex[] vertices, int blendMode) {
 			if (!this.SetupTriangle(vertices, FlagTexture))
 				return;
 			_textureData = texture._buffer;
@@ -1030,7 +1030,7 @@ namespace GarvoVan.apex11 {
 		/// Texture mapping tinted by the average of the three vertex colours. Only FlagTexture is
 		/// set, because per-pixel colour gradients are not needed.
 		/// </summary>
-		public void DrawTexturedFan(TextureImage texture, TexturedColoredVertex[] vertices) {
+		public void DrawFlatTriangle(TextureImage texture, TexturedColoredVertex[] vertices) {
 			if (!this.SetupTriangle(vertices, FlagTexture))
 				return;
 			_textureData = texture._buffer;
