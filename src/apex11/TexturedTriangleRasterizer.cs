@@ -37,7 +37,7 @@ namespace GarvoVan.apex11 {
 		private static float _sv20;
 		private static float _sx21;
 		private static float _su21;
-		private static float _s21;
+		private static float _sv21;
 		private static float _sr10;
 		private static float _sr20;
 		private static float _sr21;
@@ -162,7 +162,7 @@ namespace GarvoVan.apex11 {
 				float divDy21 = 1f / _dy21;
 				_sx21 = (this._vertices[2]._posX - this._vertices[1]._posX) * divDy21;
 				_su21 = (this._vertices[2]._u - this._vertices[1]._u) * divDy21;
-				_s21 = (this._vertices[2]._v - this._vertices[1]._v) * divDy21;
+				_sv21 = (this._vertices[2]._v - this._vertices[1]._v) * divDy21;
 				if ((flags & FlagColor) == FlagColor) {
 					_sr21 = (this._vertices[2]._colorR - this._vertices[1]._colorR) * divDy21;
 					_sg21 = (this._vertices[2]._colorG - this._vertices[1]._colorG) * divDy21;
@@ -276,7 +276,7 @@ namespace GarvoVan.apex11 {
 			_y = i * this._width;
 			for (; i < j; i++) {
 				// Both span ends start at vertex 0's x, so the first row is a single pixel wide.
-				this.RenderTriangleScanline((((int)(u * 256) & 0xFFFF) << 16) + ((int)(v * 256) & 0xFFFF), (int)scanStart, (int)scanEnd);
+				this.RenderTexturedScanline((((int)(u * 256) & 0xFFFF) << 16) + ((int)(v * 256) & 0xFFFF), (int)scanStart, (int)scanEnd);
 				scanStart += scanSpeedStart;
 				scanEnd += scanSpeedEnd;
 				u += uSpeed;
@@ -303,11 +303,11 @@ namespace GarvoVan.apex11 {
 				scanSpeedStart = _sx21;
 				scanSpeedEnd = _sx20;
 				uSpeed = _su21;
-				vSpeed = _s21;
+				vSpeed = _sv21;
 			}
 			_y = j * this._width;
 			for (; j <= k; j++) {
-				this.RenderTriangleScanline((((int)(u * 256) & 0xFFFF) << 16) + ((int)(v * 256) & 0xFFFF), (int)scanStart, (int)scanEnd);
+				this.RenderTexturedScanline((((int)(u * 256) & 0xFFFF) << 16) + ((int)(v * 256) & 0xFFFF), (int)scanStart, (int)scanEnd);
 				scanStart += scanSpeedStart;
 				scanEnd += scanSpeedEnd;
 				u += uSpeed;
@@ -322,7 +322,7 @@ namespace GarvoVan.apex11 {
 		/// The texture is therefore read as 256 texels wide and wraps every 256 in both u and v.
 		/// For example, u 3.5 and v 2.25 pack to 0x03800240, which reads index 0x200 + 3 = 515.
 		/// </summary>
-		private void RenderTriangleScanline(int uv, int x0, int x1) {
+		private void RenderTexturedScanline(int uv, int x0, int x1) {
 			int tempInt = x1 - x0;
 			int scanAddress = _y + x0;
 			int[] texture = _textureData;
@@ -408,7 +408,7 @@ namespace GarvoVan.apex11 {
 				scanSpeedStart = _sx21;
 				scanSpeedEnd = _sx20;
 				uSpeed = _su21;
-				vSpeed = _s21;
+				vSpeed = _sv21;
 			}
 			//scanline clipping
 			if (j < 0) {
@@ -476,7 +476,7 @@ namespace GarvoVan.apex11 {
 			if (vertices[0]._posX >= 0 && vertices[1]._posX >= 0 && vertices[2]._posX >= 0 && vertices[0]._posX < this._width && vertices[1]._posX < this._width && vertices[2]._posX < this._width && vertices[0]._posY >= 0 && vertices[1]._posY >= 0 && vertices[2]._posY >= 0 && vertices[0]._posY < this._height && vertices[1]._posY < this._height && vertices[2]._posY < this._height) {
 				this.RenderShadedTriangle();
 			} else {
-				this.RenderTriangle();
+				this.RenderShadedTriangleClipped();
 			}
 		}
 
@@ -512,7 +512,7 @@ namespace GarvoVan.apex11 {
 			_y = i * this._width;
 			for (; i < j; i++) {
 				int color = (((int)colorR) << 16) + (((int)colorG) << 8) + (int)colorB;
-				this.RenderTriangleScanline((((int)(u * 256) & 0xFFFF) << 16) + ((int)(v * 256) & 0xFFFF), (int)scanStart, (int)scanEnd, color);
+				this.RenderShadedScanline((((int)(u * 256) & 0xFFFF) << 16) + ((int)(v * 256) & 0xFFFF), (int)scanStart, (int)scanEnd, color);
 				scanStart += scanSpeedStart;
 				scanEnd += scanSpeedEnd;
 				u += uSpeed;
@@ -549,7 +549,7 @@ namespace GarvoVan.apex11 {
 				scanSpeedStart = _sx21;
 				scanSpeedEnd = _sx20;
 				uSpeed = _su21;
-				vSpeed = _s21;
+				vSpeed = _sv21;
 				colorSpeedR = _sr21;
 				colorSpeedG = _sg21;
 				colorSpeedB = _sb21;
@@ -557,7 +557,7 @@ namespace GarvoVan.apex11 {
 			_y = j * this._width;
 			for (; j <= k; j++) {
 				int color = (((int)colorR) << 16) + (((int)colorG) << 8) + (int)colorB;
-				this.RenderTriangleScanline((((int)(u * 256) & 0xFFFF) << 16) + ((int)(v * 256) & 0xFFFF), (int)scanStart, (int)scanEnd, color);
+				this.RenderShadedScanline((((int)(u * 256) & 0xFFFF) << 16) + ((int)(v * 256) & 0xFFFF), (int)scanStart, (int)scanEnd, color);
 				scanStart += scanSpeedStart;
 				scanEnd += scanSpeedEnd;
 				u += uSpeed;
@@ -569,23 +569,23 @@ namespace GarvoVan.apex11 {
 			}
 		}
 
-		private void RenderTriangleScanline(int uv, int x0, int x1, int color) {
+		private void RenderShadedScanline(int uv, int x0, int x1, int color) {
 			int tempInt = x1 - x0;
 			int scanAddress = _y + x0;
 			int[] texture = _textureData;
 			int[] backBuffer = this._buffer;
 			int k = 0;
-			int[] fogBuffer = _colorBuffer;
+			int[] colorBuffer = _colorBuffer;
 			for (; tempInt-- >= 0; scanAddress++) {
 				// Output is half the colour plus half the texel. Each half is shifted and masked
 				// to 0x7F per channel so the sum cannot carry into the next channel. For example,
 				// a colour channel of 0xFF and a texel of 0x81 give 0x7F + 0x40 = 0xBF.
-				backBuffer[scanAddress] = ((fogBuffer[k++] + color) >> 1 & 0x7F7F7F) + ((texture[(uv & 0xFF00) + ((uv >> 24) & 0xFF)]) >> 1 & 0x7F7F7F);
+				backBuffer[scanAddress] = ((colorBuffer[k++] + color) >> 1 & 0x7F7F7F) + ((texture[(uv & 0xFF00) + ((uv >> 24) & 0xFF)]) >> 1 & 0x7F7F7F);
 				uv += _uvInc;
 			}
 		}
 
-		private void RenderTriangle() {
+		private void RenderShadedTriangleClipped() {
 			float scanStart = this._vertices[0]._posX;
 			float scanEnd = scanStart;
 			float u = this._vertices[0]._u;
@@ -672,7 +672,7 @@ namespace GarvoVan.apex11 {
 				scanSpeedStart = _sx21;
 				scanSpeedEnd = _sx20;
 				uSpeed = _su21;
-				vSpeed = _s21;
+				vSpeed = _sv21;
 				colorSpeedR = _sr21;
 				colorSpeedG = _sg21;
 				colorSpeedB = _sb21;
@@ -728,15 +728,15 @@ namespace GarvoVan.apex11 {
 			if (count <= 0)
 				return;
 			int scanAddress = _y + x0;
-			int u_v = (((int)(u * 256) & 0xFFFF) << 16) + ((int)(v * 256) & 0xFFFF);
+			int uv = (((int)(u * 256) & 0xFFFF) << 16) + ((int)(v * 256) & 0xFFFF);
 			int[] texture = _textureData;
 			int[] backBuffer = this._buffer;
 			int m = 0;
-			int rgbInt = (((int)r) << 16) + (((int)g) << 8) + (int)b;
-			int[] fogBuffer = _colorBuffer;
+			int color = (((int)r) << 16) + (((int)g) << 8) + (int)b;
+			int[] colorBuffer = _colorBuffer;
 			for (; count-- >= 0; scanAddress++) {
-				backBuffer[scanAddress] = ((fogBuffer[m++] + rgbInt) >> 1 & 0x7F7F7F) + ((texture[(u_v & 0xFF00) + ((u_v >> 24) & 0xFF)]) >> 1 & 0x7F7F7F);
-				u_v += _uvInc;
+				backBuffer[scanAddress] = ((colorBuffer[m++] + color) >> 1 & 0x7F7F7F) + ((texture[(uv & 0xFF00) + ((uv >> 24) & 0xFF)]) >> 1 & 0x7F7F7F);
+				uv += _uvInc;
 			}
 		}
 
@@ -802,7 +802,7 @@ namespace GarvoVan.apex11 {
 				scanSpeedStart = _sx21;
 				scanSpeedEnd = _sx20;
 				uSpeed = _su21;
-				vSpeed = _s21;
+				vSpeed = _sv21;
 			}
 			_y = k * this._width;
 			for (; k <= l; k++) {
@@ -816,7 +816,7 @@ namespace GarvoVan.apex11 {
 		}
 
 		/// <summary>
-		/// Each mode repeats the texel lookup described at RenderTriangleScanline.
+		/// Each mode repeats the texel lookup described at RenderTexturedScanline.
 		/// </summary>
 		private void RenderBlendedScanline(int uv, int x0, int x1, int blendMode) {
 			int tempInt = x1 - x0;
@@ -938,7 +938,7 @@ namespace GarvoVan.apex11 {
 				tempStart = _sx21;
 				tempEnd = _sx20;
 				tempU = _su21;
-				tempV = _s21;
+				tempV = _sv21;
 			}
 			//scanline clipping
 			if (k < 0) {
@@ -1092,7 +1092,7 @@ namespace GarvoVan.apex11 {
 				tempStart = _sx21;
 				tempEnd = _sx20;
 				tempU = _su21;
-				tempV = _s21;
+				tempV = _sv21;
 			}
 			_y = j * this._width;
 			for (; j <= k; j++) {
@@ -1184,7 +1184,7 @@ namespace GarvoVan.apex11 {
 				scanSpeedStart = _sx21;
 				scanSpeedEnd = _sx20;
 				uSpeed = _su21;
-				vSpeed = _s21;
+				vSpeed = _sv21;
 			}
 			//scanline clipping
 			if (j < 0) {
