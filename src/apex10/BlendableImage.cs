@@ -16,36 +16,36 @@ namespace GarvoVan.apex10 {
 		protected ImagePixelBuffer _image;
 		protected int _start;
 		protected int _pixelCount;
-		protected int _color;
-		protected int _colorInc;
+		protected int _uv;
+		protected int _uvInc;
 		protected RenderMode _renderMode;
 		protected int _flatColor;
 
 		public BlendableImage() { }
 
-		public void InitImage(ImagePixelBuffer image, int start, int pixelCount, int color, int colorInc, RenderMode renderMode) {
+		public void InitImage(ImagePixelBuffer image, int start, int pixelCount, int uv, int uvInc, RenderMode renderMode) {
 			_image = image;
 			_palettedImage = null;
 			_start = start;
 			_pixelCount = pixelCount;
-			_color = color;
-			_colorInc = colorInc;
+			_uv = uv;
+			_uvInc = uvInc;
 			_renderMode = renderMode;
 		}
 
-		public void InitPalettedImage(PalettedImage palettedImage, int start, int pixelCount, int color, int colorInc, RenderMode renderMode) {
+		public void InitPalettedImage(PalettedImage palettedImage, int start, int pixelCount, int uv, int uvInc, RenderMode renderMode) {
 			_palettedImage = palettedImage;
 			_image = null;
 			_start = start;
 			_pixelCount = pixelCount;
-			_color = color;
-			_colorInc = colorInc;
+			_uv = uv;
+			_uvInc = uvInc;
 			_renderMode = renderMode;
 		}
 
 		/// <summary>
 		/// Clearing both image references is what makes RenderToBuffer take the flat-colour path.
-		/// The colour stepping fields are left as they were and are not read on that path.
+		/// The texture coordinate fields are left as they were and are not read on that path.
 		/// </summary>
 		public void InitBlankImage(int start, int pixelCount, int color, RenderMode renderMode) {
 			_image = null;
@@ -64,8 +64,8 @@ namespace GarvoVan.apex10 {
 		public void RenderToBuffer(RenderBackBuffer buffer) {
 			int start = _start;
 			int pixelEnd = start + _pixelCount;
-			int uv = _color;
-			int duv = _colorInc;
+			int uv = _uv;
+			int duv = _uvInc;
 
 			ImagePixelBuffer image = _image;
 			PalettedImage palImage = _palettedImage;
@@ -74,11 +74,11 @@ namespace GarvoVan.apex10 {
 				switch(_renderMode) {
 					case RenderMode.Mix:
 						for(; start < pixelEnd; start++) {
-							int j = buffer._imageBuffer[start];
+							int p = buffer._imageBuffer[start];
 							// Half mix: masking with 0xFEFEFEFE clears each channel's low bit, so
 							// every channel halves without borrowing from the channel above. For
 							// example, red 0xFF and 0x01 gives 0x7F + 0x00 = 0x7F.
-							buffer._imageBuffer[start] = (int)(((((long)(uint)flatColor & 4278124286L) >> 1) + (((long)(uint)j & 4278124286L) >> 1)));
+							buffer._imageBuffer[start] = (int)(((((long)(uint)flatColor & 4278124286L) >> 1) + (((long)(uint)p & 4278124286L) >> 1)));
 						}
 						return;
 					case RenderMode.Additive:
@@ -86,13 +86,13 @@ namespace GarvoVan.apex10 {
 						// lands on the next channel's cleared bit.
 						int addingColor = flatColor & 0xfefefe;
 						for(; start < pixelEnd; start++) {
-							int k = (buffer._imageBuffer[start] & 0xfefefe) + addingColor;
-							// l keeps only the carry bits out of blue, green and red. Subtracting
-							// l >> 8 turns each carry into 0xFF across the channel that
+							int sum = (buffer._imageBuffer[start] & 0xfefefe) + addingColor;
+							// carry keeps only the carry bits out of blue, green and red. Subtracting
+							// carry >> 8 turns each carry into 0xFF across the channel that
 							// overflowed, so the OR saturates it at 0xFF. For example, 0xFE + 0x02
 							// = 0x100, which becomes 0xFF.
-							int l = k & 0x1010100;
-							buffer._imageBuffer[start] = (l - (l >> 8)) | k;
+							int carry = sum & 0x1010100;
+							buffer._imageBuffer[start] = (carry - (carry >> 8)) | sum;
 						}
 						return;
 					default:
@@ -115,9 +115,9 @@ namespace GarvoVan.apex10 {
 							return;
 						case RenderMode.Additive:
 							for(; start < pixelEnd; start++) {
-								int math = (buffer._imageBuffer[start] & 0xfefefe) + (image._pixels[(uv & 65280) + (uv >> 24 & 255)] & 0xfefefe);
-								int and = math & 0x1010100;
-								buffer._imageBuffer[start] = (and - (and >> 8)) | math;
+								int sum = (buffer._imageBuffer[start] & 0xfefefe) + (image._pixels[(uv & 65280) + (uv >> 24 & 255)] & 0xfefefe);
+								int carry = sum & 0x1010100;
+								buffer._imageBuffer[start] = (carry - (carry >> 8)) | sum;
 								uv += duv;
 							}
 							return;
@@ -140,9 +140,9 @@ namespace GarvoVan.apex10 {
 							return;
 						case RenderMode.Additive:
 							for(; start < pixelEnd; start++) {
-								int math = (buffer._imageBuffer[start] & 0xfefefe) + (image._pixels[(uv & 16256) + (uv >> 24 & 127)] & 0xfefefe);
-								int and = math & 0x1010100;
-								buffer._imageBuffer[start] = (and - (and >> 8)) | math;
+								int sum = (buffer._imageBuffer[start] & 0xfefefe) + (image._pixels[(uv & 16256) + (uv >> 24 & 127)] & 0xfefefe);
+								int carry = sum & 0x1010100;
+								buffer._imageBuffer[start] = (carry - (carry >> 8)) | sum;
 								uv += duv;
 							}
 							return;
@@ -166,9 +166,9 @@ namespace GarvoVan.apex10 {
 							return;
 						case RenderMode.Additive:
 							for(; start < pixelEnd; start++) {
-								int math = (buffer._imageBuffer[start] & 0xfefefe) + (palImage._palette[palImage._buffer[(uv & 65280) + (uv >> 24 & 255)] & 0xff] & 0xfefefe);
-								int and = math & 0x1010100;
-								buffer._imageBuffer[start] = (and - (and >> 8)) | math;
+								int sum = (buffer._imageBuffer[start] & 0xfefefe) + (palImage._palette[palImage._buffer[(uv & 65280) + (uv >> 24 & 255)] & 0xff] & 0xfefefe);
+								int carry = sum & 0x1010100;
+								buffer._imageBuffer[start] = (carry - (carry >> 8)) | sum;
 								uv += duv;
 							}
 							return;
@@ -188,9 +188,9 @@ namespace GarvoVan.apex10 {
 							return;
 						case RenderMode.Additive:
 							for(; start < pixelEnd; start++) {
-								int math = (buffer._imageBuffer[start] & 0xfefefe) + (palImage._palette[palImage._buffer[(uv & 16256) + (uv >> 24 & 127)] & 0xff] & 0xfefefe);
-								int and = math & 0x1010100;
-								buffer._imageBuffer[start] = (and - (and >> 8)) | math;
+								int sum = (buffer._imageBuffer[start] & 0xfefefe) + (palImage._palette[palImage._buffer[(uv & 16256) + (uv >> 24 & 127)] & 0xff] & 0xfefefe);
+								int carry = sum & 0x1010100;
+								buffer._imageBuffer[start] = (carry - (carry >> 8)) | sum;
 								uv += duv;
 							}
 							return;

@@ -16,7 +16,7 @@ namespace GarvoVan.apex10
 			return new BlendableImage();
 		}
 		
-		public void AddImage(ImagePixelBuffer image, int start, int pixelCount, int color, int colorInc, BlendableImage.RenderMode renderMode)
+		public void AddImage(ImagePixelBuffer image, int start, int pixelCount, int uv, int uvInc, BlendableImage.RenderMode renderMode)
 		{
 			// The slot at _elementCount is reused rather than freshly created, so Init* must
 			// overwrite all of its earlier state.
@@ -29,10 +29,10 @@ namespace GarvoVan.apex10
 			 
 			_elementCount += 1;
 			
-			img.InitImage(image, start, pixelCount, color, colorInc, renderMode);
+			img.InitImage(image, start, pixelCount, uv, uvInc, renderMode);
 		}
 		
-		public void AddPalettedImage(PalettedImage palettedImage, int start, int pixelCount, int color, int colorInc, BlendableImage.RenderMode renderMode)
+		public void AddPalettedImage(PalettedImage palettedImage, int start, int pixelCount, int uv, int uvInc, BlendableImage.RenderMode renderMode)
 		{
 			if(_elementCount >= _baseCapacity)
 				Grow();
@@ -41,7 +41,7 @@ namespace GarvoVan.apex10
 			 
 			_elementCount += 1;
 			
-			img.InitPalettedImage(palettedImage, start, pixelCount, color, colorInc, renderMode);
+			img.InitPalettedImage(palettedImage, start, pixelCount, uv, uvInc, renderMode);
 		}
 		
 		/// <summary>
@@ -59,7 +59,7 @@ namespace GarvoVan.apex10
 			img.InitBlankImage(start, pixelCount, color, renderMode);
 		}
 		
-		public void RenderToBuffer(RenderBackBuffer nb)
+		public void RenderToBuffer(RenderBackBuffer buffer)
 		{
 			if(_elementCount == 0)
 				return;
@@ -70,7 +70,7 @@ namespace GarvoVan.apex10
 			{
 				BlendableImage img = (BlendableImage) _elements[i];
 				
-				img.RenderToBuffer(nb);
+				img.RenderToBuffer(buffer);
 			}
 		}
     
