@@ -10,10 +10,10 @@ namespace GarvoVan.apex10
 			_heightFloat = _height;
 			_buffer = new byte[_width * _height];
 			_palette = new int[256];
-			int[] ai = new int[_width * _height];
+			int[] pixels = new int[_width * _height];
 			// Alpha is kept here, so colours that differ only in alpha get separate entries.
-			image.ReadPixels(ai);
-			CalculatePalette(ai);
+			image.ReadPixels(pixels);
+			CalculatePalette(pixels);
 		}
 
 		public int GetWidth()
@@ -32,38 +32,35 @@ namespace GarvoVan.apex10
 		/// </summary>
 		void CalculatePalette(int[] inputImage)
 		{
-			int i = _width * _height;
-			int j = 0;
-			for(int k = 0; k < i; k++)
+			int pixelCount = _width * _height;
+			int colorCount = 0;
+			for(int pixel = 0; pixel < pixelCount; pixel++)
 			{
-				int l = inputImage[k];
-				bool flag = false;
-				int j1 = 0;
+				int color = inputImage[pixel];
+				bool found = false;
+				int index = 0;
 				do
 				{
 					// Linear search over the colours found so far.
-					if(j1 >= j || flag)
+					if(index >= colorCount || found)
 						break;
-					if(_palette[j1] == l)
+					if(_palette[index] == color)
 					{
-						flag = true;
+						found = true;
 						continue;
 					}
-					j1++;
+					index++;
 				} while(true);
-				byte byte0;
-				if(flag)
+				if(found)
 				{
-					byte0 = (byte)j1;
-					_buffer[k] = byte0;
+					_buffer[pixel] = (byte)index;
 				} else
 				{
 					// A 257th distinct colour indexes past the 256-entry palette and throws
 					// IndexOutOfRangeException.
-					_palette[j] = l;
-					byte0 = (byte)j;
-					_buffer[k] = byte0;
-					j++;
+					_palette[colorCount] = color;
+					_buffer[pixel] = (byte)colorCount;
+					colorCount++;
 				}
 			}
 		}
