@@ -19,10 +19,10 @@ namespace GarvoVan.apex10
 		/// <summary>
 		/// Pixels start as zero, with no image data read.
 		/// </summary>
-		public ImagePixelBuffer(int i, int j)
+		public ImagePixelBuffer(int width, int height)
 		{
-			_width = i;
-			_height = j;
+			_width = width;
+			_height = height;
 			_widthFloat = _width;
 			_heightFloat = _height;
 			_pixels = new int[_width * _height];
@@ -33,9 +33,9 @@ namespace GarvoVan.apex10
 		/// </summary>
 		void ClearAlpha()
 		{
-			int j = _pixels.Length;
+			int length = _pixels.Length;
 
-			for(int i = 0; i < j; i++)
+			for(int i = 0; i < length; i++)
 				_pixels[i] = (_pixels[i] & 0xffffff);
 		}
 		

@@ -20,14 +20,14 @@ namespace GarvoVan.apex10 {
 			_buffer = new int[_width * _height];
 			int[] pixels = new int[_width * _height];
 			image.ReadPixels(pixels);
-			for(int i = 0; i < _height; i++) {
-				int j = i * _width;
-				for(int k = 0; k < _width; k++) {
+			for(int y = 0; y < _height; y++) {
+				int rowOffset = y * _width;
+				for(int x = 0; x < _width; x++) {
 					// Packs the horizontal brightness difference plus the vertical difference
 					// times _width into one int, then negates the sum. For example, if the left
 					// neighbour is 10 brighter and the upper neighbour 2 darker at width 64, the
 					// stored value is -(10 - 2*64) = 118.
-					_buffer[k + j] = -(CalcBrightness(k - 1, i, pixels) - CalcBrightness(k + 1, i, pixels) + (CalcBrightness(k, i - 1, pixels) - CalcBrightness(k, i + 1, pixels)) * _width);
+					_buffer[x + rowOffset] = -(CalcBrightness(x - 1, y, pixels) - CalcBrightness(x + 1, y, pixels) + (CalcBrightness(x, y - 1, pixels) - CalcBrightness(x, y + 1, pixels)) * _width);
 				}
 			}
 		}

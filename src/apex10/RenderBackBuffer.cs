@@ -2,7 +2,7 @@ namespace GarvoVan.apex10
 {
 	public class RenderBackBuffer {
 
-	    public RenderBackBuffer(int x, int y) : this(new ImagePixelBuffer(x, y))
+	    public RenderBackBuffer(int width, int height) : this(new ImagePixelBuffer(width, height))
 	    {
 	    }
 

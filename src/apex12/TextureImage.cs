@@ -37,31 +37,31 @@ namespace GarvoVan.apex12
         
         /// <summary>
         /// Takes over the caller's array without copying it, so later changes to either side are
-        /// seen by both; the array length is not checked against i * j.
+        /// seen by both; the array length is not checked against width * height.
         /// </summary>
-        public TextureImage(int[] ai, int i, int j)
+        public TextureImage(int[] pixels, int width, int height)
         {
             this._width = -1;
             this._height = -1;
-            this._buffer = ai;
-            this._width = i;
-            this._height = j;
+            this._buffer = pixels;
+            this._width = width;
+            this._height = height;
         }
         
-        public TextureImage(int i, int j)
+        public TextureImage(int width, int height)
         {
             this._width = -1;
             this._height = -1;
-            this._buffer = new int[(i * j)];
-            this._width = i;
-            this._height = j;
+            this._buffer = new int[(width * height)];
+            this._width = width;
+            this._height = height;
         }
         
         private int[] GrabPixels(Image image)
         {
-            int i = image.getWidth(null);
-            int j = image.getHeight(null);
-            int[] pixels = new int[(i * j)];
+            int width = image.getWidth(null);
+            int height = image.getHeight(null);
+            int[] pixels = new int[(width * height)];
             image.ReadPixels(pixels);
             return pixels;
         }

@@ -52,14 +52,14 @@ namespace GarvoVan.apex12
             this._colorB = 255.0F;
         }
         
-        public TexturedColoredVertex(float f, float f1, float f2)
+        public TexturedColoredVertex(float x, float y, float z)
         {
             this._colorR = 255.0F;
             this._colorG = 255.0F;
             this._colorB = 255.0F;
-            this._posX = f;
-            this._posY = f1;
-            this._posZ = f2;
+            this._posX = x;
+            this._posY = y;
+            this._posZ = z;
         }
         
         /// <summary>
