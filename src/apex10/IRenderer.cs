@@ -47,9 +47,9 @@ namespace GarvoVan.apex10
 
         void RenderPalettedBumpedBlended(Face face, PalettedImage image, PalettedImage map, NormalMapImage normalMap);
 
-        void RenderBufferShaded(Face face, ImagePixelBuffer image);
+        void RenderBufferPerspective(Face face, ImagePixelBuffer image);
 
-        void RenderPalettedShaded(Face face, PalettedImage image);
+        void RenderPalettedLit(Face face, PalettedImage image);
 
         void RenderBufferLit(Face face, ImagePixelBuffer image);
 

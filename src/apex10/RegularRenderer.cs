@@ -764,7 +764,7 @@ namespace GarvoVan.apex10
         /// Perspective-correct textured fill. U/Z, V/Z and 1/Z are linear in screen space and
         /// interpolated per row. True U and V are recovered by dividing every 16 pixels.
         /// </summary>
-        public void RenderPerspectivePalettedFace(Face face, PalettedImage texture)
+        public void RenderPalettedPerspective(Face face, PalettedImage texture)
         {
             SortVertices(face);
             _dy01 = _v1._projectedY - _v0._projectedY;
@@ -937,10 +937,10 @@ namespace GarvoVan.apex10
         }
 
         /// <summary>
-        /// Perspective-correct fill from a direct-colour image. Despite the name it applies no
-        /// light and has no coverage test.
+        /// Perspective-correct fill from a direct-colour image. It applies no light and has no
+        /// coverage test.
         /// </summary>
-        public void RenderBufferShaded(Face face, ImagePixelBuffer image)
+        public void RenderBufferPerspective(Face face, ImagePixelBuffer image)
         {
             SortVertices(face);
             _dy01 = _v1._projectedY - _v0._projectedY;
@@ -2195,7 +2195,7 @@ namespace GarvoVan.apex10
         /// Perspective texture from a palette, averaged with Gouraud light. It uses both the
         /// per-16-pixel divide and the coverage skip.
         /// </summary>
-        public void RenderPalettedShaded(Face face, PalettedImage texture)
+        public void RenderPalettedLit(Face face, PalettedImage texture)
         {
             SortVertices(face);
             _dy01 = _v1._projectedY - _v0._projectedY;
@@ -2327,7 +2327,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawPalettedShadedSpan(row + (int)leftX, row + (int)rightX, u, v, z, ((int)(red * 255) << 16) + ((int)(green * 255) << 8) + (int)(blue * 255));
+                    DrawPalettedLitSpan(row + (int)leftX, row + (int)rightX, u, v, z, ((int)(red * 255) << 16) + ((int)(green * 255) << 8) + (int)(blue * 255));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -2368,7 +2368,7 @@ namespace GarvoVan.apex10
         /// Combines the coverage skip with perspective blocks. Skips move the packed UV and the
         /// block counter forward by the same number of pixels.
         /// </summary>
-        private void DrawPalettedShadedSpan(int start, int end, float u, float v, float z, int light)
+        private void DrawPalettedLitSpan(int start, int end, float u, float v, float z, int light)
         {
             int remaining = end - start;
             int count = remaining;
@@ -2422,7 +2422,7 @@ namespace GarvoVan.apex10
         }
 
         /// <summary>
-        /// Direct-colour version of RenderPalettedShaded, with perspective texture averaged with
+        /// Direct-colour version of RenderPalettedLit, with perspective texture averaged with
         /// Gouraud light and only uncovered pixels drawn.
         /// </summary>
         public void RenderBufferLit(Face face, ImagePixelBuffer image)

@@ -900,7 +900,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Perspective-correct fill from a paletted image.
         /// </summary>
-        public void DrawPerspectivePalettedTriangle(GarvoVan.apex8.Face face, PalettedImage image)
+        public void RenderPalettedPerspective(GarvoVan.apex8.Face face, PalettedImage image)
         {
             SortVertices(face);
             _dyTop = _v1._projectedY - _v0._projectedY;
@@ -1088,7 +1088,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Perspective-correct fill from a direct-colour image, with no colour applied.
         /// </summary>
-        public void RenderBufferShaded(GarvoVan.apex8.Face face, ImagePixelBuffer image)
+        public void RenderBufferPerspective(GarvoVan.apex8.Face face, ImagePixelBuffer image)
         {
             SortVertices(face);
             _dyTop = _v1._projectedY - _v0._projectedY;
@@ -2357,7 +2357,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Perspective-correct paletted texture averaged with an interpolated vertex colour.
         /// </summary>
-        public void RenderPalettedShaded(GarvoVan.apex8.Face face, PalettedImage image)
+        public void RenderPalettedLit(GarvoVan.apex8.Face face, PalettedImage image)
         {
             SortVertices(face);
             _dyTop = _v1._projectedY - _v0._projectedY;
@@ -2580,7 +2580,7 @@ namespace GarvoVan.apex10
             }
         }
         /// <summary>
-        /// Direct-colour counterpart of RenderPalettedShaded.
+        /// Direct-colour counterpart of RenderPalettedLit.
         /// </summary>
         public void RenderBufferLit(GarvoVan.apex8.Face face, ImagePixelBuffer image)
         {

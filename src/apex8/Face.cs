@@ -153,10 +153,10 @@ public class Face
                 SceneGraph._renderer.RenderBufferFlat(this, _material.GetTexture1());
                 break;
             case 5:
-                // Bit 1 is tested before bit 4, so flags of 5 render shaded, never alpha.
+                // Bit 1 is tested before bit 4, so flags of 5 render in perspective, never alpha.
                 if ((_flags & 1) == 1)
                 {
-                    SceneGraph._renderer.RenderBufferShaded(this, _material.GetTexture1());
+                    SceneGraph._renderer.RenderBufferPerspective(this, _material.GetTexture1());
                 }
                 else if ((_flags & 4) == 4)
                 {
@@ -184,7 +184,7 @@ public class Face
                 _vertexData[2]._v = _vertexData[2]._envV;
                 if ((_flags & 1) == 1)
                 {
-                    SceneGraph._renderer.RenderBufferShaded(this, _material.GetTexture1());
+                    SceneGraph._renderer.RenderBufferPerspective(this, _material.GetTexture1());
                 }
                 else
                 {
