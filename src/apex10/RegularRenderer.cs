@@ -2769,7 +2769,7 @@ namespace GarvoVan.apex10
         /// Writes only where the span buffer is zero, so pixels already covered by an opaque face
         /// are left alone. It does not mark the pixel.
         /// </summary>
-        public void SetPixelIfUnmasked(int x, int y, int color)
+        public void SetPixelIfUnfilled(int x, int y, int color)
         {
             int index = y * _bufferWidth + x;
             if (_jumpBuffer[index] == 0)
@@ -2778,7 +2778,7 @@ namespace GarvoVan.apex10
             }
         }
 
-        public void AddPixelIfUnmasked(int x, int y, int color)
+        public void AddPixelIfUnfilled(int x, int y, int color)
         {
             int index = y * _bufferWidth + x;
             if (_jumpBuffer[index] == 0)
@@ -2789,7 +2789,7 @@ namespace GarvoVan.apex10
             }
         }
 
-        public void AveragePixelIfUnmasked(int x, int y, int color)
+        public void AveragePixelIfUnfilled(int x, int y, int color)
         {
             int index = y * _bufferWidth + x;
             if (_jumpBuffer[index] == 0)
@@ -2803,7 +2803,7 @@ namespace GarvoVan.apex10
         /// </summary>
         public void RenderBufferAlpha(Face face, ImagePixelBuffer image)
         {
-            RenderBlendedDirectFace(face, image, BlendableImage.RenderMode.Additive);
+            RenderBlendedBufferFace(face, image, BlendableImage.RenderMode.Additive);
         }
 
         /// <summary>
@@ -2811,7 +2811,7 @@ namespace GarvoVan.apex10
         /// </summary>
         public void RenderBufferGlow(Face face, ImagePixelBuffer image)
         {
-            RenderBlendedDirectFace(face, image, BlendableImage.RenderMode.Mix);
+            RenderBlendedBufferFace(face, image, BlendableImage.RenderMode.Mix);
         }
 
         /// <summary>
@@ -2819,7 +2819,7 @@ namespace GarvoVan.apex10
         /// _imageBlender for later blending. The span buffer is not marked, so faces drawn
         /// afterwards can still cover these pixels.
         /// </summary>
-        public void RenderBlendedDirectFace(Face face, ImagePixelBuffer image, BlendableImage.RenderMode renderMode)
+        public void RenderBlendedBufferFace(Face face, ImagePixelBuffer image, BlendableImage.RenderMode renderMode)
         {
             SortVertices(face);
             _dy01 = _v1._projectedY - _v0._projectedY;
@@ -2979,7 +2979,7 @@ namespace GarvoVan.apex10
         }
 
         /// <summary>
-        /// Palette version of RenderBlendedDirectFace. Runs go to the blender's palette path.
+        /// Palette version of RenderBlendedBufferFace. Runs go to the blender's palette path.
         /// </summary>
         public void RenderBlendedPalettedFace(Face face, PalettedImage texture, BlendableImage.RenderMode renderMode)
         {

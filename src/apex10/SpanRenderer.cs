@@ -2923,7 +2923,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// 50/50 per-channel average with the 24-bit mask; alpha ends at zero.
         /// </summary>
-        public void BlendPixel(int x, int y, int color)
+        public void AveragePixel(int x, int y, int color)
         {
             int index = y * _bufferWidth + x;
             _imagePixels[index] = ((_imagePixels[index] & 16711422) >> 1) + ((color & 16711422) >> 1);
@@ -2956,7 +2956,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Average, applied only to uncovered pixels.
         /// </summary>
-        public void BlendPixelIfUnfilled(int x, int y, int color)
+        public void AveragePixelIfUnfilled(int x, int y, int color)
         {
             int index = y * _bufferWidth + x;
             if (_spanBuffer[index] == 0)
@@ -2969,20 +2969,20 @@ namespace GarvoVan.apex10
         /// </summary>
         public void RenderBufferAlpha(GarvoVan.apex8.Face face, ImagePixelBuffer image)
         {
-            DrawBlendedImageTriangle(face, image, BlendableImage.RenderMode.Additive);
+            RenderBlendedBufferFace(face, image, BlendableImage.RenderMode.Additive);
         }
         /// <summary>
         /// The Glow variant uses Mix mode.
         /// </summary>
         public void RenderBufferGlow(GarvoVan.apex8.Face face, ImagePixelBuffer image)
         {
-            DrawBlendedImageTriangle(face, image, BlendableImage.RenderMode.Mix);
+            RenderBlendedBufferFace(face, image, BlendableImage.RenderMode.Mix);
         }
         /// <summary>
         /// Same edge walk as the opaque methods, but each row's uncovered runs go to _imageBlender
         /// in the given mode.
         /// </summary>
-        public void DrawBlendedImageTriangle(GarvoVan.apex8.Face face, ImagePixelBuffer image, BlendableImage.RenderMode renderMode)
+        public void RenderBlendedBufferFace(GarvoVan.apex8.Face face, ImagePixelBuffer image, BlendableImage.RenderMode renderMode)
         {
             SortVertices(face);
             _dyTop = _v1._projectedY - _v0._projectedY;
@@ -3125,16 +3125,16 @@ namespace GarvoVan.apex10
         }
         public void RenderPalettedAlpha(GarvoVan.apex8.Face face, PalettedImage image)
         {
-            DrawBlendedPalettedTriangle(face, image, BlendableImage.RenderMode.Additive);
+            RenderBlendedPalettedFace(face, image, BlendableImage.RenderMode.Additive);
         }
         public void RenderPalettedGlow(GarvoVan.apex8.Face face, PalettedImage image)
         {
-            DrawBlendedPalettedTriangle(face, image, BlendableImage.RenderMode.Mix);
+            RenderBlendedPalettedFace(face, image, BlendableImage.RenderMode.Mix);
         }
         /// <summary>
-        /// Paletted counterpart of DrawBlendedImageTriangle.
+        /// Paletted counterpart of RenderBlendedBufferFace.
         /// </summary>
-        public void DrawBlendedPalettedTriangle(GarvoVan.apex8.Face face, PalettedImage image, BlendableImage.RenderMode renderMode)
+        public void RenderBlendedPalettedFace(GarvoVan.apex8.Face face, PalettedImage image, BlendableImage.RenderMode renderMode)
         {
             SortVertices(face);
             _dyTop = _v1._projectedY - _v0._projectedY;
