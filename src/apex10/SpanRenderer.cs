@@ -574,11 +574,10 @@ namespace GarvoVan.apex10
             _invDelta = 1.0f / _spanWidth;
             _spanDu = (_splitU - _vd1._u) * _invDelta;
             _spanDv = (_splitV - _vd1._v) * _invDelta;
-            float zero = 0.0f;
             float green;
-            float blue = zero;
-            green = zero;
-            float red = zero;
+            float blue = 0.0f;
+            green = 0.0f;
+            float red = 0.0f;
             // _invDelta is reused here to convert colour differences, given in 0..1, into 0..255
             // units per pixel.
             _invDelta = 255.0f / _spanWidth;
@@ -778,11 +777,10 @@ namespace GarvoVan.apex10
             _invDelta = 1.0f / _spanWidth;
             _spanDu = (_splitU - _vd1._u) * _invDelta;
             _spanDv = (_splitV - _vd1._v) * _invDelta;
-            float zero = 0.0f;
             float green;
-            float blue = zero;
-            green = zero;
-            float red = zero;
+            float blue = 0.0f;
+            green = 0.0f;
+            float red = 0.0f;
             _invDelta = 255.0f / _spanWidth;
             float redStep = (_splitR - _vd1._lightColor._x) * _invDelta;
             float greenStep = (_splitG - _vd1._lightColor._y) * _invDelta;
@@ -2249,11 +2247,10 @@ namespace GarvoVan.apex10
             {
                 _spanWidth++;
             }
-            float zero = 0.0f;
             float green;
-            float blue = zero;
-            green = zero;
-            float red = zero;
+            float blue = 0.0f;
+            green = 0.0f;
+            float red = 0.0f;
             // Converts colour differences into 0..255 units per pixel for the table below.
             _invDelta = 255.0f / _spanWidth;
             float redStep = (_splitR - _vd1._lightColor._x) * _invDelta;
@@ -2429,11 +2426,10 @@ namespace GarvoVan.apex10
             _spanDu16 = _spanDu * 16.0f;
             _spanDv16 = _spanDv * 16.0f;
             _spanDz16 = _spanDz * 16.0f;
-            float zero = 0.0f;
             float green;
-            float blue = zero;
-            green = zero;
-            float red = zero;
+            float blue = 0.0f;
+            green = 0.0f;
+            float red = 0.0f;
             _invDelta = 255.0f / _spanWidth;
             float redStep = (_splitR - _vd1._lightColor._x) * _invDelta;
             float greenStep = (_splitG - _vd1._lightColor._y) * _invDelta;
@@ -2654,11 +2650,10 @@ namespace GarvoVan.apex10
             _spanDu16 = _spanDu * 16.0f;
             _spanDv16 = _spanDv * 16.0f;
             _spanDz16 = _spanDz * 16.0f;
-            float zero = 0.0f;
             float green;
-            float blue = zero;
-            green = zero;
-            float red = zero;
+            float blue = 0.0f;
+            green = 0.0f;
+            float red = 0.0f;
             _invDelta = 255.0f / _spanWidth;
             float redStep = (_splitR - _vd1._lightColor._x) * _invDelta;
             float greenStep = (_splitG - _vd1._lightColor._y) * _invDelta;
