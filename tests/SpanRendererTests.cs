@@ -46,7 +46,7 @@ namespace GarvoVan.Tests
         private static int[] Draw(bool regular, bool paletted, bool additive, bool covered)
         {
             var backBuffer = new RenderBackBuffer(64, 16);
-            backBuffer.AllocateJumpBuffer();
+            backBuffer.AllocateSpanBuffer();
             // Texel column c is green 2c, which both blend modes keep apart over black.
             var image = new ImagePixelBuffer(256, 256);
             var palettedImage = (PalettedImage)FormatterServices.GetUninitializedObject(typeof(PalettedImage));

@@ -61,7 +61,7 @@ namespace GarvoVan.Tests
         public DemoStage()
         {
             TestData.UseRepoRoot();
-            BackBuffer.AllocateJumpBuffer();
+            BackBuffer.AllocateSpanBuffer();
             Renderer = new SpanRenderer(BackBuffer, 1000, 1000);
             SceneGraph = new SceneGraph(0, 0, 400, 225, Projection, Renderer);
             Context = new DemoContext(BackBuffer);

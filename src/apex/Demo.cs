@@ -19,7 +19,7 @@ public class Demo
         _font = new Font();
         _stringWriter = new StringWriter(_backBuffer._imageBuffer, _font._fontPixels, _screenWidth, _screenHeight);
         _projection = new ProjectionInfo(5f, 1024f, 1.047198f);
-        _backBuffer.AllocateJumpBuffer();
+        _backBuffer.AllocateSpanBuffer();
         _renderer = new SpanRenderer(_backBuffer, 1000, 1000);
         _sceneGraph = new SceneGraph(0, 0, _screenWidth, _screenHeight, _projection, _renderer);
         _demoContext = new DemoContext(_backBuffer);

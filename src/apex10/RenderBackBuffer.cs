@@ -64,7 +64,7 @@ namespace GarvoVan.apex10
 	    /// <summary>
 	    /// Holds one int per pixel, zero-filled, and replaces any earlier span buffer.
 	    /// </summary>
-	    public void AllocateJumpBuffer()
+	    public void AllocateSpanBuffer()
 	    {
 	        _spanBuffer = new int[_imagePixelBuffer._width * _imagePixelBuffer._height];
 	    }
