@@ -862,7 +862,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawPerspectivePalettedSpan(row + (int)leftX, row + (int)rightX, u, v, z);
+                    DrawPalettedPerspectiveSpan(row + (int)leftX, row + (int)rightX, u, v, z);
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -894,7 +894,7 @@ namespace GarvoVan.apex10
         /// Does one divide pair per 16 pixels and steps U and V linearly inside the block.
         /// blockLeft starts at -1 so the first pixel sets up a block.
         /// </summary>
-        private void DrawPerspectivePalettedSpan(int start, int end, float u, float v, float z)
+        private void DrawPalettedPerspectiveSpan(int start, int end, float u, float v, float z)
         {
             int count = end - start;
             int blockLeft = -1;
@@ -1034,7 +1034,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawPerspectiveBufferSpan(row + (int)leftX, row + (int)rightX, u, v, z);
+                    DrawBufferPerspectiveSpan(row + (int)leftX, row + (int)rightX, u, v, z);
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -1062,7 +1062,7 @@ namespace GarvoVan.apex10
             }
         }
 
-        private void DrawPerspectiveBufferSpan(int start, int end, float u, float v, float z)
+        private void DrawBufferPerspectiveSpan(int start, int end, float u, float v, float z)
         {
             int count = end - start;
             int blockLeft = -1;

@@ -464,7 +464,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawImageSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535));
+                    DrawBufferSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -491,7 +491,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Direct-colour version of DrawPalettedSpan.
         /// </summary>
-        private void DrawImageSpan(int start, int end, int uv)
+        private void DrawBufferSpan(int start, int end, int uv)
         {
             int remaining = end - start;
             while (remaining > 0)
@@ -646,7 +646,7 @@ namespace GarvoVan.apex10
                     // Left-edge colour packed as 0xRRGGBB. Each _lightColor component is expected in
                     // 0..1, so multiplying by 255 gives one byte. The u and v start values here
                     // are scaled by 255, not 256.
-                    DrawShadedImageSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 255.0f)) << 16) + ((int)((v * 255.0f)) & 65535), ((int)((edgeR * 255.0f)) << 16) + ((int)((edgeG * 255.0f)) << 8) + (int)((edgeB * 255.0f)));
+                    DrawBufferBlendedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 255.0f)) << 16) + ((int)((v * 255.0f)) & 65535), ((int)((edgeR * 255.0f)) << 16) + ((int)((edgeG * 255.0f)) << 8) + (int)((edgeB * 255.0f)));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -683,7 +683,7 @@ namespace GarvoVan.apex10
         /// Averages each texel with the interpolated colour; the colour comes from the shade table
         /// plus the row's edge colour.
         /// </summary>
-        private void DrawShadedImageSpan(int start, int end, int uv, int color)
+        private void DrawBufferBlendedSpan(int start, int end, int uv, int color)
         {
             int remaining = end - start;
             int length = remaining;
@@ -835,7 +835,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawShadedPalettedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 255.0f)) << 16) + ((int)((v * 255.0f)) & 65535), ((int)((edgeR * 255.0f)) << 16) + ((int)((edgeG * 255.0f)) << 8) + (int)((edgeB * 255.0f)));
+                    DrawPalettedBlendedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 255.0f)) << 16) + ((int)((v * 255.0f)) & 65535), ((int)((edgeR * 255.0f)) << 16) + ((int)((edgeG * 255.0f)) << 8) + (int)((edgeB * 255.0f)));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -869,9 +869,9 @@ namespace GarvoVan.apex10
             }
         }
         /// <summary>
-        /// Palette-lookup version of DrawShadedImageSpan.
+        /// Palette-lookup version of DrawBufferBlendedSpan.
         /// </summary>
-        private void DrawShadedPalettedSpan(int start, int end, int uv, int color)
+        private void DrawPalettedBlendedSpan(int start, int end, int uv, int color)
         {
             int remaining = end - start;
             int length = remaining;
@@ -994,7 +994,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawPerspectivePalettedSpan(row + (int)(leftX), row + (int)(rightX), uz, vz, rz);
+                    DrawPalettedPerspectiveSpan(row + (int)(leftX), row + (int)(rightX), uz, vz, rz);
                     leftX += leftXStep;
                     rightX += rightXStep;
                     uz += uzStep;
@@ -1024,7 +1024,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Perspective span: exact u and v every stretch, with linear steps in between.
         /// </summary>
-        private void DrawPerspectivePalettedSpan(int start, int end, float uzStart, float vzStart, float rzStart)
+        private void DrawPalettedPerspectiveSpan(int start, int end, float uzStart, float vzStart, float rzStart)
         {
             int remaining = end - start;
             int length = remaining;
@@ -1176,7 +1176,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawPerspectiveImageSpan(row + (int)(leftX), row + (int)(rightX), uz, vz, rz);
+                    DrawBufferPerspectiveSpan(row + (int)(leftX), row + (int)(rightX), uz, vz, rz);
                     leftX += leftXStep;
                     rightX += rightXStep;
                     uz += uzStep;
@@ -1204,9 +1204,9 @@ namespace GarvoVan.apex10
             }
         }
         /// <summary>
-        /// Direct-colour version of DrawPerspectivePalettedSpan.
+        /// Direct-colour version of DrawPalettedPerspectiveSpan.
         /// </summary>
-        private void DrawPerspectiveImageSpan(int start, int end, float uzStart, float vzStart, float rzStart)
+        private void DrawBufferPerspectiveSpan(int start, int end, float uzStart, float vzStart, float rzStart)
         {
             int remaining = end - start;
             int length = remaining;
@@ -1350,7 +1350,7 @@ namespace GarvoVan.apex10
                 while (row < rowEnd)
                 {
                     // Both coordinate pairs are packed the same way, each scaled by 256.
-                    DrawMappedImageSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
+                    DrawBufferMappedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -1383,7 +1383,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Both coordinates step together, and both advance over skipped pixels.
         /// </summary>
-        private void DrawMappedImageSpan(int start, int end, int uv, int envUv)
+        private void DrawBufferMappedSpan(int start, int end, int uv, int envUv)
         {
             int remaining = end - start;
             while (remaining > 0)
@@ -1508,7 +1508,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawMappedPalettedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
+                    DrawPalettedMappedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -1541,7 +1541,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Palette lookups for both images before averaging.
         /// </summary>
-        private void DrawMappedPalettedSpan(int start, int end, int uv, int envUv)
+        private void DrawPalettedMappedSpan(int start, int end, int uv, int envUv)
         {
             int remaining = end - start;
             while (remaining > 0)
@@ -1663,7 +1663,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawBumpedImageSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
+                    DrawBufferBumpedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -1696,7 +1696,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Bumped lookup; the bump map is indexed by the surface coordinates.
         /// </summary>
-        private void DrawBumpedImageSpan(int start, int end, int uv, int envUv)
+        private void DrawBufferBumpedSpan(int start, int end, int uv, int envUv)
         {
             int remaining = end - start;
             while (remaining > 0)
@@ -1821,7 +1821,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawBumpedPalettedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
+                    DrawPalettedBumpedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -1854,7 +1854,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Paletted bumped lookup.
         /// </summary>
-        private void DrawBumpedPalettedSpan(int start, int end, int uv, int envUv)
+        private void DrawPalettedBumpedSpan(int start, int end, int uv, int envUv)
         {
             int remaining = end - start;
             while (remaining > 0)
@@ -1871,7 +1871,7 @@ namespace GarvoVan.apex10
                 {
                     _spanBuffer[start] = remaining;
                     int bump = _bumpMap[(uv & 65280) + ((uv >> 24) & 255)];
-                    // As in DrawBumpedImageSpan, but the displaced index selects a palette entry.
+                    // As in DrawBufferBumpedSpan, but the displaced index selects a palette entry.
                     _imagePixels[start++] = _palette[_texture[((envUv & 65280) + ((envUv >> 24) & 255) + bump) & 65535] & 255];
                     uv += _uvInc;
                     envUv += _envUvInc;
@@ -1975,7 +1975,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawBumpedBlendedImageSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
+                    DrawBufferBumpedBlendedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -2008,7 +2008,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Three lookups per pixel: bump offset, displaced environment texel and surface texel.
         /// </summary>
-        private void DrawBumpedBlendedImageSpan(int start, int end, int uv, int envUv)
+        private void DrawBufferBumpedBlendedSpan(int start, int end, int uv, int envUv)
         {
             int remaining = end - start;
             while (remaining > 0)
@@ -2135,7 +2135,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawBumpedBlendedPalettedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
+                    DrawPalettedBumpedBlendedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -2168,7 +2168,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Paletted bumped environment span averaged with the surface.
         /// </summary>
-        private void DrawBumpedBlendedPalettedSpan(int start, int end, int uv, int envUv)
+        private void DrawPalettedBumpedBlendedSpan(int start, int end, int uv, int envUv)
         {
             int remaining = end - start;
             while (remaining > 0)
@@ -2299,7 +2299,7 @@ namespace GarvoVan.apex10
                 {
                     // The left-edge colour is packed per row; the table adds the change across the
                     // row.
-                    DrawShadedSolidSpan(row + (int)(leftX), row + (int)(rightX), ((int)((edgeR * 255.0f)) << 16) + ((int)((edgeG * 255.0f)) << 8) + (int)((edgeB * 255.0f)));
+                    DrawSolidBlendedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((edgeR * 255.0f)) << 16) + ((int)((edgeG * 255.0f)) << 8) + (int)((edgeB * 255.0f)));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     edgeR += rStep;
@@ -2329,7 +2329,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Writes the table offset plus edge colour straight into the pixel, with no averaging.
         /// </summary>
-        private void DrawShadedSolidSpan(int start, int end, int color)
+        private void DrawSolidBlendedSpan(int start, int end, int color)
         {
             int remaining = end - start;
             int length = remaining;
@@ -2486,7 +2486,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawLitPalettedSpan(row + (int)(leftX), row + (int)(rightX), uz, vz, rz, ((int)((edgeR * 255.0f)) << 16) + ((int)((edgeG * 255.0f)) << 8) + (int)((edgeB * 255.0f)));
+                    DrawPalettedLitSpan(row + (int)(leftX), row + (int)(rightX), uz, vz, rz, ((int)((edgeR * 255.0f)) << 16) + ((int)((edgeG * 255.0f)) << 8) + (int)((edgeB * 255.0f)));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     uz += uzStep;
@@ -2525,7 +2525,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Perspective span that also averages in the shade-table colour.
         /// </summary>
-        private void DrawLitPalettedSpan(int start, int end, float uzStart, float vzStart, float rzStart, int color)
+        private void DrawPalettedLitSpan(int start, int end, float uzStart, float vzStart, float rzStart, int color)
         {
             int remaining = end - start;
             int length = remaining;
@@ -2709,7 +2709,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawLitImageSpan(row + (int)(leftX), row + (int)(rightX), uz, vz, rz, ((int)((edgeR * 255.0f)) << 16) + ((int)((edgeG * 255.0f)) << 8) + (int)((edgeB * 255.0f)));
+                    DrawBufferLitSpan(row + (int)(leftX), row + (int)(rightX), uz, vz, rz, ((int)((edgeR * 255.0f)) << 16) + ((int)((edgeG * 255.0f)) << 8) + (int)((edgeB * 255.0f)));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     uz += uzStep;
@@ -2746,9 +2746,9 @@ namespace GarvoVan.apex10
             }
         }
         /// <summary>
-        /// Direct-colour counterpart of DrawLitPalettedSpan.
+        /// Direct-colour counterpart of DrawPalettedLitSpan.
         /// </summary>
-        private void DrawLitImageSpan(int start, int end, float uzStart, float vzStart, float rzStart, int color)
+        private void DrawBufferLitSpan(int start, int end, float uzStart, float vzStart, float rzStart, int color)
         {
             int remaining = end - start;
             int length = remaining;
@@ -2789,7 +2789,7 @@ namespace GarvoVan.apex10
                     _spanBuffer[start] = remaining;
                     shade = _shadeSpan[length - remaining] + color;
                     texel = _pixels[((uv & 65280) + (uv >> 24)) & 65535];
-                    // Same 24-bit average as DrawLitPalettedSpan. The colour comes from the shade
+                    // Same 24-bit average as DrawPalettedLitSpan. The colour comes from the shade
                     // table, which is linear in screen space, while the texture is
                     // perspective-corrected.
                     _imagePixels[start++] = ((texel & 16711422) >> 1) + ((shade & 16711422) >> 1);
@@ -3028,7 +3028,7 @@ namespace GarvoVan.apex10
             int rowEnd = _v1._projectedY * _bufferWidth;
             int lastRow = _v2._projectedY * _bufferWidth;
             _blendImage = image;
-            // Stored in statics for AddImageSpan, which runs once per row.
+            // Stored in statics for QueueBlendedSpan, which runs once per row.
             _renderMode = renderMode;
             float rightX;
             float leftX = rightX = _v0._projectedX;
@@ -3053,7 +3053,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    AddImageSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535));
+                    QueueBlendedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -3083,7 +3083,7 @@ namespace GarvoVan.apex10
         /// call, and _spanBuffer is left untouched, so blended surfaces hide nothing drawn after
         /// them.
         /// </summary>
-        private void AddImageSpan(int start, int end, int uv)
+        private void QueueBlendedSpan(int start, int end, int uv)
         {
             int remaining = end - start;
             while (remaining > 0)
@@ -3204,7 +3204,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    AddPalettedImageSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535));
+                    QueueBlendedPalettedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -3229,7 +3229,7 @@ namespace GarvoVan.apex10
                 }
             }
         }
-        private void AddPalettedImageSpan(int start, int end, int uv)
+        private void QueueBlendedPalettedSpan(int start, int end, int uv)
         {
             int remaining = end - start;
             while (remaining > 0)
@@ -3249,7 +3249,7 @@ namespace GarvoVan.apex10
                         remaining--;
                     }
                     run -= remaining;
-                    // Same run hand-off as AddImageSpan, using the paletted image.
+                    // Same run hand-off as QueueBlendedSpan, using the paletted image.
                     _imageBlender.AddPalettedImage(_blendPalettedImage, start - run - 1, run, uv, _uvInc, _renderMode);
                     uv += run * _uvInc;
                     start--;
