@@ -10,7 +10,7 @@ namespace GarvoVan.apex10
 
         private int[] _imagePixels;
 
-        private int[] _jumpBuffer;
+        private int[] _spanBuffer;
         private int[] _spanLight;
 
         protected ImageBlender _imageBlender;
@@ -73,7 +73,7 @@ namespace GarvoVan.apex10
             _renderTarget = backbuffer;
             _bufferWidth = backbuffer._imagePixelBuffer._width;
             _imagePixels = backbuffer._imageBuffer;
-            _jumpBuffer = backbuffer._spanBuffer;
+            _spanBuffer = backbuffer._spanBuffer;
             // Per-column light offsets for the current face. A span wider than the buffer width
             // would run past the end of this table.
             _spanLight = new int[_bufferWidth];
@@ -1235,7 +1235,7 @@ namespace GarvoVan.apex10
                 // A covered pixel's value jumps over the whole run it marks. Both texture
                 // coordinates advance by the same number of pixels so they stay aligned with the
                 // screen.
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     uv += _uvInc * skip;
@@ -1247,7 +1247,7 @@ namespace GarvoVan.apex10
                 {
                     // Records how many pixels are left in this span from here to its end. A later
                     // face reaching this pixel skips that many pixels.
-                    _jumpBuffer[start] = remaining;
+                    _spanBuffer[start] = remaining;
                     int texel = _texturePixels[(uv & 65280) + ((uv >> 24) & 255)];
                     int envTexel = _envPixels[(envUv & 65280) + ((envUv >> 24) & 255)];
                     // 16711422 is 0xFEFEFE. Each RGB channel is halved without carry and the two
@@ -1394,7 +1394,7 @@ namespace GarvoVan.apex10
             int remaining = end - start;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     uv += _uvInc * skip;
@@ -1404,7 +1404,7 @@ namespace GarvoVan.apex10
                 }
                 else
                 {
-                    _jumpBuffer[start] = remaining;
+                    _spanBuffer[start] = remaining;
                     int texel = _palette[_texture[(uv & 65280) + ((uv >> 24) & 255)] & 255];
                     int envTexel = _envPalette[_envTexture[(envUv & 65280) + ((envUv >> 24) & 255)] & 255];
                     _imagePixels[start++] = ((envTexel & 16711422) >> 1) + ((texel & 16711422) >> 1);
@@ -1551,7 +1551,7 @@ namespace GarvoVan.apex10
             int remaining = end - start;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     uv += _uvInc * skip;
@@ -1561,7 +1561,7 @@ namespace GarvoVan.apex10
                 }
                 else
                 {
-                    _jumpBuffer[start] = remaining;
+                    _spanBuffer[start] = remaining;
                     // The bump value is used as a raw offset added to the texel index.
                     int bumpOffset = _bumpMap[(uv & 65280) + ((uv >> 24) & 255)];
                     // The offset index is masked to 0..65535, so displaced lookups wrap inside a
@@ -1706,7 +1706,7 @@ namespace GarvoVan.apex10
             int remaining = end - start;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     uv += _uvInc * skip;
@@ -1716,7 +1716,7 @@ namespace GarvoVan.apex10
                 }
                 else
                 {
-                    _jumpBuffer[start] = remaining;
+                    _spanBuffer[start] = remaining;
                     int bumpOffset = _bumpMap[(uv & 65280) + ((uv >> 24) & 255)];
                     _imagePixels[start++] = _palette[_texture[(envUv & 65280) + ((envUv >> 24) & 255) + bumpOffset & 65535] & 255];
                     uv += _uvInc;
@@ -1858,7 +1858,7 @@ namespace GarvoVan.apex10
             int remaining = end - start;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     uv += _uvInc * skip;
@@ -1868,7 +1868,7 @@ namespace GarvoVan.apex10
                 }
                 else
                 {
-                    _jumpBuffer[start] = remaining;
+                    _spanBuffer[start] = remaining;
                     int bumpOffset = _bumpMap[(uv & 65280) + ((uv >> 24) & 255)];
                     // The environment sample is displaced by the bump value. The base texel below
                     // is read at the undisplaced U/V.
@@ -2017,7 +2017,7 @@ namespace GarvoVan.apex10
             int remaining = end - start;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     uv += _uvInc * skip;
@@ -2027,7 +2027,7 @@ namespace GarvoVan.apex10
                 }
                 else
                 {
-                    _jumpBuffer[start] = remaining;
+                    _spanBuffer[start] = remaining;
                     int bumpOffset = _bumpMap[(uv & 65280) + ((uv >> 24) & 255)];
                     int envTexel = _envPalette[_envTexture[(envUv & 65280) + ((envUv >> 24) & 255) + bumpOffset & 65535] & 255];
                     int texel = _palette[_texture[(uv & 65280) + ((uv >> 24) & 255)] & 255];
@@ -2176,7 +2176,7 @@ namespace GarvoVan.apex10
             int count = remaining;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     remaining -= skip;
@@ -2184,7 +2184,7 @@ namespace GarvoVan.apex10
                 }
                 else
                 {
-                    _jumpBuffer[start] = remaining;
+                    _spanBuffer[start] = remaining;
                     _imagePixels[start++] = _spanLight[count - remaining] + light;
                     remaining--;
                 }
@@ -2377,7 +2377,7 @@ namespace GarvoVan.apex10
             int uvStep = 0;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     // After a skip the packed UV keeps stepping linearly. If the skip takes
@@ -2410,7 +2410,7 @@ namespace GarvoVan.apex10
                         uv = (int)(startV * 256) + ((int)(startU * 256) << 16);
                         uvStep = (int)((endV - startV) * 16) + ((int)((endU - startU) * 16) << 16);
                     }
-                    _jumpBuffer[start] = remaining;
+                    _spanBuffer[start] = remaining;
                     int lit = _spanLight[count - remaining] + light;
                     int texel = _palette[_texture[(uv & 65280) + (uv >> 24) & 65535] & 255];
                     _imagePixels[start++] = ((texel & 16711422) >> 1) + ((lit & 16711422) >> 1);
@@ -2601,7 +2601,7 @@ namespace GarvoVan.apex10
             int uvStep = 0;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     uv += uvStep * skip;
@@ -2629,7 +2629,7 @@ namespace GarvoVan.apex10
                         uv = (int)(startV * 256) + ((int)(startU * 256) << 16);
                         uvStep = (int)((endV - startV) * 16) + ((int)((endU - startU) * 16) << 16);
                     }
-                    _jumpBuffer[start] = remaining;
+                    _spanBuffer[start] = remaining;
                     int lit = _spanLight[count - remaining] + light;
                     int texel = _texturePixels[(uv & 65280) + (uv >> 24) & 65535];
                     _imagePixels[start++] = ((texel & 16711422) >> 1) + ((lit & 16711422) >> 1);
@@ -2673,7 +2673,7 @@ namespace GarvoVan.apex10
             int rowEnd = _v1._projectedY * _bufferWidth;
             int lastRow = _v2._projectedY * _bufferWidth;
             // Packs _v0's light channels, each scaled by 255, into 0xRRGGBB.
-            int v0lighting = ((int)(_vd0._lightColor._x * 255) << 16) + ((int)(_vd0._lightColor._y * 255) << 8) + (int)(_vd0._lightColor._z * 255);
+            int color = ((int)(_vd0._lightColor._x * 255) << 16) + ((int)(_vd0._lightColor._y * 255) << 8) + (int)(_vd0._lightColor._z * 255);
             float rightX;
             float leftX = rightX = _v0._projectedX;
             float leftXStep, rightXStep;
@@ -2691,7 +2691,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawSolidSpan(row + (int)leftX, row + (int)rightX, v0lighting);
+                    DrawSolidSpan(row + (int)leftX, row + (int)rightX, color);
                     leftX += leftXStep;
                     rightX += rightXStep;
                     row += _bufferWidth;
@@ -2719,7 +2719,7 @@ namespace GarvoVan.apex10
             int remaining = end - start;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     remaining -= skip;
@@ -2727,7 +2727,7 @@ namespace GarvoVan.apex10
                 }
                 else
                 {
-                    _jumpBuffer[start] = remaining;
+                    _spanBuffer[start] = remaining;
                     _imagePixels[start++] = color;
                     remaining--;
                 }
@@ -2772,7 +2772,7 @@ namespace GarvoVan.apex10
         public void SetPixelIfUnfilled(int x, int y, int color)
         {
             int index = y * _bufferWidth + x;
-            if (_jumpBuffer[index] == 0)
+            if (_spanBuffer[index] == 0)
             {
                 _imagePixels[y * _bufferWidth + x] = color;
             }
@@ -2781,7 +2781,7 @@ namespace GarvoVan.apex10
         public void AddPixelIfUnfilled(int x, int y, int color)
         {
             int index = y * _bufferWidth + x;
-            if (_jumpBuffer[index] == 0)
+            if (_spanBuffer[index] == 0)
             {
                 int sum = (_imagePixels[index] & 16711422) + (color & 16711422);
                 color = sum & 16843008;
@@ -2792,7 +2792,7 @@ namespace GarvoVan.apex10
         public void AveragePixelIfUnfilled(int x, int y, int color)
         {
             int index = y * _bufferWidth + x;
-            if (_jumpBuffer[index] == 0)
+            if (_spanBuffer[index] == 0)
             {
                 _imagePixels[index] = ((_imagePixels[index] & 16711422) >> 1) + ((color & 16711422) >> 1);
             }
@@ -2931,7 +2931,7 @@ namespace GarvoVan.apex10
             int remaining = end - start;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     uv += _uvInc * skip;
@@ -2943,7 +2943,7 @@ namespace GarvoVan.apex10
                     int length = remaining;
                     // The post-increment runs once more on the test that ends the loop, so start
                     // ends one past the run.
-                    while (_jumpBuffer[start++] == 0 && remaining > 0)
+                    while (_spanBuffer[start++] == 0 && remaining > 0)
                     {
                         remaining--;
                     }
@@ -3089,7 +3089,7 @@ namespace GarvoVan.apex10
             int remaining = end - start;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     uv += _uvInc * skip;
@@ -3099,7 +3099,7 @@ namespace GarvoVan.apex10
                 else
                 {
                     int length = remaining;
-                    while (_jumpBuffer[start++] == 0 && remaining > 0)
+                    while (_spanBuffer[start++] == 0 && remaining > 0)
                     {
                         remaining--;
                     }
