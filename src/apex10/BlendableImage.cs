@@ -1,6 +1,4 @@
 using System;
-using GarvoVan.apex11;
-using GarvoVan.apex5;
 
 namespace GarvoVan.apex10 {
 

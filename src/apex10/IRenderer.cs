@@ -1,4 +1,3 @@
-using GarvoVan.apex5;
 using GarvoVan.apex8;
 
 namespace GarvoVan.apex10

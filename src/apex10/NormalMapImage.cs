@@ -1,5 +1,3 @@
-using GarvoVan.apex12;
-
 namespace GarvoVan.apex10 {
 	/// <summary>
 	/// Height-gradient data built from pixel brightness. Width and height must be powers of two

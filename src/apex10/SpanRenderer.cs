@@ -1,17 +1,3 @@
-using System.Collections.Concurrent;
-using System.Drawing.Imaging;
-using System.Drawing.Printing;
-using GarvoVan.apex12;
-using GarvoVan.apex4;
-using GarvoVan.apex11;
-using GarvoVan.apex6;
-using GarvoVan.apex3;
-using GarvoVan.apex5;
-using GarvoVan.apex10;
-using GarvoVan.apex8;
-using GarvoVan.apex7;
-using System.Windows.Forms;
-
 namespace GarvoVan.apex10
 {
     /// <summary>
