@@ -4,7 +4,7 @@ namespace GarvoVan.apex11 {
 	using System;
 
 	/// <summary>
-	/// Renderer.
+	/// Draws textured triangles straight into the pixel buffer of a target image.
 	/// </summary>
 	public class TexturedTriangleRasterizer : ITexturedRenderer {
 		/// <summary>
@@ -323,11 +323,11 @@ namespace GarvoVan.apex11 {
 		/// For example, u 3.5 and v 2.25 pack to 0x03800240, which reads index 0x200 + 3 = 515.
 		/// </summary>
 		private void RenderTexturedScanline(int uv, int x0, int x1) {
-			int tempInt = x1 - x0;
+			int count = x1 - x0;
 			int scanAddress = _y + x0;
 			int[] texture = _textureData;
 			int[] backBuffer = this._buffer;
-			for (; tempInt-- >= 0; scanAddress++) {
+			for (; count-- >= 0; scanAddress++) {
 				backBuffer[scanAddress] = texture[(uv & 0xFF00) + ((uv >> 24) & 0xFF)];
 				uv += _uvInc;
 			}
@@ -570,13 +570,13 @@ namespace GarvoVan.apex11 {
 		}
 
 		private void RenderShadedScanline(int uv, int x0, int x1, int color) {
-			int tempInt = x1 - x0;
+			int count = x1 - x0;
 			int scanAddress = _y + x0;
 			int[] texture = _textureData;
 			int[] backBuffer = this._buffer;
 			int k = 0;
 			int[] colorBuffer = _colorBuffer;
-			for (; tempInt-- >= 0; scanAddress++) {
+			for (; count-- >= 0; scanAddress++) {
 				// Output is half the colour plus half the texel. Each half is shifted and masked
 				// to 0x7F per channel so the sum cannot carry into the next channel. For example,
 				// a colour channel of 0xFF and a texel of 0x81 give 0x7F + 0x40 = 0xBF.
@@ -819,13 +819,13 @@ namespace GarvoVan.apex11 {
 		/// Each mode repeats the texel lookup described at RenderTexturedScanline.
 		/// </summary>
 		private void RenderBlendedScanline(int uv, int x0, int x1, int blendMode) {
-			int tempInt = x1 - x0;
+			int count = x1 - x0;
 			int scanAddress = _y + x0;
 			int[] texture = _textureData;
 			int[] backBuffer = this._buffer;
 			if (blendMode == 1) {
 				// Additive
-				for (; tempInt-- >= 0; scanAddress++) {
+				for (; count-- >= 0; scanAddress++) {
 					// The lowest bit of each channel is cleared so each channel has room to carry
 					// into the bit above it. Bits 8, 16 and 24 then show which channels went past
 					// 0xFF.
@@ -841,7 +841,7 @@ namespace GarvoVan.apex11 {
 			}
 			if (blendMode == 2) {
 				// 50% transparency
-				for (; tempInt-- >= 0; scanAddress++) {
+				for (; count-- >= 0; scanAddress++) {
 					// The low bit of each channel is cleared before halving, so no bit shifts into
 					// the channel below. Two halves added together cannot go past 0xFF.
 					int halfDestination = (backBuffer[scanAddress] & 0xfefefe) >> 1;
@@ -853,7 +853,7 @@ namespace GarvoVan.apex11 {
 				return;
 			}
 			if (blendMode == 3) {
-				for (; tempInt-- >= 0; scanAddress++) {
+				for (; count-- >= 0; scanAddress++) {
 					int destination = backBuffer[scanAddress];
 					int source = texture[(uv & 0xFF00) + ((uv >> 24) & 0xFF)];
 					// Combines source and destination byte by byte in one 32-bit expression, using
@@ -868,7 +868,7 @@ namespace GarvoVan.apex11 {
 				// Writes only every second pixel. The texture position steps by two pixels each
 				// time, so the texels stay where a full span would place them.
 				int doubleUvInc = _uvInc + _uvInc;
-				for (; tempInt >= 0; tempInt -= 2) {
+				for (; count >= 0; count -= 2) {
 					backBuffer[scanAddress] = texture[(uv & 0xFF00) + ((uv >> 24) & 0xFF)];
 					uv += doubleUvInc;
 					scanAddress += 2;
