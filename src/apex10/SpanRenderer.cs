@@ -12,7 +12,7 @@ namespace GarvoVan.apex10
 		private int _bufferWidth;
 		private int[] _imagePixels;
 		private int[] _spanBuffer;
-		private int[] _shadeSpan;
+		private int[] _spanLight;
 		protected ImageBlender _imageBlender;
 		/// <summary>
 		/// All triangle set-up state is static and shared by every SpanRenderer instance. Only one
@@ -103,7 +103,7 @@ namespace GarvoVan.apex10
 		public static int DefaultBlendStep = 1;
         /// <summary>
         /// The back buffer's pixel and coverage arrays are taken once by reference, and this
-        /// renderer always writes into those same arrays. _shadeSpan holds one entry per pixel of a
+        /// renderer always writes into those same arrays. _spanLight holds one entry per pixel of a
         /// row.
         /// </summary>
         public SpanRenderer(RenderBackBuffer backbuffer, int baseCount, int expansionSize)
@@ -112,7 +112,7 @@ namespace GarvoVan.apex10
             _bufferWidth = backbuffer._imagePixelBuffer._width;
             _imagePixels = backbuffer._imageBuffer;
             _spanBuffer = backbuffer._spanBuffer;
-            _shadeSpan = new int[_bufferWidth];
+            _spanLight = new int[_bufferWidth];
             if (_imageBlender == null)
             {
                 _imageBlender = new ImageBlender(baseCount, expansionSize);
@@ -585,7 +585,7 @@ namespace GarvoVan.apex10
                 // is linear, so negative offsets work as long as every channel of offset plus edge
                 // colour ends in 0..255; a channel outside that range spills into its neighbour.
                 // The (int) casts truncate toward zero.
-                _shadeSpan[index] = ((int)red << 16) + ((int)green << 8) + (int)blue;
+                _spanLight[index] = ((int)red << 16) + ((int)green << 8) + (int)blue;
                 red += redStep;
                 green += greenStep;
                 blue += blueStep;
@@ -688,7 +688,7 @@ namespace GarvoVan.apex10
                     // The shade index is derived from the pixel's position in the span (length -
                     // remaining), so skipped pixels need no bookkeeping for it. Only uv has to be
                     // advanced over them.
-                    int shade = _shadeSpan[length - remaining] + color;
+                    int shade = _spanLight[length - remaining] + color;
                     int texel = _pixels[(uv & 65280) + ((uv >> 24) & 255)];
                     // Averages texel and shade channel by channel. The mask 0xFEFEFEFE clears each
                     // byte's low bit so the shift cannot move it into the byte below. The long
@@ -778,7 +778,7 @@ namespace GarvoVan.apex10
             }
             for (int index = 0; index < count; index++)
             {
-                _shadeSpan[index] = ((int)red << 16) + ((int)green << 8) + (int)blue;
+                _spanLight[index] = ((int)red << 16) + ((int)green << 8) + (int)blue;
                 red += redStep;
                 green += greenStep;
                 blue += blueStep;
@@ -873,7 +873,7 @@ namespace GarvoVan.apex10
                 else
                 {
                     _spanBuffer[start] = remaining;
-                    int shade = _shadeSpan[length - remaining] + color;
+                    int shade = _spanLight[length - remaining] + color;
                     int texel = _palette[_texture[(uv & 65280) + ((uv >> 24) & 255)] & 255];
                     _imagePixels[start++] = (int)((((texel & 4278124286L) >> 1) + ((shade & 4278124286L) >> 1)));
                     uv += _uvInc;
@@ -2249,7 +2249,7 @@ namespace GarvoVan.apex10
             }
             for (int index = 0; index < count; index++)
             {
-                _shadeSpan[index] = ((int)red << 16) + ((int)green << 8) + (int)blue;
+                _spanLight[index] = ((int)red << 16) + ((int)green << 8) + (int)blue;
                 red += redStep;
                 green += greenStep;
                 blue += blueStep;
@@ -2332,7 +2332,7 @@ namespace GarvoVan.apex10
                     _spanBuffer[start] = remaining;
                     // The colour is the table offset for this position plus the left-edge colour;
                     // skipping needs no other update.
-                    _imagePixels[start++] = _shadeSpan[length - remaining] + color;
+                    _imagePixels[start++] = _spanLight[length - remaining] + color;
                     remaining--;
                 }
             }
@@ -2427,7 +2427,7 @@ namespace GarvoVan.apex10
             }
             for (int index = 0; index < count; index++)
             {
-                _shadeSpan[index] = ((int)red << 16) + ((int)green << 8) + (int)blue;
+                _spanLight[index] = ((int)red << 16) + ((int)green << 8) + (int)blue;
                 red += redStep;
                 green += greenStep;
                 blue += blueStep;
@@ -2550,7 +2550,7 @@ namespace GarvoVan.apex10
                         uvStep = (int)(((vB - vA) * 16.0f)) + ((int)(((uB - uA) * 16.0f)) << 16);
                     }
                     _spanBuffer[start] = remaining;
-                    shade = _shadeSpan[length - remaining] + color;
+                    shade = _spanLight[length - remaining] + color;
                     texel = _palette[_texture[((uv & 65280) + (uv >> 24)) & 65535] & 255];
                     // Averaged with the 24-bit mask, so alpha ends at zero here, unlike the
                     // 0xFEFEFEFE average in the affine shaded spans.
@@ -2651,7 +2651,7 @@ namespace GarvoVan.apex10
             }
             for (int index = 0; index < count; index++)
             {
-                _shadeSpan[index] = ((int)red << 16) + ((int)green << 8) + (int)blue;
+                _spanLight[index] = ((int)red << 16) + ((int)green << 8) + (int)blue;
                 red += redStep;
                 green += greenStep;
                 blue += blueStep;
@@ -2773,7 +2773,7 @@ namespace GarvoVan.apex10
                         uvStep = (int)(((vB - vA) * 16.0f)) + ((int)(((uB - uA) * 16.0f)) << 16);
                     }
                     _spanBuffer[start] = remaining;
-                    shade = _shadeSpan[length - remaining] + color;
+                    shade = _spanLight[length - remaining] + color;
                     texel = _pixels[((uv & 65280) + (uv >> 24)) & 65535];
                     // Same 24-bit average as DrawPalettedLitSpan. The colour comes from the shade
                     // table, which is linear in screen space, while the texture is
