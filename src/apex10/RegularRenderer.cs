@@ -10,7 +10,7 @@ namespace GarvoVan.apex10
 
         private int[] _imagePixels;
 
-        private int[] _jumpBuffer;
+        private int[] _spanBuffer;
         private int[] _spanLight;
 
         protected ImageBlender _imageBlender;
@@ -73,7 +73,7 @@ namespace GarvoVan.apex10
             _renderTarget = backbuffer;
             _bufferWidth = backbuffer._imagePixelBuffer._width;
             _imagePixels = backbuffer._imageBuffer;
-            _jumpBuffer = backbuffer._spanBuffer;
+            _spanBuffer = backbuffer._spanBuffer;
             // Per-column light offsets for the current face. A span wider than the buffer width
             // would run past the end of this table.
             _spanLight = new int[_bufferWidth];
@@ -764,7 +764,7 @@ namespace GarvoVan.apex10
         /// Perspective-correct textured fill. U/Z, V/Z and 1/Z are linear in screen space and
         /// interpolated per row. True U and V are recovered by dividing every 16 pixels.
         /// </summary>
-        public void RenderPerspectivePalettedFace(Face face, PalettedImage texture)
+        public void RenderPalettedPerspective(Face face, PalettedImage texture)
         {
             SortVertices(face);
             _dy01 = _v1._projectedY - _v0._projectedY;
@@ -862,7 +862,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawPerspectivePalettedSpan(row + (int)leftX, row + (int)rightX, u, v, z);
+                    DrawPalettedPerspectiveSpan(row + (int)leftX, row + (int)rightX, u, v, z);
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -894,7 +894,7 @@ namespace GarvoVan.apex10
         /// Does one divide pair per 16 pixels and steps U and V linearly inside the block.
         /// blockLeft starts at -1 so the first pixel sets up a block.
         /// </summary>
-        private void DrawPerspectivePalettedSpan(int start, int end, float u, float v, float z)
+        private void DrawPalettedPerspectiveSpan(int start, int end, float u, float v, float z)
         {
             int count = end - start;
             int blockLeft = -1;
@@ -937,10 +937,10 @@ namespace GarvoVan.apex10
         }
 
         /// <summary>
-        /// Perspective-correct fill from a direct-colour image. Despite the name it applies no
-        /// light and has no coverage test.
+        /// Perspective-correct fill from a direct-colour image. It applies no light and has no
+        /// coverage test.
         /// </summary>
-        public void RenderBufferShaded(Face face, ImagePixelBuffer image)
+        public void RenderBufferPerspective(Face face, ImagePixelBuffer image)
         {
             SortVertices(face);
             _dy01 = _v1._projectedY - _v0._projectedY;
@@ -1034,7 +1034,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawPerspectiveBufferSpan(row + (int)leftX, row + (int)rightX, u, v, z);
+                    DrawBufferPerspectiveSpan(row + (int)leftX, row + (int)rightX, u, v, z);
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -1062,7 +1062,7 @@ namespace GarvoVan.apex10
             }
         }
 
-        private void DrawPerspectiveBufferSpan(int start, int end, float u, float v, float z)
+        private void DrawBufferPerspectiveSpan(int start, int end, float u, float v, float z)
         {
             int count = end - start;
             int blockLeft = -1;
@@ -1235,7 +1235,7 @@ namespace GarvoVan.apex10
                 // A covered pixel's value jumps over the whole run it marks. Both texture
                 // coordinates advance by the same number of pixels so they stay aligned with the
                 // screen.
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     uv += _uvInc * skip;
@@ -1247,7 +1247,7 @@ namespace GarvoVan.apex10
                 {
                     // Records how many pixels are left in this span from here to its end. A later
                     // face reaching this pixel skips that many pixels.
-                    _jumpBuffer[start] = remaining;
+                    _spanBuffer[start] = remaining;
                     int texel = _texturePixels[(uv & 65280) + ((uv >> 24) & 255)];
                     int envTexel = _envPixels[(envUv & 65280) + ((envUv >> 24) & 255)];
                     // 16711422 is 0xFEFEFE. Each RGB channel is halved without carry and the two
@@ -1394,7 +1394,7 @@ namespace GarvoVan.apex10
             int remaining = end - start;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     uv += _uvInc * skip;
@@ -1404,7 +1404,7 @@ namespace GarvoVan.apex10
                 }
                 else
                 {
-                    _jumpBuffer[start] = remaining;
+                    _spanBuffer[start] = remaining;
                     int texel = _palette[_texture[(uv & 65280) + ((uv >> 24) & 255)] & 255];
                     int envTexel = _envPalette[_envTexture[(envUv & 65280) + ((envUv >> 24) & 255)] & 255];
                     _imagePixels[start++] = ((envTexel & 16711422) >> 1) + ((texel & 16711422) >> 1);
@@ -1551,7 +1551,7 @@ namespace GarvoVan.apex10
             int remaining = end - start;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     uv += _uvInc * skip;
@@ -1561,7 +1561,7 @@ namespace GarvoVan.apex10
                 }
                 else
                 {
-                    _jumpBuffer[start] = remaining;
+                    _spanBuffer[start] = remaining;
                     // The bump value is used as a raw offset added to the texel index.
                     int bumpOffset = _bumpMap[(uv & 65280) + ((uv >> 24) & 255)];
                     // The offset index is masked to 0..65535, so displaced lookups wrap inside a
@@ -1706,7 +1706,7 @@ namespace GarvoVan.apex10
             int remaining = end - start;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     uv += _uvInc * skip;
@@ -1716,7 +1716,7 @@ namespace GarvoVan.apex10
                 }
                 else
                 {
-                    _jumpBuffer[start] = remaining;
+                    _spanBuffer[start] = remaining;
                     int bumpOffset = _bumpMap[(uv & 65280) + ((uv >> 24) & 255)];
                     _imagePixels[start++] = _palette[_texture[(envUv & 65280) + ((envUv >> 24) & 255) + bumpOffset & 65535] & 255];
                     uv += _uvInc;
@@ -1858,7 +1858,7 @@ namespace GarvoVan.apex10
             int remaining = end - start;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     uv += _uvInc * skip;
@@ -1868,7 +1868,7 @@ namespace GarvoVan.apex10
                 }
                 else
                 {
-                    _jumpBuffer[start] = remaining;
+                    _spanBuffer[start] = remaining;
                     int bumpOffset = _bumpMap[(uv & 65280) + ((uv >> 24) & 255)];
                     // The environment sample is displaced by the bump value. The base texel below
                     // is read at the undisplaced U/V.
@@ -2017,7 +2017,7 @@ namespace GarvoVan.apex10
             int remaining = end - start;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     uv += _uvInc * skip;
@@ -2027,7 +2027,7 @@ namespace GarvoVan.apex10
                 }
                 else
                 {
-                    _jumpBuffer[start] = remaining;
+                    _spanBuffer[start] = remaining;
                     int bumpOffset = _bumpMap[(uv & 65280) + ((uv >> 24) & 255)];
                     int envTexel = _envPalette[_envTexture[(envUv & 65280) + ((envUv >> 24) & 255) + bumpOffset & 65535] & 255];
                     int texel = _palette[_texture[(uv & 65280) + ((uv >> 24) & 255)] & 255];
@@ -2176,7 +2176,7 @@ namespace GarvoVan.apex10
             int count = remaining;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     remaining -= skip;
@@ -2184,7 +2184,7 @@ namespace GarvoVan.apex10
                 }
                 else
                 {
-                    _jumpBuffer[start] = remaining;
+                    _spanBuffer[start] = remaining;
                     _imagePixels[start++] = _spanLight[count - remaining] + light;
                     remaining--;
                 }
@@ -2195,7 +2195,7 @@ namespace GarvoVan.apex10
         /// Perspective texture from a palette, averaged with Gouraud light. It uses both the
         /// per-16-pixel divide and the coverage skip.
         /// </summary>
-        public void RenderPalettedShaded(Face face, PalettedImage texture)
+        public void RenderPalettedLit(Face face, PalettedImage texture)
         {
             SortVertices(face);
             _dy01 = _v1._projectedY - _v0._projectedY;
@@ -2327,7 +2327,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawPalettedShadedSpan(row + (int)leftX, row + (int)rightX, u, v, z, ((int)(red * 255) << 16) + ((int)(green * 255) << 8) + (int)(blue * 255));
+                    DrawPalettedLitSpan(row + (int)leftX, row + (int)rightX, u, v, z, ((int)(red * 255) << 16) + ((int)(green * 255) << 8) + (int)(blue * 255));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -2368,7 +2368,7 @@ namespace GarvoVan.apex10
         /// Combines the coverage skip with perspective blocks. Skips move the packed UV and the
         /// block counter forward by the same number of pixels.
         /// </summary>
-        private void DrawPalettedShadedSpan(int start, int end, float u, float v, float z, int light)
+        private void DrawPalettedLitSpan(int start, int end, float u, float v, float z, int light)
         {
             int remaining = end - start;
             int count = remaining;
@@ -2377,7 +2377,7 @@ namespace GarvoVan.apex10
             int uvStep = 0;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     // After a skip the packed UV keeps stepping linearly. If the skip takes
@@ -2410,7 +2410,7 @@ namespace GarvoVan.apex10
                         uv = (int)(startV * 256) + ((int)(startU * 256) << 16);
                         uvStep = (int)((endV - startV) * 16) + ((int)((endU - startU) * 16) << 16);
                     }
-                    _jumpBuffer[start] = remaining;
+                    _spanBuffer[start] = remaining;
                     int lit = _spanLight[count - remaining] + light;
                     int texel = _palette[_texture[(uv & 65280) + (uv >> 24) & 65535] & 255];
                     _imagePixels[start++] = ((texel & 16711422) >> 1) + ((lit & 16711422) >> 1);
@@ -2422,7 +2422,7 @@ namespace GarvoVan.apex10
         }
 
         /// <summary>
-        /// Direct-colour version of RenderPalettedShaded, with perspective texture averaged with
+        /// Direct-colour version of RenderPalettedLit, with perspective texture averaged with
         /// Gouraud light and only uncovered pixels drawn.
         /// </summary>
         public void RenderBufferLit(Face face, ImagePixelBuffer image)
@@ -2601,7 +2601,7 @@ namespace GarvoVan.apex10
             int uvStep = 0;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     uv += uvStep * skip;
@@ -2629,7 +2629,7 @@ namespace GarvoVan.apex10
                         uv = (int)(startV * 256) + ((int)(startU * 256) << 16);
                         uvStep = (int)((endV - startV) * 16) + ((int)((endU - startU) * 16) << 16);
                     }
-                    _jumpBuffer[start] = remaining;
+                    _spanBuffer[start] = remaining;
                     int lit = _spanLight[count - remaining] + light;
                     int texel = _texturePixels[(uv & 65280) + (uv >> 24) & 65535];
                     _imagePixels[start++] = ((texel & 16711422) >> 1) + ((lit & 16711422) >> 1);
@@ -2673,7 +2673,7 @@ namespace GarvoVan.apex10
             int rowEnd = _v1._projectedY * _bufferWidth;
             int lastRow = _v2._projectedY * _bufferWidth;
             // Packs _v0's light channels, each scaled by 255, into 0xRRGGBB.
-            int v0lighting = ((int)(_vd0._lightColor._x * 255) << 16) + ((int)(_vd0._lightColor._y * 255) << 8) + (int)(_vd0._lightColor._z * 255);
+            int color = ((int)(_vd0._lightColor._x * 255) << 16) + ((int)(_vd0._lightColor._y * 255) << 8) + (int)(_vd0._lightColor._z * 255);
             float rightX;
             float leftX = rightX = _v0._projectedX;
             float leftXStep, rightXStep;
@@ -2691,7 +2691,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawSolidSpan(row + (int)leftX, row + (int)rightX, v0lighting);
+                    DrawSolidSpan(row + (int)leftX, row + (int)rightX, color);
                     leftX += leftXStep;
                     rightX += rightXStep;
                     row += _bufferWidth;
@@ -2719,7 +2719,7 @@ namespace GarvoVan.apex10
             int remaining = end - start;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     remaining -= skip;
@@ -2727,7 +2727,7 @@ namespace GarvoVan.apex10
                 }
                 else
                 {
-                    _jumpBuffer[start] = remaining;
+                    _spanBuffer[start] = remaining;
                     _imagePixels[start++] = color;
                     remaining--;
                 }
@@ -2769,19 +2769,19 @@ namespace GarvoVan.apex10
         /// Writes only where the span buffer is zero, so pixels already covered by an opaque face
         /// are left alone. It does not mark the pixel.
         /// </summary>
-        public void SetPixelIfUnmasked(int x, int y, int color)
+        public void SetPixelIfUnfilled(int x, int y, int color)
         {
             int index = y * _bufferWidth + x;
-            if (_jumpBuffer[index] == 0)
+            if (_spanBuffer[index] == 0)
             {
                 _imagePixels[y * _bufferWidth + x] = color;
             }
         }
 
-        public void AddPixelIfUnmasked(int x, int y, int color)
+        public void AddPixelIfUnfilled(int x, int y, int color)
         {
             int index = y * _bufferWidth + x;
-            if (_jumpBuffer[index] == 0)
+            if (_spanBuffer[index] == 0)
             {
                 int sum = (_imagePixels[index] & 16711422) + (color & 16711422);
                 color = sum & 16843008;
@@ -2789,10 +2789,10 @@ namespace GarvoVan.apex10
             }
         }
 
-        public void AveragePixelIfUnmasked(int x, int y, int color)
+        public void AveragePixelIfUnfilled(int x, int y, int color)
         {
             int index = y * _bufferWidth + x;
-            if (_jumpBuffer[index] == 0)
+            if (_spanBuffer[index] == 0)
             {
                 _imagePixels[index] = ((_imagePixels[index] & 16711422) >> 1) + ((color & 16711422) >> 1);
             }
@@ -2803,7 +2803,7 @@ namespace GarvoVan.apex10
         /// </summary>
         public void RenderBufferAlpha(Face face, ImagePixelBuffer image)
         {
-            RenderBlendedDirectFace(face, image, BlendableImage.RenderMode.Additive);
+            RenderBlendedBufferFace(face, image, BlendableImage.RenderMode.Additive);
         }
 
         /// <summary>
@@ -2811,7 +2811,7 @@ namespace GarvoVan.apex10
         /// </summary>
         public void RenderBufferGlow(Face face, ImagePixelBuffer image)
         {
-            RenderBlendedDirectFace(face, image, BlendableImage.RenderMode.Mix);
+            RenderBlendedBufferFace(face, image, BlendableImage.RenderMode.Mix);
         }
 
         /// <summary>
@@ -2819,7 +2819,7 @@ namespace GarvoVan.apex10
         /// _imageBlender for later blending. The span buffer is not marked, so faces drawn
         /// afterwards can still cover these pixels.
         /// </summary>
-        public void RenderBlendedDirectFace(Face face, ImagePixelBuffer image, BlendableImage.RenderMode renderMode)
+        public void RenderBlendedBufferFace(Face face, ImagePixelBuffer image, BlendableImage.RenderMode renderMode)
         {
             SortVertices(face);
             _dy01 = _v1._projectedY - _v0._projectedY;
@@ -2931,7 +2931,7 @@ namespace GarvoVan.apex10
             int remaining = end - start;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     uv += _uvInc * skip;
@@ -2943,7 +2943,7 @@ namespace GarvoVan.apex10
                     int length = remaining;
                     // The post-increment runs once more on the test that ends the loop, so start
                     // ends one past the run.
-                    while (_jumpBuffer[start++] == 0 && remaining > 0)
+                    while (_spanBuffer[start++] == 0 && remaining > 0)
                     {
                         remaining--;
                     }
@@ -2979,7 +2979,7 @@ namespace GarvoVan.apex10
         }
 
         /// <summary>
-        /// Palette version of RenderBlendedDirectFace. Runs go to the blender's palette path.
+        /// Palette version of RenderBlendedBufferFace. Runs go to the blender's palette path.
         /// </summary>
         public void RenderBlendedPalettedFace(Face face, PalettedImage texture, BlendableImage.RenderMode renderMode)
         {
@@ -3089,7 +3089,7 @@ namespace GarvoVan.apex10
             int remaining = end - start;
             while (remaining > 0)
             {
-                int skip = _jumpBuffer[start];
+                int skip = _spanBuffer[start];
                 if (skip != 0)
                 {
                     uv += _uvInc * skip;
@@ -3099,7 +3099,7 @@ namespace GarvoVan.apex10
                 else
                 {
                     int length = remaining;
-                    while (_jumpBuffer[start++] == 0 && remaining > 0)
+                    while (_spanBuffer[start++] == 0 && remaining > 0)
                     {
                         remaining--;
                     }

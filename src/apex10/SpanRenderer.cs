@@ -1,17 +1,3 @@
-using System.Collections.Concurrent;
-using System.Drawing.Imaging;
-using System.Drawing.Printing;
-using GarvoVan.apex12;
-using GarvoVan.apex4;
-using GarvoVan.apex11;
-using GarvoVan.apex6;
-using GarvoVan.apex3;
-using GarvoVan.apex5;
-using GarvoVan.apex10;
-using GarvoVan.apex8;
-using GarvoVan.apex7;
-using System.Windows.Forms;
-
 namespace GarvoVan.apex10
 {
     /// <summary>
@@ -26,7 +12,7 @@ namespace GarvoVan.apex10
 		private int _bufferWidth;
 		private int[] _imagePixels;
 		private int[] _spanBuffer;
-		private int[] _shadeSpan;
+		private int[] _spanLight;
 		protected ImageBlender _imageBlender;
 		/// <summary>
 		/// All triangle set-up state is static and shared by every SpanRenderer instance. Only one
@@ -117,7 +103,7 @@ namespace GarvoVan.apex10
 		public static int DefaultBlendStep = 1;
         /// <summary>
         /// The back buffer's pixel and coverage arrays are taken once by reference, and this
-        /// renderer always writes into those same arrays. _shadeSpan holds one entry per pixel of a
+        /// renderer always writes into those same arrays. _spanLight holds one entry per pixel of a
         /// row.
         /// </summary>
         public SpanRenderer(RenderBackBuffer backbuffer, int baseCount, int expansionSize)
@@ -126,7 +112,7 @@ namespace GarvoVan.apex10
             _bufferWidth = backbuffer._imagePixelBuffer._width;
             _imagePixels = backbuffer._imageBuffer;
             _spanBuffer = backbuffer._spanBuffer;
-            _shadeSpan = new int[_bufferWidth];
+            _spanLight = new int[_bufferWidth];
             if (_imageBlender == null)
             {
                 _imageBlender = new ImageBlender(baseCount, expansionSize);
@@ -464,7 +450,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawImageSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535));
+                    DrawBufferSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -491,7 +477,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Direct-colour version of DrawPalettedSpan.
         /// </summary>
-        private void DrawImageSpan(int start, int end, int uv)
+        private void DrawBufferSpan(int start, int end, int uv)
         {
             int remaining = end - start;
             while (remaining > 0)
@@ -574,11 +560,10 @@ namespace GarvoVan.apex10
             _invDelta = 1.0f / _spanWidth;
             _spanDu = (_splitU - _vd1._u) * _invDelta;
             _spanDv = (_splitV - _vd1._v) * _invDelta;
-            float zero = 0.0f;
             float green;
-            float blue = zero;
-            green = zero;
-            float red = zero;
+            float blue = 0.0f;
+            green = 0.0f;
+            float red = 0.0f;
             // _invDelta is reused here to convert colour differences, given in 0..1, into 0..255
             // units per pixel.
             _invDelta = 255.0f / _spanWidth;
@@ -600,7 +585,7 @@ namespace GarvoVan.apex10
                 // is linear, so negative offsets work as long as every channel of offset plus edge
                 // colour ends in 0..255; a channel outside that range spills into its neighbour.
                 // The (int) casts truncate toward zero.
-                _shadeSpan[index] = ((int)red << 16) + ((int)green << 8) + (int)blue;
+                _spanLight[index] = ((int)red << 16) + ((int)green << 8) + (int)blue;
                 red += redStep;
                 green += greenStep;
                 blue += blueStep;
@@ -647,7 +632,7 @@ namespace GarvoVan.apex10
                     // Left-edge colour packed as 0xRRGGBB. Each _lightColor component is expected in
                     // 0..1, so multiplying by 255 gives one byte. The u and v start values here
                     // are scaled by 255, not 256.
-                    DrawShadedImageSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 255.0f)) << 16) + ((int)((v * 255.0f)) & 65535), ((int)((edgeR * 255.0f)) << 16) + ((int)((edgeG * 255.0f)) << 8) + (int)((edgeB * 255.0f)));
+                    DrawBufferBlendedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 255.0f)) << 16) + ((int)((v * 255.0f)) & 65535), ((int)((edgeR * 255.0f)) << 16) + ((int)((edgeG * 255.0f)) << 8) + (int)((edgeB * 255.0f)));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -684,7 +669,7 @@ namespace GarvoVan.apex10
         /// Averages each texel with the interpolated colour; the colour comes from the shade table
         /// plus the row's edge colour.
         /// </summary>
-        private void DrawShadedImageSpan(int start, int end, int uv, int color)
+        private void DrawBufferBlendedSpan(int start, int end, int uv, int color)
         {
             int remaining = end - start;
             int length = remaining;
@@ -703,7 +688,7 @@ namespace GarvoVan.apex10
                     // The shade index is derived from the pixel's position in the span (length -
                     // remaining), so skipped pixels need no bookkeeping for it. Only uv has to be
                     // advanced over them.
-                    int shade = _shadeSpan[length - remaining] + color;
+                    int shade = _spanLight[length - remaining] + color;
                     int texel = _pixels[(uv & 65280) + ((uv >> 24) & 255)];
                     // Averages texel and shade channel by channel. The mask 0xFEFEFEFE clears each
                     // byte's low bit so the shift cannot move it into the byte below. The long
@@ -778,11 +763,10 @@ namespace GarvoVan.apex10
             _invDelta = 1.0f / _spanWidth;
             _spanDu = (_splitU - _vd1._u) * _invDelta;
             _spanDv = (_splitV - _vd1._v) * _invDelta;
-            float zero = 0.0f;
             float green;
-            float blue = zero;
-            green = zero;
-            float red = zero;
+            float blue = 0.0f;
+            green = 0.0f;
+            float red = 0.0f;
             _invDelta = 255.0f / _spanWidth;
             float redStep = (_splitR - _vd1._lightColor._x) * _invDelta;
             float greenStep = (_splitG - _vd1._lightColor._y) * _invDelta;
@@ -794,7 +778,7 @@ namespace GarvoVan.apex10
             }
             for (int index = 0; index < count; index++)
             {
-                _shadeSpan[index] = ((int)red << 16) + ((int)green << 8) + (int)blue;
+                _spanLight[index] = ((int)red << 16) + ((int)green << 8) + (int)blue;
                 red += redStep;
                 green += greenStep;
                 blue += blueStep;
@@ -837,7 +821,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawShadedPalettedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 255.0f)) << 16) + ((int)((v * 255.0f)) & 65535), ((int)((edgeR * 255.0f)) << 16) + ((int)((edgeG * 255.0f)) << 8) + (int)((edgeB * 255.0f)));
+                    DrawPalettedBlendedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 255.0f)) << 16) + ((int)((v * 255.0f)) & 65535), ((int)((edgeR * 255.0f)) << 16) + ((int)((edgeG * 255.0f)) << 8) + (int)((edgeB * 255.0f)));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -871,9 +855,9 @@ namespace GarvoVan.apex10
             }
         }
         /// <summary>
-        /// Palette-lookup version of DrawShadedImageSpan.
+        /// Palette-lookup version of DrawBufferBlendedSpan.
         /// </summary>
-        private void DrawShadedPalettedSpan(int start, int end, int uv, int color)
+        private void DrawPalettedBlendedSpan(int start, int end, int uv, int color)
         {
             int remaining = end - start;
             int length = remaining;
@@ -889,7 +873,7 @@ namespace GarvoVan.apex10
                 else
                 {
                     _spanBuffer[start] = remaining;
-                    int shade = _shadeSpan[length - remaining] + color;
+                    int shade = _spanLight[length - remaining] + color;
                     int texel = _palette[_texture[(uv & 65280) + ((uv >> 24) & 255)] & 255];
                     _imagePixels[start++] = (int)((((texel & 4278124286L) >> 1) + ((shade & 4278124286L) >> 1)));
                     uv += _uvInc;
@@ -900,7 +884,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Perspective-correct fill from a paletted image.
         /// </summary>
-        public void DrawPerspectivePalettedTriangle(GarvoVan.apex8.Face face, PalettedImage image)
+        public void RenderPalettedPerspective(GarvoVan.apex8.Face face, PalettedImage image)
         {
             SortVertices(face);
             _dyTop = _v1._projectedY - _v0._projectedY;
@@ -996,7 +980,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawPerspectivePalettedSpan(row + (int)(leftX), row + (int)(rightX), uz, vz, rz);
+                    DrawPalettedPerspectiveSpan(row + (int)(leftX), row + (int)(rightX), uz, vz, rz);
                     leftX += leftXStep;
                     rightX += rightXStep;
                     uz += uzStep;
@@ -1026,7 +1010,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Perspective span: exact u and v every stretch, with linear steps in between.
         /// </summary>
-        private void DrawPerspectivePalettedSpan(int start, int end, float uzStart, float vzStart, float rzStart)
+        private void DrawPalettedPerspectiveSpan(int start, int end, float uzStart, float vzStart, float rzStart)
         {
             int remaining = end - start;
             int length = remaining;
@@ -1088,7 +1072,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Perspective-correct fill from a direct-colour image, with no colour applied.
         /// </summary>
-        public void RenderBufferShaded(GarvoVan.apex8.Face face, ImagePixelBuffer image)
+        public void RenderBufferPerspective(GarvoVan.apex8.Face face, ImagePixelBuffer image)
         {
             SortVertices(face);
             _dyTop = _v1._projectedY - _v0._projectedY;
@@ -1178,7 +1162,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawPerspectiveImageSpan(row + (int)(leftX), row + (int)(rightX), uz, vz, rz);
+                    DrawBufferPerspectiveSpan(row + (int)(leftX), row + (int)(rightX), uz, vz, rz);
                     leftX += leftXStep;
                     rightX += rightXStep;
                     uz += uzStep;
@@ -1206,9 +1190,9 @@ namespace GarvoVan.apex10
             }
         }
         /// <summary>
-        /// Direct-colour version of DrawPerspectivePalettedSpan.
+        /// Direct-colour version of DrawPalettedPerspectiveSpan.
         /// </summary>
-        private void DrawPerspectiveImageSpan(int start, int end, float uzStart, float vzStart, float rzStart)
+        private void DrawBufferPerspectiveSpan(int start, int end, float uzStart, float vzStart, float rzStart)
         {
             int remaining = end - start;
             int length = remaining;
@@ -1352,7 +1336,7 @@ namespace GarvoVan.apex10
                 while (row < rowEnd)
                 {
                     // Both coordinate pairs are packed the same way, each scaled by 256.
-                    DrawMappedImageSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
+                    DrawBufferMappedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -1385,7 +1369,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Both coordinates step together, and both advance over skipped pixels.
         /// </summary>
-        private void DrawMappedImageSpan(int start, int end, int uv, int envUv)
+        private void DrawBufferMappedSpan(int start, int end, int uv, int envUv)
         {
             int remaining = end - start;
             while (remaining > 0)
@@ -1510,7 +1494,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawMappedPalettedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
+                    DrawPalettedMappedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -1543,7 +1527,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Palette lookups for both images before averaging.
         /// </summary>
-        private void DrawMappedPalettedSpan(int start, int end, int uv, int envUv)
+        private void DrawPalettedMappedSpan(int start, int end, int uv, int envUv)
         {
             int remaining = end - start;
             while (remaining > 0)
@@ -1665,7 +1649,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawBumpedImageSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
+                    DrawBufferBumpedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -1698,7 +1682,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Bumped lookup; the bump map is indexed by the surface coordinates.
         /// </summary>
-        private void DrawBumpedImageSpan(int start, int end, int uv, int envUv)
+        private void DrawBufferBumpedSpan(int start, int end, int uv, int envUv)
         {
             int remaining = end - start;
             while (remaining > 0)
@@ -1823,7 +1807,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawBumpedPalettedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
+                    DrawPalettedBumpedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -1856,7 +1840,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Paletted bumped lookup.
         /// </summary>
-        private void DrawBumpedPalettedSpan(int start, int end, int uv, int envUv)
+        private void DrawPalettedBumpedSpan(int start, int end, int uv, int envUv)
         {
             int remaining = end - start;
             while (remaining > 0)
@@ -1873,7 +1857,7 @@ namespace GarvoVan.apex10
                 {
                     _spanBuffer[start] = remaining;
                     int bump = _bumpMap[(uv & 65280) + ((uv >> 24) & 255)];
-                    // As in DrawBumpedImageSpan, but the displaced index selects a palette entry.
+                    // As in DrawBufferBumpedSpan, but the displaced index selects a palette entry.
                     _imagePixels[start++] = _palette[_texture[((envUv & 65280) + ((envUv >> 24) & 255) + bump) & 65535] & 255];
                     uv += _uvInc;
                     envUv += _envUvInc;
@@ -1977,7 +1961,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawBumpedBlendedImageSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
+                    DrawBufferBumpedBlendedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -2010,7 +1994,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Three lookups per pixel: bump offset, displaced environment texel and surface texel.
         /// </summary>
-        private void DrawBumpedBlendedImageSpan(int start, int end, int uv, int envUv)
+        private void DrawBufferBumpedBlendedSpan(int start, int end, int uv, int envUv)
         {
             int remaining = end - start;
             while (remaining > 0)
@@ -2137,7 +2121,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawBumpedBlendedPalettedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
+                    DrawPalettedBumpedBlendedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535), ((int)((envU * 256.0f)) << 16) + ((int)((envV * 256.0f)) & 65535));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -2170,7 +2154,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Paletted bumped environment span averaged with the surface.
         /// </summary>
-        private void DrawBumpedBlendedPalettedSpan(int start, int end, int uv, int envUv)
+        private void DrawPalettedBumpedBlendedSpan(int start, int end, int uv, int envUv)
         {
             int remaining = end - start;
             while (remaining > 0)
@@ -2249,11 +2233,10 @@ namespace GarvoVan.apex10
             {
                 _spanWidth++;
             }
-            float zero = 0.0f;
             float green;
-            float blue = zero;
-            green = zero;
-            float red = zero;
+            float blue = 0.0f;
+            green = 0.0f;
+            float red = 0.0f;
             // Converts colour differences into 0..255 units per pixel for the table below.
             _invDelta = 255.0f / _spanWidth;
             float redStep = (_splitR - _vd1._lightColor._x) * _invDelta;
@@ -2266,7 +2249,7 @@ namespace GarvoVan.apex10
             }
             for (int index = 0; index < count; index++)
             {
-                _shadeSpan[index] = ((int)red << 16) + ((int)green << 8) + (int)blue;
+                _spanLight[index] = ((int)red << 16) + ((int)green << 8) + (int)blue;
                 red += redStep;
                 green += greenStep;
                 blue += blueStep;
@@ -2302,7 +2285,7 @@ namespace GarvoVan.apex10
                 {
                     // The left-edge colour is packed per row; the table adds the change across the
                     // row.
-                    DrawShadedSolidSpan(row + (int)(leftX), row + (int)(rightX), ((int)((edgeR * 255.0f)) << 16) + ((int)((edgeG * 255.0f)) << 8) + (int)((edgeB * 255.0f)));
+                    DrawSolidBlendedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((edgeR * 255.0f)) << 16) + ((int)((edgeG * 255.0f)) << 8) + (int)((edgeB * 255.0f)));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     edgeR += rStep;
@@ -2332,7 +2315,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Writes the table offset plus edge colour straight into the pixel, with no averaging.
         /// </summary>
-        private void DrawShadedSolidSpan(int start, int end, int color)
+        private void DrawSolidBlendedSpan(int start, int end, int color)
         {
             int remaining = end - start;
             int length = remaining;
@@ -2349,7 +2332,7 @@ namespace GarvoVan.apex10
                     _spanBuffer[start] = remaining;
                     // The colour is the table offset for this position plus the left-edge colour;
                     // skipping needs no other update.
-                    _imagePixels[start++] = _shadeSpan[length - remaining] + color;
+                    _imagePixels[start++] = _spanLight[length - remaining] + color;
                     remaining--;
                 }
             }
@@ -2357,7 +2340,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Perspective-correct paletted texture averaged with an interpolated vertex colour.
         /// </summary>
-        public void RenderPalettedShaded(GarvoVan.apex8.Face face, PalettedImage image)
+        public void RenderPalettedLit(GarvoVan.apex8.Face face, PalettedImage image)
         {
             SortVertices(face);
             _dyTop = _v1._projectedY - _v0._projectedY;
@@ -2429,11 +2412,10 @@ namespace GarvoVan.apex10
             _spanDu16 = _spanDu * 16.0f;
             _spanDv16 = _spanDv * 16.0f;
             _spanDz16 = _spanDz * 16.0f;
-            float zero = 0.0f;
             float green;
-            float blue = zero;
-            green = zero;
-            float red = zero;
+            float blue = 0.0f;
+            green = 0.0f;
+            float red = 0.0f;
             _invDelta = 255.0f / _spanWidth;
             float redStep = (_splitR - _vd1._lightColor._x) * _invDelta;
             float greenStep = (_splitG - _vd1._lightColor._y) * _invDelta;
@@ -2445,7 +2427,7 @@ namespace GarvoVan.apex10
             }
             for (int index = 0; index < count; index++)
             {
-                _shadeSpan[index] = ((int)red << 16) + ((int)green << 8) + (int)blue;
+                _spanLight[index] = ((int)red << 16) + ((int)green << 8) + (int)blue;
                 red += redStep;
                 green += greenStep;
                 blue += blueStep;
@@ -2490,7 +2472,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawLitPalettedSpan(row + (int)(leftX), row + (int)(rightX), uz, vz, rz, ((int)((edgeR * 255.0f)) << 16) + ((int)((edgeG * 255.0f)) << 8) + (int)((edgeB * 255.0f)));
+                    DrawPalettedLitSpan(row + (int)(leftX), row + (int)(rightX), uz, vz, rz, ((int)((edgeR * 255.0f)) << 16) + ((int)((edgeG * 255.0f)) << 8) + (int)((edgeB * 255.0f)));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     uz += uzStep;
@@ -2529,7 +2511,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Perspective span that also averages in the shade-table colour.
         /// </summary>
-        private void DrawLitPalettedSpan(int start, int end, float uzStart, float vzStart, float rzStart, int color)
+        private void DrawPalettedLitSpan(int start, int end, float uzStart, float vzStart, float rzStart, int color)
         {
             int remaining = end - start;
             int length = remaining;
@@ -2568,7 +2550,7 @@ namespace GarvoVan.apex10
                         uvStep = (int)(((vB - vA) * 16.0f)) + ((int)(((uB - uA) * 16.0f)) << 16);
                     }
                     _spanBuffer[start] = remaining;
-                    shade = _shadeSpan[length - remaining] + color;
+                    shade = _spanLight[length - remaining] + color;
                     texel = _palette[_texture[((uv & 65280) + (uv >> 24)) & 65535] & 255];
                     // Averaged with the 24-bit mask, so alpha ends at zero here, unlike the
                     // 0xFEFEFEFE average in the affine shaded spans.
@@ -2580,7 +2562,7 @@ namespace GarvoVan.apex10
             }
         }
         /// <summary>
-        /// Direct-colour counterpart of RenderPalettedShaded.
+        /// Direct-colour counterpart of RenderPalettedLit.
         /// </summary>
         public void RenderBufferLit(GarvoVan.apex8.Face face, ImagePixelBuffer image)
         {
@@ -2654,11 +2636,10 @@ namespace GarvoVan.apex10
             _spanDu16 = _spanDu * 16.0f;
             _spanDv16 = _spanDv * 16.0f;
             _spanDz16 = _spanDz * 16.0f;
-            float zero = 0.0f;
             float green;
-            float blue = zero;
-            green = zero;
-            float red = zero;
+            float blue = 0.0f;
+            green = 0.0f;
+            float red = 0.0f;
             _invDelta = 255.0f / _spanWidth;
             float redStep = (_splitR - _vd1._lightColor._x) * _invDelta;
             float greenStep = (_splitG - _vd1._lightColor._y) * _invDelta;
@@ -2670,7 +2651,7 @@ namespace GarvoVan.apex10
             }
             for (int index = 0; index < count; index++)
             {
-                _shadeSpan[index] = ((int)red << 16) + ((int)green << 8) + (int)blue;
+                _spanLight[index] = ((int)red << 16) + ((int)green << 8) + (int)blue;
                 red += redStep;
                 green += greenStep;
                 blue += blueStep;
@@ -2714,7 +2695,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    DrawLitImageSpan(row + (int)(leftX), row + (int)(rightX), uz, vz, rz, ((int)((edgeR * 255.0f)) << 16) + ((int)((edgeG * 255.0f)) << 8) + (int)((edgeB * 255.0f)));
+                    DrawBufferLitSpan(row + (int)(leftX), row + (int)(rightX), uz, vz, rz, ((int)((edgeR * 255.0f)) << 16) + ((int)((edgeG * 255.0f)) << 8) + (int)((edgeB * 255.0f)));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     uz += uzStep;
@@ -2751,9 +2732,9 @@ namespace GarvoVan.apex10
             }
         }
         /// <summary>
-        /// Direct-colour counterpart of DrawLitPalettedSpan.
+        /// Direct-colour counterpart of DrawPalettedLitSpan.
         /// </summary>
-        private void DrawLitImageSpan(int start, int end, float uzStart, float vzStart, float rzStart, int color)
+        private void DrawBufferLitSpan(int start, int end, float uzStart, float vzStart, float rzStart, int color)
         {
             int remaining = end - start;
             int length = remaining;
@@ -2792,9 +2773,9 @@ namespace GarvoVan.apex10
                         uvStep = (int)(((vB - vA) * 16.0f)) + ((int)(((uB - uA) * 16.0f)) << 16);
                     }
                     _spanBuffer[start] = remaining;
-                    shade = _shadeSpan[length - remaining] + color;
+                    shade = _spanLight[length - remaining] + color;
                     texel = _pixels[((uv & 65280) + (uv >> 24)) & 65535];
-                    // Same 24-bit average as DrawLitPalettedSpan. The colour comes from the shade
+                    // Same 24-bit average as DrawPalettedLitSpan. The colour comes from the shade
                     // table, which is linear in screen space, while the texture is
                     // perspective-corrected.
                     _imagePixels[start++] = ((texel & 16711422) >> 1) + ((shade & 16711422) >> 1);
@@ -2923,7 +2904,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// 50/50 per-channel average with the 24-bit mask; alpha ends at zero.
         /// </summary>
-        public void BlendPixel(int x, int y, int color)
+        public void AveragePixel(int x, int y, int color)
         {
             int index = y * _bufferWidth + x;
             _imagePixels[index] = ((_imagePixels[index] & 16711422) >> 1) + ((color & 16711422) >> 1);
@@ -2956,7 +2937,7 @@ namespace GarvoVan.apex10
         /// <summary>
         /// Average, applied only to uncovered pixels.
         /// </summary>
-        public void BlendPixelIfUnfilled(int x, int y, int color)
+        public void AveragePixelIfUnfilled(int x, int y, int color)
         {
             int index = y * _bufferWidth + x;
             if (_spanBuffer[index] == 0)
@@ -2969,20 +2950,20 @@ namespace GarvoVan.apex10
         /// </summary>
         public void RenderBufferAlpha(GarvoVan.apex8.Face face, ImagePixelBuffer image)
         {
-            DrawBlendedImageTriangle(face, image, BlendableImage.RenderMode.Additive);
+            RenderBlendedBufferFace(face, image, BlendableImage.RenderMode.Additive);
         }
         /// <summary>
         /// The Glow variant uses Mix mode.
         /// </summary>
         public void RenderBufferGlow(GarvoVan.apex8.Face face, ImagePixelBuffer image)
         {
-            DrawBlendedImageTriangle(face, image, BlendableImage.RenderMode.Mix);
+            RenderBlendedBufferFace(face, image, BlendableImage.RenderMode.Mix);
         }
         /// <summary>
         /// Same edge walk as the opaque methods, but each row's uncovered runs go to _imageBlender
         /// in the given mode.
         /// </summary>
-        public void DrawBlendedImageTriangle(GarvoVan.apex8.Face face, ImagePixelBuffer image, BlendableImage.RenderMode renderMode)
+        public void RenderBlendedBufferFace(GarvoVan.apex8.Face face, ImagePixelBuffer image, BlendableImage.RenderMode renderMode)
         {
             SortVertices(face);
             _dyTop = _v1._projectedY - _v0._projectedY;
@@ -3033,7 +3014,7 @@ namespace GarvoVan.apex10
             int rowEnd = _v1._projectedY * _bufferWidth;
             int lastRow = _v2._projectedY * _bufferWidth;
             _blendImage = image;
-            // Stored in statics for AddImageSpan, which runs once per row.
+            // Stored in statics for QueueBlendedSpan, which runs once per row.
             _renderMode = renderMode;
             float rightX;
             float leftX = rightX = _v0._projectedX;
@@ -3058,7 +3039,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    AddImageSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535));
+                    QueueBlendedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -3088,7 +3069,7 @@ namespace GarvoVan.apex10
         /// call, and _spanBuffer is left untouched, so blended surfaces hide nothing drawn after
         /// them.
         /// </summary>
-        private void AddImageSpan(int start, int end, int uv)
+        private void QueueBlendedSpan(int start, int end, int uv)
         {
             int remaining = end - start;
             while (remaining > 0)
@@ -3125,16 +3106,16 @@ namespace GarvoVan.apex10
         }
         public void RenderPalettedAlpha(GarvoVan.apex8.Face face, PalettedImage image)
         {
-            DrawBlendedPalettedTriangle(face, image, BlendableImage.RenderMode.Additive);
+            RenderBlendedPalettedFace(face, image, BlendableImage.RenderMode.Additive);
         }
         public void RenderPalettedGlow(GarvoVan.apex8.Face face, PalettedImage image)
         {
-            DrawBlendedPalettedTriangle(face, image, BlendableImage.RenderMode.Mix);
+            RenderBlendedPalettedFace(face, image, BlendableImage.RenderMode.Mix);
         }
         /// <summary>
-        /// Paletted counterpart of DrawBlendedImageTriangle.
+        /// Paletted counterpart of RenderBlendedBufferFace.
         /// </summary>
-        public void DrawBlendedPalettedTriangle(GarvoVan.apex8.Face face, PalettedImage image, BlendableImage.RenderMode renderMode)
+        public void RenderBlendedPalettedFace(GarvoVan.apex8.Face face, PalettedImage image, BlendableImage.RenderMode renderMode)
         {
             SortVertices(face);
             _dyTop = _v1._projectedY - _v0._projectedY;
@@ -3209,7 +3190,7 @@ namespace GarvoVan.apex10
             {
                 while (row < rowEnd)
                 {
-                    AddPalettedImageSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535));
+                    QueueBlendedPalettedSpan(row + (int)(leftX), row + (int)(rightX), ((int)((u * 256.0f)) << 16) + ((int)((v * 256.0f)) & 65535));
                     leftX += leftXStep;
                     rightX += rightXStep;
                     u += uStep;
@@ -3234,7 +3215,7 @@ namespace GarvoVan.apex10
                 }
             }
         }
-        private void AddPalettedImageSpan(int start, int end, int uv)
+        private void QueueBlendedPalettedSpan(int start, int end, int uv)
         {
             int remaining = end - start;
             while (remaining > 0)
@@ -3254,7 +3235,7 @@ namespace GarvoVan.apex10
                         remaining--;
                     }
                     run -= remaining;
-                    // Same run hand-off as AddImageSpan, using the paletted image.
+                    // Same run hand-off as QueueBlendedSpan, using the paletted image.
                     _imageBlender.AddPalettedImage(_blendPalettedImage, start - run - 1, run, uv, _uvInc, _renderMode);
                     uv += run * _uvInc;
                     start--;

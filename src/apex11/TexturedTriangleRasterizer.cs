@@ -4,7 +4,7 @@ namespace GarvoVan.apex11 {
 	using System;
 
 	/// <summary>
-	/// Renderer.
+	/// Draws textured triangles straight into the pixel buffer of a target image.
 	/// </summary>
 	public class TexturedTriangleRasterizer : ITexturedRenderer {
 		/// <summary>
@@ -37,7 +37,7 @@ namespace GarvoVan.apex11 {
 		private static float _sv20;
 		private static float _sx21;
 		private static float _su21;
-		private static float _s21;
+		private static float _sv21;
 		private static float _sr10;
 		private static float _sr20;
 		private static float _sr21;
@@ -162,7 +162,7 @@ namespace GarvoVan.apex11 {
 				float divDy21 = 1f / _dy21;
 				_sx21 = (this._vertices[2]._posX - this._vertices[1]._posX) * divDy21;
 				_su21 = (this._vertices[2]._u - this._vertices[1]._u) * divDy21;
-				_s21 = (this._vertices[2]._v - this._vertices[1]._v) * divDy21;
+				_sv21 = (this._vertices[2]._v - this._vertices[1]._v) * divDy21;
 				if ((flags & FlagColor) == FlagColor) {
 					_sr21 = (this._vertices[2]._colorR - this._vertices[1]._colorR) * divDy21;
 					_sg21 = (this._vertices[2]._colorG - this._vertices[1]._colorG) * divDy21;
@@ -237,7 +237,7 @@ namespace GarvoVan.apex11 {
 		/// unclipped path. Any vertex outside sends it through the path that clips rows and
 		/// columns.
 		/// </summary>
-		public void DrawTexturedTriangles(TextureImage texture, TexturedColoredVertex[] vertices) {
+		public void DrawTexturedTriangle(TextureImage texture, TexturedColoredVertex[] vertices) {
 			if (!this.SetupTriangle(vertices, FlagTexture))
 				return;
 			_textureData = texture._buffer;
@@ -276,7 +276,7 @@ namespace GarvoVan.apex11 {
 			_y = i * this._width;
 			for (; i < j; i++) {
 				// Both span ends start at vertex 0's x, so the first row is a single pixel wide.
-				this.RenderTriangleScanline((((int)(u * 256) & 0xFFFF) << 16) + ((int)(v * 256) & 0xFFFF), (int)scanStart, (int)scanEnd);
+				this.RenderTexturedScanline((((int)(u * 256) & 0xFFFF) << 16) + ((int)(v * 256) & 0xFFFF), (int)scanStart, (int)scanEnd);
 				scanStart += scanSpeedStart;
 				scanEnd += scanSpeedEnd;
 				u += uSpeed;
@@ -303,11 +303,11 @@ namespace GarvoVan.apex11 {
 				scanSpeedStart = _sx21;
 				scanSpeedEnd = _sx20;
 				uSpeed = _su21;
-				vSpeed = _s21;
+				vSpeed = _sv21;
 			}
 			_y = j * this._width;
 			for (; j <= k; j++) {
-				this.RenderTriangleScanline((((int)(u * 256) & 0xFFFF) << 16) + ((int)(v * 256) & 0xFFFF), (int)scanStart, (int)scanEnd);
+				this.RenderTexturedScanline((((int)(u * 256) & 0xFFFF) << 16) + ((int)(v * 256) & 0xFFFF), (int)scanStart, (int)scanEnd);
 				scanStart += scanSpeedStart;
 				scanEnd += scanSpeedEnd;
 				u += uSpeed;
@@ -322,12 +322,12 @@ namespace GarvoVan.apex11 {
 		/// The texture is therefore read as 256 texels wide and wraps every 256 in both u and v.
 		/// For example, u 3.5 and v 2.25 pack to 0x03800240, which reads index 0x200 + 3 = 515.
 		/// </summary>
-		private void RenderTriangleScanline(int uv, int x0, int x1) {
-			int tempInt = x1 - x0;
+		private void RenderTexturedScanline(int uv, int x0, int x1) {
+			int count = x1 - x0;
 			int scanAddress = _y + x0;
 			int[] texture = _textureData;
 			int[] backBuffer = this._buffer;
-			for (; tempInt-- >= 0; scanAddress++) {
+			for (; count-- >= 0; scanAddress++) {
 				backBuffer[scanAddress] = texture[(uv & 0xFF00) + ((uv >> 24) & 0xFF)];
 				uv += _uvInc;
 			}
@@ -408,7 +408,7 @@ namespace GarvoVan.apex11 {
 				scanSpeedStart = _sx21;
 				scanSpeedEnd = _sx20;
 				uSpeed = _su21;
-				vSpeed = _s21;
+				vSpeed = _sv21;
 			}
 			//scanline clipping
 			if (j < 0) {
@@ -469,14 +469,14 @@ namespace GarvoVan.apex11 {
 		/// Texture mapping with per-vertex colour. The colour gradients must be computed, so
 		/// FlagColor is passed to SetupTriangle.
 		/// </summary>
-		public void DrawTexturedQuads(TextureImage texture, TexturedColoredVertex[] vertices) {
+		public void DrawShadedTriangle(TextureImage texture, TexturedColoredVertex[] vertices) {
 			if (!this.SetupTriangle(vertices, FlagTexture | FlagColor))
 				return;
 			_textureData = texture._buffer;
 			if (vertices[0]._posX >= 0 && vertices[1]._posX >= 0 && vertices[2]._posX >= 0 && vertices[0]._posX < this._width && vertices[1]._posX < this._width && vertices[2]._posX < this._width && vertices[0]._posY >= 0 && vertices[1]._posY >= 0 && vertices[2]._posY >= 0 && vertices[0]._posY < this._height && vertices[1]._posY < this._height && vertices[2]._posY < this._height) {
 				this.RenderShadedTriangle();
 			} else {
-				this.RenderTriangle();
+				this.RenderShadedTriangleClipped();
 			}
 		}
 
@@ -512,7 +512,7 @@ namespace GarvoVan.apex11 {
 			_y = i * this._width;
 			for (; i < j; i++) {
 				int color = (((int)colorR) << 16) + (((int)colorG) << 8) + (int)colorB;
-				this.RenderTriangleScanline((((int)(u * 256) & 0xFFFF) << 16) + ((int)(v * 256) & 0xFFFF), (int)scanStart, (int)scanEnd, color);
+				this.RenderShadedScanline((((int)(u * 256) & 0xFFFF) << 16) + ((int)(v * 256) & 0xFFFF), (int)scanStart, (int)scanEnd, color);
 				scanStart += scanSpeedStart;
 				scanEnd += scanSpeedEnd;
 				u += uSpeed;
@@ -549,7 +549,7 @@ namespace GarvoVan.apex11 {
 				scanSpeedStart = _sx21;
 				scanSpeedEnd = _sx20;
 				uSpeed = _su21;
-				vSpeed = _s21;
+				vSpeed = _sv21;
 				colorSpeedR = _sr21;
 				colorSpeedG = _sg21;
 				colorSpeedB = _sb21;
@@ -557,7 +557,7 @@ namespace GarvoVan.apex11 {
 			_y = j * this._width;
 			for (; j <= k; j++) {
 				int color = (((int)colorR) << 16) + (((int)colorG) << 8) + (int)colorB;
-				this.RenderTriangleScanline((((int)(u * 256) & 0xFFFF) << 16) + ((int)(v * 256) & 0xFFFF), (int)scanStart, (int)scanEnd, color);
+				this.RenderShadedScanline((((int)(u * 256) & 0xFFFF) << 16) + ((int)(v * 256) & 0xFFFF), (int)scanStart, (int)scanEnd, color);
 				scanStart += scanSpeedStart;
 				scanEnd += scanSpeedEnd;
 				u += uSpeed;
@@ -569,23 +569,23 @@ namespace GarvoVan.apex11 {
 			}
 		}
 
-		private void RenderTriangleScanline(int uv, int x0, int x1, int color) {
-			int tempInt = x1 - x0;
+		private void RenderShadedScanline(int uv, int x0, int x1, int color) {
+			int count = x1 - x0;
 			int scanAddress = _y + x0;
 			int[] texture = _textureData;
 			int[] backBuffer = this._buffer;
 			int k = 0;
-			int[] fogBuffer = _colorBuffer;
-			for (; tempInt-- >= 0; scanAddress++) {
+			int[] colorBuffer = _colorBuffer;
+			for (; count-- >= 0; scanAddress++) {
 				// Output is half the colour plus half the texel. Each half is shifted and masked
 				// to 0x7F per channel so the sum cannot carry into the next channel. For example,
 				// a colour channel of 0xFF and a texel of 0x81 give 0x7F + 0x40 = 0xBF.
-				backBuffer[scanAddress] = ((fogBuffer[k++] + color) >> 1 & 0x7F7F7F) + ((texture[(uv & 0xFF00) + ((uv >> 24) & 0xFF)]) >> 1 & 0x7F7F7F);
+				backBuffer[scanAddress] = ((colorBuffer[k++] + color) >> 1 & 0x7F7F7F) + ((texture[(uv & 0xFF00) + ((uv >> 24) & 0xFF)]) >> 1 & 0x7F7F7F);
 				uv += _uvInc;
 			}
 		}
 
-		private void RenderTriangle() {
+		private void RenderShadedTriangleClipped() {
 			float scanStart = this._vertices[0]._posX;
 			float scanEnd = scanStart;
 			float u = this._vertices[0]._u;
@@ -672,7 +672,7 @@ namespace GarvoVan.apex11 {
 				scanSpeedStart = _sx21;
 				scanSpeedEnd = _sx20;
 				uSpeed = _su21;
-				vSpeed = _s21;
+				vSpeed = _sv21;
 				colorSpeedR = _sr21;
 				colorSpeedG = _sg21;
 				colorSpeedB = _sb21;
@@ -728,15 +728,15 @@ namespace GarvoVan.apex11 {
 			if (count <= 0)
 				return;
 			int scanAddress = _y + x0;
-			int u_v = (((int)(u * 256) & 0xFFFF) << 16) + ((int)(v * 256) & 0xFFFF);
+			int uv = (((int)(u * 256) & 0xFFFF) << 16) + ((int)(v * 256) & 0xFFFF);
 			int[] texture = _textureData;
 			int[] backBuffer = this._buffer;
 			int m = 0;
-			int rgbInt = (((int)r) << 16) + (((int)g) << 8) + (int)b;
-			int[] fogBuffer = _colorBuffer;
+			int color = (((int)r) << 16) + (((int)g) << 8) + (int)b;
+			int[] colorBuffer = _colorBuffer;
 			for (; count-- >= 0; scanAddress++) {
-				backBuffer[scanAddress] = ((fogBuffer[m++] + rgbInt) >> 1 & 0x7F7F7F) + ((texture[(u_v & 0xFF00) + ((u_v >> 24) & 0xFF)]) >> 1 & 0x7F7F7F);
-				u_v += _uvInc;
+				backBuffer[scanAddress] = ((colorBuffer[m++] + color) >> 1 & 0x7F7F7F) + ((texture[(uv & 0xFF00) + ((uv >> 24) & 0xFF)]) >> 1 & 0x7F7F7F);
+				uv += _uvInc;
 			}
 		}
 
@@ -745,7 +745,7 @@ namespace GarvoVan.apex11 {
 		/// are 1 additive, 2 half transparency, 3 averaging, and 4 every other pixel. Any other
 		/// value draws nothing.
 		/// </summary>
-		public void DrawTexturedStrip(TextureImage texture, TexturedColoredVertex[] vertices, int blendMode) {
+		public void DrawBlendedTriangle(TextureImage texture, TexturedColoredVertex[] vertices, int blendMode) {
 			if (!this.SetupTriangle(vertices, FlagTexture))
 				return;
 			_textureData = texture._buffer;
@@ -802,7 +802,7 @@ namespace GarvoVan.apex11 {
 				scanSpeedStart = _sx21;
 				scanSpeedEnd = _sx20;
 				uSpeed = _su21;
-				vSpeed = _s21;
+				vSpeed = _sv21;
 			}
 			_y = k * this._width;
 			for (; k <= l; k++) {
@@ -816,16 +816,16 @@ namespace GarvoVan.apex11 {
 		}
 
 		/// <summary>
-		/// Each mode repeats the texel lookup described at RenderTriangleScanline.
+		/// Each mode repeats the texel lookup described at RenderTexturedScanline.
 		/// </summary>
 		private void RenderBlendedScanline(int uv, int x0, int x1, int blendMode) {
-			int tempInt = x1 - x0;
+			int count = x1 - x0;
 			int scanAddress = _y + x0;
 			int[] texture = _textureData;
 			int[] backBuffer = this._buffer;
 			if (blendMode == 1) {
 				// Additive
-				for (; tempInt-- >= 0; scanAddress++) {
+				for (; count-- >= 0; scanAddress++) {
 					// The lowest bit of each channel is cleared so each channel has room to carry
 					// into the bit above it. Bits 8, 16 and 24 then show which channels went past
 					// 0xFF.
@@ -841,7 +841,7 @@ namespace GarvoVan.apex11 {
 			}
 			if (blendMode == 2) {
 				// 50% transparency
-				for (; tempInt-- >= 0; scanAddress++) {
+				for (; count-- >= 0; scanAddress++) {
 					// The low bit of each channel is cleared before halving, so no bit shifts into
 					// the channel below. Two halves added together cannot go past 0xFF.
 					int halfDestination = (backBuffer[scanAddress] & 0xfefefe) >> 1;
@@ -853,7 +853,7 @@ namespace GarvoVan.apex11 {
 				return;
 			}
 			if (blendMode == 3) {
-				for (; tempInt-- >= 0; scanAddress++) {
+				for (; count-- >= 0; scanAddress++) {
 					int destination = backBuffer[scanAddress];
 					int source = texture[(uv & 0xFF00) + ((uv >> 24) & 0xFF)];
 					// Combines source and destination byte by byte in one 32-bit expression, using
@@ -868,7 +868,7 @@ namespace GarvoVan.apex11 {
 				// Writes only every second pixel. The texture position steps by two pixels each
 				// time, so the texels stay where a full span would place them.
 				int doubleUvInc = _uvInc + _uvInc;
-				for (; tempInt >= 0; tempInt -= 2) {
+				for (; count >= 0; count -= 2) {
 					backBuffer[scanAddress] = texture[(uv & 0xFF00) + ((uv >> 24) & 0xFF)];
 					uv += doubleUvInc;
 					scanAddress += 2;
@@ -938,7 +938,7 @@ namespace GarvoVan.apex11 {
 				tempStart = _sx21;
 				tempEnd = _sx20;
 				tempU = _su21;
-				tempV = _s21;
+				tempV = _sv21;
 			}
 			//scanline clipping
 			if (k < 0) {
@@ -1030,7 +1030,7 @@ namespace GarvoVan.apex11 {
 		/// Texture mapping tinted by the average of the three vertex colours. Only FlagTexture is
 		/// set, because per-pixel colour gradients are not needed.
 		/// </summary>
-		public void DrawTexturedFan(TextureImage texture, TexturedColoredVertex[] vertices) {
+		public void DrawFlatTriangle(TextureImage texture, TexturedColoredVertex[] vertices) {
 			if (!this.SetupTriangle(vertices, FlagTexture))
 				return;
 			_textureData = texture._buffer;
@@ -1092,7 +1092,7 @@ namespace GarvoVan.apex11 {
 				tempStart = _sx21;
 				tempEnd = _sx20;
 				tempU = _su21;
-				tempV = _s21;
+				tempV = _sv21;
 			}
 			_y = j * this._width;
 			for (; j <= k; j++) {
@@ -1184,7 +1184,7 @@ namespace GarvoVan.apex11 {
 				scanSpeedStart = _sx21;
 				scanSpeedEnd = _sx20;
 				uSpeed = _su21;
-				vSpeed = _s21;
+				vSpeed = _sv21;
 			}
 			//scanline clipping
 			if (j < 0) {
