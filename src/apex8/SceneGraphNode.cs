@@ -22,10 +22,10 @@ namespace GarvoVan.apex8
         public Quaternion worldRotation;
 
         // Scene graph data
-        private SceneGraphNode _previousSibling;
+        private SceneGraphNode _parent;
         private SceneGraphNode _nextChild;
         private SceneGraphNode _nextSibling;
-        private SceneGraphNode _parent;
+        private SceneGraphNode _previousSibling;
 
         /// <summary>
         /// Constructor: SceneGraphNode
@@ -37,10 +37,10 @@ namespace GarvoVan.apex8
             localRotation = new Quaternion();
             worldPosition = new Vector3();
             worldRotation = new Quaternion();
-            _previousSibling = null;
+            _parent = null;
             _nextChild = null;
             _nextSibling = null;
-            _parent = null;
+            _previousSibling = null;
         }
 
         /// <summary>
@@ -57,10 +57,10 @@ namespace GarvoVan.apex8
             // not move the node.
             localPosition.SetFromVector(position);
             localRotation.SetFromQuat(rotation);
-            _previousSibling = null;
+            _parent = null;
             _nextChild = null;
             _nextSibling = null;
-            _parent = null;
+            _previousSibling = null;
         }
 
         /// <summary>
@@ -142,13 +142,13 @@ namespace GarvoVan.apex8
         }
 
         /// <summary>
-        /// Method: GetPreviousSibling
-        /// Gets the node's previous sibling.
+        /// Method: GetParent
+        /// Gets the node's parent.
         /// </summary>
-        /// <returns>previous sibling</returns>
-        public SceneGraphNode GetPreviousSibling()
+        /// <returns>node's parent</returns>
+        public SceneGraphNode GetParent()
         {
-            return _previousSibling;
+            return _parent;
         }
 
         /// <summary>
@@ -172,13 +172,13 @@ namespace GarvoVan.apex8
         }
 
         /// <summary>
-        /// Method: GetParent
-        /// Gets the node's parent.
+        /// Method: GetPreviousSibling
+        /// Gets the node's previous sibling.
         /// </summary>
-        /// <returns>node's parent</returns>
-        public SceneGraphNode GetParent()
+        /// <returns>previous sibling</returns>
+        public SceneGraphNode GetPreviousSibling()
         {
-            return _parent;
+            return _previousSibling;
         }
 
         /// <summary>
@@ -189,13 +189,13 @@ namespace GarvoVan.apex8
         public void AddToListFront(SceneGraphNode node)
         {
             node.RemoveFromList();
-            node._parent = null;
+            node._previousSibling = null;
             if (_nextChild != null)
             {
-                _nextChild._parent = node;
+                _nextChild._previousSibling = node;
             }
             node._nextSibling = _nextChild;
-            node._previousSibling = this;
+            node._parent = this;
             _nextChild = node;
         }
 
@@ -207,14 +207,14 @@ namespace GarvoVan.apex8
         {
             // A null back link means this is a first child, so the owner's first-child pointer is
             // moved on. Otherwise the sibling before it is relinked past this node.
-            if (_parent == null)
+            if (_previousSibling == null)
             {
-                if (_previousSibling != null)
+                if (_parent != null)
                 {
-                    _previousSibling._nextChild = _nextSibling;
+                    _parent._nextChild = _nextSibling;
                     if (_nextSibling != null)
                     {
-                        _nextSibling._parent = null;
+                        _nextSibling._previousSibling = null;
                         return;
                     }
                 }
@@ -223,9 +223,9 @@ namespace GarvoVan.apex8
             {
                 if (_nextSibling != null)
                 {
-                    _nextSibling._parent = _parent;
+                    _nextSibling._previousSibling = _previousSibling;
                 }
-                _parent._nextSibling = _nextSibling;
+                _previousSibling._nextSibling = _nextSibling;
             }
         }
 
@@ -301,9 +301,9 @@ namespace GarvoVan.apex8
         public void GetAccumulatedPosition(Vector3 v)
         {
             v.SetFromVector(localPosition);
-            // Walks the owner chain through _previousSibling, applying each owner's local rotation
+            // Walks the owner chain through _parent, applying each owner's local rotation
             // and then adding its position.
-            for (SceneGraphNode sceneGraphNode = _previousSibling; sceneGraphNode != null; sceneGraphNode = sceneGraphNode._previousSibling)
+            for (SceneGraphNode sceneGraphNode = _parent; sceneGraphNode != null; sceneGraphNode = sceneGraphNode._parent)
             {
                 v.RotateByQuaternion(sceneGraphNode.localRotation);
                 v.Add(sceneGraphNode.localPosition);
@@ -319,7 +319,7 @@ namespace GarvoVan.apex8
             // Combines the local rotation with each owner's rotation in the same upward order as
             // GetAccumulatedPosition.
             q.SetFromQuat(localRotation);
-            for (SceneGraphNode sceneGraphNode = _previousSibling; sceneGraphNode != null; sceneGraphNode = sceneGraphNode._previousSibling)
+            for (SceneGraphNode sceneGraphNode = _parent; sceneGraphNode != null; sceneGraphNode = sceneGraphNode._parent)
             {
                 q.Multiply(sceneGraphNode.localRotation);
             }

@@ -108,7 +108,7 @@ namespace GarvoVan.apex8
             {
                 // Only lights linked into a scene graph, with a parent, child or sibling,
                 // contribute.
-                if (light.GetPreviousSibling() != null || light.GetFirstChild() != null || light.GetParent() != null || light.GetNextSibling() != null)
+                if (light.GetParent() != null || light.GetFirstChild() != null || light.GetPreviousSibling() != null || light.GetNextSibling() != null)
                 {
                     light.AccumulateLight(face);
                 }
