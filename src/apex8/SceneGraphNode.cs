@@ -23,7 +23,7 @@ namespace GarvoVan.apex8
 
         // Scene graph data
         private SceneGraphNode _parent;
-        private SceneGraphNode _nextChild;
+        private SceneGraphNode _firstChild;
         private SceneGraphNode _nextSibling;
         private SceneGraphNode _previousSibling;
 
@@ -38,7 +38,7 @@ namespace GarvoVan.apex8
             worldPosition = new Vector3();
             worldRotation = new Quaternion();
             _parent = null;
-            _nextChild = null;
+            _firstChild = null;
             _nextSibling = null;
             _previousSibling = null;
         }
@@ -58,7 +58,7 @@ namespace GarvoVan.apex8
             localPosition.SetFromVector(position);
             localRotation.SetFromQuat(rotation);
             _parent = null;
-            _nextChild = null;
+            _firstChild = null;
             _nextSibling = null;
             _previousSibling = null;
         }
@@ -158,7 +158,7 @@ namespace GarvoVan.apex8
         /// <returns>first child</returns>
         public SceneGraphNode GetFirstChild()
         {
-            return _nextChild;
+            return _firstChild;
         }
 
         /// <summary>
@@ -190,13 +190,13 @@ namespace GarvoVan.apex8
         {
             node.RemoveFromList();
             node._previousSibling = null;
-            if (_nextChild != null)
+            if (_firstChild != null)
             {
-                _nextChild._previousSibling = node;
+                _firstChild._previousSibling = node;
             }
-            node._nextSibling = _nextChild;
+            node._nextSibling = _firstChild;
             node._parent = this;
-            _nextChild = node;
+            _firstChild = node;
         }
 
         /// <summary>
@@ -211,7 +211,7 @@ namespace GarvoVan.apex8
             {
                 if (_parent != null)
                 {
-                    _parent._nextChild = _nextSibling;
+                    _parent._firstChild = _nextSibling;
                     if (_nextSibling != null)
                     {
                         _nextSibling._previousSibling = null;
@@ -247,7 +247,7 @@ namespace GarvoVan.apex8
             // The world rotation must be complete before the children run, because they receive it
             // as their parent orientation.
             worldRotation.Multiply(q);
-            for (SceneGraphNode sceneGraphNode = _nextChild; sceneGraphNode != null; sceneGraphNode = sceneGraphNode._nextSibling)
+            for (SceneGraphNode sceneGraphNode = _firstChild; sceneGraphNode != null; sceneGraphNode = sceneGraphNode._nextSibling)
             {
                 sceneGraphNode.ProcessNode(worldPosition, worldRotation);
             }
