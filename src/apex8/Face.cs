@@ -32,17 +32,17 @@ public class Face
         _faceNormal = new Vector3();
     }
 
-    public Face(Vertex jb1, Vertex jb2, Vertex jb3, VertexData pc1, VertexData pc2, VertexData pc3)
+    public Face(Vertex v0, Vertex v1, Vertex v2, VertexData vd0, VertexData vd1, VertexData vd2)
     {
         _faceNormal = new Vector3();
         _vertices = new Vertex[3];
-        _vertices[0] = jb1;
-        _vertices[1] = jb2;
-        _vertices[2] = jb3;
+        _vertices[0] = v0;
+        _vertices[1] = v1;
+        _vertices[2] = v2;
         _vertexData = new VertexData[3];
-        _vertexData[0] = pc1;
-        _vertexData[1] = pc2;
-        _vertexData[2] = pc3;
+        _vertexData[0] = vd0;
+        _vertexData[1] = vd1;
+        _vertexData[2] = vd2;
         CalculateFaceNormal();
     }
 
@@ -51,9 +51,9 @@ public class Face
         _material = material;
     }
 
-    public void SetFlags(int i)
+    public void SetFlags(int flags)
     {
-        _flags = i;
+        _flags = flags;
     }
 
     public int GetFlags()
@@ -88,14 +88,14 @@ public class Face
     /// <summary>
     /// Stored as given; unlike SetFaceNormal, the vector is not normalized.
     /// </summary>
-    public void SetFaceNormalFromVector(Vector3 qc1)
+    public void SetFaceNormalFromVector(Vector3 normal)
     {
-        _faceNormal.SetFromVector(qc1);
+        _faceNormal.SetFromVector(normal);
     }
 
-    public void SetFaceNormal(float f, float f1, float f2)
+    public void SetFaceNormal(float x, float y, float z)
     {
-        _faceNormal.Set(f, f1, f2);
+        _faceNormal.Set(x, y, z);
         _faceNormal.Normalize();
     }
 
@@ -109,13 +109,13 @@ public class Face
         var x = _vertices[0]._objectVertex._x;
         var y = _vertices[0]._objectVertex._y;
         var z = _vertices[0]._objectVertex._z;
-        var f3 = x - v._x;
+        var dx = x - v._x;
         y -= v._y;
         z -= v._z;
-        var f4 = f3 * _faceNormal._x;
+        var dotX = dx * _faceNormal._x;
         y *= _faceNormal._y;
         z *= _faceNormal._z;
-        return (f4 + y + z) < 0f;
+        return (dotX + y + z) < 0f;
     }
 
     /// <summary>
