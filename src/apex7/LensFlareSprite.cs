@@ -31,7 +31,7 @@ namespace GarvoVan.apex7
         /// <summary>
         /// Always counts as facing the viewer, so back-face tests never drop it.
         /// </summary>
-        public override bool IsFacingPoint(Vector3 qc)
+        public override bool IsFacingPoint(Vector3 v)
         {
             return true;
         }

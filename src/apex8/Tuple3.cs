@@ -7,20 +7,20 @@ public class Tuple3
     public float _y;
     public float _z;
 
-    public Tuple3(float f, float f1, float f2)
+    public Tuple3(float x, float y, float z)
     {
-        _x = f;
-        _y = f1;
-        _z = f2;
+        _x = x;
+        _y = y;
+        _z = z;
     }
 
     /// <summary>
     /// Uses exact float comparison. This is an overload, not an override of object.Equals. A null
     /// argument throws.
     /// </summary>
-    public bool Equals(Tuple3 ab1)
+    public bool Equals(Tuple3 other)
     {
-        return (ab1._x == _x) && (ab1._y == _y) && (ab1._z == _z);
+        return (other._x == _x) && (other._y == _y) && (other._z == _z);
     }
 
     public void SetToZero()
@@ -30,11 +30,11 @@ public class Tuple3
         _z = 0.0f;
     }
 
-    public void CopyFrom(Tuple3 ab1)
+    public void CopyFrom(Tuple3 source)
     {
-        _x = ab1._x;
-        _y = ab1._y;
-        _z = ab1._z;
+        _x = source._x;
+        _y = source._y;
+        _z = source._z;
     }
 
     /// <summary>

@@ -6,7 +6,7 @@ namespace GarvoVan.apex8
 
 public class VertexArray : Array
 {
-    public VertexArray(int i, int j) : base(i, j)
+    public VertexArray(int initialCapacity, int capacityIncrement) : base(initialCapacity, capacityIncrement)
     {
     }
 
@@ -17,19 +17,19 @@ public class VertexArray : Array
 
     /// <summary>
     /// Reuses a preallocated Vertex instead of creating one, and grows the array first when it is
-    /// full. qc1 is written into _rotatedVertex.
+    /// full. position is written into _rotatedVertex.
     /// </summary>
-    public Vertex AddVertex(Vector3 qc1)
+    public Vertex AddVertex(Vector3 position)
     {
         if (_elementCount >= _baseCapacity)
         {
             Grow();
         }
 
-        var jb1 = (Vertex)_elements[_elementCount];
-        jb1._rotatedVertex.SetFromVector(qc1);
+        var vertex = (Vertex)_elements[_elementCount];
+        vertex._rotatedVertex.SetFromVector(position);
         _elementCount++;
-        return jb1;
+        return vertex;
     }
 }
 

@@ -4,7 +4,7 @@ namespace GarvoVan.apex8
 {
     public class VertexDataArray :  Array
     {
-        public VertexDataArray(int i, int j) : base(i, j)
+        public VertexDataArray(int initialCapacity, int capacityIncrement) : base(initialCapacity, capacityIncrement)
         {
         }
         
