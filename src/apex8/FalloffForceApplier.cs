@@ -36,20 +36,20 @@ namespace GarvoVan.apex8
         /// Sets the starting and ending effect distances.  Effect starts at (0)-(1) and ends at
         /// (1). The parameters apply to the distance squared for optimization.
         /// </summary>
-        /// <param name="f">starting distance of effect</param>
-        /// <param name="f1">ending distance of effect</param>
-        public void SetFalloffRange(float f, float f1)
+        /// <param name="startDistance">starting distance of effect</param>
+        /// <param name="endDistance">ending distance of effect</param>
+        public void SetFalloffRange(float startDistance, float endDistance)
         {
-            _startDistance = f;
-            _endDistance = f1;
-            _endDistanceSquared = f1 * f1;
-            // f1 must differ from f, or both derived factors divide by zero. A larger range gives
+            _startDistance = startDistance;
+            _endDistance = endDistance;
+            _endDistanceSquared = endDistance * endDistance;
+            // endDistance must differ from startDistance, or both derived factors divide by zero. A larger range gives
             // a smaller scale, which weakens every push.
-            _distanceScale = 2f / (f1 - f);
+            _distanceScale = 2f / (endDistance - startDistance);
             // Normalises distance squared so the falloff is 1 at the start distance and 0 at the
             // end distance. With the defaults, a vertex at distance 125 gets (62500 - 15625) /
             // 62475, about 0.75.
-            _inverseRangeSquared = 1f / (_endDistanceSquared - f * f);
+            _inverseRangeSquared = 1f / (_endDistanceSquared - startDistance * startDistance);
         }
 
         /// <summary>

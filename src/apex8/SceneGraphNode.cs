@@ -261,7 +261,7 @@ namespace GarvoVan.apex8
         /// Overridden in derived classes to handle object data transformations
         /// and rendering.
         /// </summary>
-        public virtual void TransformFacesToBuffer(FaceBuffer faceBuffer, ProjectionMatrix matrix, int i)
+        public virtual void TransformFacesToBuffer(FaceBuffer faceBuffer, ProjectionMatrix matrix, int clipStatus)
         {
         }
 

@@ -31,11 +31,11 @@ namespace GarvoVan.apex8
         /// Passes in an incomplete <c>TriMeshData</c> object and some path data to load the
         /// geometry from.
         /// </summary>
-        public TMDLoader(TriMeshData tmd, string path, int x, int y)
+        public TMDLoader(TriMeshData tmd, string path, int width, int height)
         {
             // Set width and height
-            _width = x;
-            _height = y;
+            _width = width;
+            _height = height;
 
             // Attempt to open the TMD specified by the path.
             try
