@@ -26,7 +26,7 @@ namespace GarvoVan.apex8
         
         public void SetTexture(GarvoVan.apex10.ImagePixelBuffer texture)
         {
-            _triMeshData.RenderFaces(texture);
+            _triMeshData.ApplyTexture(texture);
         }
         
         public MeshNode(TriMeshData meshData) : base(new GarvoVan.apex4.Vector3(), new GarvoVan.apex4.Quaternion())

@@ -19,7 +19,7 @@ namespace GarvoVan.apex8
         /// <summary>
         /// Loops by _faces.Length, not _faceCount, so every array slot must hold a Face.
         /// </summary>
-        public void RenderFaces(ImagePixelBuffer texture)
+        public void ApplyTexture(ImagePixelBuffer texture)
         {
             for (int count = _faces.Length, i = 0; i < count; i++)
             {
