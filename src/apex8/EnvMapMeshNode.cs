@@ -60,7 +60,7 @@ namespace GarvoVan.apex8
             _vertexArray.Clear();
             _vertexDataArray.Clear();
             int clipStatus = _boundingBox.TestClipStatus(matrix);
-            if (clipStatus == 2)
+            if (clipStatus == BoundingBox.OutsideStatus)
             {
                 return;
             }

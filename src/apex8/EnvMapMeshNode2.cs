@@ -64,7 +64,7 @@ namespace GarvoVan.apex8
             visibility = _boundingBox.TestClipStatus(matrix);
             // A result of 2 skips the node entirely: no environment coordinates and no faces are
             // added.
-            if (visibility == 2)
+            if (visibility == BoundingBox.OutsideStatus)
             {
                 return;
             }

@@ -83,7 +83,7 @@ namespace GarvoVan.apex8
             int clipStatus = _boundingBox.TestClipStatus(matrix);
             // A status of 2 culls the whole mesh. A status of 1 means the box straddles the view,
             // so each face is tested per vertex below.
-            if (clipStatus == 2)
+            if (clipStatus == BoundingBox.OutsideStatus)
             {
                 return;
             }
@@ -114,7 +114,7 @@ namespace GarvoVan.apex8
                     {
                         SoftBody.ComputeVertexLighting(face);
                     }
-                    if (clipStatus == 1)
+                    if (clipStatus == BoundingBox.PartialStatus)
                     {
                         matrix.TransformVertexAndCalcFlags(face._vertices[0]);
                         matrix.TransformVertexAndCalcFlags(face._vertices[1]);

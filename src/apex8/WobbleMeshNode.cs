@@ -60,7 +60,7 @@ namespace GarvoVan.apex8
                 Face face = faces[index];
                 if (face.IsFacingPoint(ViewDirection))
                 {
-                    if (clipStatus == 1)
+                    if (clipStatus == BoundingBox.PartialStatus)
                     {
                         matrix.TransformVertexAndCalcFlags(face._vertices[0]);
                         matrix.TransformVertexAndCalcFlags(face._vertices[1]);
