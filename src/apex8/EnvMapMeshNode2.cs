@@ -31,8 +31,7 @@ namespace GarvoVan.apex8
             // the normals again.
             for (int i = 0; i < _triMeshData._vertexDataCount; i++)
             {
-                NormalMapImage map;
-                _triMeshData._vertexData[i]._normal.Scale((map = _triMeshData.GetNormalMap())._width / 2);
+                _triMeshData._vertexData[i]._normal.Scale(_triMeshData.GetNormalMap()._width / 2);
             }
             _envRotation = new apex4.Matrix44f();
         }
