@@ -6,7 +6,7 @@ namespace GarvoVan.apex8
     /// Class: FalloffForceApplier
     /// Implements a soft force-field node with distance based trigger parameters.
     /// </summary>
-    public class FalloffForceApplier : SoftBody
+    public class FalloffForceApplier : Light
     {
         /// <summary>
         /// The start and end distances are only kept for reference. ApplyFaceFalloff uses the
@@ -79,11 +79,11 @@ namespace GarvoVan.apex8
                     // 0.84375.
                     falloff = falloff * falloff * (3f - 2f * falloff);
                     float strength = alignment * falloff * _distanceScale;
-                    // The accumulators are static on SoftBody, so every applier adds into the same
+                    // The accumulators are static on Light, so every applier adds into the same
                     // totals until something else consumes them.
-                    SoftBody.AccumulatedRed._x += Intensity._x * strength;
-                    SoftBody.AccumulatedRed._y += Intensity._y * strength;
-                    SoftBody.AccumulatedRed._z += Intensity._z * strength;
+                    Light.AccumulatedRed._x += Intensity._x * strength;
+                    Light.AccumulatedRed._y += Intensity._y * strength;
+                    Light.AccumulatedRed._z += Intensity._z * strength;
                 }
             }
             _offset.SetFromVector(Position);
@@ -97,9 +97,9 @@ namespace GarvoVan.apex8
                     float falloff = (_endDistanceSquared - distanceSquared) * _inverseRangeSquared;
                     falloff = falloff * falloff * (3f - 2f * falloff);
                     float strength = alignment * falloff * _distanceScale;
-                    SoftBody.AccumulatedGreen._x += Intensity._x * strength;
-                    SoftBody.AccumulatedGreen._y += Intensity._y * strength;
-                    SoftBody.AccumulatedGreen._z += Intensity._z * strength;
+                    Light.AccumulatedGreen._x += Intensity._x * strength;
+                    Light.AccumulatedGreen._y += Intensity._y * strength;
+                    Light.AccumulatedGreen._z += Intensity._z * strength;
                 }
             }
             _offset.SetFromVector(Position);
@@ -113,9 +113,9 @@ namespace GarvoVan.apex8
                     float falloff = (_endDistanceSquared - distanceSquared) * _inverseRangeSquared;
                     falloff = falloff * falloff * (3f - 2f * falloff);
                     float strength = alignment * falloff * _distanceScale;
-                    SoftBody.AccumulatedBlue._x += Intensity._x * strength;
-                    SoftBody.AccumulatedBlue._y += Intensity._y * strength;
-                    SoftBody.AccumulatedBlue._z += Intensity._z * strength;
+                    Light.AccumulatedBlue._x += Intensity._x * strength;
+                    Light.AccumulatedBlue._y += Intensity._y * strength;
+                    Light.AccumulatedBlue._z += Intensity._z * strength;
                 }
             }
         }

@@ -4,7 +4,7 @@ namespace GarvoVan.apex8
     /// Each accumulator gathers one face corner: corner 0 goes into AccumulatedRed, 1 into
     /// AccumulatedGreen and 2 into AccumulatedBlue, each scaled by all three Intensity components.
     /// </summary>
-    public class LightAccumulator : SoftBody
+    public class LightAccumulator : Light
     {
         public void AccumulateLight(Face face)
         {
