@@ -81,9 +81,9 @@ namespace GarvoVan.apex8
                     float strength = alignment * falloff * _distanceScale;
                     // The accumulators are static on Light, so every applier adds into the same
                     // totals until something else consumes them.
-                    Light.AccumulatedRed._x += Intensity._x * strength;
-                    Light.AccumulatedRed._y += Intensity._y * strength;
-                    Light.AccumulatedRed._z += Intensity._z * strength;
+                    Light.AccumulatedCorner0._x += Intensity._x * strength;
+                    Light.AccumulatedCorner0._y += Intensity._y * strength;
+                    Light.AccumulatedCorner0._z += Intensity._z * strength;
                 }
             }
             _offset.SetFromVector(Position);
@@ -97,9 +97,9 @@ namespace GarvoVan.apex8
                     float falloff = (_endDistanceSquared - distanceSquared) * _inverseRangeSquared;
                     falloff = falloff * falloff * (3f - 2f * falloff);
                     float strength = alignment * falloff * _distanceScale;
-                    Light.AccumulatedGreen._x += Intensity._x * strength;
-                    Light.AccumulatedGreen._y += Intensity._y * strength;
-                    Light.AccumulatedGreen._z += Intensity._z * strength;
+                    Light.AccumulatedCorner1._x += Intensity._x * strength;
+                    Light.AccumulatedCorner1._y += Intensity._y * strength;
+                    Light.AccumulatedCorner1._z += Intensity._z * strength;
                 }
             }
             _offset.SetFromVector(Position);
@@ -113,9 +113,9 @@ namespace GarvoVan.apex8
                     float falloff = (_endDistanceSquared - distanceSquared) * _inverseRangeSquared;
                     falloff = falloff * falloff * (3f - 2f * falloff);
                     float strength = alignment * falloff * _distanceScale;
-                    Light.AccumulatedBlue._x += Intensity._x * strength;
-                    Light.AccumulatedBlue._y += Intensity._y * strength;
-                    Light.AccumulatedBlue._z += Intensity._z * strength;
+                    Light.AccumulatedCorner2._x += Intensity._x * strength;
+                    Light.AccumulatedCorner2._y += Intensity._y * strength;
+                    Light.AccumulatedCorner2._z += Intensity._z * strength;
                 }
             }
         }

@@ -21,11 +21,11 @@ namespace GarvoVan.apex8
         
         public static Light _head;
         
-        public static Tuple3 AccumulatedRed;
+        public static Tuple3 AccumulatedCorner0;
         
-        public static Tuple3 AccumulatedGreen;
+        public static Tuple3 AccumulatedCorner1;
         
-        public static Tuple3 AccumulatedBlue;
+        public static Tuple3 AccumulatedCorner2;
         
         public static GarvoVan.apex4.Vector3 ViewerPosition;
         
@@ -95,13 +95,13 @@ namespace GarvoVan.apex8
             // The accumulators are static, so they are zeroed for every face before lights add to
             // them.
             Tuple3 color;
-            (color = AccumulatedRed)._x = 0f;
+            (color = AccumulatedCorner0)._x = 0f;
             color._y = 0f;
             color._z = 0f;
-            (color = AccumulatedGreen)._x = 0f;
+            (color = AccumulatedCorner1)._x = 0f;
             color._y = 0f;
             color._z = 0f;
-            (color = AccumulatedBlue)._x = 0f;
+            (color = AccumulatedCorner2)._x = 0f;
             color._y = 0f;
             color._z = 0f;
             for (Light light = _head; light != null; light = light._next)
@@ -114,14 +114,14 @@ namespace GarvoVan.apex8
                 }
             }
             // Clamped only after all lights are summed.
-            AccumulatedRed.ClampToOne();
-            AccumulatedGreen.ClampToOne();
-            AccumulatedBlue.ClampToOne();
-            // AccumulatedRed goes to vertex 0, AccumulatedGreen to vertex 1 and AccumulatedBlue to
+            AccumulatedCorner0.ClampToOne();
+            AccumulatedCorner1.ClampToOne();
+            AccumulatedCorner2.ClampToOne();
+            // AccumulatedCorner0 goes to vertex 0, AccumulatedCorner1 to vertex 1 and AccumulatedCorner2 to
             // vertex 2.
-            face._vertexData[0]._lightColor.CopyFrom(AccumulatedRed);
-            face._vertexData[1]._lightColor.CopyFrom(AccumulatedGreen);
-            face._vertexData[2]._lightColor.CopyFrom(AccumulatedBlue);
+            face._vertexData[0]._lightColor.CopyFrom(AccumulatedCorner0);
+            face._vertexData[1]._lightColor.CopyFrom(AccumulatedCorner1);
+            face._vertexData[2]._lightColor.CopyFrom(AccumulatedCorner2);
         }
     }
 }

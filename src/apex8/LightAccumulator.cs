@@ -1,8 +1,8 @@
 namespace GarvoVan.apex8
 {
     /// <summary>
-    /// Each accumulator gathers one face corner: corner 0 goes into AccumulatedRed, 1 into
-    /// AccumulatedGreen and 2 into AccumulatedBlue, each scaled by all three Intensity components.
+    /// Each accumulator gathers one face corner: corner 0 goes into AccumulatedCorner0, 1 into
+    /// AccumulatedCorner1 and 2 into AccumulatedCorner2, each scaled by all three Intensity components.
     /// </summary>
     public class LightAccumulator : Light
     {
@@ -15,25 +15,25 @@ namespace GarvoVan.apex8
             {
                 dot = 0.00952381f;
             }
-            AccumulatedRed._x += Intensity._x * dot;
-            AccumulatedRed._y += Intensity._y * dot;
-            AccumulatedRed._z += Intensity._z * dot;
+            AccumulatedCorner0._x += Intensity._x * dot;
+            AccumulatedCorner0._y += Intensity._y * dot;
+            AccumulatedCorner0._z += Intensity._z * dot;
             dot = face._vertexData[1]._normal.DotProduct(Direction);
             if (dot < 0.00952381f)
             {
                 dot = 0.00952381f;
             }
-            AccumulatedGreen._x += Intensity._x * dot;
-            AccumulatedGreen._y += Intensity._y * dot;
-            AccumulatedGreen._z += Intensity._z * dot;
+            AccumulatedCorner1._x += Intensity._x * dot;
+            AccumulatedCorner1._y += Intensity._y * dot;
+            AccumulatedCorner1._z += Intensity._z * dot;
             dot = face._vertexData[2]._normal.DotProduct(Direction);
             if (dot < 0.00952381f)
             {
                 dot = 0.00952381f;
             }
-            AccumulatedBlue._x += Intensity._x * dot;
-            AccumulatedBlue._y += Intensity._y * dot;
-            AccumulatedBlue._z += Intensity._z * dot;
+            AccumulatedCorner2._x += Intensity._x * dot;
+            AccumulatedCorner2._y += Intensity._y * dot;
+            AccumulatedCorner2._z += Intensity._z * dot;
         }
     }
 }

@@ -32,9 +32,9 @@ namespace GarvoVan.apex8
         {
             _renderer = renderer;
             Light._head = new Light();
-            Light.AccumulatedRed = new Tuple3(0f, 0f, 0f);
-            Light.AccumulatedGreen = new Tuple3(0f, 0f, 0f);
-            Light.AccumulatedBlue = new Tuple3(0f, 0f, 0f);
+            Light.AccumulatedCorner0 = new Tuple3(0f, 0f, 0f);
+            Light.AccumulatedCorner1 = new Tuple3(0f, 0f, 0f);
+            Light.AccumulatedCorner2 = new Tuple3(0f, 0f, 0f);
             Light.ViewerPosition = new apex4.Vector3(0f, 0f, 1f);
             ActiveViewport = new RenderContext(x, y, width, height, projection);
         }
