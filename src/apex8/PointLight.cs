@@ -3,10 +3,10 @@ using GarvoVan.apex4;
 namespace GarvoVan.apex8
 {
     /// <summary>
-    /// Class: FalloffForceApplier
-    /// Implements a soft force-field node with distance based trigger parameters.
+    /// Class: PointLight
+    /// Implements a point light node whose effect falls off with distance.
     /// </summary>
-    public class FalloffForceApplier : Light
+    public class PointLight : Light
     {
         /// <summary>
         /// The start and end distances are only kept for reference. ApplyFaceFalloff uses the
@@ -23,7 +23,7 @@ namespace GarvoVan.apex8
         /// <summary>
         /// Constructor:
         /// </summary>
-        public FalloffForceApplier()
+        public PointLight()
         {
             // Defaults: end squared is 62500, scale is 2/245 (about 0.00816), and the inverse
             // range is 1/62475.
@@ -44,7 +44,7 @@ namespace GarvoVan.apex8
             _endDistance = endDistance;
             _endDistanceSquared = endDistance * endDistance;
             // endDistance must differ from startDistance, or both derived factors divide by zero. A larger range gives
-            // a smaller scale, which weakens every push.
+            // a smaller scale, which weakens all its light.
             _distanceScale = 2f / (endDistance - startDistance);
             // Normalises distance squared so the falloff is 1 at the start distance and 0 at the
             // end distance. With the defaults, a vertex at distance 125 gets (62500 - 15625) /
@@ -54,7 +54,7 @@ namespace GarvoVan.apex8
 
         /// <summary>
         /// Method: ApplyFaceFalloff
-        /// Adds the distance-weighted force of this node to each vertex of the face
+        /// Adds the distance-weighted light of this node to each vertex of the face
         /// that lies in range and on the facing side.
         /// </summary>
         /// <param name="face">face to deal with</param>
@@ -65,8 +65,8 @@ namespace GarvoVan.apex8
             _offset.SetFromVector(Position);
             _offset.Subtract(face._vertices[0]._objectVertex);
             float alignment = _offset.DotProduct(face._vertexData[0]._normal);
-            // Only vertices whose normal faces toward this node's position receive force. The
-            // alignment also scales the strength, so grazing angles push less.
+            // Only vertices whose normal faces toward this node's position receive light. The
+            // alignment also scales the strength, so grazing angles get less.
             if (alignment > 0f)
             {
                 float distanceSquared = _offset.DotProduct(_offset);
@@ -75,11 +75,11 @@ namespace GarvoVan.apex8
                 if (distanceSquared < _endDistanceSquared)
                 {
                     float falloff = (_endDistanceSquared - distanceSquared) * _inverseRangeSquared;
-                    // Smoothstep 3x² - 2x³ eases the force in and out. For example, 0.75 becomes
+                    // Smoothstep 3x² - 2x³ eases the light in and out. For example, 0.75 becomes
                     // 0.84375.
                     falloff = falloff * falloff * (3f - 2f * falloff);
                     float strength = alignment * falloff * _distanceScale;
-                    // The accumulators are static on Light, so every applier adds into the same
+                    // The accumulators are static on Light, so every point light adds into the same
                     // totals until something else consumes them.
                     Light.AccumulatedCorner0._x += Intensity._x * strength;
                     Light.AccumulatedCorner0._y += Intensity._y * strength;
