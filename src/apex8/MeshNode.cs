@@ -97,7 +97,7 @@ namespace GarvoVan.apex8
             {
                 Light.UpdateLights(this);
             }
-            RenderContext.vertexFlagCalculator.Initialize(matrix, faceBuffer, _vertexArray, _vertexDataArray, _faceArray, _triMeshData.GetMaterial());
+            RenderContext.Clipper.Initialize(matrix, faceBuffer, _vertexArray, _vertexDataArray, _faceArray, _triMeshData.GetMaterial());
             // The node position is brought into the mesh's own frame and negated. This gives the
             // eye point that faces are tested against.
             ViewDirection.SetFromVector(worldPosition);
@@ -127,8 +127,8 @@ namespace GarvoVan.apex8
                             // added directly.
                             if ((face._vertices[0]._flags | face._vertices[1]._flags | face._vertices[2]._flags) != 0)
                             {
-                                RenderContext.vertexFlagCalculator.SetFaceAttributes(face.GetFlags(), face._faceNormal);
-                                RenderContext.vertexFlagCalculator.ClipFace(face._vertices[0], face._vertices[1], face._vertices[2], face._vertexData[0], face._vertexData[1], face._vertexData[2], 32);
+                                RenderContext.Clipper.SetFaceAttributes(face.GetFlags(), face._faceNormal);
+                                RenderContext.Clipper.ClipFace(face._vertices[0], face._vertices[1], face._vertices[2], face._vertexData[0], face._vertexData[1], face._vertexData[2], 32);
                                 continue;
                             }
                             matrix.ProjectVertex(face._vertices[0]);

@@ -132,7 +132,7 @@ namespace GarvoVan.apex8
             vertex._rotatedVertex._x = vertex._objectVertex._x * Elements[0, 0] + vertex._objectVertex._y * Elements[1, 0] + vertex._objectVertex._z * Elements[2, 0] + Elements[3, 0];
             vertex._rotatedVertex._y = vertex._objectVertex._x * Elements[0, 1] + vertex._objectVertex._y * Elements[1, 1] + vertex._objectVertex._z * Elements[2, 1] + Elements[3, 1];
             vertex._rotatedVertex._z = vertex._objectVertex._x * Elements[0, 2] + vertex._objectVertex._y * Elements[1, 2] + vertex._objectVertex._z * Elements[2, 2] + Elements[3, 2];
-            RenderContext.vertexFlagCalculator.CalculateVertexFlags(vertex);
+            RenderContext.Clipper.CalculateVertexFlags(vertex);
         }
 
         public void ProjectVertex(Vertex vertex)

@@ -22,7 +22,7 @@ namespace GarvoVan.apex8
         private apex4.Vector3 _cameraPosition;
         private apex4.Quaternion _cameraRotation;
         public static int MaxFaces = 10000;
-        public static FaceClipper vertexFlagCalculator;
+        public static FaceClipper Clipper;
         public static RenderContext Current;
         public static ProjectionMatrix _projectionMatrix;
 
@@ -40,7 +40,7 @@ namespace GarvoVan.apex8
             // The constructor also sets the static matrix and a new static FaceClipper. The most
             // recently built context wins until RenderScene resets the matrix.
             _projectionMatrix = _matrix;
-            vertexFlagCalculator = new FaceClipper();
+            Clipper = new FaceClipper();
             _bucketHeads = new Face[256];
             _bucketHeadsSwap = new Face[256];
             _bucketTails = new Face[256];

@@ -49,7 +49,7 @@ namespace GarvoVan.apex8
         {
             // Advanced once per call, so the drift speed follows the frame rate.
             UpdateColors();
-            RenderContext.vertexFlagCalculator.Initialize(matrix, faceBuffer, _vertexArray, _vertexDataArray, _faceArray, _triMeshData.GetMaterial());
+            RenderContext.Clipper.Initialize(matrix, faceBuffer, _vertexArray, _vertexDataArray, _faceArray, _triMeshData.GetMaterial());
             ViewDirection.SetFromVector(worldPosition);
             worldRotation.GetInverseInto(ViewRotation);
             ViewDirection.RotateByQuaternion(ViewRotation);
@@ -69,8 +69,8 @@ namespace GarvoVan.apex8
                         {
                             if ((face._vertices[0]._flags | face._vertices[1]._flags | face._vertices[2]._flags) != 0)
                             {
-                                RenderContext.vertexFlagCalculator.SetFaceAttributes(face.GetFlags(), face._faceNormal);
-                                RenderContext.vertexFlagCalculator.ClipFace(face._vertices[0], face._vertices[1], face._vertices[2], face._vertexData[0], face._vertexData[1], face._vertexData[2], 32);
+                                RenderContext.Clipper.SetFaceAttributes(face.GetFlags(), face._faceNormal);
+                                RenderContext.Clipper.ClipFace(face._vertices[0], face._vertices[1], face._vertices[2], face._vertexData[0], face._vertexData[1], face._vertexData[2], 32);
                                 continue;
                             }
                             matrix.ProjectVertex(face._vertices[0]);
