@@ -234,19 +234,19 @@ namespace GarvoVan.apex8
         /// Recurses the scene graph starting with this node and recursively
         /// processing all members of the tree from top to bottom.
         /// </summary>
-        /// <param name="v">parent's translation</param>
-        /// <param name="q">parent's orientation</param>
-        public virtual void ProcessNode(Vector3 v, Quaternion q)
+        /// <param name="parentPosition">parent's translation</param>
+        /// <param name="parentRotation">parent's orientation</param>
+        public virtual void ProcessNode(Vector3 parentPosition, Quaternion parentRotation)
         {
             // Local position is rotated by the owner's rotation before the owner's world position
             // is added; the node's own rotation turns only what it holds.
             worldPosition.SetFromVector(localPosition);
-            worldPosition.RotateByQuaternion(q);
-            worldPosition.Add(v);
+            worldPosition.RotateByQuaternion(parentRotation);
+            worldPosition.Add(parentPosition);
             worldRotation.SetFromQuat(localRotation);
             // The world rotation must be complete before the children run, because they receive it
             // as their parent orientation.
-            worldRotation.Multiply(q);
+            worldRotation.Multiply(parentRotation);
             for (SceneGraphNode sceneGraphNode = _firstChild; sceneGraphNode != null; sceneGraphNode = sceneGraphNode._nextSibling)
             {
                 sceneGraphNode.ProcessNode(worldPosition, worldRotation);
