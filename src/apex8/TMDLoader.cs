@@ -77,15 +77,15 @@ namespace GarvoVan.apex8
                 // count is read.
                 if (header.CompareTo("TMD0") == 0)
                 {
-                    _format = 0;
+                    _format = FormatFull;
                 }
                 else if (header.CompareTo("TMD1") == 0)
                 {
-                    _format = 1;
+                    _format = FormatComputedNormals;
                 }
                 else if (header.CompareTo("TMD2") == 0)
                 {
-                    _format = 2;
+                    _format = FormatNoTextureCoords;
                 }
                 else if (header.CompareTo("TMD3") == 0)
                 {
@@ -113,7 +113,7 @@ namespace GarvoVan.apex8
                 int[] texV = new int[texCoordCount];
                 // Texture coordinates are scaled to texel units and V is negated. For example, 0.5
                 // with a width of 256 becomes 128.
-                if ((_format & 2) != 2)
+                if ((_format & FormatNoTextureCoords) != FormatNoTextureCoords)
                 {
                     for (int j = 0; j < texCoordCount; j++)
                     {
@@ -124,7 +124,7 @@ namespace GarvoVan.apex8
                 // Normals for computed formats start as zero vectors so that face normals can be
                 // summed into them later.
                 Vector3[] normals = new Vector3[tmd._vertexCount];
-                if ((_format & 1) != 1)
+                if ((_format & FormatComputedNormals) != FormatComputedNormals)
                 {
                     for (int k = 0; k < tmd._vertexCount; k++)
                     {
@@ -141,7 +141,7 @@ namespace GarvoVan.apex8
                 tmd._faces = new Face[tmd._faceCount];
                 // Stored face normals are present only when the file carries normals, and they are
                 // normalised on read.
-                if ((_format & 1) != 1)
+                if ((_format & FormatComputedNormals) != FormatComputedNormals)
                 {
                     for (int l = 0; l < tmd._faceCount; l++)
                     {
@@ -200,7 +200,7 @@ namespace GarvoVan.apex8
                     tmd._faces[l]._vertices[2] = tmd._vertices[vertexIndices[l * 3 + 2]];
                 }
                 int[] texIndices = new int[tmd._faceCount * 3];
-                if ((_format & 2) != 2)
+                if ((_format & FormatNoTextureCoords) != FormatNoTextureCoords)
                 {
                     if (texCoordCount < 127)
                     {
@@ -230,14 +230,14 @@ namespace GarvoVan.apex8
                         }
                     }
                 }
-                if ((_format & 2) != 2)
+                if ((_format & FormatNoTextureCoords) != FormatNoTextureCoords)
                 {
                     CheckIndices(texIndices, texCoordCount);
                 }
                 int[] normalIndices = new int[tmd._faceCount * 3];
                 // Normal indices use the vertex count to choose their width, not a separate normal
                 // count.
-                if ((_format & 1) != 1)
+                if ((_format & FormatComputedNormals) != FormatComputedNormals)
                 {
                     if (tmd._vertexCount < 127)
                     {
@@ -267,7 +267,7 @@ namespace GarvoVan.apex8
                         }
                     }
                 }
-                if ((_format & 1) != 1)
+                if ((_format & FormatComputedNormals) != FormatComputedNormals)
                 {
                     CheckIndices(normalIndices, tmd._vertexCount);
                 }
@@ -285,7 +285,7 @@ namespace GarvoVan.apex8
                 }
                 // The first face that references a slot decides its normal and texture
                 // coordinates. Later faces that use the same slot share that object.
-                if (_format == 0)
+                if (_format == FormatFull)
                 {
                     for (int l = 0; l < tmd._faceCount; l++)
                     {
@@ -312,7 +312,7 @@ namespace GarvoVan.apex8
                 }
                 // Each vertex normal is the normalised sum of the normals of its faces. A vertex
                 // used by no face normalises a zero vector.
-                if ((_format & 1) == 1)
+                if ((_format & FormatComputedNormals) == FormatComputedNormals)
                 {
                     for (int l = 0; l < tmd._faceCount; l++)
                     {
@@ -328,7 +328,7 @@ namespace GarvoVan.apex8
                     {
                         normals[l].Normalize();
                     }
-                    if ((_format & 2) != 2)
+                    if ((_format & FormatNoTextureCoords) != FormatNoTextureCoords)
                     {
                         for (int l = 0; l < tmd._faceCount; l++)
                         {
@@ -355,7 +355,7 @@ namespace GarvoVan.apex8
                     }
                     // Without texture coordinates, slots are keyed by vertex index and texture
                     // coordinates are zero.
-                    if ((_format & 2) == 2)
+                    if ((_format & FormatNoTextureCoords) == FormatNoTextureCoords)
                     {
                         for (int l = 0; l < tmd._faceCount; l++)
                         {
@@ -381,7 +381,7 @@ namespace GarvoVan.apex8
                         return;
                     }
                 }
-                else if (_format == 2)
+                else if (_format == FormatNoTextureCoords)
                 {
                     for (int l = 0; l < tmd._faceCount; l++)
                     {
