@@ -24,7 +24,7 @@ namespace GarvoVan.apex8
             // ≈ 1.0101.
             _clipSpaceNearPlane = nearPlane / farPlane;
             _clipSpaceFarPlane = 1f;
-            _scaleY = _clipSpaceNearPlane / (nearPlane * (float)System.Math.Tan((double)FOV / 2.0));
+            _scaleY = _clipSpaceNearPlane / (nearPlane * (float)System.Math.Tan(FOV / 2.0));
             _scaleX = _scaleY * aspectRatio;
             _depthScale = _clipSpaceNearPlane / nearPlane;
             _depthRange = 1f / (_clipSpaceFarPlane - _clipSpaceNearPlane);

@@ -154,9 +154,9 @@ namespace GarvoVan.apex8
                 _frame = 0;
                 for (int index = 0; index < 8; index++)
                 {
-                    _targetColors[index]._x = (float) Program.MathRandom();
-                    _targetColors[index]._y = (float) Program.MathRandom();
-                    _targetColors[index]._z = (float) Program.MathRandom();
+                    _targetColors[index]._x = Program.MathRandom();
+                    _targetColors[index]._y = Program.MathRandom();
+                    _targetColors[index]._z = Program.MathRandom();
                     // Each step is the gap divided by the frame count, so the colour lands on its
                     // target after _frameCount increments. Example: going from 0.2 to 0.8 over 21
                     // frames steps by about 0.0286.
