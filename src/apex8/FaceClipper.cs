@@ -33,7 +33,7 @@ namespace GarvoVan.apex8
         private Vertex[] _clipVertices2;
         private VertexData[] _clipVertexData1;
         private VertexData[] _clipVertexData2;
-        private Vector3 _faceVector;
+        private Vector3 _faceNormal;
         private Material _material;
         private int _shadingFlags;
 
@@ -80,15 +80,15 @@ namespace GarvoVan.apex8
         /// Method: SetFaceAttributes
         /// Sets the shading parameters to be used for this object.
         /// </summary>
-        /// <param name="i">shaders flags</param>
-        /// <param name="vector">vector passed on to each emitted face</param>
-        public void SetFaceAttributes(int i, Vector3 vector)
+        /// <param name="flags">shaders flags</param>
+        /// <param name="faceNormal">normal passed on to each emitted face</param>
+        public void SetFaceAttributes(int flags, Vector3 faceNormal)
         {
             // Resetting to -1 makes the next ClipFace call start at pool slot 0. It must be called
             // before each face is clipped.
             _clipDepth = -1;
-            _faceVector = vector;
-            _shadingFlags = i;
+            _faceNormal = faceNormal;
+            _shadingFlags = flags;
         }
 
         /// <summary>
@@ -157,7 +157,7 @@ namespace GarvoVan.apex8
                 _projectionMatrix.ProjectVertex(vertex);
                 _projectionMatrix.ProjectVertex(vertexB);
                 _projectionMatrix.ProjectVertex(vertexC);
-                Face face = _faceArray.AddFace(_material, vertex, vertexB, vertexC, _vertexDataArray.AddVertexData(data1), _vertexDataArray.AddVertexData(data2), _vertexDataArray.AddVertexData(data3), _faceVector, _shadingFlags);
+                Face face = _faceArray.AddFace(_material, vertex, vertexB, vertexC, _vertexDataArray.AddVertexData(data1), _vertexDataArray.AddVertexData(data2), _vertexDataArray.AddVertexData(data3), _faceNormal, _shadingFlags);
                 _faceBuffer.AddFace(face);
                 _clipDepth--;
                 return;
