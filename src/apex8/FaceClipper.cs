@@ -103,19 +103,19 @@ namespace GarvoVan.apex8
             vertex._flags = 0;
             if (vertex._rotatedVertex._x > vertex._rotatedVertex._z)
             {
-                vertex._flags += 16;
+                vertex._flags += ClipFlagRight;
             }
             if (vertex._rotatedVertex._x < -vertex._rotatedVertex._z)
             {
-                vertex._flags += 8;
+                vertex._flags += ClipFlagLeft;
             }
             if (vertex._rotatedVertex._y > vertex._rotatedVertex._z)
             {
-                vertex._flags += 4;
+                vertex._flags += ClipFlagTop;
             }
             if (vertex._rotatedVertex._y < -vertex._rotatedVertex._z)
             {
-                vertex._flags += 2;
+                vertex._flags += ClipFlagBottom;
             }
             if (vertex._rotatedVertex._z > _projectionMatrix.GetClipSpaceFarPlane())
             {
@@ -123,7 +123,7 @@ namespace GarvoVan.apex8
             }
             if (vertex._rotatedVertex._z < _projectionMatrix.GetClipSpaceNearPlane())
             {
-                vertex._flags = 32;
+                vertex._flags = ClipFlagNearPlane;
             }
         }
 
@@ -303,24 +303,24 @@ namespace GarvoVan.apex8
             // plane is still to be clipped. Bits already processed stay cleared.
             if (plane > ClipFlagRight && destination._rotatedVertex._x > destination._rotatedVertex._z)
             {
-                destination._flags |= 16;
+                destination._flags |= ClipFlagRight;
             }
             if (plane > ClipFlagLeft && destination._rotatedVertex._x < -destination._rotatedVertex._z)
             {
-                destination._flags |= 8;
+                destination._flags |= ClipFlagLeft;
             }
             if (plane > ClipFlagTop && destination._rotatedVertex._y > destination._rotatedVertex._z)
             {
-                destination._flags |= 4;
+                destination._flags |= ClipFlagTop;
             }
             if (plane > ClipFlagBottom && destination._rotatedVertex._y < -destination._rotatedVertex._z)
             {
-                destination._flags |= 2;
+                destination._flags |= ClipFlagBottom;
             }
             // The far plane is always the last to be clipped, so its flag is always recomputed.
             if (destination._rotatedVertex._z > _projectionMatrix.GetClipSpaceFarPlane())
             {
-                destination._flags |= 1;
+                destination._flags |= ClipFlagFarPlane;
             }
         }
     }
