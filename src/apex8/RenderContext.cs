@@ -34,8 +34,7 @@ namespace GarvoVan.apex8
             _height = height;
             _camera = projection;
             _aspectRatio = (float)width / (float)height;
-            // The capacity is the literal 10000; it is not read from MaxFaces.
-            _faceBuffer = new FaceBuffer(10000);
+            _faceBuffer = new FaceBuffer(MaxFaces);
             _matrix = new ProjectionMatrix(_camera.GetFOV(), _camera.GetNearPlane(), _camera.GetFarPlane(), _aspectRatio);
             // The constructor also sets the static matrix and a new static FaceClipper. The most
             // recently built context wins until RenderScene resets the matrix.
