@@ -11,7 +11,7 @@ namespace GarvoVan.apex8
         private ImagePixelBuffer _texture1;
         private ImagePixelBuffer _texture2;
         private NormalMapImage _normalMap;
-        private GradientPalette _environment;
+        private GradientPalette _palette;
 
         /// <summary>
         /// Affects every face holding this material. UVs already set from the old texture size are
@@ -22,13 +22,13 @@ namespace GarvoVan.apex8
             _texture1 = texture;
         }
 
-        public Material(int faceType, ImagePixelBuffer texture1, ImagePixelBuffer texture2, NormalMapImage normalMap, GradientPalette environment)
+        public Material(int faceType, ImagePixelBuffer texture1, ImagePixelBuffer texture2, NormalMapImage normalMap, GradientPalette palette)
         {
             _faceType = faceType;
             _texture1 = texture1;
             _texture2 = texture2;
             _normalMap = normalMap;
-            _environment = environment;
+            _palette = palette;
         }
 
         public int GetFaceType()
@@ -51,9 +51,9 @@ namespace GarvoVan.apex8
             return _normalMap;
         }
 
-        public GradientPalette GetEnvironment()
+        public GradientPalette GetPalette()
         {
-            return _environment;
+            return _palette;
         }
     }
 }
