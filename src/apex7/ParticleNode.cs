@@ -43,11 +43,11 @@ namespace GarvoVan.apex7
         
         protected static Vector3 CameraDirection = new Vector3();
 
-        public ParticleNode(ImagePixelBuffer[] imagePixel, float x, float y, float z, float size)
+        public ParticleNode(ImagePixelBuffer[] images, float x, float y, float z, float size)
         {
             _sprite = new LensFlareSprite();
             _size = size;
-            _halfWidth = imagePixel[0]._width / 2;
+            _halfWidth = images[0]._width / 2;
             _position = new Vector3(x, y, z);
             _faces = new Face[2];
             _vertices = new Vertex[4];
@@ -57,14 +57,14 @@ namespace GarvoVan.apex7
                 _vertices[i] = new Vertex();
                 _vertexData[i] = new VertexData();
             }
-            _material = new Material(5, imagePixel[0], null, null, null);
+            _material = new Material(5, images[0], null, null, null);
             _faces[0] = new Face(_vertices[0], _vertices[1], _vertices[2], _vertexData[0], _vertexData[1], _vertexData[2]);
             _faces[1] = new Face(_vertices[0], _vertices[2], _vertices[3], _vertexData[0], _vertexData[2], _vertexData[3]);
             _faces[0].SetMaterial(_material);
             _faces[1].SetMaterial(_material);
             _faces[0].SetFlags(4);
             _faces[1].SetFlags(4);
-            _images = imagePixel;
+            _images = images;
             _counterA = _counterB = _counterC = _counterD = 0;
             _visible = true;
         }
