@@ -59,27 +59,27 @@ namespace GarvoVan.apex8
         /// Method: SetNearPlane()
         /// Sets the projection near plane.
         /// </summary>
-        public void SetNearPlane(float f)
+        public void SetNearPlane(float nearPlane)
         {
-            _nearPlane = f;
+            _nearPlane = nearPlane;
         }
 
         /// <summary>
         /// Method: SetFarPlane()
         /// Sets the projection far plane.
         /// </summary>
-        public void SetFarPlane(float f)
+        public void SetFarPlane(float farPlane)
         {
-            _farPlane = f;
+            _farPlane = farPlane;
         }
 
         /// <summary>
         /// Method: SetFOV()
         /// Sets the projection field of view.
         /// </summary>
-        public void SetFOV(float f)
+        public void SetFOV(float FOV)
         {
-            _FOV = f;
+            _FOV = FOV;
         }
     }
 }
