@@ -31,8 +31,8 @@ namespace GarvoVan.apex7
 			_faces[1] = new Face(_vertices[0], _vertices[2], _vertices[3], _vertexData[0], _vertexData[2], _vertexData[3]);
 			_faces[0].SetMaterial(_material);
 			_faces[1].SetMaterial(_material);
-			_faces[0].SetFlags(4);
-			_faces[1].SetFlags(4);
+			_faces[0].SetFlags(Face.FlagTransparent);
+			_faces[1].SetFlags(Face.FlagTransparent);
 			_frames = null;
 		}
 
@@ -65,8 +65,8 @@ namespace GarvoVan.apex7
 			_faces[1] = new Face(_vertices[0], _vertices[2], _vertices[3], _vertexData[0], _vertexData[2], _vertexData[3]);
 			_faces[0].SetMaterial(_material);
 			_faces[1].SetMaterial(_material);
-			_faces[0].SetFlags(4);
-			_faces[1].SetFlags(4);
+			_faces[0].SetFlags(Face.FlagTransparent);
+			_faces[1].SetFlags(Face.FlagTransparent);
 			_frames = frames;
 			// Modulo keeps the start inside the array, so startFrame 7 with 5 frames begins at
 			// frame 2; a negative startFrame gives a negative index.

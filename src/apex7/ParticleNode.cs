@@ -62,8 +62,8 @@ namespace GarvoVan.apex7
             _faces[1] = new Face(_vertices[0], _vertices[2], _vertices[3], _vertexData[0], _vertexData[2], _vertexData[3]);
             _faces[0].SetMaterial(_material);
             _faces[1].SetMaterial(_material);
-            _faces[0].SetFlags(4);
-            _faces[1].SetFlags(4);
+            _faces[0].SetFlags(Face.FlagTransparent);
+            _faces[1].SetFlags(Face.FlagTransparent);
             _images = images;
             _counterA = _counterB = _counterC = _counterD = 0;
             _visible = true;

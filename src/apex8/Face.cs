@@ -158,7 +158,7 @@ public class Face
                 {
                     SceneGraph._renderer.RenderBufferShaded(this, _material.GetTexture1());
                 }
-                else if ((_flags & 4) == 4)
+                else if ((_flags & FlagTransparent) == FlagTransparent)
                 {
                     SceneGraph._renderer.RenderBufferAlpha(this, _material.GetTexture1());
                 }
