@@ -49,8 +49,7 @@ namespace GarvoVan.apex7
 		{
 			_size = size;
 			// frames must be non-empty; its first entry sets the texture size for every frame.
-			ImagePixelBuffer firstFrame = frames[0];
-			_halfWidth = firstFrame._width / 2;
+			_halfWidth = frames[0]._width / 2;
 			_offset = new Vector3(x, y, z);
 			_faces = new Face[2];
 			_vertices = new Vertex[4];

@@ -21,10 +21,9 @@ namespace GarvoVan.apex8
         
         private void InitializeEnvironmentMap()
         {
-            GarvoVan.apex10.ImagePixelBuffer texture = _triMeshData.GetTexture1();
             // Both axes use the same radius, taken from the width, so a non-square texture
             // stretches the mapping.
-            if (texture._width != _triMeshData.GetTexture1()._height)
+            if (_triMeshData.GetTexture1()._width != _triMeshData.GetTexture1()._height)
             {
                 Console.WriteLine("Warning - your UV mapping will look funny if the width and height of the texture is not equal!");
             }
