@@ -66,23 +66,23 @@ public class Face
     /// </summary>
     public virtual int GetFurthestDepth()
     {
-        var i = 0;
-        if (_vertices[0]._depth16 > i)
+        var furthest = 0;
+        if (_vertices[0]._depth16 > furthest)
         {
-            i = _vertices[0]._depth16;
+            furthest = _vertices[0]._depth16;
         }
 
-        if (_vertices[1]._depth16 > i)
+        if (_vertices[1]._depth16 > furthest)
         {
-            i = _vertices[1]._depth16;
+            furthest = _vertices[1]._depth16;
         }
 
-        if (_vertices[2]._depth16 > i)
+        if (_vertices[2]._depth16 > furthest)
         {
-            i = _vertices[2]._depth16;
+            furthest = _vertices[2]._depth16;
         }
 
-        return i;
+        return furthest;
     }
 
     /// <summary>
