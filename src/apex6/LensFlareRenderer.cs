@@ -24,7 +24,7 @@ namespace GarvoVan.apex6
 			_y0 = new int[capacity];
 			_x1 = new int[capacity];
 			_y1 = new int[capacity];
-			_image = new ImagePixelBuffer[capacity];
+			_images = new ImagePixelBuffer[capacity];
 			_sprites = new LensFlareSprite[capacity];
 		}
 
@@ -86,7 +86,7 @@ namespace GarvoVan.apex6
 			_y0[_flareCount] = y0;
 			_x1[_flareCount] = x1;
 			_y1[_flareCount] = y1;
-			_image[_flareCount] = image;
+			_images[_flareCount] = image;
 			_flareCount++;
 		}
 
@@ -98,7 +98,7 @@ namespace GarvoVan.apex6
 			}
 			for (int i = 0; i < _flareCount; i++)
 			{
-				_context.EF(_image[i], _x0[i], _y0[i], _x1[i], _y1[i]);
+				_context.EF(_images[i], _x0[i], _y0[i], _x1[i], _y1[i]);
 			}
 		}
 
@@ -111,7 +111,7 @@ namespace GarvoVan.apex6
 
 		private int[] _y1;
 
-		private ImagePixelBuffer[] _image;
+		private ImagePixelBuffer[] _images;
 
 		private LensFlareSprite[] _sprites;
 
