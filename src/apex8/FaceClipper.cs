@@ -33,7 +33,7 @@ namespace GarvoVan.apex8
         private Vertex[] _clipVertices2;
         private VertexData[] _clipVertexData1;
         private VertexData[] _clipVertexData2;
-        private Vector3 _faceVector;
+        private Vector3 _faceNormal;
         private Material _material;
         private int _shadingFlags;
 
@@ -80,15 +80,15 @@ namespace GarvoVan.apex8
         /// Method: SetFaceAttributes
         /// Sets the shading parameters to be used for this object.
         /// </summary>
-        /// <param name="i">shaders flags</param>
-        /// <param name="vector">vector passed on to each emitted face</param>
-        public void SetFaceAttributes(int i, Vector3 vector)
+        /// <param name="flags">shaders flags</param>
+        /// <param name="faceNormal">normal passed on to each emitted face</param>
+        public void SetFaceAttributes(int flags, Vector3 faceNormal)
         {
             // Resetting to -1 makes the next ClipFace call start at pool slot 0. It must be called
             // before each face is clipped.
             _clipDepth = -1;
-            _faceVector = vector;
-            _shadingFlags = i;
+            _faceNormal = faceNormal;
+            _shadingFlags = flags;
         }
 
         /// <summary>
@@ -103,19 +103,19 @@ namespace GarvoVan.apex8
             vertex._flags = 0;
             if (vertex._rotatedVertex._x > vertex._rotatedVertex._z)
             {
-                vertex._flags += 16;
+                vertex._flags += ClipFlagRight;
             }
             if (vertex._rotatedVertex._x < -vertex._rotatedVertex._z)
             {
-                vertex._flags += 8;
+                vertex._flags += ClipFlagLeft;
             }
             if (vertex._rotatedVertex._y > vertex._rotatedVertex._z)
             {
-                vertex._flags += 4;
+                vertex._flags += ClipFlagTop;
             }
             if (vertex._rotatedVertex._y < -vertex._rotatedVertex._z)
             {
-                vertex._flags += 2;
+                vertex._flags += ClipFlagBottom;
             }
             if (vertex._rotatedVertex._z > _projectionMatrix.GetClipSpaceFarPlane())
             {
@@ -123,7 +123,7 @@ namespace GarvoVan.apex8
             }
             if (vertex._rotatedVertex._z < _projectionMatrix.GetClipSpaceNearPlane())
             {
-                vertex._flags = 32;
+                vertex._flags = ClipFlagNearPlane;
             }
         }
 
@@ -157,7 +157,7 @@ namespace GarvoVan.apex8
                 _projectionMatrix.ProjectVertex(vertex);
                 _projectionMatrix.ProjectVertex(vertexB);
                 _projectionMatrix.ProjectVertex(vertexC);
-                Face face = _faceArray.AddFace(_material, vertex, vertexB, vertexC, _vertexDataArray.AddVertexData(data1), _vertexDataArray.AddVertexData(data2), _vertexDataArray.AddVertexData(data3), _faceVector, _shadingFlags);
+                Face face = _faceArray.AddFace(_material, vertex, vertexB, vertexC, _vertexDataArray.AddVertexData(data1), _vertexDataArray.AddVertexData(data2), _vertexDataArray.AddVertexData(data3), _faceNormal, _shadingFlags);
                 _faceBuffer.AddFace(face);
                 _clipDepth--;
                 return;
@@ -303,24 +303,24 @@ namespace GarvoVan.apex8
             // plane is still to be clipped. Bits already processed stay cleared.
             if (plane > ClipFlagRight && destination._rotatedVertex._x > destination._rotatedVertex._z)
             {
-                destination._flags |= 16;
+                destination._flags |= ClipFlagRight;
             }
             if (plane > ClipFlagLeft && destination._rotatedVertex._x < -destination._rotatedVertex._z)
             {
-                destination._flags |= 8;
+                destination._flags |= ClipFlagLeft;
             }
             if (plane > ClipFlagTop && destination._rotatedVertex._y > destination._rotatedVertex._z)
             {
-                destination._flags |= 4;
+                destination._flags |= ClipFlagTop;
             }
             if (plane > ClipFlagBottom && destination._rotatedVertex._y < -destination._rotatedVertex._z)
             {
-                destination._flags |= 2;
+                destination._flags |= ClipFlagBottom;
             }
             // The far plane is always the last to be clipped, so its flag is always recomputed.
             if (destination._rotatedVertex._z > _projectionMatrix.GetClipSpaceFarPlane())
             {
-                destination._flags |= 1;
+                destination._flags |= ClipFlagFarPlane;
             }
         }
     }

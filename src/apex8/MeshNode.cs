@@ -26,7 +26,7 @@ namespace GarvoVan.apex8
         
         public void SetTexture(GarvoVan.apex10.ImagePixelBuffer texture)
         {
-            _triMeshData.RenderFaces(texture);
+            _triMeshData.ApplyTexture(texture);
         }
         
         public MeshNode(TriMeshData meshData) : base(new GarvoVan.apex4.Vector3(), new GarvoVan.apex4.Quaternion())
@@ -83,7 +83,7 @@ namespace GarvoVan.apex8
             int clipStatus = _boundingBox.TestClipStatus(matrix);
             // A status of 2 culls the whole mesh. A status of 1 means the box straddles the view,
             // so each face is tested per vertex below.
-            if (clipStatus == 2)
+            if (clipStatus == BoundingBox.OutsideStatus)
             {
                 return;
             }
@@ -95,9 +95,9 @@ namespace GarvoVan.apex8
             // Material bit 512 turns off lighting. Bit 256 below turns off back-face culling.
             if ((_triMeshData.GetMaterialFaceType() & 512) != 512)
             {
-                SoftBody.UpdateLights(this);
+                Light.UpdateLights(this);
             }
-            RenderContext.vertexFlagCalculator.Initialize(matrix, faceBuffer, _vertexArray, _vertexDataArray, _faceArray, _triMeshData.GetMaterial());
+            RenderContext.Clipper.Initialize(matrix, faceBuffer, _vertexArray, _vertexDataArray, _faceArray, _triMeshData.GetMaterial());
             // The node position is brought into the mesh's own frame and negated. This gives the
             // eye point that faces are tested against.
             ViewDirection.SetFromVector(worldPosition);
@@ -112,9 +112,9 @@ namespace GarvoVan.apex8
                 {
                     if ((_triMeshData.GetMaterialFaceType() & 512) != 512)
                     {
-                        SoftBody.ComputeVertexLighting(face);
+                        Light.ComputeVertexLighting(face);
                     }
-                    if (clipStatus == 1)
+                    if (clipStatus == BoundingBox.PartialStatus)
                     {
                         matrix.TransformVertexAndCalcFlags(face._vertices[0]);
                         matrix.TransformVertexAndCalcFlags(face._vertices[1]);
@@ -127,8 +127,8 @@ namespace GarvoVan.apex8
                             // added directly.
                             if ((face._vertices[0]._flags | face._vertices[1]._flags | face._vertices[2]._flags) != 0)
                             {
-                                RenderContext.vertexFlagCalculator.SetFaceAttributes(face.GetFlags(), face._faceNormal);
-                                RenderContext.vertexFlagCalculator.ClipFace(face._vertices[0], face._vertices[1], face._vertices[2], face._vertexData[0], face._vertexData[1], face._vertexData[2], 32);
+                                RenderContext.Clipper.SetFaceAttributes(face.GetFlags(), face._faceNormal);
+                                RenderContext.Clipper.ClipFace(face._vertices[0], face._vertices[1], face._vertices[2], face._vertexData[0], face._vertexData[1], face._vertexData[2], 32);
                                 continue;
                             }
                             matrix.ProjectVertex(face._vertices[0]);

@@ -49,7 +49,7 @@ namespace GarvoVan.apex8
         {
             // Advanced once per call, so the drift speed follows the frame rate.
             UpdateColors();
-            RenderContext.vertexFlagCalculator.Initialize(matrix, faceBuffer, _vertexArray, _vertexDataArray, _faceArray, _triMeshData.GetMaterial());
+            RenderContext.Clipper.Initialize(matrix, faceBuffer, _vertexArray, _vertexDataArray, _faceArray, _triMeshData.GetMaterial());
             ViewDirection.SetFromVector(worldPosition);
             worldRotation.GetInverseInto(ViewRotation);
             ViewDirection.RotateByQuaternion(ViewRotation);
@@ -60,7 +60,7 @@ namespace GarvoVan.apex8
                 Face face = faces[index];
                 if (face.IsFacingPoint(ViewDirection))
                 {
-                    if (clipStatus == 1)
+                    if (clipStatus == BoundingBox.PartialStatus)
                     {
                         matrix.TransformVertexAndCalcFlags(face._vertices[0]);
                         matrix.TransformVertexAndCalcFlags(face._vertices[1]);
@@ -69,8 +69,8 @@ namespace GarvoVan.apex8
                         {
                             if ((face._vertices[0]._flags | face._vertices[1]._flags | face._vertices[2]._flags) != 0)
                             {
-                                RenderContext.vertexFlagCalculator.SetFaceAttributes(face.GetFlags(), face._faceNormal);
-                                RenderContext.vertexFlagCalculator.ClipFace(face._vertices[0], face._vertices[1], face._vertices[2], face._vertexData[0], face._vertexData[1], face._vertexData[2], 32);
+                                RenderContext.Clipper.SetFaceAttributes(face.GetFlags(), face._faceNormal);
+                                RenderContext.Clipper.ClipFace(face._vertices[0], face._vertices[1], face._vertices[2], face._vertexData[0], face._vertexData[1], face._vertexData[2], 32);
                                 continue;
                             }
                             matrix.ProjectVertex(face._vertices[0]);
@@ -154,9 +154,9 @@ namespace GarvoVan.apex8
                 _frame = 0;
                 for (int index = 0; index < 8; index++)
                 {
-                    _targetColors[index]._x = (float) Program.MathRandom();
-                    _targetColors[index]._y = (float) Program.MathRandom();
-                    _targetColors[index]._z = (float) Program.MathRandom();
+                    _targetColors[index]._x = Program.MathRandom();
+                    _targetColors[index]._y = Program.MathRandom();
+                    _targetColors[index]._z = Program.MathRandom();
                     // Each step is the gap divided by the frame count, so the colour lands on its
                     // target after _frameCount increments. Example: going from 0.2 to 0.8 over 21
                     // frames steps by about 0.0286.

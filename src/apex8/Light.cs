@@ -5,11 +5,11 @@ namespace GarvoVan.apex8
     /// <summary>
     /// Light node. Every instance links itself into a static list at construction, newest first.
     /// </summary>
-    public class SoftBody : SceneGraphNode
+    public class Light : SceneGraphNode
     {
         protected Tuple3 Intensity;
         
-        protected SoftBody _next;
+        protected Light _next;
         
         protected GarvoVan.apex4.Vector3 Direction;
         
@@ -19,17 +19,17 @@ namespace GarvoVan.apex8
         
         private GarvoVan.apex4.Quaternion inverseRotation;
         
-        public static SoftBody _head;
+        public static Light _head;
         
-        public static Tuple3 AccumulatedRed;
+        public static Tuple3 AccumulatedCorner0;
         
-        public static Tuple3 AccumulatedGreen;
+        public static Tuple3 AccumulatedCorner1;
         
-        public static Tuple3 AccumulatedBlue;
+        public static Tuple3 AccumulatedCorner2;
         
         public static GarvoVan.apex4.Vector3 ViewerPosition;
         
-        public SoftBody()
+        public Light()
         {
             Intensity = new Tuple3(0f, 0f, 0f);
             Position = new GarvoVan.apex4.Vector3(0f, 0f, 0f);
@@ -62,14 +62,14 @@ namespace GarvoVan.apex8
             Direction = direction;
         }
         
-        public SoftBody GetNext()
+        public Light GetNext()
         {
             return _next;
         }
         
         public static void UpdateLights(MeshNode node)
         {
-            for (SoftBody light = _head; light != null; light = light._next)
+            for (Light light = _head; light != null; light = light._next)
             {
                 // Each light's position is moved into the mesh's local frame: first offset from
                 // the mesh, then rotated by the mesh's inverse rotation.
@@ -95,33 +95,33 @@ namespace GarvoVan.apex8
             // The accumulators are static, so they are zeroed for every face before lights add to
             // them.
             Tuple3 color;
-            (color = AccumulatedRed)._x = 0f;
+            (color = AccumulatedCorner0)._x = 0f;
             color._y = 0f;
             color._z = 0f;
-            (color = AccumulatedGreen)._x = 0f;
+            (color = AccumulatedCorner1)._x = 0f;
             color._y = 0f;
             color._z = 0f;
-            (color = AccumulatedBlue)._x = 0f;
+            (color = AccumulatedCorner2)._x = 0f;
             color._y = 0f;
             color._z = 0f;
-            for (SoftBody light = _head; light != null; light = light._next)
+            for (Light light = _head; light != null; light = light._next)
             {
                 // Only lights linked into a scene graph, with a parent, child or sibling,
                 // contribute.
-                if (light.GetPreviousSibling() != null || light.GetFirstChild() != null || light.GetParent() != null || light.GetNextSibling() != null)
+                if (light.GetParent() != null || light.GetFirstChild() != null || light.GetPreviousSibling() != null || light.GetNextSibling() != null)
                 {
                     light.AccumulateLight(face);
                 }
             }
             // Clamped only after all lights are summed.
-            AccumulatedRed.ClampToOne();
-            AccumulatedGreen.ClampToOne();
-            AccumulatedBlue.ClampToOne();
-            // AccumulatedRed goes to vertex 0, AccumulatedGreen to vertex 1 and AccumulatedBlue to
+            AccumulatedCorner0.ClampToOne();
+            AccumulatedCorner1.ClampToOne();
+            AccumulatedCorner2.ClampToOne();
+            // AccumulatedCorner0 goes to vertex 0, AccumulatedCorner1 to vertex 1 and AccumulatedCorner2 to
             // vertex 2.
-            face._vertexData[0]._lightColor.CopyFrom(AccumulatedRed);
-            face._vertexData[1]._lightColor.CopyFrom(AccumulatedGreen);
-            face._vertexData[2]._lightColor.CopyFrom(AccumulatedBlue);
+            face._vertexData[0]._lightColor.CopyFrom(AccumulatedCorner0);
+            face._vertexData[1]._lightColor.CopyFrom(AccumulatedCorner1);
+            face._vertexData[2]._lightColor.CopyFrom(AccumulatedCorner2);
         }
     }
 }
