@@ -25,12 +25,12 @@ namespace GarvoVan.Tests
             // Pixel (column c, row r) holds 0x10 * r + c + 1.
             ImagePixelBuffer image = MakeImage(3, 3, 0x01, 0x02, 0x03, 0x11, 0x12, 0x13, 0x21, 0x22, 0x23);
 
-            context.EE(-2, -1, image);
-            context.EE(Width - 1, -2, image);
-            context.EE(-1, Height - 2, image);
-            context.EE(Width - 2, Height - 1, image);
-            context.EE(Width, 0, image);
-            context.EE(0, -3, image);
+            context.DrawImage(-2, -1, image);
+            context.DrawImage(Width - 1, -2, image);
+            context.DrawImage(-1, Height - 2, image);
+            context.DrawImage(Width - 2, Height - 1, image);
+            context.DrawImage(Width, 0, image);
+            context.DrawImage(0, -3, image);
 
             Assert.Equal(0x13, buffer[0]);
             Assert.Equal(0x23, buffer[Width]);
@@ -45,7 +45,7 @@ namespace GarvoVan.Tests
             // source pixels: each source pixel covers 600 x 450 screen pixels.
             ImagePixelBuffer flare = MakeImage(2, 2, 0x000001, 0x000100, 0x010000, 0x010101);
             backBuffer.ClearImageBufferBlack();
-            context.EF(flare, -400, -300, 800, 600);
+            context.AddFlare(flare, -400, -300, 800, 600);
 
             Assert.Equal(0x000001, buffer[0]);
             Assert.Equal(0x000100, buffer[Width - 1]);
@@ -63,7 +63,7 @@ namespace GarvoVan.Tests
             backBuffer.ClearImageBuffer(0x101010);
 
             // 2x1 stretched to 4x3 at x 10..13, y 20..22, half brightness.
-            context.E7(image, 10, 20, 14, 23, 0x808080);
+            context.AddStretched(image, 10, 20, 14, 23, 0x808080);
 
             for (int y = 19; y <= 23; y++)
             {
@@ -90,7 +90,7 @@ namespace GarvoVan.Tests
             DemoContext context = new DemoContext(backBuffer);
             backBuffer.ClearImageBuffer(0x804021);
 
-            context.EA(0, 0, MakeImage(1, 1, 0x90C010));
+            context.AddImage(0, 0, MakeImage(1, 1, 0x90C010));
 
             Assert.Equal(0xFFFF31, backBuffer._imageBuffer[0]);
             Assert.Equal(0x804021, backBuffer._imageBuffer[1]);
@@ -124,13 +124,13 @@ namespace GarvoVan.Tests
             int[] buffer = backBuffer._imageBuffer;
             buffer[0] = 0x7F4081;
 
-            context.F1(0);
+            context.Brighten(0);
             Assert.Equal(0x7F4081, buffer[0]);
 
-            context.F1(0x808080);
+            context.Brighten(0x808080);
             Assert.Equal(0xFFC0FF, buffer[0]);
 
-            context.F1(0xFFFFFF);
+            context.Brighten(0xFFFFFF);
             Assert.Equal(0xFFFFFF, buffer[0]);
             Assert.Equal(0xFFFFFF, buffer[Width * Height - 1]);
         }

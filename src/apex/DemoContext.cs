@@ -34,7 +34,7 @@ namespace GarvoVan.apex
         /// <summary>
         /// Copies the image with its top-left corner at (x, y).
         /// </summary>
-        public void EE(int x, int y, ImagePixelBuffer image)
+        public void DrawImage(int x, int y, ImagePixelBuffer image)
         {
             Blit(x, y, image, false);
         }
@@ -43,7 +43,7 @@ namespace GarvoVan.apex
         /// Copies the scroller's text strip, black background included, so the text stays readable
         /// over the tunnel.
         /// </summary>
-        public void E8(int x, int y, Scroller scroller)
+        public void DrawScroller(int x, int y, Scroller scroller)
         {
             Blit(x, y, scroller, false);
         }
@@ -51,7 +51,7 @@ namespace GarvoVan.apex
         /// <summary>
         /// Adds the image with its top-left corner at (x, y), each channel saturating at 255.
         /// </summary>
-        public void EA(int x, int y, ImagePixelBuffer image)
+        public void AddImage(int x, int y, ImagePixelBuffer image)
         {
             Blit(x, y, image, true);
         }
@@ -60,7 +60,7 @@ namespace GarvoVan.apex
         /// Stretches the image over x0..x1-1, y0..y1-1 and adds it, each source channel first
         /// scaled by the matching channel of colour (0xFFFFFF is full brightness, 0 adds nothing).
         /// </summary>
-        public void E7(ImagePixelBuffer image, int x0, int y0, int x1, int y1, int colour)
+        public void AddStretched(ImagePixelBuffer image, int x0, int y0, int x1, int y1, int colour)
         {
             int width = x1 - x0;
             int height = y1 - y0;
@@ -108,16 +108,16 @@ namespace GarvoVan.apex
         /// <summary>
         /// Stretches a flare over x0..x1-1, y0..y1-1 and adds it at full brightness.
         /// </summary>
-        public void EF(ImagePixelBuffer image, int x0, int y0, int x1, int y1)
+        public void AddFlare(ImagePixelBuffer image, int x0, int y0, int x1, int y1)
         {
-            E7(image, x0, y0, x1, y1, 0xffffff);
+            AddStretched(image, x0, y0, x1, y1, 0xffffff);
         }
 
         /// <summary>
         /// Adds the packed grey to every channel, stopping at 255: 0 leaves the frame unchanged
         /// and 0xFFFFFF turns it white, so a falling grey fades in from white.
         /// </summary>
-        public void F1(int grey)
+        public void Brighten(int grey)
         {
             int[] buffer = _backBuffer._imageBuffer;
             int length = buffer.Length;

@@ -152,7 +152,7 @@ namespace GarvoVan.apex
 				// different slice each time.
 				int x = -(int)(random.NextDouble() * maxOffset);
 				int y = (int)(random.NextDouble() * 225.0);
-				_imageBlender.EE(x, y, _imgFlimmer);
+				_imageBlender.DrawImage(x, y, _imgFlimmer);
 			}
 		}
 
@@ -163,7 +163,7 @@ namespace GarvoVan.apex
 			{
 				RenderScene();
 				// Centers the caption on the 400x225 screen.
-				_imageBlender.EE((400 - img._width) / 2, (225 - img._height) / 2, img);
+				_imageBlender.DrawImage((400 - img._width) / 2, (225 - img._height) / 2, img);
 				RenderNoiseLines();
 				_frameCounter++;
 				_demo.Paint();
@@ -188,9 +188,9 @@ namespace GarvoVan.apex
 			// band wherever it is in its cycle. With a negative x the remainder is negative, and
 			// the copy one width to the right fills the gap.
 			int offset = x % img._width;
-			_imageBlender.EE(offset, y, img);
-			_imageBlender.EE(offset - img._width, y, img);
-			_imageBlender.EE(offset + img._width, y, img);
+			_imageBlender.DrawImage(offset, y, img);
+			_imageBlender.DrawImage(offset - img._width, y, img);
+			_imageBlender.DrawImage(offset + img._width, y, img);
 		}
 
 		/// <summary>

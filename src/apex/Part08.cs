@@ -130,7 +130,7 @@ namespace GarvoVan.apex
                 int level = (int)(scale * 25.055f);
                 int clamped = Math.Max(0, Math.Min(byte.MaxValue, level));
                 int newColor = (clamped << 16) + (clamped << 8) + clamped;
-                _context.E7(greetImage, 30, 160, 30 + (int)(greetImage._width * scale), 160 + (int)(greetImage._height * scale), newColor);
+                _context.AddStretched(greetImage, 30, 160, 30 + (int)(greetImage._width * scale), 160 + (int)(greetImage._height * scale), newColor);
                 scale -= 0.2f * (float)Program.Delta(30);
                 // Once the zoom reaches 1, the image holds for 25 delta units, then the next image
                 // starts at scale 10; after the last one it wraps to the first.

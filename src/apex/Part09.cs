@@ -60,7 +60,7 @@ namespace GarvoVan.apex
 				_demo.Paint();
 			}
 			// Drawn once into the back buffer; the loop that follows only repaints it.
-			_imageBlender.EE((400 - _imgWarning._width) / 2, (225 - _imgWarning._height) / 2, _imgWarning);
+			_imageBlender.DrawImage((400 - _imgWarning._width) / 2, (225 - _imgWarning._height) / 2, _imgWarning);
 			while (Program.CurrentTimeMillis() < _demo._startTime + 221600L)
 			{
 				_frameCounter++;

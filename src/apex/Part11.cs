@@ -195,17 +195,17 @@ namespace GarvoVan.apex
                     f1 += Program.Delta(30.0f);
                     // The scroller and overlay are drawn after both tunnels so they stay on top of
                     // them.
-                    _context.E8(0, 215, _scroller);
-                    _context.EA(0, 0, _imgOverlay);
+                    _context.DrawScroller(0, 215, _scroller);
+                    _context.AddImage(0, 0, _imgOverlay);
 
                     // Clamps the value to 255 and repeats it in all three bytes, which gives a
                     // grey. It reaches 0 when the first phase ends.
                     int i2 = Math.Min(255, k);
-                    _context.F1((i2 << 16) + (i2 << 8) + i2);
+                    _context.Brighten((i2 << 16) + (i2 << 8) + i2);
                     _demo.Paint();
                 }
 
-                // Same as the loop above without the F1 call, so the frame is shown unfaded.
+                // Same as the loop above without the Brighten call, so the frame is shown unfaded.
                 while (true)
                 {
                     _sideTextureRotX += 5.0f * Program.Delta(30.0f);
@@ -220,8 +220,8 @@ namespace GarvoVan.apex
                         f1 = 0.0f;
                     }
                     f1 += Program.Delta(30.0f);
-                    _context.E8(0, 215, _scroller);
-                    _context.EA(0, 0, _imgOverlay);
+                    _context.DrawScroller(0, 215, _scroller);
+                    _context.AddImage(0, 0, _imgOverlay);
                     _demo.Paint();
                 }
             }

@@ -98,7 +98,7 @@ namespace GarvoVan.apex6
 			}
 			for (int i = 0; i < _flareCount; i++)
 			{
-				_context.EF(_image[i], _x0[i], _y0[i], _x1[i], _y1[i]);
+				_context.AddFlare(_image[i], _x0[i], _y0[i], _x1[i], _y1[i]);
 			}
 		}
 
