@@ -58,11 +58,11 @@ public class Demo
         try
         {
             _needsLoading = true;
-            _errorOccured = false;
+            _errorOccurred = false;
         }
         catch (Exception)
         {
-            _errorOccured = true;
+            _errorOccurred = true;
         }
     }
 
@@ -283,7 +283,7 @@ public class Demo
         }
         catch (Exception exception)
         {
-            _errorOccured = true;
+            _errorOccurred = true;
             Console.WriteLine("Exception during loading:");
             Console.WriteLine(exception.ToString());
         }
@@ -326,7 +326,7 @@ public class Demo
 
     public void Run()
     {
-        if (_errorOccured)
+        if (_errorOccurred)
         {
             Console.WriteLine("Error!");
             // Blocks until stop() clears _thread.
@@ -349,7 +349,7 @@ public class Demo
         if (_needsLoading)
         {
             LoadDemo();
-            if (_errorOccured)
+            if (_errorOccurred)
             {
                 // Takes the error path at the top of Run.
                 Run();
@@ -405,7 +405,7 @@ public class Demo
         }
         catch (Exception exception)
         {
-            _errorOccured = true;
+            _errorOccurred = true;
             Paint();
             Console.WriteLine("Exception during render:");
             Console.WriteLine(exception.ToString());
@@ -495,7 +495,7 @@ public class Demo
     private Part10 _part10;
     private Part11 _part11;
     private bool _needsLoading;
-    private bool _errorOccured;
+    private bool _errorOccurred;
     private bool _enableMusic;
     public static int _cueTimeMs1 = 45000;
     public static int _cueTimeMs2 = 53000;
