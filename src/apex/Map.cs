@@ -94,8 +94,8 @@ namespace GarvoVan.apex
                     token = stringTokenizer.nextToken();
                 }
                 token = token.Trim();
-                // Field order per line: X1 Y1 X2 Y2 light offsetX offsetY flags, five textures,
-                // front sector, back sector, floor height, ceiling height.
+                // Field order per line: X1 Y1 X2 Y2, back floor, offsetX offsetY, back ceiling, five
+                // textures, front child, back child, floor height, ceiling height.
                 RenderState.particles[i].X1 = Convert.ToInt32(token);
 
                 token = stringTokenizer.nextToken();
@@ -128,7 +128,7 @@ namespace GarvoVan.apex
                     token = stringTokenizer.nextToken();
                 }
                 token = token.Trim();
-                RenderState.particles[i].LightLevel = Convert.ToInt32(token);
+                RenderState.particles[i].BackFloorHeight = Convert.ToInt32(token);
 
                 token = stringTokenizer.nextToken();
                 while (token.Trim().Length == 0)
@@ -152,7 +152,7 @@ namespace GarvoVan.apex
                     token = stringTokenizer.nextToken();
                 }
                 token = token.Trim();
-                RenderState.particles[i].Flags = Convert.ToInt32(token);
+                RenderState.particles[i].BackCeilingHeight = Convert.ToInt32(token);
 
 
                 token = stringTokenizer.nextToken();
@@ -223,7 +223,7 @@ namespace GarvoVan.apex
                     token = stringTokenizer.nextToken();
                 }
                 token = token.Trim();
-                var frontSector = Convert.ToInt32(token);
+                var frontChild = Convert.ToInt32(token);
 
                 token = stringTokenizer.nextToken();
                 while (token.Trim().Length == 0)
@@ -231,7 +231,7 @@ namespace GarvoVan.apex
                     token = stringTokenizer.nextToken();
                 }
                 token = token.Trim();
-                var backSector = Convert.ToInt32(token);
+                var backChild = Convert.ToInt32(token);
 
                 token = stringTokenizer.nextToken();
                 while (token.Trim().Length == 0)
@@ -250,8 +250,8 @@ namespace GarvoVan.apex
                 RenderState.particles[i].CeilingHeight = Convert.ToInt32(token);
 
                 // Sector numbers are read as ints and cut to a byte only here.
-                RenderState.particles[i].FrontSector = (byte)frontSector;
-                RenderState.particles[i].BackSector = (byte)backSector;
+                RenderState.particles[i].FrontChild = (byte)frontChild;
+                RenderState.particles[i].BackChild = (byte)backChild;
                 float dx = RenderState.particles[i].X2 - RenderState.particles[i].X1;
                 float dy = RenderState.particles[i].Y2 - RenderState.particles[i].Y1;
                 // Truncated Euclidean length; a 3,4 line gives 5.

@@ -574,9 +574,9 @@ namespace GarvoVan.apex
         }
 
         /// <summary>
-        /// Projects a segment seen from its front side and draws it. If LightLevel equals Flags it
-        /// is drawn as one solid wall; otherwise a lower piece is drawn first and then an upper
-        /// piece.
+        /// Projects a segment seen from its front side and draws it. If BackFloorHeight equals
+        /// BackCeilingHeight it is drawn as one solid wall; otherwise a lower piece is drawn first
+        /// and then an upper piece.
         /// </summary>
         private void DrawFrontSegment(int index)
         {
@@ -641,11 +641,11 @@ namespace GarvoVan.apex
             // 9 is floor fill plus lowering the open bottom (1 | 8); adding 18 gives ceiling fill
             // plus raising the open top, making 27 for a solid wall.
             byte flags = 9;
-            if (RenderState.particles[index].LightLevel == RenderState.particles[index].Flags)
+            if (RenderState.particles[index].BackFloorHeight == RenderState.particles[index].BackCeilingHeight)
             {
                 flags |= 18;
             }
-            int upperHeight = ((flags & ceilingFlag) == 0 ? RenderState.particles[index].LightLevel : RenderState.particles[index].CeilingHeight)
+            int upperHeight = ((flags & ceilingFlag) == 0 ? RenderState.particles[index].BackFloorHeight : RenderState.particles[index].CeilingHeight)
                 - RenderState.offsetX;
             int lowerHeight = RenderState.particles[index].FloorHeight - RenderState.offsetX;
             int offsetBottom;
@@ -699,7 +699,7 @@ namespace GarvoVan.apex
                 return;
             }
             upperHeight = RenderState.particles[index].CeilingHeight - RenderState.offsetX;
-            lowerHeight = RenderState.particles[index].Flags - RenderState.offsetX;
+            lowerHeight = RenderState.particles[index].BackCeilingHeight - RenderState.offsetX;
             offsetTop = offsetBottom = 0;
             if (cross != 0.0F)
             {
@@ -737,12 +737,12 @@ namespace GarvoVan.apex
 
         /// <summary>
         /// Projects a segment seen from its back side as an opening and fills its floor and ceiling
-        /// through DrawPortals. A segment with LightLevel equal to Flags has no opening and is
-        /// skipped.
+        /// through DrawPortals. A segment with BackFloorHeight equal to BackCeilingHeight has no
+        /// opening and is skipped.
         /// </summary>
         private void DrawBackSegment(int index)
         {
-            if (RenderState.particles[index].LightLevel == RenderState.particles[index].Flags)
+            if (RenderState.particles[index].BackFloorHeight == RenderState.particles[index].BackCeilingHeight)
             {
                 return;
             }
@@ -799,8 +799,8 @@ namespace GarvoVan.apex
             {
                 return;
             }
-            int upperHeight = RenderState.particles[index].Flags - RenderState.offsetX;
-            int lowerHeight = RenderState.particles[index].LightLevel - RenderState.offsetX;
+            int upperHeight = RenderState.particles[index].BackCeilingHeight - RenderState.offsetX;
+            int lowerHeight = RenderState.particles[index].BackFloorHeight - RenderState.offsetX;
             int offsetBottom;
             int offsetTop = offsetBottom = 0;
             float topNumerator = (float)upperHeight * dy - (float)offsetTop * by;
@@ -813,8 +813,8 @@ namespace GarvoVan.apex
             float bottomStep = bottomNumerator / cross;
             floorTexture = RenderState.overlayImages[RenderState.particles[index].LowerTexture - 1];
             ceilingTexture = RenderState.overlayImages[RenderState.particles[index].UpperTexture - 1];
-            ceilingHeight = RenderState.particles[index].Flags - RenderState.offsetX;
-            floorHeight = RenderState.offsetX - RenderState.particles[index].LightLevel;
+            ceilingHeight = RenderState.particles[index].BackCeilingHeight - RenderState.offsetX;
+            floorHeight = RenderState.offsetX - RenderState.particles[index].BackFloorHeight;
             ceilingSin = (int)((float)ceilingHeight * 1024F * viewSin);
             ceilingCos = (int)((float)ceilingHeight * 1024F * viewCos);
             floorSin = (int)((float)floorHeight * 1024F * viewSin);
@@ -842,9 +842,9 @@ namespace GarvoVan.apex
             if (IsFacing(index))
             {
                 // Child index zero means no child, since index 0 is the root.
-                if (RenderState.particles[index].FrontSector != 0)
+                if (RenderState.particles[index].FrontChild != 0)
                 {
-                    RenderNode(RenderState.particles[index].FrontSector);
+                    RenderNode(RenderState.particles[index].FrontChild);
                 }
                 DrawFrontSegment(index);
                 // Once every column is closed nothing further can show, so the far subtree is
@@ -853,25 +853,25 @@ namespace GarvoVan.apex
                 {
                     return;
                 }
-                if (RenderState.particles[index].BackSector != 0)
+                if (RenderState.particles[index].BackChild != 0)
                 {
-                    RenderNode(RenderState.particles[index].BackSector);
+                    RenderNode(RenderState.particles[index].BackChild);
                 }
             }
             else
             {
-                if (RenderState.particles[index].BackSector != 0)
+                if (RenderState.particles[index].BackChild != 0)
                 {
-                    RenderNode(RenderState.particles[index].BackSector);
+                    RenderNode(RenderState.particles[index].BackChild);
                 }
                 DrawBackSegment(index);
                 if (openColumns == 0)
                 {
                     return;
                 }
-                if (RenderState.particles[index].FrontSector != 0)
+                if (RenderState.particles[index].FrontChild != 0)
                 {
-                    RenderNode(RenderState.particles[index].FrontSector);
+                    RenderNode(RenderState.particles[index].FrontChild);
                 }
             }
         }

@@ -19,22 +19,22 @@ namespace GarvoVan.apex
         public int FloorHeight;
         public int CeilingHeight;
         /// <summary>
-        /// SectorRenderer reads this as the floor height on the back side and Flags as the ceiling
-        /// height there; when the two are equal the wall is solid, otherwise it is an opening.
+        /// Floor and ceiling heights on the back side; when the two are equal the wall is solid,
+        /// otherwise it is an opening.
         /// </summary>
-        public int LightLevel;
+        public int BackFloorHeight;
         public int OffsetX;
         public int OffsetY;
-        public int Flags;
+        public int BackCeilingHeight;
         /// <summary>
         /// Sector and texture numbers are stored as bytes, so values over 255 wrap.
         /// </summary>
         /// <remarks>
-        /// SectorRenderer walks the walls as a partition tree: FrontSector and BackSector are the
+        /// SectorRenderer walks the walls as a partition tree: FrontChild and BackChild are the
         /// indices of the child walls on the front and back side, 0 meaning none.
         /// </remarks>
-        public byte FrontSector;
-        public byte BackSector;
+        public byte FrontChild;
+        public byte BackChild;
         public byte WallTexture;
         public byte FloorTexture;
         public byte CeilingTexture;
