@@ -12,7 +12,7 @@ namespace GarvoVan.Tests
             // texture of its level mesh.
             var stage = new DemoStage();
             new Part06(stage.BackBuffer, stage.Renderer, stage.SceneGraph, stage.Context, stage.Projection, stage.Demo);
-            Assert.Equal(MapData._mapData.Length - 1, RenderState.particleCount);
+            Assert.Equal(MapData._mapData.Length - 1, RenderState.wallCount);
 
             int[] target = RenderState._renderTarget;
             const int unset = unchecked((int)0xDEADBEEF);

@@ -68,21 +68,21 @@ namespace GarvoVan.apex
         {
             var index = 0;
             var stringTokenizer = new StringTokenizer(MapData._mapData[index++], " ");
-            // particleCount sets how many wall lines follow and how many entries
-            // RenderState.particles is expected to hold.
-            RenderState.particleCount = Convert.ToInt32(stringTokenizer.nextToken().Trim());
-            var scaleX = Convert.ToInt32(stringTokenizer.nextToken().Trim());
-            var scaleY = Convert.ToInt32(stringTokenizer.nextToken().Trim());
-            RenderState.offsetX = Convert.ToInt32(stringTokenizer.nextToken().Trim());
-            RenderState.stepCount = (short)Convert.ToInt32(stringTokenizer.nextToken().Trim());
-            RenderState.scaleX = scaleX;
-            RenderState.scaleY = scaleY;
+            // wallCount sets how many wall lines follow and how many entries
+            // RenderState.walls is expected to hold.
+            RenderState.wallCount = Convert.ToInt32(stringTokenizer.nextToken().Trim());
+            var cameraX = Convert.ToInt32(stringTokenizer.nextToken().Trim());
+            var cameraY = Convert.ToInt32(stringTokenizer.nextToken().Trim());
+            RenderState.eyeHeight = Convert.ToInt32(stringTokenizer.nextToken().Trim());
+            RenderState.viewAngle = (short)Convert.ToInt32(stringTokenizer.nextToken().Trim());
+            RenderState.cameraX = cameraX;
+            RenderState.cameraY = cameraY;
             RenderState.offsetY = 0;
             // Zoom level starts equal to the X offset read above.
-            RenderState.zoomLevel = RenderState.offsetX;
+            RenderState.zoomLevel = RenderState.eyeHeight;
             RenderState.shiftX = 0;
 
-            for (var i = 0; i < RenderState.particleCount; i++)
+            for (var i = 0; i < RenderState.wallCount; i++)
             {
                 stringTokenizer = new StringTokenizer(MapData._mapData[index++], " ");
 
@@ -96,7 +96,7 @@ namespace GarvoVan.apex
                 token = token.Trim();
                 // Field order per line: X1 Y1 X2 Y2, back floor, offsetX offsetY, back ceiling, five
                 // textures, front child, back child, floor height, ceiling height.
-                RenderState.particles[i].X1 = Convert.ToInt32(token);
+                RenderState.walls[i].X1 = Convert.ToInt32(token);
 
                 token = stringTokenizer.nextToken();
                 while (token.Trim().Length == 0)
@@ -104,7 +104,7 @@ namespace GarvoVan.apex
                     token = stringTokenizer.nextToken();
                 }
                 token = token.Trim();
-                RenderState.particles[i].Y1 = Convert.ToInt32(token);
+                RenderState.walls[i].Y1 = Convert.ToInt32(token);
 
                 token = stringTokenizer.nextToken();
                 while (token.Trim().Length == 0)
@@ -112,7 +112,7 @@ namespace GarvoVan.apex
                     token = stringTokenizer.nextToken();
                 }
                 token = token.Trim();
-                RenderState.particles[i].X2 = Convert.ToInt32(token);
+                RenderState.walls[i].X2 = Convert.ToInt32(token);
 
                 token = stringTokenizer.nextToken();
                 while (token.Trim().Length == 0)
@@ -120,7 +120,7 @@ namespace GarvoVan.apex
                     token = stringTokenizer.nextToken();
                 }
                 token = token.Trim();
-                RenderState.particles[i].Y2 = Convert.ToInt32(token);
+                RenderState.walls[i].Y2 = Convert.ToInt32(token);
 
                 token = stringTokenizer.nextToken();
                 while (token.Trim().Length == 0)
@@ -128,7 +128,7 @@ namespace GarvoVan.apex
                     token = stringTokenizer.nextToken();
                 }
                 token = token.Trim();
-                RenderState.particles[i].BackFloorHeight = Convert.ToInt32(token);
+                RenderState.walls[i].BackFloorHeight = Convert.ToInt32(token);
 
                 token = stringTokenizer.nextToken();
                 while (token.Trim().Length == 0)
@@ -136,7 +136,7 @@ namespace GarvoVan.apex
                     token = stringTokenizer.nextToken();
                 }
                 token = token.Trim();
-                RenderState.particles[i].OffsetX = Convert.ToInt32(token);
+                RenderState.walls[i].OffsetX = Convert.ToInt32(token);
 
                 token = stringTokenizer.nextToken();
                 while (token.Trim().Length == 0)
@@ -144,7 +144,7 @@ namespace GarvoVan.apex
                     token = stringTokenizer.nextToken();
                 }
                 token = token.Trim();
-                RenderState.particles[i].OffsetY = Convert.ToInt32(token);
+                RenderState.walls[i].OffsetY = Convert.ToInt32(token);
 
                 token = stringTokenizer.nextToken();
                 while (token.Trim().Length == 0)
@@ -152,7 +152,7 @@ namespace GarvoVan.apex
                     token = stringTokenizer.nextToken();
                 }
                 token = token.Trim();
-                RenderState.particles[i].BackCeilingHeight = Convert.ToInt32(token);
+                RenderState.walls[i].BackCeilingHeight = Convert.ToInt32(token);
 
 
                 token = stringTokenizer.nextToken();
@@ -161,12 +161,12 @@ namespace GarvoVan.apex
                     token = stringTokenizer.nextToken();
                 }
                 token = token.Trim();
-                RenderState.particles[i].WallTexture = (byte)Convert.ToInt32(token);
+                RenderState.walls[i].WallTexture = (byte)Convert.ToInt32(token);
                 // A texture index of 0 becomes 1, so index-1 never goes negative and every wall
                 // has a texture.
-                if (RenderState.particles[i].WallTexture == 0)
+                if (RenderState.walls[i].WallTexture == 0)
                 {
-                    RenderState.particles[i].WallTexture = 1;
+                    RenderState.walls[i].WallTexture = 1;
                 }
 
                 token = stringTokenizer.nextToken();
@@ -175,10 +175,10 @@ namespace GarvoVan.apex
                     token = stringTokenizer.nextToken();
                 }
                 token = token.Trim();
-                RenderState.particles[i].FloorTexture = (byte)Convert.ToInt32(token);
-                if (RenderState.particles[i].FloorTexture == 0)
+                RenderState.walls[i].FloorTexture = (byte)Convert.ToInt32(token);
+                if (RenderState.walls[i].FloorTexture == 0)
                 {
-                    RenderState.particles[i].FloorTexture = 1;
+                    RenderState.walls[i].FloorTexture = 1;
                 }
 
                 token = stringTokenizer.nextToken();
@@ -187,10 +187,10 @@ namespace GarvoVan.apex
                     token = stringTokenizer.nextToken();
                 }
                 token = token.Trim();
-                RenderState.particles[i].CeilingTexture = (byte)Convert.ToInt32(token);
-                if (RenderState.particles[i].CeilingTexture == 0)
+                RenderState.walls[i].CeilingTexture = (byte)Convert.ToInt32(token);
+                if (RenderState.walls[i].CeilingTexture == 0)
                 {
-                    RenderState.particles[i].CeilingTexture = 1;
+                    RenderState.walls[i].CeilingTexture = 1;
                 }
 
                 token = stringTokenizer.nextToken();
@@ -199,10 +199,10 @@ namespace GarvoVan.apex
                     token = stringTokenizer.nextToken();
                 }
                 token = token.Trim();
-                RenderState.particles[i].UpperTexture = (byte)Convert.ToInt32(token);
-                if (RenderState.particles[i].UpperTexture == 0)
+                RenderState.walls[i].UpperTexture = (byte)Convert.ToInt32(token);
+                if (RenderState.walls[i].UpperTexture == 0)
                 {
-                    RenderState.particles[i].UpperTexture = 1;
+                    RenderState.walls[i].UpperTexture = 1;
                 }
 
                 token = stringTokenizer.nextToken();
@@ -211,10 +211,10 @@ namespace GarvoVan.apex
                     token = stringTokenizer.nextToken();
                 }
                 token = token.Trim();
-                RenderState.particles[i].LowerTexture = (byte)Convert.ToInt32(token);
-                if (RenderState.particles[i].LowerTexture == 0)
+                RenderState.walls[i].LowerTexture = (byte)Convert.ToInt32(token);
+                if (RenderState.walls[i].LowerTexture == 0)
                 {
-                    RenderState.particles[i].LowerTexture = 1;
+                    RenderState.walls[i].LowerTexture = 1;
                 }
 
                 token = stringTokenizer.nextToken();
@@ -239,7 +239,7 @@ namespace GarvoVan.apex
                     token = stringTokenizer.nextToken();
                 }
                 token = token.Trim();
-                RenderState.particles[i].FloorHeight = Convert.ToInt32(token);
+                RenderState.walls[i].FloorHeight = Convert.ToInt32(token);
 
                 token = stringTokenizer.nextToken();
                 while (token.Trim().Length == 0)
@@ -247,46 +247,46 @@ namespace GarvoVan.apex
                     token = stringTokenizer.nextToken();
                 }
                 token = token.Trim();
-                RenderState.particles[i].CeilingHeight = Convert.ToInt32(token);
+                RenderState.walls[i].CeilingHeight = Convert.ToInt32(token);
 
                 // Sector numbers are read as ints and cut to a byte only here.
-                RenderState.particles[i].FrontChild = (byte)frontChild;
-                RenderState.particles[i].BackChild = (byte)backChild;
-                float dx = RenderState.particles[i].X2 - RenderState.particles[i].X1;
-                float dy = RenderState.particles[i].Y2 - RenderState.particles[i].Y1;
+                RenderState.walls[i].FrontChild = (byte)frontChild;
+                RenderState.walls[i].BackChild = (byte)backChild;
+                float dx = RenderState.walls[i].X2 - RenderState.walls[i].X1;
+                float dy = RenderState.walls[i].Y2 - RenderState.walls[i].Y1;
                 // Truncated Euclidean length; a 3,4 line gives 5.
-                RenderState.particles[i].Length = (int)Math.Sqrt(dx * dx + dy * dy);
+                RenderState.walls[i].Length = (int)Math.Sqrt(dx * dx + dy * dy);
 
                 // Each texture loads only the first time any wall uses it.
-                if (RenderState.particles[i].WallTexture > 0 && RenderState.textureImages[RenderState.particles[i].WallTexture - 1] == null)
+                if (RenderState.walls[i].WallTexture > 0 && RenderState.textureImages[RenderState.walls[i].WallTexture - 1] == null)
                 {
-                     if(!LoadWallTexture(RenderState.particles[i].WallTexture))
+                     if(!LoadWallTexture(RenderState.walls[i].WallTexture))
                         return false;
                 }
 
-                if (RenderState.particles[i].FloorTexture > 0 && RenderState.overlayImages[RenderState.particles[i].FloorTexture - 1] == null)
+                if (RenderState.walls[i].FloorTexture > 0 && RenderState.overlayImages[RenderState.walls[i].FloorTexture - 1] == null)
                 {
-                    if (!LoadFloorTexture(RenderState.particles[i].FloorTexture))
+                    if (!LoadFloorTexture(RenderState.walls[i].FloorTexture))
                         return false;
                 }
 
                 // Ceiling, upper and lower textures share the floor table, so one number loads one
                 // FLOOR file for any of these roles.
-                if (RenderState.particles[i].CeilingTexture > 0 && RenderState.overlayImages[RenderState.particles[i].CeilingTexture - 1] == null)
+                if (RenderState.walls[i].CeilingTexture > 0 && RenderState.overlayImages[RenderState.walls[i].CeilingTexture - 1] == null)
                 {
-                    if (!LoadFloorTexture(RenderState.particles[i].CeilingTexture))
+                    if (!LoadFloorTexture(RenderState.walls[i].CeilingTexture))
                         return false;
                 }
 
-                if (RenderState.particles[i].UpperTexture > 0 && RenderState.overlayImages[RenderState.particles[i].UpperTexture - 1] == null)
+                if (RenderState.walls[i].UpperTexture > 0 && RenderState.overlayImages[RenderState.walls[i].UpperTexture - 1] == null)
                 {
-                    if (!LoadFloorTexture(RenderState.particles[i].UpperTexture))
+                    if (!LoadFloorTexture(RenderState.walls[i].UpperTexture))
                         return false;
                 }
 
-                if (RenderState.particles[i].LowerTexture > 0 && RenderState.overlayImages[RenderState.particles[i].LowerTexture - 1] == null)
+                if (RenderState.walls[i].LowerTexture > 0 && RenderState.overlayImages[RenderState.walls[i].LowerTexture - 1] == null)
                 {
-                    if (!LoadFloorTexture(RenderState.particles[i].LowerTexture))
+                    if (!LoadFloorTexture(RenderState.walls[i].LowerTexture))
                         return false;
                 }
             }

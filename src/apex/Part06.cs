@@ -256,11 +256,11 @@ public class Part06 {
 	    _stepsLeft = (int)steps;
 	    _waypointIndex++;
 	}
-	RenderState.scaleX = _pathX;
-	RenderState.scaleY = _pathY;
-	RenderState.offsetX = (int)_pathHeight;
+	RenderState.cameraX = _pathX;
+	RenderState.cameraY = _pathY;
+	RenderState.eyeHeight = (int)_pathHeight;
 	// Masking keeps the angle inside 0..2047 even after it crosses zero or a full turn.
-	RenderState.stepCount = (int)_pathAngle & 2047;
+	RenderState.viewAngle = (int)_pathAngle & 2047;
 	_pathX += _stepX* Program.Delta(30);
 	_pathY += _stepY* Program.Delta(30);
 	_pathHeight += _stepHeight* Program.Delta(30);

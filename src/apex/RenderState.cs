@@ -10,9 +10,9 @@ namespace GarvoVan.apex
 	{
 		public static int defaultWidth = 400;
 		public static int defaultHeight = 400;
-		public static int particleTotal = 3000;
-		public static Wall[] particles;
-		public static int particleCount;
+		public static int wallTotal = 3000;
+		public static Wall[] walls;
+		public static int wallCount;
 		public static GarvoVan.apex10.ImagePixelBuffer[] textureImages;
 		public static GarvoVan.apex10.ImagePixelBuffer[] overlayImages;
 		public static int gridWidth = 79;
@@ -21,14 +21,14 @@ namespace GarvoVan.apex
 		public static float[] sinTable;
 		public static float[] cosTable;
 		public static int sinTableSize = 2048;
-		public static float scaleX;
-		public static float scaleY;
-		public static int offsetX;
+		public static float cameraX;
+		public static float cameraY;
+		public static int eyeHeight;
 		public static int offsetY;
 		public static int zoomLevel;
 		public static int shiftX;
 		public static int shiftY;
-		public static int stepCount;
+		public static int viewAngle;
 		public static int defaultDepth = 100;
 		private static int instanceCount;
 		public static byte[] bufferBytes;
@@ -51,7 +51,7 @@ namespace GarvoVan.apex
 		}
 		
 		/// <summary>
-		/// Rebuilds only the size-based lookups; the sine tables and particles stay as they are.
+		/// Rebuilds only the size-based lookups; the sine tables and walls stay as they are.
 		/// </summary>
 		public void SetSize(int i, int j)
 		{
@@ -78,11 +78,11 @@ namespace GarvoVan.apex
 			{
 				return;
 			}
-			particles = new Wall[3000];
+			walls = new Wall[3000];
 			int i = 0;
-			for (; i < particles.Length; i++)
+			for (; i < walls.Length; i++)
 			{
-				particles[i] = new Wall();
+				walls[i] = new Wall();
 			}
 			textureImages = new GarvoVan.apex10.ImagePixelBuffer[10];
 			overlayImages = new GarvoVan.apex10.ImagePixelBuffer[10];

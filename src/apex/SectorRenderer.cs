@@ -74,10 +74,10 @@ namespace GarvoVan.apex
         private bool IsFacing(int index)
         {
             return (
-                RenderState.particles[index].Y1 - RenderState.particles[index].Y2
-            ) * (RenderState.particles[index].X1 - RenderState.scaleX)
-                > (RenderState.particles[index].X1 - RenderState.particles[index].X2)
-                * (RenderState.particles[index].Y1 - RenderState.scaleY);
+                RenderState.walls[index].Y1 - RenderState.walls[index].Y2
+            ) * (RenderState.walls[index].X1 - RenderState.cameraX)
+                > (RenderState.walls[index].X1 - RenderState.walls[index].X2)
+                * (RenderState.walls[index].Y1 - RenderState.cameraY);
         }
 
         /// <summary>
@@ -354,8 +354,8 @@ namespace GarvoVan.apex
                         int shade = level;
                         int step = (int)(ratio * 65536f);
                         // Vertical texture start in 16.16 fixed point, counted from the horizon
-                        // and offset by the segment's V offset and offsetX.
-                        int coord = (wallTop - RenderState.centreY - RenderState.offsetY) * step - (textureOffsetV + RenderState.offsetX) * 65536;
+                        // and offset by the segment's V offset and eyeHeight.
+                        int coord = (wallTop - RenderState.centreY - RenderState.offsetY) * step - (textureOffsetV + RenderState.eyeHeight) * 65536;
                         // texU / depth undoes the perspective of the linearly stepped values; the
                         // result wraps to 128 texture columns, each 128 texels long.
                         int textureColumn = (int)(texU / depth + (float)textureOffsetU);
@@ -580,10 +580,10 @@ namespace GarvoVan.apex
         /// </summary>
         private void DrawFrontSegment(int index)
         {
-            float ax = RenderState.particles[index].X1 - RenderState.scaleX;
-            float ay = RenderState.particles[index].Y1 - RenderState.scaleY;
-            float bx = RenderState.particles[index].X2 - RenderState.scaleX;
-            float by = RenderState.particles[index].Y2 - RenderState.scaleY;
+            float ax = RenderState.walls[index].X1 - RenderState.cameraX;
+            float ay = RenderState.walls[index].Y1 - RenderState.cameraY;
+            float bx = RenderState.walls[index].X2 - RenderState.cameraX;
+            float by = RenderState.walls[index].Y2 - RenderState.cameraY;
             // Rotates both endpoints into view space: y is depth ahead of the camera and x is
             // sideways.
             float rotatedAx = ax * viewCos - ay * viewSin;
@@ -641,13 +641,13 @@ namespace GarvoVan.apex
             // 9 is floor fill plus lowering the open bottom (1 | 8); adding 18 gives ceiling fill
             // plus raising the open top, making 27 for a solid wall.
             byte flags = 9;
-            if (RenderState.particles[index].BackFloorHeight == RenderState.particles[index].BackCeilingHeight)
+            if (RenderState.walls[index].BackFloorHeight == RenderState.walls[index].BackCeilingHeight)
             {
                 flags |= 18;
             }
-            int upperHeight = ((flags & ceilingFlag) == 0 ? RenderState.particles[index].BackFloorHeight : RenderState.particles[index].CeilingHeight)
-                - RenderState.offsetX;
-            int lowerHeight = RenderState.particles[index].FloorHeight - RenderState.offsetX;
+            int upperHeight = ((flags & ceilingFlag) == 0 ? RenderState.walls[index].BackFloorHeight : RenderState.walls[index].CeilingHeight)
+                - RenderState.eyeHeight;
+            int lowerHeight = RenderState.walls[index].FloorHeight - RenderState.eyeHeight;
             int offsetBottom;
             int offsetTop = offsetBottom = 0;
             // Screen height along the segment is a linear function of the column, height * (dy *
@@ -661,21 +661,21 @@ namespace GarvoVan.apex
             term = (float)offsetBottom * ax - (float)lowerHeight * dx;
             float bottom = (bottomNumerator * leftColumn + term * RenderState.halfWidth) / cross;
             float bottomStep = bottomNumerator / cross;
-            wallTexture = RenderState.textureImages[RenderState.particles[index].WallTexture - 1];
-            floorTexture = RenderState.overlayImages[RenderState.particles[index].FloorTexture - 1];
-            ceilingTexture = RenderState.overlayImages[RenderState.particles[index].CeilingTexture - 1];
-            textureOffsetU = (byte)RenderState.particles[index].OffsetX;
-            textureOffsetV = (byte)RenderState.particles[index].OffsetY;
-            ceilingHeight = RenderState.particles[index].CeilingHeight - RenderState.offsetX;
-            floorHeight = RenderState.offsetX - RenderState.particles[index].FloorHeight;
+            wallTexture = RenderState.textureImages[RenderState.walls[index].WallTexture - 1];
+            floorTexture = RenderState.overlayImages[RenderState.walls[index].FloorTexture - 1];
+            ceilingTexture = RenderState.overlayImages[RenderState.walls[index].CeilingTexture - 1];
+            textureOffsetU = (byte)RenderState.walls[index].OffsetX;
+            textureOffsetV = (byte)RenderState.walls[index].OffsetY;
+            ceilingHeight = RenderState.walls[index].CeilingHeight - RenderState.eyeHeight;
+            floorHeight = RenderState.eyeHeight - RenderState.walls[index].FloorHeight;
             // Ceiling and floor steps are scaled by 1024 to match the fixed-point camera
             // coordinates made in Render.
             ceilingSin = (int)((float)ceilingHeight * 1024f * viewSin);
             ceilingCos = (int)((float)ceilingHeight * 1024f * viewCos);
             floorSin = (int)((float)floorHeight * 1024f * viewSin);
             floorCos = (int)((float)floorHeight * 1024f * viewCos);
-            float texU = RenderState.particles[index].Length * ((float)RenderState.halfWidth * ax - leftColumn * ay);
-            float texUStep = -RenderState.particles[index].Length * ay;
+            float texU = RenderState.walls[index].Length * ((float)RenderState.halfWidth * ax - leftColumn * ay);
+            float texUStep = -RenderState.walls[index].Length * ay;
             // depth is the same linear denominator used for heights; DrawWalls uses scale / depth
             // as the texture ratio.
             float depth = leftColumn * dy - (float)RenderState.halfWidth * dx;
@@ -698,8 +698,8 @@ namespace GarvoVan.apex
             {
                 return;
             }
-            upperHeight = RenderState.particles[index].CeilingHeight - RenderState.offsetX;
-            lowerHeight = RenderState.particles[index].BackCeilingHeight - RenderState.offsetX;
+            upperHeight = RenderState.walls[index].CeilingHeight - RenderState.eyeHeight;
+            lowerHeight = RenderState.walls[index].BackCeilingHeight - RenderState.eyeHeight;
             offsetTop = offsetBottom = 0;
             if (cross != 0.0F)
             {
@@ -742,14 +742,14 @@ namespace GarvoVan.apex
         /// </summary>
         private void DrawBackSegment(int index)
         {
-            if (RenderState.particles[index].BackFloorHeight == RenderState.particles[index].BackCeilingHeight)
+            if (RenderState.walls[index].BackFloorHeight == RenderState.walls[index].BackCeilingHeight)
             {
                 return;
             }
-            float ax = RenderState.particles[index].X1 - RenderState.scaleX;
-            float ay = RenderState.particles[index].Y1 - RenderState.scaleY;
-            float bx = RenderState.particles[index].X2 - RenderState.scaleX;
-            float by = RenderState.particles[index].Y2 - RenderState.scaleY;
+            float ax = RenderState.walls[index].X1 - RenderState.cameraX;
+            float ay = RenderState.walls[index].Y1 - RenderState.cameraY;
+            float bx = RenderState.walls[index].X2 - RenderState.cameraX;
+            float by = RenderState.walls[index].Y2 - RenderState.cameraY;
             // Endpoints are swapped relative to DrawFrontSegment so the segment still runs left to
             // right on screen.
             float rotatedBx = bx * viewCos - by * viewSin;
@@ -799,8 +799,8 @@ namespace GarvoVan.apex
             {
                 return;
             }
-            int upperHeight = RenderState.particles[index].BackCeilingHeight - RenderState.offsetX;
-            int lowerHeight = RenderState.particles[index].BackFloorHeight - RenderState.offsetX;
+            int upperHeight = RenderState.walls[index].BackCeilingHeight - RenderState.eyeHeight;
+            int lowerHeight = RenderState.walls[index].BackFloorHeight - RenderState.eyeHeight;
             int offsetBottom;
             int offsetTop = offsetBottom = 0;
             float topNumerator = (float)upperHeight * dy - (float)offsetTop * by;
@@ -811,10 +811,10 @@ namespace GarvoVan.apex
             term = (float)offsetBottom * bx - (float)lowerHeight * dx;
             float bottom = (bottomNumerator * leftColumn + term * RenderState.halfWidth) / cross;
             float bottomStep = bottomNumerator / cross;
-            floorTexture = RenderState.overlayImages[RenderState.particles[index].LowerTexture - 1];
-            ceilingTexture = RenderState.overlayImages[RenderState.particles[index].UpperTexture - 1];
-            ceilingHeight = RenderState.particles[index].BackCeilingHeight - RenderState.offsetX;
-            floorHeight = RenderState.offsetX - RenderState.particles[index].BackFloorHeight;
+            floorTexture = RenderState.overlayImages[RenderState.walls[index].LowerTexture - 1];
+            ceilingTexture = RenderState.overlayImages[RenderState.walls[index].UpperTexture - 1];
+            ceilingHeight = RenderState.walls[index].BackCeilingHeight - RenderState.eyeHeight;
+            floorHeight = RenderState.eyeHeight - RenderState.walls[index].BackFloorHeight;
             ceilingSin = (int)((float)ceilingHeight * 1024F * viewSin);
             ceilingCos = (int)((float)ceilingHeight * 1024F * viewCos);
             floorSin = (int)((float)floorHeight * 1024F * viewSin);
@@ -835,16 +835,16 @@ namespace GarvoVan.apex
                 return;
             }
             // Out-of-range indices end the walk rather than throwing.
-            if (index >= RenderState.particles.Length || index < 0)
+            if (index >= RenderState.walls.Length || index < 0)
             {
                 return;
             }
             if (IsFacing(index))
             {
                 // Child index zero means no child, since index 0 is the root.
-                if (RenderState.particles[index].FrontChild != 0)
+                if (RenderState.walls[index].FrontChild != 0)
                 {
-                    RenderNode(RenderState.particles[index].FrontChild);
+                    RenderNode(RenderState.walls[index].FrontChild);
                 }
                 DrawFrontSegment(index);
                 // Once every column is closed nothing further can show, so the far subtree is
@@ -853,25 +853,25 @@ namespace GarvoVan.apex
                 {
                     return;
                 }
-                if (RenderState.particles[index].BackChild != 0)
+                if (RenderState.walls[index].BackChild != 0)
                 {
-                    RenderNode(RenderState.particles[index].BackChild);
+                    RenderNode(RenderState.walls[index].BackChild);
                 }
             }
             else
             {
-                if (RenderState.particles[index].BackChild != 0)
+                if (RenderState.walls[index].BackChild != 0)
                 {
-                    RenderNode(RenderState.particles[index].BackChild);
+                    RenderNode(RenderState.walls[index].BackChild);
                 }
                 DrawBackSegment(index);
                 if (openColumns == 0)
                 {
                     return;
                 }
-                if (RenderState.particles[index].FrontChild != 0)
+                if (RenderState.walls[index].FrontChild != 0)
                 {
-                    RenderNode(RenderState.particles[index].FrontChild);
+                    RenderNode(RenderState.walls[index].FrontChild);
                 }
             }
         }
@@ -886,12 +886,12 @@ namespace GarvoVan.apex
         /// </summary>
         public void Render()
         {
-            viewSin = (float)RenderState.sinTable[RenderState.stepCount];
-            viewCos = (float)RenderState.cosTable[RenderState.stepCount];
+            viewSin = (float)RenderState.sinTable[RenderState.viewAngle];
+            viewCos = (float)RenderState.cosTable[RenderState.viewAngle];
             // Camera position as 16-bit fixed point with 10 fractional bits, matching the 1024
             // scale used for span steps.
-            cameraU = (int)(RenderState.scaleX * 1024f) & 65535;
-            cameraV = (int)(RenderState.scaleY * 1024f) & 65535;
+            cameraU = (int)(RenderState.cameraX * 1024f) & 65535;
+            cameraV = (int)(RenderState.cameraY * 1024f) & 65535;
             for (int column = 0; column < RenderState.bufferWidth; column++)
             {
                 RenderState.xLookup[column] = 0;
