@@ -14,7 +14,7 @@ namespace GarvoVan.apex
 /// </summary>
 public class Part10
 {
-    public Part10(RenderBackBuffer backBuffer, IRenderer renderer, ProjectionInfo camera, SceneGraph sceneGraph, DemoContext s, Demo demo)
+    public Part10(RenderBackBuffer backBuffer, IRenderer renderer, ProjectionInfo camera, SceneGraph sceneGraph, DemoContext context, Demo demo)
     {
         // Must exist before Initialize runs, because Initialize adds every mesh and flare node to
         // it.
@@ -23,7 +23,7 @@ public class Part10
         _renderer = renderer;
         _camera = camera;
         _sceneGraph = sceneGraph;
-        _demoContext = s;
+        _demoContext = context;
         _demo = demo;
         Initialize();
     }
@@ -132,44 +132,44 @@ public class Part10
         _camera.SetLocalRotation(_cameraRotation);
         _cameraPosition.Set(0.0f, 26f, 25f);
         _camera.SetLocalPosition(_cameraPosition);
-        var f1 = 0.0f;
-        var f2 = _startAngle;
-        var f4 = 0.0f;
+        var wobblePhase = 0.0f;
+        var orbitAngle = _startAngle;
+        var meshAngle = 0.0f;
         // The deadline counts from the start of the whole sequence, not from _partStartTime, and
         // equals Demo._cueTimeMs5. If earlier parts overrun, this scene is shorter. If the
         // deadline has already passed, no frame is drawn and execution goes straight to the
         // cleanup.
         while (Program.CurrentTimeMillis() < _demo._startTime + 125900L)
         {
-            var f5 = (float)Math.Sin(f2);
-            var f6 = (float)Math.Cos(f2);
-            // The camera orbits at a radius of 85·√2 ≈ 120.2. At f2 = 0 the offset is (85, 85); at
-            // f2 = π/2 it is (85, −85).
-            var f7 = (f6 + f5) * 85f;
-            var f8 = -f5 + f6;
-            f8 *= 85f;
+            var sinAngle = (float)Math.Sin(orbitAngle);
+            var cosAngle = (float)Math.Cos(orbitAngle);
+            // The camera orbits at a radius of 85·√2 ≈ 120.2. At orbitAngle = 0 the offset is
+            // (85, 85); at orbitAngle = π/2 it is (85, −85).
+            var orbitX = (cosAngle + sinAngle) * 85f;
+            var orbitY = -sinAngle + cosAngle;
+            orbitY *= 85f;
             // Every per-frame step is multiplied by Program.Delta(30).
-            f2 += 0.0232f * Program.Delta(30);
-            f4 += 0.05f * Program.Delta(30);
-            // The mesh turns about Z by the accumulated f4.
-            _quatX.FromAngleAxis(_axisZ, f4);
+            orbitAngle += 0.0232f * Program.Delta(30);
+            meshAngle += 0.05f * Program.Delta(30);
+            // The mesh turns about Z by the accumulated meshAngle.
+            _quatX.FromAngleAxis(_axisZ, meshAngle);
             _quatY.SetFromQuat(_envMapMesh.GetLocalRotation());
             _envMapMesh.SetLocalRotation(_quatX);
-            // f9 swings between 0 and 24. It is added to both X and Y, so the orbit centre slides
-            // along the diagonal.
-            var f9 = (float)Math.Sin(f1) * 12f + 12f;
-            f1 += 0.03f * Program.Delta(30);
-            _cameraPosition.Set(f7 + 0 + f9, f8 + 0 + f9, 25f);
+            // wobble swings between 0 and 24. It is added to both X and Y, so the orbit centre
+            // slides along the diagonal.
+            var wobble = (float)Math.Sin(wobblePhase) * 12f + 12f;
+            wobblePhase += 0.03f * Program.Delta(30);
+            _cameraPosition.Set(orbitX + 0 + wobble, orbitY + 0 + wobble, 25f);
             _camera.SetLocalPosition(_cameraPosition);
             // Yaw follows the orbit angle plus π/4, so the camera turns with its path. Quaternion
             // products do not commute, so keep this multiplication order.
-            _quatX.FromAngleAxis(_axisY, f2 + 0.7853982f);
+            _quatX.FromAngleAxis(_axisY, orbitAngle + 0.7853982f);
             _quatY.FromAngleAxis(_axisX, 1.570796f);
             _quatTemp.FromAngleAxis(_axisY, 3.141593f);
             _quatY.Multiply(_quatTemp);
             _quatX.Multiply(_quatY);
-            // Pitch is sin(f2)/3, at most about ±0.33 rad (≈19°).
-            _quatY.FromAngleAxis(_axisX, f5 / 3f);
+            // Pitch is sin(orbitAngle)/3, at most about ±0.33 rad (≈19°).
+            _quatY.FromAngleAxis(_axisX, sinAngle / 3f);
             _quatX.Multiply(_quatY);
             _cameraRotation.SetFromQuat(_quatX);
             _camera.SetLocalRotation(_cameraRotation);
