@@ -27,7 +27,7 @@ namespace GarvoVan.apex
         private float _natTextureRotY;
         private Demo _demo;
 
-        public Part11(RenderBackBuffer backBuffer, DemoContext context, int i, Demo demo)
+        public Part11(RenderBackBuffer backBuffer, DemoContext context, int backgroundColor, Demo demo)
         {
             _scrollText = "Hello and welcome... You have been watching our finest production so far. " +
                           "Apex is a 100% pure java (platform independent) demo. It was released at The Party 1998 held in Aars, Denmark. " +
@@ -59,7 +59,7 @@ namespace GarvoVan.apex
             _backBuffer = backBuffer;
             _context = context;
             _demo = demo;
-            _backgroundColor = i;
+            _backgroundColor = backgroundColor;
             LoadImages();
         }
 
@@ -78,13 +78,13 @@ namespace GarvoVan.apex
         private void CalculateLUT()
         {
             _distanceLUT = new int[90000];
-            int i = 0;
-            for (int j = 0; j < BufferHeight; j++)
+            int index = 0;
+            for (int y = 0; y < BufferHeight; y++)
             {
-                for (int k = 0; k < BufferWidth; k++)
+                for (int x = 0; x < BufferWidth; x++)
                 {
-                    CalculateLUTPixel(k, j, i);
-                    i++;
+                    CalculateLUTPixel(x, y, index);
+                    index++;
                 }
             }
         }
@@ -95,17 +95,17 @@ namespace GarvoVan.apex
         /// </summary>
         private void CalculateLUTPixel(int x, int y, int idx)
         {
-            float f = (112 - y) / (float)Math.Sqrt((x - 200) * (x - 200) + (y - 112) * (y - 112));
-            int i = (int)(1.113043f * (float)Math.Sqrt((x - 200) * (x - 200) + (y - 112) * (y - 112)));
-            int j = (int)(f * 63.66198f);
+            float sine = (112 - y) / (float)Math.Sqrt((x - 200) * (x - 200) + (y - 112) * (y - 112));
+            int depth = (int)(1.113043f * (float)Math.Sqrt((x - 200) * (x - 200) + (y - 112) * (y - 112)));
+            int angle = (int)(sine * 63.66198f);
             // The left half adds the angle term and the right half subtracts it, offset by 128, so
             // the angle runs all the way round the centre.
             if (x < 200)
             {
-                _distanceLUT[idx] = (i * 256 + j) & 65535;
+                _distanceLUT[idx] = (depth * 256 + angle) & 65535;
                 return;
             }
-            _distanceLUT[idx] = (i * 256 - j - 128) & 65535;
+            _distanceLUT[idx] = (depth * 256 - angle - 128) & 65535;
         }
 
         private float Distance(int x, int y)
@@ -123,20 +123,20 @@ namespace GarvoVan.apex
             int len = _distanceLUT.Length;
             for (int i = 0; i < len; i++)
             {
-                int buf_idx = buf[i];
+                int pixel = buf[i];
                 // The high byte of uv slides the texture along the depth term and the low byte
                 // turns it around the angle term. The texture must hold at least 65536 pixels.
                 int imgIdx = _distanceLUT[i] + uv & 0xFFFF;
                 
                 // Halving first and clearing each channel's low bit keeps each per-channel sum
                 // within 9 bits, so a channel cannot carry into the next.
-                int tmp1 = (((buf_idx >> 1) & 0x7F7F7F) & 0xFEFEFE) + (image._pixels[imgIdx] & 0xFEFEFE);
+                int sum = (((pixel >> 1) & 0x7F7F7F) & 0xFEFEFE) + (image._pixels[imgIdx] & 0xFEFEFE);
                 // Picks out the carry bit above each channel, e.g. blue 0xF0 + 0x20 = 0x110 sets
                 // bit 8.
-                int tmp2 = tmp1 & 0x01010100;
+                int carry = sum & 0x01010100;
                 // carry - (carry >> 8) turns each carry bit into 0xFF in its own channel, e.g.
                 // 0x100 - 0x1 = 0xFF, so that channel saturates.
-                buf[i] = tmp2 - (tmp2 >> 8) | tmp1;
+                buf[i] = carry - (carry >> 8) | sum;
             }
         }
 
@@ -149,12 +149,12 @@ namespace GarvoVan.apex
             int len = _distanceLUT.Length;
             for (int i = 0; i < len; i++)
             {
-                int buf_idx = buf[i];
+                int pixel = buf[i];
                 int imgIdx = _distanceLUT[i] + uv & 0xFFFF;
                 
-                int tmp1 = (buf_idx & 0xFEFEFE) + (image._pixels[imgIdx] & 0xFEFEFE);
-                int tmp2 = tmp1 & 0x01010100;
-                buf[i] = tmp2 - (tmp2 >> 8) | tmp1;
+                int sum = (pixel & 0xFEFEFE) + (image._pixels[imgIdx] & 0xFEFEFE);
+                int carry = sum & 0x01010100;
+                buf[i] = carry - (carry >> 8) | sum;
             }
         }
 
@@ -169,14 +169,14 @@ namespace GarvoVan.apex
             _sideTextureRotY = 0.0f;
             _natTextureRotX = 0.0f;
             _natTextureRotY = 0.0f;
-            float f1 = 0.0f;
+            float scrollerTime = 0.0f;
             {
-                long l = Program.CurrentTimeMillis();
-                // First phase lasts 1500 ms; k falls from 255 towards 0, e.g. 255 - 1500 * 0.17 =
-                // 0 at the end.
-                while (Program.CurrentTimeMillis() - l < 1500L)
+                long fadeStart = Program.CurrentTimeMillis();
+                // First phase lasts 1500 ms; fade falls from 255 towards 0, e.g. 255 - 1500 *
+                // 0.17 = 0 at the end.
+                while (Program.CurrentTimeMillis() - fadeStart < 1500L)
                 {
-                    int k = 255 - (int)((Program.CurrentTimeMillis() - l) * 0.17f);
+                    int fade = 255 - (int)((Program.CurrentTimeMillis() - fadeStart) * 0.17f);
                     _sideTextureRotX += 5.0f * Program.Delta(30.0f);
                     _sideTextureRotY -= 3.0f * Program.Delta(30.0f);
                     _natTextureRotX -= 2.0f * Program.Delta(30.0f);
@@ -187,12 +187,12 @@ namespace GarvoVan.apex
                     RenderTunnel2(((int)_natTextureRotY * 256 + (int)_natTextureRotX) & 65535, _imgNat);
                     // The scroller steps only after about a third of a Delta(30) unit has built
                     // up, so its speed is not tied to the frame rate.
-                    if (f1 > 0.333)
+                    if (scrollerTime > 0.333)
                     {
                         _scroller.Advance();
-                        f1 = 0.0f;
+                        scrollerTime = 0.0f;
                     }
-                    f1 += Program.Delta(30.0f);
+                    scrollerTime += Program.Delta(30.0f);
                     // The scroller and overlay are drawn after both tunnels so they stay on top of
                     // them.
                     _context.DrawScroller(0, 215, _scroller);
@@ -200,8 +200,8 @@ namespace GarvoVan.apex
 
                     // Clamps the value to 255 and repeats it in all three bytes, which gives a
                     // grey. It reaches 0 when the first phase ends.
-                    int i2 = Math.Min(255, k);
-                    _context.Brighten((i2 << 16) + (i2 << 8) + i2);
+                    int grey = Math.Min(255, fade);
+                    _context.Brighten((grey << 16) + (grey << 8) + grey);
                     _demo.Paint();
                 }
 
@@ -214,12 +214,12 @@ namespace GarvoVan.apex
                     _natTextureRotY += 7.0f * Program.Delta(30.0f);
                     RenderTunnel1(((int)_sideTextureRotY * 256 + (int)_sideTextureRotX) & 65535, _imgSide);
                     RenderTunnel2(((int)_natTextureRotY * 256 + (int)_natTextureRotX) & 65535, _imgNat);
-                    if (f1 > 0.333)
+                    if (scrollerTime > 0.333)
                     {
                         _scroller.Advance();
-                        f1 = 0.0f;
+                        scrollerTime = 0.0f;
                     }
-                    f1 += Program.Delta(30.0f);
+                    scrollerTime += Program.Delta(30.0f);
                     _context.DrawScroller(0, 215, _scroller);
                     _context.AddImage(0, 0, _imgOverlay);
                     _demo.Paint();
