@@ -30,7 +30,7 @@ namespace GarvoVan.Tests
             for (int i = 0; i < PointPools._count; i++)
             {
                 ParticleSlot face = PointPools._slots[i];
-                foreach (int index in new[] { face._timeOffset, face._colorIndex, face._frameIndex })
+                foreach (int index in new[] { face._vertexA, face._vertexB, face._vertexC })
                 {
                     Tuple3f p = PointPools._pointPositions[index];
                     float distance = (float)Math.Sqrt(p._x * p._x + (p._y - 114f) * (p._y - 114f) + (p._z - 240f) * (p._z - 240f));

@@ -5,10 +5,10 @@ namespace GarvoVan.apex
     /// </summary>
     public class ParticleSlot
     {
-        public int _timeOffset;
-        public int _colorIndex;
-        public int _frameIndex;
-        public int _slotFlags;
+        public int _vertexA;
+        public int _vertexB;
+        public int _vertexC;
+        public int _nextInBucket;
         public byte _slotAlpha;
     }
 }

@@ -86,14 +86,14 @@ namespace GarvoVan.apex
 			{
 				// Faces are bucketed by average depth offset by 250; buckets outside 0..4999 are
 				// dropped, so a face whose average z falls below -250 or reaches 4750 is never
-				// drawn. Each bucket is a singly linked list threaded through _slotFlags with -1 as
+				// drawn. Each bucket is a singly linked list threaded through _nextInBucket with -1 as
 				// terminator.
-				int num = (int)(_pointNormals[_slots[j]._timeOffset]._z + _pointNormals[_slots[j]._colorIndex]._z + _pointNormals[_slots[j]._frameIndex]._z) / 3 + 250;
+				int num = (int)(_pointNormals[_slots[j]._vertexA]._z + _pointNormals[_slots[j]._vertexB]._z + _pointNormals[_slots[j]._vertexC]._z) / 3 + 250;
 				if (num >= 0 && num < 5000)
 				{
 					// Pushes the face onto the head of its bucket, so faces in the same bucket are
 					// drawn in reverse insertion order.
-					_slots[j]._slotFlags = _indexBuffer[num];
+					_slots[j]._nextInBucket = _indexBuffer[num];
 					_indexBuffer[num] = j;
 				}
 			}
@@ -106,10 +106,10 @@ namespace GarvoVan.apex
 		{
 			for (int i = 0; i < _count; i++)
 			{
-				float num = _pointNormals[_slots[i]._colorIndex]._x - _pointNormals[_slots[i]._timeOffset]._x;
-				float num2 = _pointNormals[_slots[i]._colorIndex]._y - _pointNormals[_slots[i]._timeOffset]._y;
-				float num3 = _pointNormals[_slots[i]._frameIndex]._x - _pointNormals[_slots[i]._timeOffset]._x;
-				float num4 = _pointNormals[_slots[i]._frameIndex]._y - _pointNormals[_slots[i]._timeOffset]._y;
+				float num = _pointNormals[_slots[i]._vertexB]._x - _pointNormals[_slots[i]._vertexA]._x;
+				float num2 = _pointNormals[_slots[i]._vertexB]._y - _pointNormals[_slots[i]._vertexA]._y;
+				float num3 = _pointNormals[_slots[i]._vertexC]._x - _pointNormals[_slots[i]._vertexA]._x;
+				float num4 = _pointNormals[_slots[i]._vertexC]._y - _pointNormals[_slots[i]._vertexA]._y;
 				// Twice the signed screen area of the face; its sign gives the winding, and
 				// RenderFaces draws only faces where it is positive. For example, edges (10,0) and
 				// (0,10) give 100.
@@ -126,12 +126,12 @@ namespace GarvoVan.apex
 		{
 			for (int i = 0; i < _count; i++)
 			{
-				float num = _pointPositions[_slots[i]._colorIndex]._x - _pointPositions[_slots[i]._timeOffset]._x;
-				float num2 = _pointPositions[_slots[i]._colorIndex]._y - _pointPositions[_slots[i]._timeOffset]._y;
-				float num3 = _pointPositions[_slots[i]._colorIndex]._z - _pointPositions[_slots[i]._timeOffset]._z;
-				float num4 = _pointPositions[_slots[i]._frameIndex]._x - _pointPositions[_slots[i]._timeOffset]._x;
-				float num5 = _pointPositions[_slots[i]._frameIndex]._y - _pointPositions[_slots[i]._timeOffset]._y;
-				float num6 = _pointPositions[_slots[i]._frameIndex]._z - _pointPositions[_slots[i]._timeOffset]._z;
+				float num = _pointPositions[_slots[i]._vertexB]._x - _pointPositions[_slots[i]._vertexA]._x;
+				float num2 = _pointPositions[_slots[i]._vertexB]._y - _pointPositions[_slots[i]._vertexA]._y;
+				float num3 = _pointPositions[_slots[i]._vertexB]._z - _pointPositions[_slots[i]._vertexA]._z;
+				float num4 = _pointPositions[_slots[i]._vertexC]._x - _pointPositions[_slots[i]._vertexA]._x;
+				float num5 = _pointPositions[_slots[i]._vertexC]._y - _pointPositions[_slots[i]._vertexA]._y;
+				float num6 = _pointPositions[_slots[i]._vertexC]._z - _pointPositions[_slots[i]._vertexA]._z;
 				_slotStartPos[i]._x = num2 * num6 - num3 * num5;
 				_slotStartPos[i]._y = -(num * num6 - num3 * num4);
 				_slotStartPos[i]._z = num * num5 - num2 * num4;
@@ -181,9 +181,9 @@ namespace GarvoVan.apex
 			}
 			for (int j = 0; j < _count; j++)
 			{
-				int first = _slots[j]._timeOffset;
-				int num = _slots[j]._colorIndex;
-				int num2 = _slots[j]._frameIndex;
+				int first = _slots[j]._vertexA;
+				int num = _slots[j]._vertexB;
+				int num2 = _slots[j]._vertexC;
 				float num3 = _pointNormals[num]._x - _pointNormals[first]._x;
 				float num4 = _pointNormals[num]._y - _pointNormals[first]._y;
 				float num5 = _pointNormals[num]._z - _pointNormals[first]._z;
@@ -308,9 +308,9 @@ namespace GarvoVan.apex
 				{
 					if (_slotKeys[idx] > 0)
 					{
-						Tuple3f tuple3f = _pointNormals[_slots[idx]._timeOffset];
-						Tuple3f tuple3f2 = _pointNormals[_slots[idx]._colorIndex];
-						Tuple3f tuple3f3 = _pointNormals[_slots[idx]._frameIndex];
+						Tuple3f tuple3f = _pointNormals[_slots[idx]._vertexA];
+						Tuple3f tuple3f2 = _pointNormals[_slots[idx]._vertexB];
+						Tuple3f tuple3f3 = _pointNormals[_slots[idx]._vertexC];
 						Tuple3f tuple3f4;
 						Tuple3f tuple3f5;
 						Tuple3f tuple3f6;
@@ -318,15 +318,15 @@ namespace GarvoVan.apex
 						// the translated positions instead.
 						if (i != 0)
 						{
-							tuple3f4 = _pointColors[_slots[idx]._timeOffset];
-							tuple3f5 = _pointColors[_slots[idx]._colorIndex];
-							tuple3f6 = _pointColors[_slots[idx]._frameIndex];
+							tuple3f4 = _pointColors[_slots[idx]._vertexA];
+							tuple3f5 = _pointColors[_slots[idx]._vertexB];
+							tuple3f6 = _pointColors[_slots[idx]._vertexC];
 						}
 						else
 						{
-							tuple3f4 = _pointVelocities[_slots[idx]._timeOffset];
-							tuple3f5 = _pointVelocities[_slots[idx]._colorIndex];
-							tuple3f6 = _pointVelocities[_slots[idx]._frameIndex];
+							tuple3f4 = _pointVelocities[_slots[idx]._vertexA];
+							tuple3f5 = _pointVelocities[_slots[idx]._vertexB];
+							tuple3f6 = _pointVelocities[_slots[idx]._vertexC];
 						}
 						_triangle[0]._posX = (int)tuple3f._x;
 						_triangle[0]._posY = (int)tuple3f._y;
@@ -344,7 +344,7 @@ namespace GarvoVan.apex
 						_triangle[2]._v = (int)tuple3f6._y + 128;
 						Renderer.DrawTexturedTriangles(_texture, _triangle);
 					}
-					idx = _slots[idx]._slotFlags;
+					idx = _slots[idx]._nextInBucket;
 				}
 			}
 		}
@@ -396,15 +396,15 @@ namespace GarvoVan.apex
 				int num = 0;
 				for (int j = 0; j < _count; j++)
 				{
-					if (_slots[j]._timeOffset == i)
+					if (_slots[j]._vertexA == i)
 					{
 						num++;
 					}
-					if (_slots[j]._colorIndex == i)
+					if (_slots[j]._vertexB == i)
 					{
 						num++;
 					}
-					if (_slots[j]._frameIndex == i)
+					if (_slots[j]._vertexC == i)
 					{
 						num++;
 					}
@@ -435,15 +435,15 @@ namespace GarvoVan.apex
 				// sign of the face area.
 				if (i != 0)
 				{
-					_slots[_count]._timeOffset = k;
-					_slots[_count]._colorIndex = j;
+					_slots[_count]._vertexA = k;
+					_slots[_count]._vertexB = j;
 				}
 				else
 				{
-					_slots[_count]._timeOffset = j;
-					_slots[_count]._colorIndex = k;
+					_slots[_count]._vertexA = j;
+					_slots[_count]._vertexB = k;
 				}
-				_slots[_count]._frameIndex = l;
+				_slots[_count]._vertexC = l;
 				// The value is truncated to a byte, keeping only 0..255.
 				_slots[_count]._slotAlpha = (byte)i1;
 				_count++;
