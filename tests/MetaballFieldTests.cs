@@ -26,10 +26,10 @@ namespace GarvoVan.Tests
             // Group 3 is the quicksilver body alone: radius 36 at the grid centre (0, 114, 240).
             field.CalculateBlobs(0f, 3, 3);
 
-            Assert.True(PointPools._count > 0);
-            for (int i = 0; i < PointPools._count; i++)
+            Assert.True(PointPools._faceCount > 0);
+            for (int i = 0; i < PointPools._faceCount; i++)
             {
-                ParticleSlot face = PointPools._slots[i];
+                ParticleSlot face = PointPools._faces[i];
                 foreach (int index in new[] { face._vertexA, face._vertexB, face._vertexC })
                 {
                     Tuple3f p = PointPools._pointPositions[index];
@@ -48,9 +48,9 @@ namespace GarvoVan.Tests
 
             field.Emitter.ComputeFaceNormals();
 
-            for (int i = 0; i < PointPools._count; i++)
+            for (int i = 0; i < PointPools._faceCount; i++)
             {
-                Tuple3f n = PointPools._slotStartPos[i];
+                Tuple3f n = PointPools._faceNormals[i];
                 Assert.InRange((float)Math.Sqrt(n._x * n._x + n._y * n._y + n._z * n._z), 63.9f, 64.1f);
             }
         }
@@ -64,7 +64,7 @@ namespace GarvoVan.Tests
             // No blob belongs to group 2, so the mesh of the call before is cleared, not kept.
             field.CalculateBlobs(1f, 2, 2);
 
-            Assert.Equal(0, PointPools._count);
+            Assert.Equal(0, PointPools._faceCount);
             Assert.Equal(0, PointPools._poolCursor);
         }
     }

@@ -167,7 +167,7 @@ namespace GarvoVan.apex
                 }
             }
             PointPools._poolCursor = 0;
-            PointPools._count = 0;
+            PointPools._faceCount = 0;
             AddEdgePoints();
             AddCubeFaces();
         }
@@ -233,7 +233,7 @@ namespace GarvoVan.apex
             point._x = a._x + t * (b._x - a._x);
             point._y = a._y + t * (b._y - a._y);
             point._z = a._z + t * (b._z - a._z);
-            SetNormal(point, PointPools._pointColors[index]);
+            SetNormal(point, PointPools._pointNormals[index]);
             return index;
         }
 
@@ -273,7 +273,7 @@ namespace GarvoVan.apex
                     for (int x = 0; x < GridSize - 1; x++)
                     {
                         // A cube adds at most 5 faces; stop before the 8000 face slots run out.
-                        if (PointPools._count > PointPools._slotCount - 5)
+                        if (PointPools._faceCount > PointPools._slotCount - 5)
                         {
                             return;
                         }

@@ -49,7 +49,7 @@ namespace GarvoVan.apex
         private float _offsetX;
         private float _offsetY;
         private float _offsetZ;
-        private int _maxPointCount;
+        private int _maxFaceCount;
         private int _maxPoolCursor;
 
         public Part05(RenderBackBuffer backBuffer, DemoContext context, Demo demo)
@@ -181,9 +181,9 @@ namespace GarvoVan.apex
             _renderer.Reset();
             _metaballField.Emitter.RenderFaces(1);
             // Keeps peak pool usage across frames; only written here.
-            if (_maxPointCount < PointPools._count)
+            if (_maxFaceCount < PointPools._faceCount)
             {
-                _maxPointCount = PointPools._count;
+                _maxFaceCount = PointPools._faceCount;
             }
             if (_maxPoolCursor < PointPools._poolCursor)
             {

@@ -18,21 +18,21 @@ namespace GarvoVan.apex
         public static int _indexCount = 5000;
         public static int _maxDepth = 250;
         public static Tuple3f[] _pointPositions = new Tuple3f[10000];
-        public static Tuple3f[] _pointVelocities = new Tuple3f[10000];
+        public static Tuple3f[] _translatedPoints = new Tuple3f[10000];
+        public static Tuple3f[] _projectedPoints = new Tuple3f[10000];
         public static Tuple3f[] _pointNormals = new Tuple3f[10000];
-        public static Tuple3f[] _pointColors = new Tuple3f[10000];
-        public static Tuple3f[] _pointTangents = new Tuple3f[10000];
-        public static int[] _indexBuffer = new int[5000];
-        public static ParticleSlot[] _slots = new ParticleSlot[8000];
-        public static Tuple3f[] _slotStartPos = new Tuple3f[8000];
+        public static Tuple3f[] _transformedNormals = new Tuple3f[10000];
+        public static int[] _depthBuckets = new int[5000];
+        public static ParticleSlot[] _faces = new ParticleSlot[8000];
+        public static Tuple3f[] _faceNormals = new Tuple3f[8000];
         public static Tuple3f[] _slotEndPos = new Tuple3f[8000];
-        public static int[] _slotKeys = new int[8000];
+        public static int[] _faceAreas = new int[8000];
         public static int _renderPass = 1;
         public static int _renderPassAlt = 0;
         public static MatrixEntry[,,] _cells = new MatrixEntry[2, 64, 16];
         public static float[,] _cellWeights = new float[2, 64];
         public static int _poolCursor;
-        public static int _count;
+        public static int _faceCount;
 
         /// <summary>
         /// Fills every pool slot with a new object; calling it again replaces all entries and drops
@@ -51,15 +51,15 @@ namespace GarvoVan.apex
             for (int index = 0; index < 10000; ++index)
             {
                 PointPools._pointPositions[index] = new Tuple3f();
-                PointPools._pointVelocities[index] = new Tuple3f();
+                PointPools._translatedPoints[index] = new Tuple3f();
+                PointPools._projectedPoints[index] = new Tuple3f();
                 PointPools._pointNormals[index] = new Tuple3f();
-                PointPools._pointColors[index] = new Tuple3f();
-                PointPools._pointTangents[index] = new Tuple3f();
+                PointPools._transformedNormals[index] = new Tuple3f();
             }
             for (int index = 0; index < 8000; ++index)
             {
-                PointPools._slots[index] = new ParticleSlot();
-                PointPools._slotStartPos[index] = new Tuple3f();
+                PointPools._faces[index] = new ParticleSlot();
+                PointPools._faceNormals[index] = new Tuple3f();
                 PointPools._slotEndPos[index] = new Tuple3f();
             }
         }

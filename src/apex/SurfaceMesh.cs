@@ -19,9 +19,9 @@ namespace GarvoVan.apex
 		{
 			for (int i = 0; i < _poolCursor; i++)
 			{
-				_pointVelocities[i]._x = _pointPositions[i]._x + 0f;
-				_pointVelocities[i]._y = _pointPositions[i]._y + -114f;
-				_pointVelocities[i]._z = _pointPositions[i]._z + -240f;
+				_translatedPoints[i]._x = _pointPositions[i]._x + 0f;
+				_translatedPoints[i]._y = _pointPositions[i]._y + -114f;
+				_translatedPoints[i]._z = _pointPositions[i]._z + -240f;
 			}
 		}
 
@@ -29,26 +29,26 @@ namespace GarvoVan.apex
 		{
 			for (int i = 0; i < _poolCursor; i++)
 			{
-				float num = od1._m00 * _pointVelocities[i]._x + od1._m10 * _pointVelocities[i]._y + od1._m20 * _pointVelocities[i]._z + od1._m30;
-				float num2 = od1._m01 * _pointVelocities[i]._x + od1._m11 * _pointVelocities[i]._y + od1._m21 * _pointVelocities[i]._z + od1._m31;
-				float num3 = od1._m02 * _pointVelocities[i]._x + od1._m12 * _pointVelocities[i]._y + od1._m22 * _pointVelocities[i]._z + od1._m32;
-				float num4 = od1._m00 * _pointColors[i]._x + od1._m10 * _pointColors[i]._y + od1._m20 * _pointColors[i]._z + od1._m30;
-				float num5 = od1._m01 * _pointColors[i]._x + od1._m11 * _pointColors[i]._y + od1._m21 * _pointColors[i]._z + od1._m31;
-				float num6 = od1._m02 * _pointColors[i]._x + od1._m12 * _pointColors[i]._y + od1._m22 * _pointColors[i]._z + od1._m32;
+				float num = od1._m00 * _translatedPoints[i]._x + od1._m10 * _translatedPoints[i]._y + od1._m20 * _translatedPoints[i]._z + od1._m30;
+				float num2 = od1._m01 * _translatedPoints[i]._x + od1._m11 * _translatedPoints[i]._y + od1._m21 * _translatedPoints[i]._z + od1._m31;
+				float num3 = od1._m02 * _translatedPoints[i]._x + od1._m12 * _translatedPoints[i]._y + od1._m22 * _translatedPoints[i]._z + od1._m32;
+				float num4 = od1._m00 * _pointNormals[i]._x + od1._m10 * _pointNormals[i]._y + od1._m20 * _pointNormals[i]._z + od1._m30;
+				float num5 = od1._m01 * _pointNormals[i]._x + od1._m11 * _pointNormals[i]._y + od1._m21 * _pointNormals[i]._z + od1._m31;
+				float num6 = od1._m02 * _pointNormals[i]._x + od1._m12 * _pointNormals[i]._y + od1._m22 * _pointNormals[i]._z + od1._m32;
 				// Perspective factor of 1/600; a point with x = 600 gives num7 = 1, so the screen
 				// x becomes z + 200 after the depth offset of 100.
 				float num7 = num * 0.001666667f;
 				float num8 = num2 * 0.001666667f;
 				num3 += 100f;
 				// The screen centre is (200, 112).
-				_pointNormals[i]._x = num7 * num3 - num + 200f;
-				_pointNormals[i]._y = num8 * num3 - num2 + 112f;
-				_pointNormals[i]._z = num3;
-				_pointColors[i]._x = num4;
-				_pointColors[i]._y = num5;
+				_projectedPoints[i]._x = num7 * num3 - num + 200f;
+				_projectedPoints[i]._y = num8 * num3 - num2 + 112f;
+				_projectedPoints[i]._z = num3;
+				_pointNormals[i]._x = num4;
+				_pointNormals[i]._y = num5;
 				// The transformed normal's z picks up the x and y components weighted by the
 				// perspective factors.
-				_pointColors[i]._z = num6 + num5 * num8 + num4 * num7;
+				_pointNormals[i]._z = num6 + num5 * num8 + num4 * num7;
 			}
 		}
 
@@ -56,14 +56,14 @@ namespace GarvoVan.apex
 		{
 			for (int i = 0; i < _poolCursor; i++)
 			{
-				_pointTangents[i]._x = od1._m00 * _pointColors[i]._x + od1._m10 * _pointColors[i]._y + od1._m20 * _pointColors[i]._z;
-				_pointTangents[i]._y = od1._m01 * _pointColors[i]._x + od1._m11 * _pointColors[i]._y + od1._m21 * _pointColors[i]._z;
-				_pointTangents[i]._z = od1._m02 * _pointColors[i]._x + od1._m12 * _pointColors[i]._y + od1._m22 * _pointColors[i]._z;
+				_transformedNormals[i]._x = od1._m00 * _pointNormals[i]._x + od1._m10 * _pointNormals[i]._y + od1._m20 * _pointNormals[i]._z;
+				_transformedNormals[i]._y = od1._m01 * _pointNormals[i]._x + od1._m11 * _pointNormals[i]._y + od1._m21 * _pointNormals[i]._z;
+				_transformedNormals[i]._z = od1._m02 * _pointNormals[i]._x + od1._m12 * _pointNormals[i]._y + od1._m22 * _pointNormals[i]._z;
 				// Negative z is clamped so normals facing away from the viewer collapse onto the
 				// image plane.
-				if (_pointTangents[i]._z < 0f)
+				if (_transformedNormals[i]._z < 0f)
 				{
-					_pointTangents[i]._z = 0f;
+					_transformedNormals[i]._z = 0f;
 				}
 			}
 		}
@@ -72,7 +72,7 @@ namespace GarvoVan.apex
 		{
 			for (int i = 0; i < _poolCursor; i++)
 			{
-				_pointTangents[i]._z = od1._m02 * _pointColors[i]._x + od1._m12 * _pointColors[i]._y + od1._m22 * _pointColors[i]._z;
+				_transformedNormals[i]._z = od1._m02 * _pointNormals[i]._x + od1._m12 * _pointNormals[i]._y + od1._m22 * _pointNormals[i]._z;
 			}
 		}
 
@@ -80,40 +80,40 @@ namespace GarvoVan.apex
 		{
 			for (int i = 0; i < 5000; i++)
 			{
-				_indexBuffer[i] = -1;
+				_depthBuckets[i] = -1;
 			}
-			for (int j = 0; j < _count; j++)
+			for (int j = 0; j < _faceCount; j++)
 			{
 				// Faces are bucketed by average depth offset by 250; buckets outside 0..4999 are
 				// dropped, so a face whose average z falls below -250 or reaches 4750 is never
 				// drawn. Each bucket is a singly linked list threaded through _nextInBucket with -1 as
 				// terminator.
-				int num = (int)(_pointNormals[_slots[j]._vertexA]._z + _pointNormals[_slots[j]._vertexB]._z + _pointNormals[_slots[j]._vertexC]._z) / 3 + 250;
+				int num = (int)(_projectedPoints[_faces[j]._vertexA]._z + _projectedPoints[_faces[j]._vertexB]._z + _projectedPoints[_faces[j]._vertexC]._z) / 3 + 250;
 				if (num >= 0 && num < 5000)
 				{
 					// Pushes the face onto the head of its bucket, so faces in the same bucket are
 					// drawn in reverse insertion order.
-					_slots[j]._nextInBucket = _indexBuffer[num];
-					_indexBuffer[num] = j;
+					_faces[j]._nextInBucket = _depthBuckets[num];
+					_depthBuckets[num] = j;
 				}
 			}
 			// Areas are taken from projected coordinates, so this must run after
-			// TransformAndProject fills _pointNormals.
+			// TransformAndProject fills _projectedPoints.
 			ComputeFaceAreas();
 		}
 
 		public void ComputeFaceAreas()
 		{
-			for (int i = 0; i < _count; i++)
+			for (int i = 0; i < _faceCount; i++)
 			{
-				float num = _pointNormals[_slots[i]._vertexB]._x - _pointNormals[_slots[i]._vertexA]._x;
-				float num2 = _pointNormals[_slots[i]._vertexB]._y - _pointNormals[_slots[i]._vertexA]._y;
-				float num3 = _pointNormals[_slots[i]._vertexC]._x - _pointNormals[_slots[i]._vertexA]._x;
-				float num4 = _pointNormals[_slots[i]._vertexC]._y - _pointNormals[_slots[i]._vertexA]._y;
+				float num = _projectedPoints[_faces[i]._vertexB]._x - _projectedPoints[_faces[i]._vertexA]._x;
+				float num2 = _projectedPoints[_faces[i]._vertexB]._y - _projectedPoints[_faces[i]._vertexA]._y;
+				float num3 = _projectedPoints[_faces[i]._vertexC]._x - _projectedPoints[_faces[i]._vertexA]._x;
+				float num4 = _projectedPoints[_faces[i]._vertexC]._y - _projectedPoints[_faces[i]._vertexA]._y;
 				// Twice the signed screen area of the face; its sign gives the winding, and
 				// RenderFaces draws only faces where it is positive. For example, edges (10,0) and
 				// (0,10) give 100.
-				_slotKeys[i] = (int)(num * num4 - num2 * num3);
+				_faceAreas[i] = (int)(num * num4 - num2 * num3);
 			}
 		}
 
@@ -124,24 +124,24 @@ namespace GarvoVan.apex
 
 		public void ComputeFaceNormals()
 		{
-			for (int i = 0; i < _count; i++)
+			for (int i = 0; i < _faceCount; i++)
 			{
-				float num = _pointPositions[_slots[i]._vertexB]._x - _pointPositions[_slots[i]._vertexA]._x;
-				float num2 = _pointPositions[_slots[i]._vertexB]._y - _pointPositions[_slots[i]._vertexA]._y;
-				float num3 = _pointPositions[_slots[i]._vertexB]._z - _pointPositions[_slots[i]._vertexA]._z;
-				float num4 = _pointPositions[_slots[i]._vertexC]._x - _pointPositions[_slots[i]._vertexA]._x;
-				float num5 = _pointPositions[_slots[i]._vertexC]._y - _pointPositions[_slots[i]._vertexA]._y;
-				float num6 = _pointPositions[_slots[i]._vertexC]._z - _pointPositions[_slots[i]._vertexA]._z;
-				_slotStartPos[i]._x = num2 * num6 - num3 * num5;
-				_slotStartPos[i]._y = -(num * num6 - num3 * num4);
-				_slotStartPos[i]._z = num * num5 - num2 * num4;
-				float num7 = _slotStartPos[i]._x * _slotStartPos[i]._x + _slotStartPos[i]._y * _slotStartPos[i]._y + _slotStartPos[i]._z * _slotStartPos[i]._z;
+				float num = _pointPositions[_faces[i]._vertexB]._x - _pointPositions[_faces[i]._vertexA]._x;
+				float num2 = _pointPositions[_faces[i]._vertexB]._y - _pointPositions[_faces[i]._vertexA]._y;
+				float num3 = _pointPositions[_faces[i]._vertexB]._z - _pointPositions[_faces[i]._vertexA]._z;
+				float num4 = _pointPositions[_faces[i]._vertexC]._x - _pointPositions[_faces[i]._vertexA]._x;
+				float num5 = _pointPositions[_faces[i]._vertexC]._y - _pointPositions[_faces[i]._vertexA]._y;
+				float num6 = _pointPositions[_faces[i]._vertexC]._z - _pointPositions[_faces[i]._vertexA]._z;
+				_faceNormals[i]._x = num2 * num6 - num3 * num5;
+				_faceNormals[i]._y = -(num * num6 - num3 * num4);
+				_faceNormals[i]._z = num * num5 - num2 * num4;
+				float num7 = _faceNormals[i]._x * _faceNormals[i]._x + _faceNormals[i]._y * _faceNormals[i]._y + _faceNormals[i]._z * _faceNormals[i]._z;
 				// Zero-area faces give a zero length here, so the inverse square root is infinite
 				// and the result is NaN.
 				float num8 = 64f * (1f / (float)Math.Sqrt(num7));
-				_slotStartPos[i]._x = _slotStartPos[i]._x * num8;
-				_slotStartPos[i]._y = _slotStartPos[i]._y * num8;
-				_slotStartPos[i]._z = _slotStartPos[i]._z * num8;
+				_faceNormals[i]._x = _faceNormals[i]._x * num8;
+				_faceNormals[i]._y = _faceNormals[i]._y * num8;
+				_faceNormals[i]._z = _faceNormals[i]._z * num8;
 			}
 		}
 
@@ -155,11 +155,11 @@ namespace GarvoVan.apex
 
 		public void ValidateFaceCounts()
 		{
-			if (_count <= 255)
+			if (_faceCount <= 255)
 			{
-				int num = _count;
+				int num = _faceCount;
 			}
-			for (int i = 0; i < _count; i++)
+			for (int i = 0; i < _faceCount; i++)
 			{
 				if (_slotEndPos[i]._z > 0f)
 				{
@@ -175,21 +175,21 @@ namespace GarvoVan.apex
 			{
 				// The accumulators must be cleared first, because every face adds its normal to
 				// each of its three vertices.
-				_pointColors[i]._x = 0f;
-				_pointColors[i]._y = 0f;
-				_pointColors[i]._z = 0f;
+				_pointNormals[i]._x = 0f;
+				_pointNormals[i]._y = 0f;
+				_pointNormals[i]._z = 0f;
 			}
-			for (int j = 0; j < _count; j++)
+			for (int j = 0; j < _faceCount; j++)
 			{
-				int first = _slots[j]._vertexA;
-				int num = _slots[j]._vertexB;
-				int num2 = _slots[j]._vertexC;
-				float num3 = _pointNormals[num]._x - _pointNormals[first]._x;
-				float num4 = _pointNormals[num]._y - _pointNormals[first]._y;
-				float num5 = _pointNormals[num]._z - _pointNormals[first]._z;
-				float num6 = _pointNormals[num2]._x - _pointNormals[first]._x;
-				float num7 = _pointNormals[num2]._y - _pointNormals[first]._y;
-				float num8 = _pointNormals[num2]._z - _pointNormals[first]._z;
+				int first = _faces[j]._vertexA;
+				int num = _faces[j]._vertexB;
+				int num2 = _faces[j]._vertexC;
+				float num3 = _projectedPoints[num]._x - _projectedPoints[first]._x;
+				float num4 = _projectedPoints[num]._y - _projectedPoints[first]._y;
+				float num5 = _projectedPoints[num]._z - _projectedPoints[first]._z;
+				float num6 = _projectedPoints[num2]._x - _projectedPoints[first]._x;
+				float num7 = _projectedPoints[num2]._y - _projectedPoints[first]._y;
+				float num8 = _projectedPoints[num2]._z - _projectedPoints[first]._z;
 				tuple3f._x = num4 * num8 - num5 * num7;
 				tuple3f._y = -(num3 * num8 - num5 * num6);
 				tuple3f._z = num3 * num7 - num4 * num6;
@@ -200,25 +200,25 @@ namespace GarvoVan.apex
 				tuple3f._x *= num10;
 				tuple3f._y *= num10;
 				tuple3f._z *= num10;
-				_pointColors[first]._x += tuple3f._x;
-				_pointColors[num]._x += tuple3f._x;
-				_pointColors[num2]._x += tuple3f._x;
-				_pointColors[first]._y += tuple3f._y;
-				_pointColors[num]._y += tuple3f._y;
-				_pointColors[num2]._y += tuple3f._y;
-				_pointColors[first]._z += tuple3f._z;
-				_pointColors[num]._z += tuple3f._z;
-				_pointColors[num2]._z += tuple3f._z;
+				_pointNormals[first]._x += tuple3f._x;
+				_pointNormals[num]._x += tuple3f._x;
+				_pointNormals[num2]._x += tuple3f._x;
+				_pointNormals[first]._y += tuple3f._y;
+				_pointNormals[num]._y += tuple3f._y;
+				_pointNormals[num2]._y += tuple3f._y;
+				_pointNormals[first]._z += tuple3f._z;
+				_pointNormals[num]._z += tuple3f._z;
+				_pointNormals[num2]._z += tuple3f._z;
 			}
 			for (int k = 0; k < _poolCursor; k++)
 			{
-				float num11 = _pointColors[k]._x * _pointColors[k]._x + _pointColors[k]._y * _pointColors[k]._y + _pointColors[k]._z * _pointColors[k]._z;
+				float num11 = _pointNormals[k]._x * _pointNormals[k]._x + _pointNormals[k]._y * _pointNormals[k]._y + _pointNormals[k]._z * _pointNormals[k]._z;
 				// Vertex normals end at length 87. A vertex used by no face has a zero sum, which
 				// gives NaN here.
 				float num12 = 87f * (1f / (float)Math.Sqrt(num11));
-				_pointColors[k]._x *= num12;
-				_pointColors[k]._y *= num12;
-				_pointColors[k]._z *= num12;
+				_pointNormals[k]._x *= num12;
+				_pointNormals[k]._y *= num12;
+				_pointNormals[k]._z *= num12;
 			}
 		}
 
@@ -299,18 +299,18 @@ namespace GarvoVan.apex
 			// Bucket 0 is never visited.
 			for (int j = 4999; j > 0; j--)
 			{
-				while (j > 0 && _indexBuffer[j] == -1)
+				while (j > 0 && _depthBuckets[j] == -1)
 				{
 					j--;
 				}
-				int idx = _indexBuffer[j];
+				int idx = _depthBuckets[j];
 				while (idx != -1 && j < 5000)
 				{
-					if (_slotKeys[idx] > 0)
+					if (_faceAreas[idx] > 0)
 					{
-						Tuple3f tuple3f = _pointNormals[_slots[idx]._vertexA];
-						Tuple3f tuple3f2 = _pointNormals[_slots[idx]._vertexB];
-						Tuple3f tuple3f3 = _pointNormals[_slots[idx]._vertexC];
+						Tuple3f tuple3f = _projectedPoints[_faces[idx]._vertexA];
+						Tuple3f tuple3f2 = _projectedPoints[_faces[idx]._vertexB];
+						Tuple3f tuple3f3 = _projectedPoints[_faces[idx]._vertexC];
 						Tuple3f tuple3f4;
 						Tuple3f tuple3f5;
 						Tuple3f tuple3f6;
@@ -318,15 +318,15 @@ namespace GarvoVan.apex
 						// the translated positions instead.
 						if (i != 0)
 						{
-							tuple3f4 = _pointColors[_slots[idx]._vertexA];
-							tuple3f5 = _pointColors[_slots[idx]._vertexB];
-							tuple3f6 = _pointColors[_slots[idx]._vertexC];
+							tuple3f4 = _pointNormals[_faces[idx]._vertexA];
+							tuple3f5 = _pointNormals[_faces[idx]._vertexB];
+							tuple3f6 = _pointNormals[_faces[idx]._vertexC];
 						}
 						else
 						{
-							tuple3f4 = _pointVelocities[_slots[idx]._vertexA];
-							tuple3f5 = _pointVelocities[_slots[idx]._vertexB];
-							tuple3f6 = _pointVelocities[_slots[idx]._vertexC];
+							tuple3f4 = _translatedPoints[_faces[idx]._vertexA];
+							tuple3f5 = _translatedPoints[_faces[idx]._vertexB];
+							tuple3f6 = _translatedPoints[_faces[idx]._vertexC];
 						}
 						_triangle[0]._posX = (int)tuple3f._x;
 						_triangle[0]._posY = (int)tuple3f._y;
@@ -344,7 +344,7 @@ namespace GarvoVan.apex
 						_triangle[2]._v = (int)tuple3f6._y + 128;
 						Renderer.DrawTexturedTriangles(_texture, _triangle);
 					}
-					idx = _slots[idx]._nextInBucket;
+					idx = _faces[idx]._nextInBucket;
 				}
 			}
 		}
@@ -356,9 +356,9 @@ namespace GarvoVan.apex
 			float num3 = 0f;
 			for (int i = 0; i < _poolCursor; i++)
 			{
-				num += _pointNormals[i]._x;
-				num2 += _pointNormals[i]._y;
-				num3 += _pointNormals[i]._z;
+				num += _projectedPoints[i]._x;
+				num2 += _projectedPoints[i]._y;
+				num3 += _projectedPoints[i]._z;
 			}
 			// An empty pool divides by zero and gives NaN.
 			_centroid._x = num / (float)_poolCursor;
@@ -394,17 +394,17 @@ namespace GarvoVan.apex
 			for (int i = 0; i < _poolCursor; i++)
 			{
 				int num = 0;
-				for (int j = 0; j < _count; j++)
+				for (int j = 0; j < _faceCount; j++)
 				{
-					if (_slots[j]._vertexA == i)
+					if (_faces[j]._vertexA == i)
 					{
 						num++;
 					}
-					if (_slots[j]._vertexB == i)
+					if (_faces[j]._vertexB == i)
 					{
 						num++;
 					}
-					if (_slots[j]._vertexC == i)
+					if (_faces[j]._vertexC == i)
 					{
 						num++;
 					}
@@ -435,18 +435,18 @@ namespace GarvoVan.apex
 				// sign of the face area.
 				if (i != 0)
 				{
-					_slots[_count]._vertexA = k;
-					_slots[_count]._vertexB = j;
+					_faces[_faceCount]._vertexA = k;
+					_faces[_faceCount]._vertexB = j;
 				}
 				else
 				{
-					_slots[_count]._vertexA = j;
-					_slots[_count]._vertexB = k;
+					_faces[_faceCount]._vertexA = j;
+					_faces[_faceCount]._vertexB = k;
 				}
-				_slots[_count]._vertexC = l;
+				_faces[_faceCount]._vertexC = l;
 				// The value is truncated to a byte, keeping only 0..255.
-				_slots[_count]._slotAlpha = (byte)i1;
-				_count++;
+				_faces[_faceCount]._slotAlpha = (byte)i1;
+				_faceCount++;
 			}
 		}
 
