@@ -4,10 +4,10 @@ namespace GarvoVan.apex
 {
 	public class SurfaceMesh : PointPools
 	{
-		public SurfaceMesh(GarvoVan.apex11.ITexturedRenderer wd1)
+		public SurfaceMesh(GarvoVan.apex11.ITexturedRenderer renderer)
 		{
 			_centroid = new Tuple3f();
-			Renderer = wd1;
+			Renderer = renderer;
 			_triangle = new GarvoVan.apex12.TexturedColoredVertex[3];
 			for (int i = 0; i < _triangle.Length; i++)
 			{
@@ -25,40 +25,40 @@ namespace GarvoVan.apex
 			}
 		}
 
-		public void TransformAndProject(FlatMatrix od1, float f1)
+		public void TransformAndProject(FlatMatrix matrix, float scale)
 		{
 			for (int i = 0; i < _poolCursor; i++)
 			{
-				float num = od1._m00 * _translatedPoints[i]._x + od1._m10 * _translatedPoints[i]._y + od1._m20 * _translatedPoints[i]._z + od1._m30;
-				float num2 = od1._m01 * _translatedPoints[i]._x + od1._m11 * _translatedPoints[i]._y + od1._m21 * _translatedPoints[i]._z + od1._m31;
-				float num3 = od1._m02 * _translatedPoints[i]._x + od1._m12 * _translatedPoints[i]._y + od1._m22 * _translatedPoints[i]._z + od1._m32;
-				float num4 = od1._m00 * _pointNormals[i]._x + od1._m10 * _pointNormals[i]._y + od1._m20 * _pointNormals[i]._z + od1._m30;
-				float num5 = od1._m01 * _pointNormals[i]._x + od1._m11 * _pointNormals[i]._y + od1._m21 * _pointNormals[i]._z + od1._m31;
-				float num6 = od1._m02 * _pointNormals[i]._x + od1._m12 * _pointNormals[i]._y + od1._m22 * _pointNormals[i]._z + od1._m32;
-				// Perspective factor of 1/600; a point with x = 600 gives num7 = 1, so the screen
-				// x becomes z + 200 after the depth offset of 100.
-				float num7 = num * 0.001666667f;
-				float num8 = num2 * 0.001666667f;
-				num3 += 100f;
+				float x = matrix._m00 * _translatedPoints[i]._x + matrix._m10 * _translatedPoints[i]._y + matrix._m20 * _translatedPoints[i]._z + matrix._m30;
+				float y = matrix._m01 * _translatedPoints[i]._x + matrix._m11 * _translatedPoints[i]._y + matrix._m21 * _translatedPoints[i]._z + matrix._m31;
+				float z = matrix._m02 * _translatedPoints[i]._x + matrix._m12 * _translatedPoints[i]._y + matrix._m22 * _translatedPoints[i]._z + matrix._m32;
+				float normalX = matrix._m00 * _pointNormals[i]._x + matrix._m10 * _pointNormals[i]._y + matrix._m20 * _pointNormals[i]._z + matrix._m30;
+				float normalY = matrix._m01 * _pointNormals[i]._x + matrix._m11 * _pointNormals[i]._y + matrix._m21 * _pointNormals[i]._z + matrix._m31;
+				float normalZ = matrix._m02 * _pointNormals[i]._x + matrix._m12 * _pointNormals[i]._y + matrix._m22 * _pointNormals[i]._z + matrix._m32;
+				// Perspective factor of 1/600; a point with x = 600 gives perspectiveX = 1, so the
+				// screen x becomes z + 200 after the depth offset of 100.
+				float perspectiveX = x * 0.001666667f;
+				float perspectiveY = y * 0.001666667f;
+				z += 100f;
 				// The screen centre is (200, 112).
-				_projectedPoints[i]._x = num7 * num3 - num + 200f;
-				_projectedPoints[i]._y = num8 * num3 - num2 + 112f;
-				_projectedPoints[i]._z = num3;
-				_pointNormals[i]._x = num4;
-				_pointNormals[i]._y = num5;
+				_projectedPoints[i]._x = perspectiveX * z - x + 200f;
+				_projectedPoints[i]._y = perspectiveY * z - y + 112f;
+				_projectedPoints[i]._z = z;
+				_pointNormals[i]._x = normalX;
+				_pointNormals[i]._y = normalY;
 				// The transformed normal's z picks up the x and y components weighted by the
 				// perspective factors.
-				_pointNormals[i]._z = num6 + num5 * num8 + num4 * num7;
+				_pointNormals[i]._z = normalZ + normalY * perspectiveY + normalX * perspectiveX;
 			}
 		}
 
-		public void TransformNormals(FlatMatrix od1)
+		public void TransformNormals(FlatMatrix matrix)
 		{
 			for (int i = 0; i < _poolCursor; i++)
 			{
-				_transformedNormals[i]._x = od1._m00 * _pointNormals[i]._x + od1._m10 * _pointNormals[i]._y + od1._m20 * _pointNormals[i]._z;
-				_transformedNormals[i]._y = od1._m01 * _pointNormals[i]._x + od1._m11 * _pointNormals[i]._y + od1._m21 * _pointNormals[i]._z;
-				_transformedNormals[i]._z = od1._m02 * _pointNormals[i]._x + od1._m12 * _pointNormals[i]._y + od1._m22 * _pointNormals[i]._z;
+				_transformedNormals[i]._x = matrix._m00 * _pointNormals[i]._x + matrix._m10 * _pointNormals[i]._y + matrix._m20 * _pointNormals[i]._z;
+				_transformedNormals[i]._y = matrix._m01 * _pointNormals[i]._x + matrix._m11 * _pointNormals[i]._y + matrix._m21 * _pointNormals[i]._z;
+				_transformedNormals[i]._z = matrix._m02 * _pointNormals[i]._x + matrix._m12 * _pointNormals[i]._y + matrix._m22 * _pointNormals[i]._z;
 				// Negative z is clamped so normals facing away from the viewer collapse onto the
 				// image plane.
 				if (_transformedNormals[i]._z < 0f)
@@ -68,11 +68,11 @@ namespace GarvoVan.apex
 			}
 		}
 
-		public void TransformNormalZ(FlatMatrix od1)
+		public void TransformNormalZ(FlatMatrix matrix)
 		{
 			for (int i = 0; i < _poolCursor; i++)
 			{
-				_transformedNormals[i]._z = od1._m02 * _pointNormals[i]._x + od1._m12 * _pointNormals[i]._y + od1._m22 * _pointNormals[i]._z;
+				_transformedNormals[i]._z = matrix._m02 * _pointNormals[i]._x + matrix._m12 * _pointNormals[i]._y + matrix._m22 * _pointNormals[i]._z;
 			}
 		}
 
@@ -88,13 +88,13 @@ namespace GarvoVan.apex
 				// dropped, so a face whose average z falls below -250 or reaches 4750 is never
 				// drawn. Each bucket is a singly linked list threaded through _nextInBucket with -1 as
 				// terminator.
-				int num = (int)(_projectedPoints[_faces[j]._vertexA]._z + _projectedPoints[_faces[j]._vertexB]._z + _projectedPoints[_faces[j]._vertexC]._z) / 3 + 250;
-				if (num >= 0 && num < 5000)
+				int bucket = (int)(_projectedPoints[_faces[j]._vertexA]._z + _projectedPoints[_faces[j]._vertexB]._z + _projectedPoints[_faces[j]._vertexC]._z) / 3 + 250;
+				if (bucket >= 0 && bucket < 5000)
 				{
 					// Pushes the face onto the head of its bucket, so faces in the same bucket are
 					// drawn in reverse insertion order.
-					_faces[j]._nextInBucket = _depthBuckets[num];
-					_depthBuckets[num] = j;
+					_faces[j]._nextInBucket = _depthBuckets[bucket];
+					_depthBuckets[bucket] = j;
 				}
 			}
 			// Areas are taken from projected coordinates, so this must run after
@@ -106,42 +106,42 @@ namespace GarvoVan.apex
 		{
 			for (int i = 0; i < _faceCount; i++)
 			{
-				float num = _projectedPoints[_faces[i]._vertexB]._x - _projectedPoints[_faces[i]._vertexA]._x;
-				float num2 = _projectedPoints[_faces[i]._vertexB]._y - _projectedPoints[_faces[i]._vertexA]._y;
-				float num3 = _projectedPoints[_faces[i]._vertexC]._x - _projectedPoints[_faces[i]._vertexA]._x;
-				float num4 = _projectedPoints[_faces[i]._vertexC]._y - _projectedPoints[_faces[i]._vertexA]._y;
+				float abX = _projectedPoints[_faces[i]._vertexB]._x - _projectedPoints[_faces[i]._vertexA]._x;
+				float abY = _projectedPoints[_faces[i]._vertexB]._y - _projectedPoints[_faces[i]._vertexA]._y;
+				float acX = _projectedPoints[_faces[i]._vertexC]._x - _projectedPoints[_faces[i]._vertexA]._x;
+				float acY = _projectedPoints[_faces[i]._vertexC]._y - _projectedPoints[_faces[i]._vertexA]._y;
 				// Twice the signed screen area of the face; its sign gives the winding, and
 				// RenderFaces draws only faces where it is positive. For example, edges (10,0) and
 				// (0,10) give 100.
-				_faceAreas[i] = (int)(num * num4 - num2 * num3);
+				_faceAreas[i] = (int)(abX * acY - abY * acX);
 			}
 		}
 
-		public static float InverseSqrt(float f1)
+		public static float InverseSqrt(float value)
 		{
-			return 1f / (float)Math.Sqrt(f1);
+			return 1f / (float)Math.Sqrt(value);
 		}
 
 		public void ComputeFaceNormals()
 		{
 			for (int i = 0; i < _faceCount; i++)
 			{
-				float num = _pointPositions[_faces[i]._vertexB]._x - _pointPositions[_faces[i]._vertexA]._x;
-				float num2 = _pointPositions[_faces[i]._vertexB]._y - _pointPositions[_faces[i]._vertexA]._y;
-				float num3 = _pointPositions[_faces[i]._vertexB]._z - _pointPositions[_faces[i]._vertexA]._z;
-				float num4 = _pointPositions[_faces[i]._vertexC]._x - _pointPositions[_faces[i]._vertexA]._x;
-				float num5 = _pointPositions[_faces[i]._vertexC]._y - _pointPositions[_faces[i]._vertexA]._y;
-				float num6 = _pointPositions[_faces[i]._vertexC]._z - _pointPositions[_faces[i]._vertexA]._z;
-				_faceNormals[i]._x = num2 * num6 - num3 * num5;
-				_faceNormals[i]._y = -(num * num6 - num3 * num4);
-				_faceNormals[i]._z = num * num5 - num2 * num4;
-				float num7 = _faceNormals[i]._x * _faceNormals[i]._x + _faceNormals[i]._y * _faceNormals[i]._y + _faceNormals[i]._z * _faceNormals[i]._z;
+				float abX = _pointPositions[_faces[i]._vertexB]._x - _pointPositions[_faces[i]._vertexA]._x;
+				float abY = _pointPositions[_faces[i]._vertexB]._y - _pointPositions[_faces[i]._vertexA]._y;
+				float abZ = _pointPositions[_faces[i]._vertexB]._z - _pointPositions[_faces[i]._vertexA]._z;
+				float acX = _pointPositions[_faces[i]._vertexC]._x - _pointPositions[_faces[i]._vertexA]._x;
+				float acY = _pointPositions[_faces[i]._vertexC]._y - _pointPositions[_faces[i]._vertexA]._y;
+				float acZ = _pointPositions[_faces[i]._vertexC]._z - _pointPositions[_faces[i]._vertexA]._z;
+				_faceNormals[i]._x = abY * acZ - abZ * acY;
+				_faceNormals[i]._y = -(abX * acZ - abZ * acX);
+				_faceNormals[i]._z = abX * acY - abY * acX;
+				float lengthSquared = _faceNormals[i]._x * _faceNormals[i]._x + _faceNormals[i]._y * _faceNormals[i]._y + _faceNormals[i]._z * _faceNormals[i]._z;
 				// Zero-area faces give a zero length here, so the inverse square root is infinite
 				// and the result is NaN.
-				float num8 = 64f * (1f / (float)Math.Sqrt(num7));
-				_faceNormals[i]._x = _faceNormals[i]._x * num8;
-				_faceNormals[i]._y = _faceNormals[i]._y * num8;
-				_faceNormals[i]._z = _faceNormals[i]._z * num8;
+				float scale = 64f * (1f / (float)Math.Sqrt(lengthSquared));
+				_faceNormals[i]._x = _faceNormals[i]._x * scale;
+				_faceNormals[i]._y = _faceNormals[i]._y * scale;
+				_faceNormals[i]._z = _faceNormals[i]._z * scale;
 			}
 		}
 
@@ -170,7 +170,7 @@ namespace GarvoVan.apex
 
 		public void ComputeVertexNormals()
 		{
-			Tuple3f tuple3f = new Tuple3f();
+			Tuple3f normal = new Tuple3f();
 			for (int i = 0; i < _poolCursor; i++)
 			{
 				// The accumulators must be cleared first, because every face adds its normal to
@@ -181,44 +181,44 @@ namespace GarvoVan.apex
 			}
 			for (int j = 0; j < _faceCount; j++)
 			{
-				int first = _faces[j]._vertexA;
-				int num = _faces[j]._vertexB;
-				int num2 = _faces[j]._vertexC;
-				float num3 = _projectedPoints[num]._x - _projectedPoints[first]._x;
-				float num4 = _projectedPoints[num]._y - _projectedPoints[first]._y;
-				float num5 = _projectedPoints[num]._z - _projectedPoints[first]._z;
-				float num6 = _projectedPoints[num2]._x - _projectedPoints[first]._x;
-				float num7 = _projectedPoints[num2]._y - _projectedPoints[first]._y;
-				float num8 = _projectedPoints[num2]._z - _projectedPoints[first]._z;
-				tuple3f._x = num4 * num8 - num5 * num7;
-				tuple3f._y = -(num3 * num8 - num5 * num6);
-				tuple3f._z = num3 * num7 - num4 * num6;
-				float num9 = tuple3f._x * tuple3f._x + tuple3f._y * tuple3f._y + tuple3f._z * tuple3f._z;
+				int a = _faces[j]._vertexA;
+				int b = _faces[j]._vertexB;
+				int c = _faces[j]._vertexC;
+				float abX = _projectedPoints[b]._x - _projectedPoints[a]._x;
+				float abY = _projectedPoints[b]._y - _projectedPoints[a]._y;
+				float abZ = _projectedPoints[b]._z - _projectedPoints[a]._z;
+				float acX = _projectedPoints[c]._x - _projectedPoints[a]._x;
+				float acY = _projectedPoints[c]._y - _projectedPoints[a]._y;
+				float acZ = _projectedPoints[c]._z - _projectedPoints[a]._z;
+				normal._x = abY * acZ - abZ * acY;
+				normal._y = -(abX * acZ - abZ * acX);
+				normal._z = abX * acY - abY * acX;
+				float lengthSquared = normal._x * normal._x + normal._y * normal._y + normal._z * normal._z;
 				// Each face normal is scaled to length 64 before summing, so every face
 				// contributes equally regardless of its size.
-				float num10 = 64f * (1f / (float)Math.Sqrt(num9));
-				tuple3f._x *= num10;
-				tuple3f._y *= num10;
-				tuple3f._z *= num10;
-				_pointNormals[first]._x += tuple3f._x;
-				_pointNormals[num]._x += tuple3f._x;
-				_pointNormals[num2]._x += tuple3f._x;
-				_pointNormals[first]._y += tuple3f._y;
-				_pointNormals[num]._y += tuple3f._y;
-				_pointNormals[num2]._y += tuple3f._y;
-				_pointNormals[first]._z += tuple3f._z;
-				_pointNormals[num]._z += tuple3f._z;
-				_pointNormals[num2]._z += tuple3f._z;
+				float scale = 64f * (1f / (float)Math.Sqrt(lengthSquared));
+				normal._x *= scale;
+				normal._y *= scale;
+				normal._z *= scale;
+				_pointNormals[a]._x += normal._x;
+				_pointNormals[b]._x += normal._x;
+				_pointNormals[c]._x += normal._x;
+				_pointNormals[a]._y += normal._y;
+				_pointNormals[b]._y += normal._y;
+				_pointNormals[c]._y += normal._y;
+				_pointNormals[a]._z += normal._z;
+				_pointNormals[b]._z += normal._z;
+				_pointNormals[c]._z += normal._z;
 			}
 			for (int k = 0; k < _poolCursor; k++)
 			{
-				float num11 = _pointNormals[k]._x * _pointNormals[k]._x + _pointNormals[k]._y * _pointNormals[k]._y + _pointNormals[k]._z * _pointNormals[k]._z;
+				float lengthSquared = _pointNormals[k]._x * _pointNormals[k]._x + _pointNormals[k]._y * _pointNormals[k]._y + _pointNormals[k]._z * _pointNormals[k]._z;
 				// Vertex normals end at length 87. A vertex used by no face has a zero sum, which
 				// gives NaN here.
-				float num12 = 87f * (1f / (float)Math.Sqrt(num11));
-				_pointNormals[k]._x *= num12;
-				_pointNormals[k]._y *= num12;
-				_pointNormals[k]._z *= num12;
+				float scale = 87f * (1f / (float)Math.Sqrt(lengthSquared));
+				_pointNormals[k]._x *= scale;
+				_pointNormals[k]._y *= scale;
+				_pointNormals[k]._z *= scale;
 			}
 		}
 
