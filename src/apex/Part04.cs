@@ -102,7 +102,7 @@ namespace GarvoVan.apex
                 for (int j = 0; j < 1; j++)
                 {
                     // A single cell is set, with a random height in about +-2560.
-                    _heightMapPrev[(num2 + i) * 256 + num1 + j] = 256f * ((float)Program.MathRandom() - 0.5f) * 20f;
+                    _heightMapPrev[(num2 + i) * 256 + num1 + j] = 256f * (Program.MathRandom() - 0.5f) * 20f;
                 }
             }
             Convolve();

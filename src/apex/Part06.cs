@@ -192,7 +192,7 @@ public class Part06 {
 	    _rotation2.Multiply ( _rotation3 );
 	    _rotation1.Multiply ( _rotation2 );
 	    // The tilt follows the sine of the orbit angle, with a maximum of 1/3 rad.
-	    _rotation2.FromAngleAxis ( _axisX, (float)sinAngle/3 );
+	    _rotation2.FromAngleAxis ( _axisX, sinAngle/3 );
 	    _rotation1.Multiply ( _rotation2 );
 	    _cameraRotation.SetFromQuat ( _rotation1 );
 	    _camera.SetLocalRotation ( _cameraRotation );

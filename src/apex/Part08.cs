@@ -115,7 +115,7 @@ namespace GarvoVan.apex
 
             // Runs until 156600 ms after the demo start, not after this scene's start, so how long
             // it lasts depends on when the scene began.
-            while (Program.CurrentTimeMillis() < (long)_demo._startTime + (long)156600)
+            while (Program.CurrentTimeMillis() < _demo._startTime + (long)156600)
             {
                 UpdatePlasmaTex();
                 RenderRotozoom();
@@ -131,7 +131,7 @@ namespace GarvoVan.apex
                 int clamped = Math.Max(0, Math.Min(byte.MaxValue, level));
                 int newColor = (clamped << 16) + (clamped << 8) + clamped;
                 _context.AddStretched(greetImage, 30, 160, 30 + (int)(greetImage._width * scale), 160 + (int)(greetImage._height * scale), newColor);
-                scale -= 0.2f * (float)Program.Delta(30);
+                scale -= 0.2f * Program.Delta(30);
                 // Once the zoom reaches 1, the image holds for 25 delta units, then the next image
                 // starts at scale 10; after the last one it wraps to the first.
                 if ((double)scale < 1.0)
@@ -190,10 +190,10 @@ namespace GarvoVan.apex
             float cos4 = (float)Math.Cos((double)this._rot4);
             float u11 = halfWidth - ((cos4 + sin4) * 15f + 30f);
             float v11 = halfHeight - ((-sin4 + cos4) * 15f + 30f);
-            this._rot1 += 0.0423f * (float)Program.Delta(30);
-            this._rot2 += 0.0523f * (float)Program.Delta(30);
-            this._rot3 += 0.0556f * (float)Program.Delta(30);
-            this._rot4 += 0.06113f * (float)Program.Delta(30);
+            this._rot1 += 0.0423f * Program.Delta(30);
+            this._rot2 += 0.0523f * Program.Delta(30);
+            this._rot3 += 0.0556f * Program.Delta(30);
+            this._rot4 += 0.06113f * Program.Delta(30);
             this.Rotozoom(u00, v00, u01, v01, u10, v10, u11, v11);
         }
 
@@ -267,10 +267,10 @@ namespace GarvoVan.apex
                 // for that channel, so the sum saturates at 255.
                 plasmaTex[index] = carry - (carry >> 8) | sum;
             }
-            this._ofs1Y += 2f * (float)Program.Delta(30);
-            this._ofs1X += 1f * (float)Program.Delta(30);
-            this._ofs2Y -= 2f * (float)Program.Delta(30);
-            this._ofs2X -= 1f * (float)Program.Delta(30);
+            this._ofs1Y += 2f * Program.Delta(30);
+            this._ofs1X += 1f * Program.Delta(30);
+            this._ofs2Y -= 2f * Program.Delta(30);
+            this._ofs2X -= 1f * Program.Delta(30);
         }
 
         /// <summary>

@@ -88,7 +88,7 @@ namespace GarvoVan.apex
             ParticleSystem._rotationMatrix.Elements[1, 0] = -sinZ;
 
             ParticleSystem._viewMatrix.Multiply(ParticleSystem._rotationMatrix);
-            var speed = (float) (system._speedMin + system._speedRange * Program.MathRandom());
+            var speed = system._speedMin + system._speedRange * Program.MathRandom();
             _directionX = ParticleSystem._viewMatrix.Elements[2, 0] * speed;
             _directionY = ParticleSystem._viewMatrix.Elements[2, 1] * speed;
             // Z is negated, so particles move along the negative view-forward axis.

@@ -211,7 +211,7 @@ namespace GarvoVan.apex
                 float dirZ = particle._directionZ;
                 // Velocity is copied before gravity is added, so each step moves by the velocity
                 // from before this frame's gravity.
-                particle._directionY = particle._directionY + ParticleSystem._gravity * ((float)Program.Delta(30));
+                particle._directionY = particle._directionY + ParticleSystem._gravity * Program.Delta(30);
                 particle._particleX = particle._particleX + dirX * Program.Delta(30);
                 particle._particleY = particle._particleY + dirY * Program.Delta(30);
                 particle._particleZ = particle._particleZ + dirZ * Program.Delta(30);

@@ -361,7 +361,7 @@ namespace GarvoVan.apex
                         int textureColumn = (int)(texU / depth + (float)textureOffsetU);
                         if (wallBottom - wallTop > 0)
                         {
-                            DrawColumn((int)(RenderState.rowOffsets[wallTop] + column),
+                            DrawColumn(RenderState.rowOffsets[wallTop] + column,
                                 wallBottom - wallTop,
                                 wallTexture,
                                 step,
@@ -886,8 +886,8 @@ namespace GarvoVan.apex
         /// </summary>
         public void Render()
         {
-            viewSin = (float)RenderState.sinTable[RenderState.viewAngle];
-            viewCos = (float)RenderState.cosTable[RenderState.viewAngle];
+            viewSin = RenderState.sinTable[RenderState.viewAngle];
+            viewCos = RenderState.cosTable[RenderState.viewAngle];
             // Camera position as 16-bit fixed point with 10 fractional bits, matching the 1024
             // scale used for span steps.
             cameraU = (int)(RenderState.cameraX * 1024f) & 65535;

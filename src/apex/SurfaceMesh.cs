@@ -227,13 +227,13 @@ namespace GarvoVan.apex
 			FlatMatrix flatMatrix = new FlatMatrix();
 			for (int i = 0; i < 16; i++)
 			{
-				float num = (float)Program.MathRandom();
+				float num = Program.MathRandom();
 				// Maps the random value to a per-axis rate; for values from 0 to 32768 this gives
 				// a rate between 1 and -1.
 				num = 1f - num / 16384f;
-				float num2 = (float)Program.MathRandom();
+				float num2 = Program.MathRandom();
 				num2 = 1f - num2 / 16384f;
-				float num3 = (float)Program.MathRandom();
+				float num3 = Program.MathRandom();
 				num3 = 1f - num3 / 16384f;
 				FlatMatrix.SetIdentity(flatMatrix);
 				float num4 = 3f;
