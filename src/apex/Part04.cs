@@ -53,19 +53,19 @@ namespace GarvoVan.apex
         public void Perform()
         {
             _startTime = Program.CurrentTimeMillis();
-            float num2 = 0.0f;
+            float waterTime = 0.0f;
             // Stops 66000 ms after the demo's start time, not this part's start, so a late start
             // shortens the scene.
             while (Program.CurrentTimeMillis() < _demo._startTime + 66000)
             {
                 // The water steps only once more than one Delta(30) unit has built up; the frames
                 // in between redraw the same texture.
-                if (num2 > 1.0f)
+                if (waterTime > 1.0f)
                 {
                     UpdateWater();
-                    num2 = 0.0f;
+                    waterTime = 0.0f;
                 }
-                num2 += Program.Delta(30f);
+                waterTime += Program.Delta(30f);
                 _waterRenderer.Render(_backBuffer._imageBuffer);
                 ImageBlendLibrary.BlendAddSaturated(_imgOverlay, _backBuffer, 0, 0);
                 _frameCounter++;
@@ -95,14 +95,14 @@ namespace GarvoVan.apex
             }
             // Keeps the drop within 1..253, away from the edge rows and columns that Convolve
             // never updates.
-            int num1 = (int)(Program.MathRandom() * 24543.0) % 253 + 1;
-            int num2 = (int)(Program.MathRandom() * 23543.0) % 253 + 1;
+            int dropX = (int)(Program.MathRandom() * 24543.0) % 253 + 1;
+            int dropY = (int)(Program.MathRandom() * 23543.0) % 253 + 1;
             for (int i = 0; i < 1; i++)
             {
                 for (int j = 0; j < 1; j++)
                 {
                     // A single cell is set, with a random height in about +-2560.
-                    _heightMapPrev[(num2 + i) * 256 + num1 + j] = 256f * (Program.MathRandom() - 0.5f) * 20f;
+                    _heightMapPrev[(dropY + i) * 256 + dropX + j] = 256f * (Program.MathRandom() - 0.5f) * 20f;
                 }
             }
             Convolve();
@@ -120,13 +120,13 @@ namespace GarvoVan.apex
                 int k = i * 256 + 1;
                 for (int j = 1; j < 255; j++)
                 {
-                    float f1 = _heightMapPrev[k];
-                    float f2 = _heightFeedback[k];
-                    float f3 = _heightMapPrev[k - 1] + _heightMapPrev[k + 1] + _heightMapPrev[k - 256] + _heightMapPrev[k + 256];
-                    f2 += (f3 - f1 * 4.0f) * 0.42f;
+                    float height = _heightMapPrev[k];
+                    float velocity = _heightFeedback[k];
+                    float neighbours = _heightMapPrev[k - 1] + _heightMapPrev[k + 1] + _heightMapPrev[k - 256] + _heightMapPrev[k + 256];
+                    velocity += (neighbours - height * 4.0f) * 0.42f;
                     // A factor of 0.92 damps the velocity each step so the ripples die out.
-                    _heightFeedback[k] = f2 * 0.92f;
-                    _heightMap[k++] = f1 + f2;
+                    _heightFeedback[k] = velocity * 0.92f;
+                    _heightMap[k++] = height + velocity;
                 }
             }
             Program.ArrayCopy(_heightMap, 0, _heightMapPrev, 0, _heightMapPrev.Length);
@@ -134,14 +134,14 @@ namespace GarvoVan.apex
 
         private void ConvertHeightMapToPixels()
         {
-            int[] pixels1 = _imgTexture._pixels;
-            int[] pixels2 = _imgWater._pixels;
+            int[] texturePixels = _imgTexture._pixels;
+            int[] waterPixels = _imgWater._pixels;
             for (int i = 0; i < 65536; i++)
             {
                 // A height / 4 offset into the water texture, wrapped to 0..255. Larger heights
                 // shift the texture further.
                 int j = (int)_heightMapPtr[i] >> 2 & 255;
-                pixels1[i] = pixels2[(i + j) & 65535];
+                texturePixels[i] = waterPixels[(i + j) & 65535];
             }
         }
     }
