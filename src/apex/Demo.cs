@@ -45,7 +45,7 @@ public class Demo
     /// <summary>
     /// Returns "yes" for every name, so LoadDemo always enables music.
     /// </summary>
-    public string getParameter(string s1)
+    public string getParameter(string name)
     {
         return "yes";
     }
@@ -313,11 +313,11 @@ public class Demo
     /// The long is cast to int, so it must fit in an int. Negative values other than -1 make
     /// Thread.Sleep throw, and that exception is swallowed. A value of -1 blocks forever.
     /// </summary>
-    public void Sleep(long l)
+    public void Sleep(long milliseconds)
     {
         try
         {
-            System.Threading.Thread.Sleep((int)l);
+            System.Threading.Thread.Sleep((int)milliseconds);
         }
         catch (Exception)
         {

@@ -123,23 +123,23 @@ namespace GarvoVan.apex
         /// <summary>
         /// Adds only to column 3 and leaves the rotation part as it is.
         /// </summary>
-        public static void Translate(FlatMatrix m, int i, int j, int k)
+        public static void Translate(FlatMatrix m, int x, int y, int z)
         {
-            m._m30 += i;
-            m._m31 += j;
-            m._m32 += k;
+            m._m30 += x;
+            m._m31 += y;
+            m._m32 += z;
         }
 
         /// <summary>
         /// Overwrites m completely. The product is X * Y * Z in that order, and swapping the calls
         /// changes the result.
         /// </summary>
-        public static void RotateEuler(FlatMatrix m, float f, float f1, float f2)
+        public static void RotateEuler(FlatMatrix m, float angleX, float angleY, float angleZ)
         {
             SetIdentity(m);
-            RotateX(m, f);
-            RotateY(m, f1);
-            RotateZ(m, f2);
+            RotateX(m, angleX);
+            RotateY(m, angleY);
+            RotateZ(m, angleZ);
         }
     }
 }

@@ -8,13 +8,13 @@ namespace GarvoVan.apex
 	/// </summary>
 	public class Part02
 	{
-		public Part02(GarvoVan.apex10.RenderBackBuffer backBuffer, GarvoVan.apex10.IRenderer d1, GarvoVan.apex8.SceneGraph gd1, DemoContext s1, GarvoVan.apex8.ProjectionInfo rd, Demo demo)
+		public Part02(GarvoVan.apex10.RenderBackBuffer backBuffer, GarvoVan.apex10.IRenderer renderer, GarvoVan.apex8.SceneGraph sceneGraph, DemoContext context, GarvoVan.apex8.ProjectionInfo projection, Demo demo)
 		{
 			_backBuffer = backBuffer;
-			_renderer = d1;
-			_sceneGraph = gd1;
-			_imageBlender = s1;
-			_camera = rd;
+			_renderer = renderer;
+			_sceneGraph = sceneGraph;
+			_imageBlender = context;
+			_camera = projection;
 			_demo = demo;
 			Init();
 		}

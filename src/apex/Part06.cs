@@ -268,8 +268,8 @@ public class Part06 {
 	_stepsLeft -= Program.Delta(30);
     }
     
-    public Image LoadImage ( string s ) {
-	return _demo.LoadImage ( s );
+    public Image LoadImage ( string path ) {
+	return _demo.LoadImage ( path );
     }
 }
 }

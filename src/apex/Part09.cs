@@ -8,11 +8,11 @@ namespace GarvoVan.apex
 	/// </summary>
 	public class Part09
 	{
-		public Part09(GarvoVan.apex10.RenderBackBuffer backBuffer, DemoContext s1, Demo demo)
+		public Part09(GarvoVan.apex10.RenderBackBuffer backBuffer, DemoContext context, Demo demo)
 		{
 			_demo = demo;
 			_backBuffer = backBuffer;
-			_imageBlender = s1;
+			_imageBlender = context;
 			Init();
 		}
 

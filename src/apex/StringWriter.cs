@@ -18,12 +18,12 @@ namespace GarvoVan.apex
         /// <summary>
         /// Text is laid out on an 8x8 grid, so there are _width / 8 columns and _height / 8 rows.
         /// </summary>
-        public StringWriter(int[] buffer, int[] fontPixels, int i, int j)
+        public StringWriter(int[] buffer, int[] fontPixels, int width, int height)
         {
             _buffer = buffer;
             _fontPixels = fontPixels;
-            _width = i;
-            _height = j;
+            _width = width;
+            _height = height;
             _charOffsets = new int[_width / 8];
             _bgGradient = new int[_width / 8];
             _lineNum = _stringStart = _stringEnd = 0;
