@@ -67,14 +67,14 @@ namespace GarvoVan.apex
             _coordCount = count * 2;
             int index = 0;
 
-            for (int k = 0; k < mask.GetHeight(); k++)
+            for (int y = 0; y < mask.GetHeight(); y++)
             {
-                for (int j2 = 0; j2 < mask.GetWidth(); j2++)
+                for (int x = 0; x < mask.GetWidth(); x++)
                 {
-                    if (mask.GetPixel(j2, k) == 0)
+                    if (mask.GetPixel(x, y) == 0)
                     {
-                        _points[index++] = j2;
-                        _points[index++] = k;
+                        _points[index++] = x;
+                        _points[index++] = y;
                     }
                 }
             }

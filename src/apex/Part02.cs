@@ -156,10 +156,10 @@ namespace GarvoVan.apex
 			}
 		}
 
-		private void PerformSceneWithOverlay(int i, GarvoVan.apex10.ImagePixelBuffer img)
+		private void PerformSceneWithOverlay(int duration, GarvoVan.apex10.ImagePixelBuffer img)
 		{
 			long startTime = Program.CurrentTimeMillis();
-			for (long now = startTime; startTime + i > now; now = Program.CurrentTimeMillis())
+			for (long now = startTime; startTime + duration > now; now = Program.CurrentTimeMillis())
 			{
 				RenderScene();
 				// Centers the caption on the 400x225 screen.
@@ -170,10 +170,10 @@ namespace GarvoVan.apex
 			}
 		}
 
-		private void PerformScene(int i)
+		private void PerformScene(int duration)
 		{
 			long startTime = Program.CurrentTimeMillis();
-			for (long now = startTime; startTime + i > now; now = Program.CurrentTimeMillis())
+			for (long now = startTime; startTime + duration > now; now = Program.CurrentTimeMillis())
 			{
 				RenderScene();
 				RenderNoiseLines();

@@ -134,8 +134,8 @@ public class Part06 {
 	    RenderState.cosTable[i] = (float)Math.Cos ( (i*8)*d/2048 );
 	}
 	// Row start offsets into the 256-wide target. For example, row 3 starts at 768.
-	for (int j1=0;j1<RenderState.defaultHeight;j1++) {
-	    RenderState.rowOffsets[j1] = j1 * RenderState.defaultWidth;
+	for (int row=0;row<RenderState.defaultHeight;row++) {
+	    RenderState.rowOffsets[row] = row * RenderState.defaultWidth;
 	}
 	_map = new Map(this);
 	// A failed map load is only logged. Construction continues and the sector renderer still runs.
