@@ -451,8 +451,7 @@ public class Demo
     {
         // Paths are lowercased, so "Ylensflare.jpg" is opened as "ylensflare.jpg". On a
         // case-sensitive file system the files must be stored in lowercase.
-        var img = new Image(path.ToLower());
-        return img;
+        return new Image(path.ToLower());
     }
 
     /// <summary>

@@ -282,14 +282,13 @@ namespace GarvoVan.apex
             int centerX = this._width / 4;
             int centerY = this._height / 4;
             int pos = 0;
-            int[] table = tab;
             for (int y = 0; y < this._height / 2; ++y)
             {
                 for (int x = 0; x < this._width / 2; ++x)
                 {
                     int angleX = (int)(Math.Atan2((double)centerX, (centerX - x) * 2.15) * 64.0);
                     int angleY = (int)(Math.Atan2((double)centerY, (centerY - y) * 2.15) * 64.0);
-                    table[pos++] = (angleY * 256 + angleX & (int)ushort.MaxValue);
+                    tab[pos++] = (angleY * 256 + angleX & (int)ushort.MaxValue);
                 }
             }
         }
