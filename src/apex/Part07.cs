@@ -132,30 +132,30 @@ namespace GarvoVan.apex
             for (int i = 0; i < width; i++)
             {
                 uint fracU = (uint)((u >> 8) & 255);
-                uint invFracU = (uint)(255 - fracU);
+                uint invFracU = 255 - fracU;
                 uint fracV = (uint)((v >> 8) & 255);
-                uint invFracV = (uint)(255 - fracV);
+                uint invFracV = 255 - fracV;
                 int texel00 = texture[(((u >> 16) & 255) + ((v >> 8) & 65280))];
                 uint texel10 = (uint)texture[(((u + neighbourOffsetU >> 16) & 255L) + ((v >> 8) & 65280))];
                 uint texel01 = (uint)texture[(((u >> 16) & 255) + (((v >> 8) + neighbourOffsetV) & 65280))];
                 uint texel11 = (uint)texture[(((u + neighbourOffsetU >> 16) & 255L) + (((v >> 8) + neighbourOffsetV) & 65280))];
                 // Red and blue are weighted together in one multiply because the 0x00FF00FF mask
                 // leaves 8 free bits between them; green is weighted separately.
-                uint rb00 = (((uint)((texel00 & (uint)16711935)) * fracU & (uint)4278255360) >> 8);
+                uint rb00 = (((uint)((texel00 & (uint)16711935)) * fracU & 4278255360) >> 8);
                 uint g00 = (((uint)((texel00 & (uint)65280)) * fracU & (uint)16711680) >> 8);
-                uint rb10 = ((((uint)((texel10 & 16711935))) * invFracU & (uint)4278255360) >> 8);
-                uint g10 = ((((uint)((texel10 & 65280))) * invFracU & (uint)16711680) >> 8);
-                uint rb01 = ((texel01 & 16711935) * fracU & (uint)4278255360) >> 8;
-                uint g01 = (((uint)((texel01 & 65280))) * fracU & (uint)16711680) >> 8;
-                uint rb11 = (((uint)((texel11 & 16711935))) * invFracU & (uint)4278255360) >> 8;
+                uint rb10 = (((texel10 & 16711935) * invFracU & 4278255360) >> 8);
+                uint g10 = (((texel10 & 65280) * invFracU & (uint)16711680) >> 8);
+                uint rb01 = ((texel01 & 16711935) * fracU & 4278255360) >> 8;
+                uint g01 = ((texel01 & 65280) * fracU & (uint)16711680) >> 8;
+                uint rb11 = ((texel11 & 16711935) * invFracU & 4278255360) >> 8;
                 uint g11 = ((texel11 & 65280) * invFracU & (uint)16711680) >> 8;
                 rb00 += rb10;
                 rb00 &= 16711935;
-                rb00 = ((rb00 * fracV & (uint)4278255360) >> 8);
+                rb00 = ((rb00 * fracV & 4278255360) >> 8);
                 g00 = (((g00 + g10) * fracV & (uint)16711680) >> 8);
                 rb01 += rb11;
                 rb01 &= 16711935;
-                rb01 = ((rb01 * invFracV & (uint)4278255360) >> 8);
+                rb01 = ((rb01 * invFracV & 4278255360) >> 8);
                 g01 = (((g01 + g11) * invFracV & (uint)16711680) >> 8);
                 int background = backBuffer[lineStart + i];
                 // Halving and masking with 0x7F7F7F keeps the channel sum from carrying into the
