@@ -76,7 +76,7 @@ namespace GarvoVan.apex
 			// scene ends on that mark however long the earlier segments overran. If earlier
 			// segments already pass that mark, the duration is zero or negative and the fade loop
 			// never runs.
-			PerformFadeOut((int)(_demo._startTime + 45000L - Program.CurrentTimeMillis()));
+			PerformFadeOut((int)(_demo._startTime + Demo._cueTimeMs1 - Program.CurrentTimeMillis()));
 			// Dropping the image references lets them be collected once this scene is done.
 			_imgApexTorus = null;
 			_imgExtra = null;

@@ -56,7 +56,7 @@ namespace GarvoVan.apex
             float waterTime = 0.0f;
             // Stops 66000 ms after the demo's start time, not this part's start, so a late start
             // shortens the scene.
-            while (Program.CurrentTimeMillis() < _demo._startTime + 66000)
+            while (Program.CurrentTimeMillis() < _demo._startTime + Demo._cueTimeMs3)
             {
                 // The water steps only once more than one Delta(30) unit has built up; the frames
                 // in between redraw the same texture.

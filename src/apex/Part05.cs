@@ -91,7 +91,7 @@ namespace GarvoVan.apex
             _partStartTime = Program.CurrentTimeMillis();
             SurfaceMesh._texture = _imgMetaEnv1;
             _timerCounter = 0f;
-            while (Program.CurrentTimeMillis() < _demo._startTime + 93600L)
+            while (Program.CurrentTimeMillis() < _demo._startTime + Demo._cueTimeMs4)
             {
                 // 90000 = 400 * 225 pixels; the backdrop copy clears the previous frame before the
                 // blobs are drawn.
@@ -110,7 +110,7 @@ namespace GarvoVan.apex
             SurfaceMesh._texture = _imgMetaEnv2;
             _timerCounter = 0f;
             float frameAccumulator = 0f;
-            while (Program.CurrentTimeMillis() < _demo._startTime + 259100L)
+            while (Program.CurrentTimeMillis() < _demo._startTime + Demo._cueTimeMs10)
             {
                 // Advances the scene in whole 1.0 steps only once more than a frame's worth of
                 // time has built up, so blob motion stays at 30 steps per second whatever the

@@ -170,7 +170,7 @@ public class Part06 {
 	float orbitAngle = _startAngle;
 	// The run ends on time measured from the demo start, not from _startTime, so the length of
 	// this part depends on when it was entered.
-	while ( Program.CurrentTimeMillis() < _demo._startTime+184600 ) {
+	while ( Program.CurrentTimeMillis() < _demo._startTime+Demo._cueTimeMs8 ) {
 	    float sinAngle = (float)Math.Sin ( orbitAngle );
 	    float cosAngle = (float)Math.Cos ( orbitAngle );
 	    // (cos+sin)*50 and (cos-sin)*50 trace a circle of radius 50*sqrt(2), about 70.7, turned by

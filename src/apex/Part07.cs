@@ -45,7 +45,7 @@ namespace GarvoVan.apex
             _frameCounter = 0;
             // Runs until a fixed time from the demo start rather than for a number of frames, so
             // it stays in step with the rest of the show.
-            while (Program.CurrentTimeMillis() < _demo._startTime + 135100L)
+            while (Program.CurrentTimeMillis() < _demo._startTime + Demo._cueTimeMs6)
             {
                 RenderEffect();
                 ImageBlendLibrary.BlendAddSaturated(_imgZoomRot2, _backBuffer, 0, 0);

@@ -115,7 +115,7 @@ namespace GarvoVan.apex
 
             // Runs until 156600 ms after the demo start, not after this scene's start, so how long
             // it lasts depends on when the scene began.
-            while (Program.CurrentTimeMillis() < _demo._startTime + (long)156600)
+            while (Program.CurrentTimeMillis() < _demo._startTime + Demo._cueTimeMs7)
             {
                 UpdatePlasmaTex();
                 RenderRotozoom();

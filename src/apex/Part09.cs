@@ -54,14 +54,14 @@ namespace GarvoVan.apex
 			ImageWipe();
 			Program.ArrayCopy(_imgSuburbs._pixels, 0L, _backBuffer._imageBuffer, 0L, _imgSuburbs._pixels.Length);
 			// Only repaints until 2 s before the scene end, so the still picture stays on screen.
-			while (Program.CurrentTimeMillis() < _demo._startTime + 221600L - 2000L)
+			while (Program.CurrentTimeMillis() < _demo._startTime + Demo._cueTimeMs9 - 2000L)
 			{
 				_frameCounter++;
 				_demo.Paint();
 			}
 			// Drawn once into the back buffer; the loop that follows only repaints it.
 			_imageBlender.DrawImage((400 - _imgWarning._width) / 2, (225 - _imgWarning._height) / 2, _imgWarning);
-			while (Program.CurrentTimeMillis() < _demo._startTime + 221600L)
+			while (Program.CurrentTimeMillis() < _demo._startTime + Demo._cueTimeMs9)
 			{
 				_frameCounter++;
 				_demo.Paint();

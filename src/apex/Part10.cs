@@ -139,7 +139,7 @@ public class Part10
         // equals Demo._cueTimeMs5. If earlier parts overrun, this scene is shorter. If the
         // deadline has already passed, no frame is drawn and execution goes straight to the
         // cleanup.
-        while (Program.CurrentTimeMillis() < _demo._startTime + 125900L)
+        while (Program.CurrentTimeMillis() < _demo._startTime + Demo._cueTimeMs5)
         {
             var sinAngle = (float)Math.Sin(orbitAngle);
             var cosAngle = (float)Math.Cos(orbitAngle);
