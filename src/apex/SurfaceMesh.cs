@@ -293,7 +293,7 @@ namespace GarvoVan.apex
 			}
 		}
 
-		public void RenderFaces(int i)
+		public void RenderFaces(int fromNormals)
 		{
 			// Walks buckets from the deepest down to bucket 1, so farther faces are painted first.
 			// Bucket 0 is never visited.
@@ -314,9 +314,9 @@ namespace GarvoVan.apex
 						Tuple3f tuple3f4;
 						Tuple3f tuple3f5;
 						Tuple3f tuple3f6;
-						// A nonzero i takes texture coordinates from vertex normals; i == 0 uses
-						// the translated positions instead.
-						if (i != 0)
+						// A nonzero fromNormals takes texture coordinates from vertex normals; 0
+						// uses the translated positions instead.
+						if (fromNormals != 0)
 						{
 							tuple3f4 = _pointNormals[_faces[idx]._vertexA];
 							tuple3f5 = _pointNormals[_faces[idx]._vertexB];
@@ -426,26 +426,26 @@ namespace GarvoVan.apex
 			return result;
 		}
 
-		public void AddFace(int i, int j, int k, int l, int i1)
+		public void AddFace(int swap, int a, int b, int c, int alpha)
 		{
 			// Degenerate faces with a repeated vertex are discarded without being counted.
-			if (j != k && k != l && j != l)
+			if (a != b && b != c && a != c)
 			{
-				// A nonzero i swaps the first two vertices, which reverses the winding and the
-				// sign of the face area.
-				if (i != 0)
+				// A nonzero swap exchanges the first two vertices, which reverses the winding
+				// and the sign of the face area.
+				if (swap != 0)
 				{
-					_faces[_faceCount]._vertexA = k;
-					_faces[_faceCount]._vertexB = j;
+					_faces[_faceCount]._vertexA = b;
+					_faces[_faceCount]._vertexB = a;
 				}
 				else
 				{
-					_faces[_faceCount]._vertexA = j;
-					_faces[_faceCount]._vertexB = k;
+					_faces[_faceCount]._vertexA = a;
+					_faces[_faceCount]._vertexB = b;
 				}
-				_faces[_faceCount]._vertexC = l;
+				_faces[_faceCount]._vertexC = c;
 				// The value is truncated to a byte, keeping only 0..255.
-				_faces[_faceCount]._slotAlpha = (byte)i1;
+				_faces[_faceCount]._slotAlpha = (byte)alpha;
 				_faceCount++;
 			}
 		}
