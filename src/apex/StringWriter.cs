@@ -1,7 +1,8 @@
 namespace GarvoVan.apex
 {
     /// <summary>
-    /// Sine scroller helper class.
+    /// Writes the loading text a line at a time; each character appears in turn on a green block
+    /// that fades to black.
     /// </summary>
     public class StringWriter
     {
