@@ -351,19 +351,19 @@ namespace GarvoVan.apex
 
 		public Tuple3f ComputeCentroid()
 		{
-			float num = 0f;
-			float num2 = 0f;
-			float num3 = 0f;
+			float sumX = 0f;
+			float sumY = 0f;
+			float sumZ = 0f;
 			for (int i = 0; i < _poolCursor; i++)
 			{
-				num += _projectedPoints[i]._x;
-				num2 += _projectedPoints[i]._y;
-				num3 += _projectedPoints[i]._z;
+				sumX += _projectedPoints[i]._x;
+				sumY += _projectedPoints[i]._y;
+				sumZ += _projectedPoints[i]._z;
 			}
 			// An empty pool divides by zero and gives NaN.
-			_centroid._x = num / (float)_poolCursor;
-			_centroid._y = num2 / (float)_poolCursor;
-			_centroid._z = num3 / (float)_poolCursor;
+			_centroid._x = sumX / (float)_poolCursor;
+			_centroid._y = sumY / (float)_poolCursor;
+			_centroid._z = sumZ / (float)_poolCursor;
 			return _centroid;
 		}
 
