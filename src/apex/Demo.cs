@@ -45,7 +45,7 @@ public class Demo
     /// <summary>
     /// Returns "yes" for every name, so LoadDemo always enables music.
     /// </summary>
-    public string getParameter(string s1)
+    public string getParameter(string name)
     {
         return "yes";
     }
@@ -58,11 +58,11 @@ public class Demo
         try
         {
             _needsLoading = true;
-            _errorOccured = false;
+            _errorOccurred = false;
         }
         catch (Exception)
         {
-            _errorOccured = true;
+            _errorOccurred = true;
         }
     }
 
@@ -283,7 +283,7 @@ public class Demo
         }
         catch (Exception exception)
         {
-            _errorOccured = true;
+            _errorOccurred = true;
             Console.WriteLine("Exception during loading:");
             Console.WriteLine(exception.ToString());
         }
@@ -313,11 +313,11 @@ public class Demo
     /// The long is cast to int, so it must fit in an int. Negative values other than -1 make
     /// Thread.Sleep throw, and that exception is swallowed. A value of -1 blocks forever.
     /// </summary>
-    public void Sleep(long l)
+    public void Sleep(long milliseconds)
     {
         try
         {
-            System.Threading.Thread.Sleep((int)l);
+            System.Threading.Thread.Sleep((int)milliseconds);
         }
         catch (Exception)
         {
@@ -326,7 +326,7 @@ public class Demo
 
     public void Run()
     {
-        if (_errorOccured)
+        if (_errorOccurred)
         {
             Console.WriteLine("Error!");
             // Blocks until stop() clears _thread.
@@ -349,7 +349,7 @@ public class Demo
         if (_needsLoading)
         {
             LoadDemo();
-            if (_errorOccured)
+            if (_errorOccurred)
             {
                 // Takes the error path at the top of Run.
                 Run();
@@ -405,7 +405,7 @@ public class Demo
         }
         catch (Exception exception)
         {
-            _errorOccured = true;
+            _errorOccurred = true;
             Paint();
             Console.WriteLine("Exception during render:");
             Console.WriteLine(exception.ToString());
@@ -451,8 +451,7 @@ public class Demo
     {
         // Paths are lowercased, so "Ylensflare.jpg" is opened as "ylensflare.jpg". On a
         // case-sensitive file system the files must be stored in lowercase.
-        var img = new Image(path.ToLower());
-        return img;
+        return new Image(path.ToLower());
     }
 
     /// <summary>
@@ -495,7 +494,7 @@ public class Demo
     private Part10 _part10;
     private Part11 _part11;
     private bool _needsLoading;
-    private bool _errorOccured;
+    private bool _errorOccurred;
     private bool _enableMusic;
     public static int _cueTimeMs1 = 45000;
     public static int _cueTimeMs2 = 53000;

@@ -8,13 +8,13 @@ namespace GarvoVan.apex
 	/// </summary>
 	public class Part02
 	{
-		public Part02(GarvoVan.apex10.RenderBackBuffer backBuffer, GarvoVan.apex10.IRenderer d1, GarvoVan.apex8.SceneGraph gd1, DemoContext s1, GarvoVan.apex8.ProjectionInfo rd, Demo demo)
+		public Part02(GarvoVan.apex10.RenderBackBuffer backBuffer, GarvoVan.apex10.IRenderer renderer, GarvoVan.apex8.SceneGraph sceneGraph, DemoContext context, GarvoVan.apex8.ProjectionInfo projection, Demo demo)
 		{
 			_backBuffer = backBuffer;
-			_renderer = d1;
-			_sceneGraph = gd1;
-			_imageBlender = s1;
-			_camera = rd;
+			_renderer = renderer;
+			_sceneGraph = sceneGraph;
+			_imageBlender = context;
+			_camera = projection;
 			_demo = demo;
 			Init();
 		}
@@ -76,7 +76,7 @@ namespace GarvoVan.apex
 			// scene ends on that mark however long the earlier segments overran. If earlier
 			// segments already pass that mark, the duration is zero or negative and the fade loop
 			// never runs.
-			PerformFadeOut((int)(_demo._startTime + 45000L - Program.CurrentTimeMillis()));
+			PerformFadeOut((int)(_demo._startTime + Demo._cueTimeMs1 - Program.CurrentTimeMillis()));
 			// Dropping the image references lets them be collected once this scene is done.
 			_imgApexTorus = null;
 			_imgExtra = null;
@@ -152,28 +152,28 @@ namespace GarvoVan.apex
 				// different slice each time.
 				int x = -(int)(random.NextDouble() * maxOffset);
 				int y = (int)(random.NextDouble() * 225.0);
-				_imageBlender.EE(x, y, _imgFlimmer);
+				_imageBlender.DrawImage(x, y, _imgFlimmer);
 			}
 		}
 
-		private void PerformSceneWithOverlay(int i, GarvoVan.apex10.ImagePixelBuffer img)
+		private void PerformSceneWithOverlay(int duration, GarvoVan.apex10.ImagePixelBuffer img)
 		{
 			long startTime = Program.CurrentTimeMillis();
-			for (long now = startTime; startTime + i > now; now = Program.CurrentTimeMillis())
+			for (long now = startTime; startTime + duration > now; now = Program.CurrentTimeMillis())
 			{
 				RenderScene();
 				// Centers the caption on the 400x225 screen.
-				_imageBlender.EE((400 - img._width) / 2, (225 - img._height) / 2, img);
+				_imageBlender.DrawImage((400 - img._width) / 2, (225 - img._height) / 2, img);
 				RenderNoiseLines();
 				_frameCounter++;
 				_demo.Paint();
 			}
 		}
 
-		private void PerformScene(int i)
+		private void PerformScene(int duration)
 		{
 			long startTime = Program.CurrentTimeMillis();
-			for (long now = startTime; startTime + i > now; now = Program.CurrentTimeMillis())
+			for (long now = startTime; startTime + duration > now; now = Program.CurrentTimeMillis())
 			{
 				RenderScene();
 				RenderNoiseLines();
@@ -188,9 +188,9 @@ namespace GarvoVan.apex
 			// band wherever it is in its cycle. With a negative x the remainder is negative, and
 			// the copy one width to the right fills the gap.
 			int offset = x % img._width;
-			_imageBlender.EE(offset, y, img);
-			_imageBlender.EE(offset - img._width, y, img);
-			_imageBlender.EE(offset + img._width, y, img);
+			_imageBlender.DrawImage(offset, y, img);
+			_imageBlender.DrawImage(offset - img._width, y, img);
+			_imageBlender.DrawImage(offset + img._width, y, img);
 		}
 
 		/// <summary>

@@ -4,10 +4,10 @@ namespace GarvoVan.apex
 {
 	public class SurfaceMesh : PointPools
 	{
-		public SurfaceMesh(GarvoVan.apex11.ITexturedRenderer wd1)
+		public SurfaceMesh(GarvoVan.apex11.ITexturedRenderer renderer)
 		{
 			_centroid = new Tuple3f();
-			Renderer = wd1;
+			Renderer = renderer;
 			_triangle = new GarvoVan.apex12.TexturedColoredVertex[3];
 			for (int i = 0; i < _triangle.Length; i++)
 			{
@@ -19,60 +19,60 @@ namespace GarvoVan.apex
 		{
 			for (int i = 0; i < _poolCursor; i++)
 			{
-				_pointVelocities[i]._x = _pointPositions[i]._x + 0f;
-				_pointVelocities[i]._y = _pointPositions[i]._y + -114f;
-				_pointVelocities[i]._z = _pointPositions[i]._z + -240f;
+				_translatedPoints[i]._x = _pointPositions[i]._x + 0f;
+				_translatedPoints[i]._y = _pointPositions[i]._y + -114f;
+				_translatedPoints[i]._z = _pointPositions[i]._z + -240f;
 			}
 		}
 
-		public void TransformAndProject(FlatMatrix od1, float f1)
+		public void TransformAndProject(FlatMatrix matrix, float scale)
 		{
 			for (int i = 0; i < _poolCursor; i++)
 			{
-				float num = od1._m00 * _pointVelocities[i]._x + od1._m10 * _pointVelocities[i]._y + od1._m20 * _pointVelocities[i]._z + od1._m30;
-				float num2 = od1._m01 * _pointVelocities[i]._x + od1._m11 * _pointVelocities[i]._y + od1._m21 * _pointVelocities[i]._z + od1._m31;
-				float num3 = od1._m02 * _pointVelocities[i]._x + od1._m12 * _pointVelocities[i]._y + od1._m22 * _pointVelocities[i]._z + od1._m32;
-				float num4 = od1._m00 * _pointColors[i]._x + od1._m10 * _pointColors[i]._y + od1._m20 * _pointColors[i]._z + od1._m30;
-				float num5 = od1._m01 * _pointColors[i]._x + od1._m11 * _pointColors[i]._y + od1._m21 * _pointColors[i]._z + od1._m31;
-				float num6 = od1._m02 * _pointColors[i]._x + od1._m12 * _pointColors[i]._y + od1._m22 * _pointColors[i]._z + od1._m32;
-				// Perspective factor of 1/600; a point with x = 600 gives num7 = 1, so the screen
-				// x becomes z + 200 after the depth offset of 100.
-				float num7 = num * 0.001666667f;
-				float num8 = num2 * 0.001666667f;
-				num3 += 100f;
+				float x = matrix._m00 * _translatedPoints[i]._x + matrix._m10 * _translatedPoints[i]._y + matrix._m20 * _translatedPoints[i]._z + matrix._m30;
+				float y = matrix._m01 * _translatedPoints[i]._x + matrix._m11 * _translatedPoints[i]._y + matrix._m21 * _translatedPoints[i]._z + matrix._m31;
+				float z = matrix._m02 * _translatedPoints[i]._x + matrix._m12 * _translatedPoints[i]._y + matrix._m22 * _translatedPoints[i]._z + matrix._m32;
+				float normalX = matrix._m00 * _pointNormals[i]._x + matrix._m10 * _pointNormals[i]._y + matrix._m20 * _pointNormals[i]._z + matrix._m30;
+				float normalY = matrix._m01 * _pointNormals[i]._x + matrix._m11 * _pointNormals[i]._y + matrix._m21 * _pointNormals[i]._z + matrix._m31;
+				float normalZ = matrix._m02 * _pointNormals[i]._x + matrix._m12 * _pointNormals[i]._y + matrix._m22 * _pointNormals[i]._z + matrix._m32;
+				// Perspective factor of 1/600; a point with x = 600 gives perspectiveX = 1, so the
+				// screen x becomes z + 200 after the depth offset of 100.
+				float perspectiveX = x * 0.001666667f;
+				float perspectiveY = y * 0.001666667f;
+				z += 100f;
 				// The screen centre is (200, 112).
-				_pointNormals[i]._x = num7 * num3 - num + 200f;
-				_pointNormals[i]._y = num8 * num3 - num2 + 112f;
-				_pointNormals[i]._z = num3;
-				_pointColors[i]._x = num4;
-				_pointColors[i]._y = num5;
+				_projectedPoints[i]._x = perspectiveX * z - x + 200f;
+				_projectedPoints[i]._y = perspectiveY * z - y + 112f;
+				_projectedPoints[i]._z = z;
+				_pointNormals[i]._x = normalX;
+				_pointNormals[i]._y = normalY;
 				// The transformed normal's z picks up the x and y components weighted by the
 				// perspective factors.
-				_pointColors[i]._z = num6 + num5 * num8 + num4 * num7;
+				_pointNormals[i]._z = normalZ + normalY * perspectiveY + normalX * perspectiveX;
 			}
 		}
 
-		public void TransformNormals(FlatMatrix od1)
+		public void TransformNormals(FlatMatrix matrix)
 		{
 			for (int i = 0; i < _poolCursor; i++)
 			{
-				_pointTangents[i]._x = od1._m00 * _pointColors[i]._x + od1._m10 * _pointColors[i]._y + od1._m20 * _pointColors[i]._z;
-				_pointTangents[i]._y = od1._m01 * _pointColors[i]._x + od1._m11 * _pointColors[i]._y + od1._m21 * _pointColors[i]._z;
-				_pointTangents[i]._z = od1._m02 * _pointColors[i]._x + od1._m12 * _pointColors[i]._y + od1._m22 * _pointColors[i]._z;
+				_transformedNormals[i]._x = matrix._m00 * _pointNormals[i]._x + matrix._m10 * _pointNormals[i]._y + matrix._m20 * _pointNormals[i]._z;
+				_transformedNormals[i]._y = matrix._m01 * _pointNormals[i]._x + matrix._m11 * _pointNormals[i]._y + matrix._m21 * _pointNormals[i]._z;
+				_transformedNormals[i]._z = matrix._m02 * _pointNormals[i]._x + matrix._m12 * _pointNormals[i]._y + matrix._m22 * _pointNormals[i]._z;
 				// Negative z is clamped so normals facing away from the viewer collapse onto the
 				// image plane.
-				if (_pointTangents[i]._z < 0f)
+				if (_transformedNormals[i]._z < 0f)
 				{
-					_pointTangents[i]._z = 0f;
+					_transformedNormals[i]._z = 0f;
 				}
 			}
 		}
 
-		public void TransformNormalZ(FlatMatrix od1)
+		public void TransformNormalZ(FlatMatrix matrix)
 		{
 			for (int i = 0; i < _poolCursor; i++)
 			{
-				_pointTangents[i]._z = od1._m02 * _pointColors[i]._x + od1._m12 * _pointColors[i]._y + od1._m22 * _pointColors[i]._z;
+				_transformedNormals[i]._z = matrix._m02 * _pointNormals[i]._x + matrix._m12 * _pointNormals[i]._y + matrix._m22 * _pointNormals[i]._z;
 			}
 		}
 
@@ -80,68 +80,68 @@ namespace GarvoVan.apex
 		{
 			for (int i = 0; i < 5000; i++)
 			{
-				_indexBuffer[i] = -1;
+				_depthBuckets[i] = -1;
 			}
-			for (int j = 0; j < _count; j++)
+			for (int j = 0; j < _faceCount; j++)
 			{
 				// Faces are bucketed by average depth offset by 250; buckets outside 0..4999 are
 				// dropped, so a face whose average z falls below -250 or reaches 4750 is never
-				// drawn. Each bucket is a singly linked list threaded through _slotFlags with -1 as
+				// drawn. Each bucket is a singly linked list threaded through _nextInBucket with -1 as
 				// terminator.
-				int num = (int)(_pointNormals[_slots[j]._timeOffset]._z + _pointNormals[_slots[j]._colorIndex]._z + _pointNormals[_slots[j]._frameIndex]._z) / 3 + 250;
-				if (num >= 0 && num < 5000)
+				int bucket = (int)(_projectedPoints[_faces[j]._vertexA]._z + _projectedPoints[_faces[j]._vertexB]._z + _projectedPoints[_faces[j]._vertexC]._z) / 3 + 250;
+				if (bucket >= 0 && bucket < 5000)
 				{
 					// Pushes the face onto the head of its bucket, so faces in the same bucket are
 					// drawn in reverse insertion order.
-					_slots[j]._slotFlags = _indexBuffer[num];
-					_indexBuffer[num] = j;
+					_faces[j]._nextInBucket = _depthBuckets[bucket];
+					_depthBuckets[bucket] = j;
 				}
 			}
 			// Areas are taken from projected coordinates, so this must run after
-			// TransformAndProject fills _pointNormals.
+			// TransformAndProject fills _projectedPoints.
 			ComputeFaceAreas();
 		}
 
 		public void ComputeFaceAreas()
 		{
-			for (int i = 0; i < _count; i++)
+			for (int i = 0; i < _faceCount; i++)
 			{
-				float num = _pointNormals[_slots[i]._colorIndex]._x - _pointNormals[_slots[i]._timeOffset]._x;
-				float num2 = _pointNormals[_slots[i]._colorIndex]._y - _pointNormals[_slots[i]._timeOffset]._y;
-				float num3 = _pointNormals[_slots[i]._frameIndex]._x - _pointNormals[_slots[i]._timeOffset]._x;
-				float num4 = _pointNormals[_slots[i]._frameIndex]._y - _pointNormals[_slots[i]._timeOffset]._y;
+				float abX = _projectedPoints[_faces[i]._vertexB]._x - _projectedPoints[_faces[i]._vertexA]._x;
+				float abY = _projectedPoints[_faces[i]._vertexB]._y - _projectedPoints[_faces[i]._vertexA]._y;
+				float acX = _projectedPoints[_faces[i]._vertexC]._x - _projectedPoints[_faces[i]._vertexA]._x;
+				float acY = _projectedPoints[_faces[i]._vertexC]._y - _projectedPoints[_faces[i]._vertexA]._y;
 				// Twice the signed screen area of the face; its sign gives the winding, and
 				// RenderFaces draws only faces where it is positive. For example, edges (10,0) and
 				// (0,10) give 100.
-				_slotKeys[i] = (int)(num * num4 - num2 * num3);
+				_faceAreas[i] = (int)(abX * acY - abY * acX);
 			}
 		}
 
-		public static float InverseSqrt(float f1)
+		public static float InverseSqrt(float value)
 		{
-			return 1f / (float)Math.Sqrt(f1);
+			return 1f / (float)Math.Sqrt(value);
 		}
 
 		public void ComputeFaceNormals()
 		{
-			for (int i = 0; i < _count; i++)
+			for (int i = 0; i < _faceCount; i++)
 			{
-				float num = _pointPositions[_slots[i]._colorIndex]._x - _pointPositions[_slots[i]._timeOffset]._x;
-				float num2 = _pointPositions[_slots[i]._colorIndex]._y - _pointPositions[_slots[i]._timeOffset]._y;
-				float num3 = _pointPositions[_slots[i]._colorIndex]._z - _pointPositions[_slots[i]._timeOffset]._z;
-				float num4 = _pointPositions[_slots[i]._frameIndex]._x - _pointPositions[_slots[i]._timeOffset]._x;
-				float num5 = _pointPositions[_slots[i]._frameIndex]._y - _pointPositions[_slots[i]._timeOffset]._y;
-				float num6 = _pointPositions[_slots[i]._frameIndex]._z - _pointPositions[_slots[i]._timeOffset]._z;
-				_slotStartPos[i]._x = num2 * num6 - num3 * num5;
-				_slotStartPos[i]._y = -(num * num6 - num3 * num4);
-				_slotStartPos[i]._z = num * num5 - num2 * num4;
-				float num7 = _slotStartPos[i]._x * _slotStartPos[i]._x + _slotStartPos[i]._y * _slotStartPos[i]._y + _slotStartPos[i]._z * _slotStartPos[i]._z;
+				float abX = _pointPositions[_faces[i]._vertexB]._x - _pointPositions[_faces[i]._vertexA]._x;
+				float abY = _pointPositions[_faces[i]._vertexB]._y - _pointPositions[_faces[i]._vertexA]._y;
+				float abZ = _pointPositions[_faces[i]._vertexB]._z - _pointPositions[_faces[i]._vertexA]._z;
+				float acX = _pointPositions[_faces[i]._vertexC]._x - _pointPositions[_faces[i]._vertexA]._x;
+				float acY = _pointPositions[_faces[i]._vertexC]._y - _pointPositions[_faces[i]._vertexA]._y;
+				float acZ = _pointPositions[_faces[i]._vertexC]._z - _pointPositions[_faces[i]._vertexA]._z;
+				_faceNormals[i]._x = abY * acZ - abZ * acY;
+				_faceNormals[i]._y = -(abX * acZ - abZ * acX);
+				_faceNormals[i]._z = abX * acY - abY * acX;
+				float lengthSquared = _faceNormals[i]._x * _faceNormals[i]._x + _faceNormals[i]._y * _faceNormals[i]._y + _faceNormals[i]._z * _faceNormals[i]._z;
 				// Zero-area faces give a zero length here, so the inverse square root is infinite
 				// and the result is NaN.
-				float num8 = 64f * (1f / (float)Math.Sqrt(num7));
-				_slotStartPos[i]._x = _slotStartPos[i]._x * num8;
-				_slotStartPos[i]._y = _slotStartPos[i]._y * num8;
-				_slotStartPos[i]._z = _slotStartPos[i]._z * num8;
+				float scale = 64f * (1f / (float)Math.Sqrt(lengthSquared));
+				_faceNormals[i]._x = _faceNormals[i]._x * scale;
+				_faceNormals[i]._y = _faceNormals[i]._y * scale;
+				_faceNormals[i]._z = _faceNormals[i]._z * scale;
 			}
 		}
 
@@ -155,11 +155,11 @@ namespace GarvoVan.apex
 
 		public void ValidateFaceCounts()
 		{
-			if (_count <= 255)
+			if (_faceCount <= 255)
 			{
-				int num = _count;
+				int num = _faceCount;
 			}
-			for (int i = 0; i < _count; i++)
+			for (int i = 0; i < _faceCount; i++)
 			{
 				if (_slotEndPos[i]._z > 0f)
 				{
@@ -170,55 +170,55 @@ namespace GarvoVan.apex
 
 		public void ComputeVertexNormals()
 		{
-			Tuple3f tuple3f = new Tuple3f();
+			Tuple3f normal = new Tuple3f();
 			for (int i = 0; i < _poolCursor; i++)
 			{
 				// The accumulators must be cleared first, because every face adds its normal to
 				// each of its three vertices.
-				_pointColors[i]._x = 0f;
-				_pointColors[i]._y = 0f;
-				_pointColors[i]._z = 0f;
+				_pointNormals[i]._x = 0f;
+				_pointNormals[i]._y = 0f;
+				_pointNormals[i]._z = 0f;
 			}
-			for (int j = 0; j < _count; j++)
+			for (int j = 0; j < _faceCount; j++)
 			{
-				int first = _slots[j]._timeOffset;
-				int num = _slots[j]._colorIndex;
-				int num2 = _slots[j]._frameIndex;
-				float num3 = _pointNormals[num]._x - _pointNormals[first]._x;
-				float num4 = _pointNormals[num]._y - _pointNormals[first]._y;
-				float num5 = _pointNormals[num]._z - _pointNormals[first]._z;
-				float num6 = _pointNormals[num2]._x - _pointNormals[first]._x;
-				float num7 = _pointNormals[num2]._y - _pointNormals[first]._y;
-				float num8 = _pointNormals[num2]._z - _pointNormals[first]._z;
-				tuple3f._x = num4 * num8 - num5 * num7;
-				tuple3f._y = -(num3 * num8 - num5 * num6);
-				tuple3f._z = num3 * num7 - num4 * num6;
-				float num9 = tuple3f._x * tuple3f._x + tuple3f._y * tuple3f._y + tuple3f._z * tuple3f._z;
+				int a = _faces[j]._vertexA;
+				int b = _faces[j]._vertexB;
+				int c = _faces[j]._vertexC;
+				float abX = _projectedPoints[b]._x - _projectedPoints[a]._x;
+				float abY = _projectedPoints[b]._y - _projectedPoints[a]._y;
+				float abZ = _projectedPoints[b]._z - _projectedPoints[a]._z;
+				float acX = _projectedPoints[c]._x - _projectedPoints[a]._x;
+				float acY = _projectedPoints[c]._y - _projectedPoints[a]._y;
+				float acZ = _projectedPoints[c]._z - _projectedPoints[a]._z;
+				normal._x = abY * acZ - abZ * acY;
+				normal._y = -(abX * acZ - abZ * acX);
+				normal._z = abX * acY - abY * acX;
+				float lengthSquared = normal._x * normal._x + normal._y * normal._y + normal._z * normal._z;
 				// Each face normal is scaled to length 64 before summing, so every face
 				// contributes equally regardless of its size.
-				float num10 = 64f * (1f / (float)Math.Sqrt(num9));
-				tuple3f._x *= num10;
-				tuple3f._y *= num10;
-				tuple3f._z *= num10;
-				_pointColors[first]._x += tuple3f._x;
-				_pointColors[num]._x += tuple3f._x;
-				_pointColors[num2]._x += tuple3f._x;
-				_pointColors[first]._y += tuple3f._y;
-				_pointColors[num]._y += tuple3f._y;
-				_pointColors[num2]._y += tuple3f._y;
-				_pointColors[first]._z += tuple3f._z;
-				_pointColors[num]._z += tuple3f._z;
-				_pointColors[num2]._z += tuple3f._z;
+				float scale = 64f * (1f / (float)Math.Sqrt(lengthSquared));
+				normal._x *= scale;
+				normal._y *= scale;
+				normal._z *= scale;
+				_pointNormals[a]._x += normal._x;
+				_pointNormals[b]._x += normal._x;
+				_pointNormals[c]._x += normal._x;
+				_pointNormals[a]._y += normal._y;
+				_pointNormals[b]._y += normal._y;
+				_pointNormals[c]._y += normal._y;
+				_pointNormals[a]._z += normal._z;
+				_pointNormals[b]._z += normal._z;
+				_pointNormals[c]._z += normal._z;
 			}
 			for (int k = 0; k < _poolCursor; k++)
 			{
-				float num11 = _pointColors[k]._x * _pointColors[k]._x + _pointColors[k]._y * _pointColors[k]._y + _pointColors[k]._z * _pointColors[k]._z;
+				float lengthSquared = _pointNormals[k]._x * _pointNormals[k]._x + _pointNormals[k]._y * _pointNormals[k]._y + _pointNormals[k]._z * _pointNormals[k]._z;
 				// Vertex normals end at length 87. A vertex used by no face has a zero sum, which
 				// gives NaN here.
-				float num12 = 87f * (1f / (float)Math.Sqrt(num11));
-				_pointColors[k]._x *= num12;
-				_pointColors[k]._y *= num12;
-				_pointColors[k]._z *= num12;
+				float scale = 87f * (1f / (float)Math.Sqrt(lengthSquared));
+				_pointNormals[k]._x *= scale;
+				_pointNormals[k]._y *= scale;
+				_pointNormals[k]._z *= scale;
 			}
 		}
 
@@ -227,13 +227,13 @@ namespace GarvoVan.apex
 			FlatMatrix flatMatrix = new FlatMatrix();
 			for (int i = 0; i < 16; i++)
 			{
-				float num = (float)Program.MathRandom();
+				float num = Program.MathRandom();
 				// Maps the random value to a per-axis rate; for values from 0 to 32768 this gives
 				// a rate between 1 and -1.
 				num = 1f - num / 16384f;
-				float num2 = (float)Program.MathRandom();
+				float num2 = Program.MathRandom();
 				num2 = 1f - num2 / 16384f;
-				float num3 = (float)Program.MathRandom();
+				float num3 = Program.MathRandom();
 				num3 = 1f - num3 / 16384f;
 				FlatMatrix.SetIdentity(flatMatrix);
 				float num4 = 3f;
@@ -293,40 +293,40 @@ namespace GarvoVan.apex
 			}
 		}
 
-		public void RenderFaces(int i)
+		public void RenderFaces(int fromNormals)
 		{
 			// Walks buckets from the deepest down to bucket 1, so farther faces are painted first.
 			// Bucket 0 is never visited.
 			for (int j = 4999; j > 0; j--)
 			{
-				while (j > 0 && _indexBuffer[j] == -1)
+				while (j > 0 && _depthBuckets[j] == -1)
 				{
 					j--;
 				}
-				int idx = _indexBuffer[j];
+				int idx = _depthBuckets[j];
 				while (idx != -1 && j < 5000)
 				{
-					if (_slotKeys[idx] > 0)
+					if (_faceAreas[idx] > 0)
 					{
-						Tuple3f tuple3f = _pointNormals[_slots[idx]._timeOffset];
-						Tuple3f tuple3f2 = _pointNormals[_slots[idx]._colorIndex];
-						Tuple3f tuple3f3 = _pointNormals[_slots[idx]._frameIndex];
+						Tuple3f tuple3f = _projectedPoints[_faces[idx]._vertexA];
+						Tuple3f tuple3f2 = _projectedPoints[_faces[idx]._vertexB];
+						Tuple3f tuple3f3 = _projectedPoints[_faces[idx]._vertexC];
 						Tuple3f tuple3f4;
 						Tuple3f tuple3f5;
 						Tuple3f tuple3f6;
-						// A nonzero i takes texture coordinates from vertex normals; i == 0 uses
-						// the translated positions instead.
-						if (i != 0)
+						// A nonzero fromNormals takes texture coordinates from vertex normals; 0
+						// uses the translated positions instead.
+						if (fromNormals != 0)
 						{
-							tuple3f4 = _pointColors[_slots[idx]._timeOffset];
-							tuple3f5 = _pointColors[_slots[idx]._colorIndex];
-							tuple3f6 = _pointColors[_slots[idx]._frameIndex];
+							tuple3f4 = _pointNormals[_faces[idx]._vertexA];
+							tuple3f5 = _pointNormals[_faces[idx]._vertexB];
+							tuple3f6 = _pointNormals[_faces[idx]._vertexC];
 						}
 						else
 						{
-							tuple3f4 = _pointVelocities[_slots[idx]._timeOffset];
-							tuple3f5 = _pointVelocities[_slots[idx]._colorIndex];
-							tuple3f6 = _pointVelocities[_slots[idx]._frameIndex];
+							tuple3f4 = _translatedPoints[_faces[idx]._vertexA];
+							tuple3f5 = _translatedPoints[_faces[idx]._vertexB];
+							tuple3f6 = _translatedPoints[_faces[idx]._vertexC];
 						}
 						_triangle[0]._posX = (int)tuple3f._x;
 						_triangle[0]._posY = (int)tuple3f._y;
@@ -344,26 +344,26 @@ namespace GarvoVan.apex
 						_triangle[2]._v = (int)tuple3f6._y + 128;
 						Renderer.DrawTexturedTriangle(_texture, _triangle);
 					}
-					idx = _slots[idx]._slotFlags;
+					idx = _faces[idx]._nextInBucket;
 				}
 			}
 		}
 
 		public Tuple3f ComputeCentroid()
 		{
-			float num = 0f;
-			float num2 = 0f;
-			float num3 = 0f;
+			float sumX = 0f;
+			float sumY = 0f;
+			float sumZ = 0f;
 			for (int i = 0; i < _poolCursor; i++)
 			{
-				num += _pointNormals[i]._x;
-				num2 += _pointNormals[i]._y;
-				num3 += _pointNormals[i]._z;
+				sumX += _projectedPoints[i]._x;
+				sumY += _projectedPoints[i]._y;
+				sumZ += _projectedPoints[i]._z;
 			}
 			// An empty pool divides by zero and gives NaN.
-			_centroid._x = num / (float)_poolCursor;
-			_centroid._y = num2 / (float)_poolCursor;
-			_centroid._z = num3 / (float)_poolCursor;
+			_centroid._x = sumX / (float)_poolCursor;
+			_centroid._y = sumY / (float)_poolCursor;
+			_centroid._z = sumZ / (float)_poolCursor;
 			return _centroid;
 		}
 
@@ -394,17 +394,17 @@ namespace GarvoVan.apex
 			for (int i = 0; i < _poolCursor; i++)
 			{
 				int num = 0;
-				for (int j = 0; j < _count; j++)
+				for (int j = 0; j < _faceCount; j++)
 				{
-					if (_slots[j]._timeOffset == i)
+					if (_faces[j]._vertexA == i)
 					{
 						num++;
 					}
-					if (_slots[j]._colorIndex == i)
+					if (_faces[j]._vertexB == i)
 					{
 						num++;
 					}
-					if (_slots[j]._frameIndex == i)
+					if (_faces[j]._vertexC == i)
 					{
 						num++;
 					}
@@ -426,27 +426,27 @@ namespace GarvoVan.apex
 			return result;
 		}
 
-		public void AddFace(int i, int j, int k, int l, int i1)
+		public void AddFace(int swap, int a, int b, int c, int alpha)
 		{
 			// Degenerate faces with a repeated vertex are discarded without being counted.
-			if (j != k && k != l && j != l)
+			if (a != b && b != c && a != c)
 			{
-				// A nonzero i swaps the first two vertices, which reverses the winding and the
-				// sign of the face area.
-				if (i != 0)
+				// A nonzero swap exchanges the first two vertices, which reverses the winding
+				// and the sign of the face area.
+				if (swap != 0)
 				{
-					_slots[_count]._timeOffset = k;
-					_slots[_count]._colorIndex = j;
+					_faces[_faceCount]._vertexA = b;
+					_faces[_faceCount]._vertexB = a;
 				}
 				else
 				{
-					_slots[_count]._timeOffset = j;
-					_slots[_count]._colorIndex = k;
+					_faces[_faceCount]._vertexA = a;
+					_faces[_faceCount]._vertexB = b;
 				}
-				_slots[_count]._frameIndex = l;
+				_faces[_faceCount]._vertexC = c;
 				// The value is truncated to a byte, keeping only 0..255.
-				_slots[_count]._slotAlpha = (byte)i1;
-				_count++;
+				_faces[_faceCount]._slotAlpha = (byte)alpha;
+				_faceCount++;
 			}
 		}
 

@@ -134,8 +134,8 @@ public class Part06 {
 	    RenderState.cosTable[i] = (float)Math.Cos ( (i*8)*d/2048 );
 	}
 	// Row start offsets into the 256-wide target. For example, row 3 starts at 768.
-	for (int j1=0;j1<RenderState.defaultHeight;j1++) {
-	    RenderState.rowOffsets[j1] = j1 * RenderState.defaultWidth;
+	for (int row=0;row<RenderState.defaultHeight;row++) {
+	    RenderState.rowOffsets[row] = row * RenderState.defaultWidth;
 	}
 	_map = new Map(this);
 	// A failed map load is only logged. Construction continues and the sector renderer still runs.
@@ -170,7 +170,7 @@ public class Part06 {
 	float orbitAngle = _startAngle;
 	// The run ends on time measured from the demo start, not from _startTime, so the length of
 	// this part depends on when it was entered.
-	while ( Program.CurrentTimeMillis() < _demo._startTime+184600 ) {
+	while ( Program.CurrentTimeMillis() < _demo._startTime+Demo._cueTimeMs8 ) {
 	    float sinAngle = (float)Math.Sin ( orbitAngle );
 	    float cosAngle = (float)Math.Cos ( orbitAngle );
 	    // (cos+sin)*50 and (cos-sin)*50 trace a circle of radius 50*sqrt(2), about 70.7, turned by
@@ -192,7 +192,7 @@ public class Part06 {
 	    _rotation2.Multiply ( _rotation3 );
 	    _rotation1.Multiply ( _rotation2 );
 	    // The tilt follows the sine of the orbit angle, with a maximum of 1/3 rad.
-	    _rotation2.FromAngleAxis ( _axisX, (float)sinAngle/3 );
+	    _rotation2.FromAngleAxis ( _axisX, sinAngle/3 );
 	    _rotation1.Multiply ( _rotation2 );
 	    _cameraRotation.SetFromQuat ( _rotation1 );
 	    _camera.SetLocalRotation ( _cameraRotation );
@@ -256,11 +256,11 @@ public class Part06 {
 	    _stepsLeft = (int)steps;
 	    _waypointIndex++;
 	}
-	RenderState.scaleX = _pathX;
-	RenderState.scaleY = _pathY;
-	RenderState.offsetX = (int)_pathHeight;
+	RenderState.cameraX = _pathX;
+	RenderState.cameraY = _pathY;
+	RenderState.eyeHeight = (int)_pathHeight;
 	// Masking keeps the angle inside 0..2047 even after it crosses zero or a full turn.
-	RenderState.stepCount = (int)_pathAngle & 2047;
+	RenderState.viewAngle = (int)_pathAngle & 2047;
 	_pathX += _stepX* Program.Delta(30);
 	_pathY += _stepY* Program.Delta(30);
 	_pathHeight += _stepHeight* Program.Delta(30);
@@ -268,8 +268,8 @@ public class Part06 {
 	_stepsLeft -= Program.Delta(30);
     }
     
-    public Image LoadImage ( string s ) {
-	return _demo.LoadImage ( s );
+    public Image LoadImage ( string path ) {
+	return _demo.LoadImage ( path );
     }
 }
 }
