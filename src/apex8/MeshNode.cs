@@ -95,7 +95,7 @@ namespace GarvoVan.apex8
             // Material bit 512 turns off lighting. Bit 256 below turns off back-face culling.
             if ((_triMeshData.GetMaterialFaceType() & 512) != 512)
             {
-                Light.UpdateLights(this);
+                SoftBody.UpdateLights(this);
             }
             RenderContext.Clipper.Initialize(matrix, faceBuffer, _vertexArray, _vertexDataArray, _faceArray, _triMeshData.GetMaterial());
             // The node position is brought into the mesh's own frame and negated. This gives the
@@ -112,7 +112,7 @@ namespace GarvoVan.apex8
                 {
                     if ((_triMeshData.GetMaterialFaceType() & 512) != 512)
                     {
-                        Light.ComputeVertexLighting(face);
+                        SoftBody.ComputeVertexLighting(face);
                     }
                     if (clipStatus == BoundingBox.PartialStatus)
                     {

@@ -24,18 +24,18 @@ namespace GarvoVan.apex8
         public SceneGraphNode _rootNode;
 
         /// <summary>
-        /// Resets shared static state: a new Light list head, all three light accumulators set
+        /// Resets shared static state: a new SoftBody list head, all three light accumulators set
         /// to zero, and the viewer at (0,0,1). _renderer is static too, so constructing another
         /// SceneGraph replaces both for every instance.
         /// </summary>
         public SceneGraph(int x, int y, int width, int height, ProjectionInfo projection, IRenderer renderer)
         {
             _renderer = renderer;
-            Light._head = new Light();
-            Light.AccumulatedCorner0 = new Tuple3(0f, 0f, 0f);
-            Light.AccumulatedCorner1 = new Tuple3(0f, 0f, 0f);
-            Light.AccumulatedCorner2 = new Tuple3(0f, 0f, 0f);
-            Light.ViewerPosition = new apex4.Vector3(0f, 0f, 1f);
+            SoftBody._head = new SoftBody();
+            SoftBody.AccumulatedCorner0 = new Tuple3(0f, 0f, 0f);
+            SoftBody.AccumulatedCorner1 = new Tuple3(0f, 0f, 0f);
+            SoftBody.AccumulatedCorner2 = new Tuple3(0f, 0f, 0f);
+            SoftBody.ViewerPosition = new apex4.Vector3(0f, 0f, 1f);
             ActiveViewport = new RenderContext(x, y, width, height, projection);
         }
 

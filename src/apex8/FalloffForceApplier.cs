@@ -3,10 +3,10 @@ using GarvoVan.apex4;
 namespace GarvoVan.apex8
 {
     /// <summary>
-    /// Class: PointLight
+    /// Class: FalloffForceApplier
     /// Implements a point light node whose effect falls off with distance.
     /// </summary>
-    public class PointLight : Light
+    public class FalloffForceApplier : SoftBody
     {
         /// <summary>
         /// The start and end distances are only kept for reference. ApplyFaceFalloff uses the
@@ -23,7 +23,7 @@ namespace GarvoVan.apex8
         /// <summary>
         /// Constructor:
         /// </summary>
-        public PointLight()
+        public FalloffForceApplier()
         {
             // Defaults: end squared is 62500, scale is 2/245 (about 0.00816), and the inverse
             // range is 1/62475.
@@ -79,11 +79,11 @@ namespace GarvoVan.apex8
                     // 0.84375.
                     falloff = falloff * falloff * (3f - 2f * falloff);
                     float strength = alignment * falloff * _distanceScale;
-                    // The accumulators are static on Light, so every point light adds into the same
+                    // The accumulators are static on SoftBody, so every applier adds into the same
                     // totals until something else consumes them.
-                    Light.AccumulatedCorner0._x += Intensity._x * strength;
-                    Light.AccumulatedCorner0._y += Intensity._y * strength;
-                    Light.AccumulatedCorner0._z += Intensity._z * strength;
+                    SoftBody.AccumulatedCorner0._x += Intensity._x * strength;
+                    SoftBody.AccumulatedCorner0._y += Intensity._y * strength;
+                    SoftBody.AccumulatedCorner0._z += Intensity._z * strength;
                 }
             }
             _offset.SetFromVector(Position);
@@ -97,9 +97,9 @@ namespace GarvoVan.apex8
                     float falloff = (_endDistanceSquared - distanceSquared) * _inverseRangeSquared;
                     falloff = falloff * falloff * (3f - 2f * falloff);
                     float strength = alignment * falloff * _distanceScale;
-                    Light.AccumulatedCorner1._x += Intensity._x * strength;
-                    Light.AccumulatedCorner1._y += Intensity._y * strength;
-                    Light.AccumulatedCorner1._z += Intensity._z * strength;
+                    SoftBody.AccumulatedCorner1._x += Intensity._x * strength;
+                    SoftBody.AccumulatedCorner1._y += Intensity._y * strength;
+                    SoftBody.AccumulatedCorner1._z += Intensity._z * strength;
                 }
             }
             _offset.SetFromVector(Position);
@@ -113,9 +113,9 @@ namespace GarvoVan.apex8
                     float falloff = (_endDistanceSquared - distanceSquared) * _inverseRangeSquared;
                     falloff = falloff * falloff * (3f - 2f * falloff);
                     float strength = alignment * falloff * _distanceScale;
-                    Light.AccumulatedCorner2._x += Intensity._x * strength;
-                    Light.AccumulatedCorner2._y += Intensity._y * strength;
-                    Light.AccumulatedCorner2._z += Intensity._z * strength;
+                    SoftBody.AccumulatedCorner2._x += Intensity._x * strength;
+                    SoftBody.AccumulatedCorner2._y += Intensity._y * strength;
+                    SoftBody.AccumulatedCorner2._z += Intensity._z * strength;
                 }
             }
         }

@@ -4,7 +4,7 @@ namespace GarvoVan.apex8
     /// Each accumulator gathers one face corner: corner 0 goes into AccumulatedCorner0, 1 into
     /// AccumulatedCorner1 and 2 into AccumulatedCorner2, each scaled by all three Intensity components.
     /// </summary>
-    public class DirectionalLight : Light
+    public class LightAccumulator : SoftBody
     {
         public void AccumulateLight(Face face)
         {

@@ -5,11 +5,11 @@ namespace GarvoVan.apex8
     /// <summary>
     /// Light node. Every instance links itself into a static list at construction, newest first.
     /// </summary>
-    public class Light : SceneGraphNode
+    public class SoftBody : SceneGraphNode
     {
         protected Tuple3 Intensity;
         
-        protected Light _next;
+        protected SoftBody _next;
         
         protected GarvoVan.apex4.Vector3 Direction;
         
@@ -19,7 +19,7 @@ namespace GarvoVan.apex8
         
         private GarvoVan.apex4.Quaternion inverseRotation;
         
-        public static Light _head;
+        public static SoftBody _head;
         
         public static Tuple3 AccumulatedCorner0;
         
@@ -29,7 +29,7 @@ namespace GarvoVan.apex8
         
         public static GarvoVan.apex4.Vector3 ViewerPosition;
         
-        public Light()
+        public SoftBody()
         {
             Intensity = new Tuple3(0f, 0f, 0f);
             Position = new GarvoVan.apex4.Vector3(0f, 0f, 0f);
@@ -62,14 +62,14 @@ namespace GarvoVan.apex8
             Direction = direction;
         }
         
-        public Light GetNext()
+        public SoftBody GetNext()
         {
             return _next;
         }
         
         public static void UpdateLights(MeshNode node)
         {
-            for (Light light = _head; light != null; light = light._next)
+            for (SoftBody light = _head; light != null; light = light._next)
             {
                 // Each light's position is moved into the mesh's local frame: first offset from
                 // the mesh, then rotated by the mesh's inverse rotation.
@@ -104,7 +104,7 @@ namespace GarvoVan.apex8
             (color = AccumulatedCorner2)._x = 0f;
             color._y = 0f;
             color._z = 0f;
-            for (Light light = _head; light != null; light = light._next)
+            for (SoftBody light = _head; light != null; light = light._next)
             {
                 // Only lights linked into a scene graph, with a parent, child or sibling,
                 // contribute.
