@@ -43,8 +43,8 @@ namespace GarvoVan.apex8
             _startDistance = startDistance;
             _endDistance = endDistance;
             _endDistanceSquared = endDistance * endDistance;
-            // endDistance must differ from startDistance, or both derived factors divide by zero. A larger range gives
-            // a smaller scale, which weakens all its light.
+            // endDistance must differ from startDistance, or both derived factors divide by zero.
+            // A larger range gives a smaller scale, which weakens all its light.
             _distanceScale = 2f / (endDistance - startDistance);
             // Normalises distance squared so the falloff is 1 at the start distance and 0 at the
             // end distance. With the defaults, a vertex at distance 125 gets (62500 - 15625) /

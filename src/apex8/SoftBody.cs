@@ -117,8 +117,8 @@ namespace GarvoVan.apex8
             AccumulatedCorner0.ClampToOne();
             AccumulatedCorner1.ClampToOne();
             AccumulatedCorner2.ClampToOne();
-            // AccumulatedCorner0 goes to vertex 0, AccumulatedCorner1 to vertex 1 and AccumulatedCorner2 to
-            // vertex 2.
+            // AccumulatedCorner0 goes to vertex 0, AccumulatedCorner1 to vertex 1 and
+            // AccumulatedCorner2 to vertex 2.
             face._vertexData[0]._lightColor.CopyFrom(AccumulatedCorner0);
             face._vertexData[1]._lightColor.CopyFrom(AccumulatedCorner1);
             face._vertexData[2]._lightColor.CopyFrom(AccumulatedCorner2);
