@@ -41,7 +41,8 @@ namespace GarvoVan
 
         public static float MathRandom()
         {
-            return (float) _random.NextDouble();
+            // A double within 2^-25 of 1 rounds up to 1.0f; the largest float below 1 takes its place.
+            return Math.Min((float) _random.NextDouble(), 0.99999994f);
         }
 
         public static void ArrayCopy(System.Array sourceArray, long sourceIndex, System.Array destinationArray,
